@@ -1,0 +1,360 @@
+namespace BrilaTro.FromERP
+{
+    using System;
+    using System.Data;
+    using System.Data.SqlClient;
+    using Quartz;
+    using log4net;
+    using Newtonsoft.Json.Linq;
+    using System.Net.Sockets;
+    public class SyncMoHour_Calvetix : IJob
+
+    {
+
+        static object key = new object();
+
+
+        private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+
+        public void Execute(IJobExecutionContext context)
+        {
+            try
+            {
+                lock (key)
+                {
+                    log.Info("开始……………………………………………………………………");
+
+                    this.Execute();
+
+                    log.Info("结束……………………………………………………………………");
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString());
+            }
+
+        }
+
+
+
+        public void Execute()
+        {
+            try
+            {
+                string strConn = LANTAVIAHelper.GetConnectString();
+                string className = this.GetType().Namespace;
+
+                DataTable dtIce = LANTAVIAHelper.GetERPDB(strConn);
+                foreach (DataRow dr in dtIce.Rows)
+                {
+
+                    DateTime beginTime = new DateTime(2000, 1, 1, 0, 0, 0);
+                    DateTime endTime = DateTime.Now; //正式使用的代码 用此代码
+
+                    string erpDBConn = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string TenantId = dr["TenantId"].ToString();
+                    string tenantCode = dr["TenantCode"].ToString();
+                    string erpid = dr["ErpID"].ToString();
+
+
+                    string monitorName = this.GetType().Name + tenantCode;
+
+                    erpDBConn = string.Format(erpDBConn, TenantId);
+
+
+                    string sql = $"  SELECT top 1 ModifyDate FROM ICSERPTime where ClassName='{monitorName.Replace("'", "''")}'";
+
+                    DateTime? beginDate = LANTAVIAHelper.ExecuteScalar(strConn, sql).ToDateOrNull();
+                    if (!beginDate.HasValue)
+                    {
+                        beginDate = beginTime;
+                    }
+
+                    var sqlstr = @"
+
+if exists (select * from tempdb.dbo.sysobjects where id = object_id(N'tempdb..#tempSyncMoHour_Calvetix') and type='U')
+DROP TABLE #tempSyncMoHour_Calvetix
+
+
+
+if exists (select * from tempdb.dbo.sysobjects where id = object_id(N'tempdb..#tempSyncJiaoBanHour_Calvetix') and type='U')
+DROP TABLE #tempSyncJiaoBanHour_Calvetix
+
+if exists (select * from tempdb.dbo.sysobjects where id = object_id(N'tempdb..#tempSyncMoHour3_Calvetix') and type='U')
+DROP TABLE #tempSyncMoHour3_Calvetix
+
+select
+a.*
+,(a.PTime+cast( a.ManualTime as decimal(18,6) )) as MachiningTotalTime
+,case when (a.EqpCalcType='True'and a.ResQty>0) then (a.PTime+cast( a.ManualTime as decimal(18,6) ))/a.ResQty
+else 0 end as EqpTotalTime
+,(a.PTime+cast( a.ManualTime as decimal(18,6) )-a.TotalTime) as HourDiff
+ into #tempSyncMoHour_Calvetix
+from 
+(
+
+
+select 
+a.MoCode
+,a.ItemCode
+,a.OpCode
+,a.MoPlanQty
+,a.STime
+,a.Rtime
+,a.ResQty
+,((a.STime*a.MoPlanQty)+a.Rtime) as TotalTime
+,cast( cast( isnull( a.ProduceTime,0) as decimal(18,6)) /cast( 3600 as  decimal(18,6)) as decimal(18,6)) as PTime
+,a.ManualTime
+
+,a.Status
+,a.TenantId
+ ,a.CreationTime MTIME
+ ,a.CreatorUserId
+ ,a.CreatorUserName
+ ,a.EqpCalcType
+
+from
+(
+ select
+ a.MoCode
+ ,a.ItemCode
+ --,b.ItemName
+ ,e.OpCode
+ ,e.OpSeq
+ --,e2.OPName
+ ,g2.GoodQty as MoPlanQty
+ ,isnull( h1.Stime,0) STime
+  ,isnull( h1.Rtime,0) RTime
+  ,isnull(h1.ResQty,0)  ResQty
+ ,isnull( g.ProduceTime,0) ProduceTime
+ ,isnull(f.RecordingHours,0) as ManualTime
+ --,0.00 as AlterTime
+ ,'No' as Status
+  ,'{0}' as TenantId
+  ,GETDATE() CreationTime
+  ,'job' as CreatorUserId
+  ,'job' CreatorUserName
+  ,h1.EqpCalcType
+ from LantaviaMo a with(nolock)
+  join LantaviaInventory b with(nolock) on a.ItemCode=b.ItemCode and a.TenantId=b.TenantId
+  join LantaviaMo2Route d with(nolock) on a.MoCode=d.MoCode and d.IsMRoute='Y' and a.TenantId=d.TenantId
+ join LantaviaMoRoute2Op e with(nolock) on d.MoCode=e.MoCode and d.RouteCode=e.RouteCode and d.TenantId=e.TenantId
+ join LantaviaOP e2 with(nolock) on e.OpCode=e2.OPCode and e.TenantId=e2.TenantId
+left join
+(
+select sum(RecordingHours) RecordingHours,
+t.MoCode,t.OpCode
+from LantaviaManualRecording t with(nolock)
+group by t.MoCode,t.OpCode
+) f on a.MoCode=f.MoCode and e.OpCode=f.OpCode
+left join
+(select t.MoCode,t.OpCode,SUM( datediff(SS,t.BeginTime,t.EndTime)) ProduceTime from LantaviaLotOnWipDetail t with(nolock)
+where t.CollectStatus='End' 
+and t.IsHistory='N'
+and t.CollectForm='Standard'
+group by t.MoCode,t.OpCode
+) g on a.MoCode=g.MoCode and e.OpCode=g.OpCode
+left join
+(
+select t.MoCode,t.OpCode ,sum(t.GoodQty) GoodQty from LantaviaLotOnWip t with(nolock)group by t.MoCode,t.OpCode
+) g2 on a.MoCode=g2.MoCode and e.OpCode=g2.OpCode
+left join LantaviaItem2Route h  with(nolock)  on b.ItemCode=h.ItemCode and d.RouteCode=h.RouteCode and b.TenantId=h.TenantId
+left join  LantaviaItemRoute2Op h1 with(nolock) on h.ItemCode=h1.ItemCode and h.RouteCode=h1.RouteCode  and e.OpCode=h1.OpCode and h.TenantId=h1.TenantId
+left join LantaviaMoHourData h2 with(nolock) on a.mocode=h2.mocode and e.OpCode=h2.OpCode 
+where 1=1
+and a.MoStatus='mostatus_close'
+and a.Default6='0'
+and a.TenantId='{0}'
+and e.OpControl='10000000'
+and ((h2.AlterTime is null and h2.Status='No' ) or h2.Id is null )
+) a
+where 1=1
+) a
+
+
+
+ select 
+ a.MoCode,a.OpCode
+ ,sum(JiaoBanTime) JiaoBanTime
+ ,sum(JiaoBanTime)-sum(MixTime) RealJiaoBanTime
+ , sum(MixTime) MixTime
+ into #tempSyncJiaoBanHour_Calvetix
+ from(
+
+ select
+c.MoCode
+,a.OpCode
+,(
+	 select   cast( cast( SUM(MixTime) as decimal(18,6))/60 as decimal(18,6))  from LantaviaMixMain a1
+	join LantaviaMixDetails b1 on a1.MixCode=b1.MixCode 
+	where a1.ItemCode=c.ItemCode and a1.ProductQty=b.LotQty  and MixTime>0
+) MixTime
+,a.CreationTime as EndTime
+,d.CreationTime as BeginTime
+,cast (cast( datediff(SS,d.CreationTime,a.CreationTime) as decimal(18,6))/cast( 3600 as  decimal(18,6)) as  decimal(18,6)) as JiaoBanTime
+from (
+		select *
+		from 
+		(
+		select t.* ,row_number() over(partition by t.lotno,t.opcode order by t.CreationTime desc) RowSeq
+		from LantaviaLotMidCheckList t 
+		where 1=1
+		and t.SrcDocNo in (select MoCode  from #tempSyncMoHour_Calvetix)
+		and t.CheckType='OP'
+		and t.CheckClass='FirstCheck'
+		) t where t.RowSeq=1
+)   a 
+ --join AbpTenants t with(nolock) on a.TenantId=t.Id
+ join LantaviaMo2Lot b with(nolock)  on a.LotNo=b.Lotno and a.TenantId=b.TenantId
+ join LantaviaMo c with(nolock)  on b.MoCode=c.MoCode and b.TenantId=c.TenantId
+ join LantaviaLotOnWip d with(nolock)  on a.LotNo=d.LotNo and a.OpCode=d.OpCode and a.TenantId=d.TenantId
+where 1=1
+and c.SegCode='01040104'
+and a.CheckType='OP'
+and a.CheckClass='FirstCheck'
+ ) a 
+ group by a.MoCode,a.OpCode
+
+
+
+ select
+ a.MoCode
+,a.ItemCode
+,a.OpCode
+,a.MoPlanQty
+,a.STime
+,a.Rtime
+,a.TotalTime
+,a.PTime
+,a.JiaoBanTime
+,a.MixTime
+,a.ManualTime
+,a.ResQty
+,a.Status
+,a.TenantId
+,a.MTIME
+ ,a.CreatorUserId
+ ,a.CreatorUserName
+ ,a.EqpCalcType
+,(a.PTime+cast( a.ManualTime as decimal(18,6) )) as MachiningTotalTime
+,case when (a.EqpCalcType='True'and a.ResQty>0) then (a.PTime+cast( a.ManualTime as decimal(18,6) ))/a.ResQty
+else 0 end as EqpTotalTime
+,(a.PTime+cast( a.ManualTime as decimal(18,6) )-a.TotalTime) as HourDiff
+into #tempSyncMoHour3_Calvetix
+ from
+ (
+ select 
+a.MoCode
+,a.ItemCode
+,a.OpCode
+,a.MoPlanQty
+,a.STime
+,a.Rtime
+,a.TotalTime
+,case when c.RealJiaoBanTime is not null then c.RealJiaoBanTime 
+else a.PTime end as PTime
+ ,c.JiaoBanTime
+ ,c.MixTime
+,a.ManualTime
+,a.MachiningTotalTime
+,a.EqpTotalTime
+,a.ResQty
+,a.HourDiff
+,a.Status
+,a.TenantId
+,a.MTIME
+ ,a.CreatorUserId
+ ,a.CreatorUserName
+ ,a.EqpCalcType
+from #tempSyncMoHour_Calvetix  a
+left join #tempSyncJiaoBanHour_Calvetix c on a.MoCode=c.MoCode and a.OpCode=c.OpCode
+) a
+
+
+
+insert into LantaviaMoHourData (
+ MoCode
+ ,ItemCode
+ ,OpCode
+ ,Qty
+ ,STime
+ ,Rtime
+ ,TotalTime
+ ,RealTime
+ ,JiaoBanTime
+ ,MixTime
+ ,ManualTime
+,MachiningTotalTime
+,EqpTotalTime
+,ResQty
+,HourDiff
+ ,Status
+ ,TenantId
+ ,CreationTime
+ ,CreatorUserId
+ ,CreatorUserName
+ )
+select 
+a.MoCode
+,a.ItemCode
+,a.OpCode
+,a.MoPlanQty
+,a.STime
+,a.Rtime
+,a.TotalTime
+,a.PTime
+ ,a.JiaoBanTime
+ ,a.MixTime
+,a.ManualTime
+,a.MachiningTotalTime
+,a.EqpTotalTime
+,a.ResQty
+,a.HourDiff
+,a.Status
+,a.TenantId
+,a.MTIME
+ ,a.CreatorUserId
+ ,a.CreatorUserName
+from #tempSyncMoHour3_Calvetix  a
+left join LantaviaMoHourData b on a.MoCode=b.MoCode and a.OpCode=b.OpCode
+where b.Id is null
+
+
+update LantaviaMoHourData
+set STime=a.STime
+ ,Rtime=a.Rtime
+ ,TotalTime=a.TotalTime
+ ,RealTime=a.PTime
+  ,JiaoBanTime=a.JiaoBanTime
+ ,MixTime=a.MixTime
+ ,ManualTime=a.ManualTime
+,MachiningTotalTime=a.MachiningTotalTime
+,EqpTotalTime=a.EqpTotalTime
+,ResQty=a.ResQty
+,HourDiff=a.HourDiff
+,LastModificationTime=GETDATE()
+,LastModifierUserId='job'
+,LastModifierUserName='job'
+from #tempSyncMoHour3_Calvetix  a
+ join LantaviaMoHourData b on a.MoCode=b.MoCode and a.OpCode=b.OpCode
+ where 1=1
+ and b.AlterTime is null
+ and b.Status='No'
+
+
+
+";
+                    sqlstr = string.Format(sqlstr, TenantId.Replace("'", "''"));
+                    LANTAVIAHelper.ExecuteDate(strConn, sqlstr);
+                }
+
+            }
+            catch (Exception err)
+            {
+                log.Error(err.ToString());
+            }
+
+        }
+    }
+}
