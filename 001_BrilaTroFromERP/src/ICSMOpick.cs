@@ -1,4 +1,3 @@
-using BrilaTro.Services;
 using log4net;
 using Quartz;
 using System;

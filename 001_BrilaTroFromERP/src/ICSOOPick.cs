@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Web.Services;
 using Quartz;
-using BrilaTro.Services;
 using RestSharp;
 using Newtonsoft.Json;
 using Microsoft.SqlServer.Server;

@@ -1,5 +1,4 @@
 using BrilaTro.Base.Config.AppConfig;
-using BrilaTro.Frame.Base;
 using BrilaTro.Frame.Data.Entity;
 using Microsoft.Exchange.WebServices.Data;
 using Newtonsoft.Json;

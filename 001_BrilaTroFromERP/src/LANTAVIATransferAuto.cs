@@ -1,6 +1,5 @@
 using log4net;
 using Quartz;
-using Settings;
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -2,12 +2,6 @@ using System;
 
 namespace BrilaTro.FromERP.U8
 {
-    public class ConstWorkPoint
-    {
-        public const string WorkPoint = "6000";
-        public const string Muser = "job";
-        public const string Musername = "job";
-    }
     public class Common
     {
         /// <summary>
