@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BrilaTro.FromERP;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Core;
+using Quartz;
+using Quartz.Impl.Matchers;
+using Xunit;
+
+namespace BrilaTro.Tests
+{
+    public class JobTests
+    {
+        public static IEnumerable<object[]> Jobs()
+        {
+            return new[] { typeof(LANTAVIAHelper).Assembly, typeof(BrilaTro.FromERP.U8.Common).Assembly }
+                .SelectMany(a => a.GetTypes())
+                .Where(t => typeof(IJob).IsAssignableFrom(t) && !t.IsAbstract)
+                .Select(t => new object[] { t });
+        }
+
+        [Fact]
+        public void HostSchedulesEveryJobOfTheBuild()
+        {
+            IScheduler scheduler = BrilaTro.Service.Program.CreateScheduler();
+            scheduler.Start();
+            try
+            {
+                List<Type> scheduled = scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup())
+                    .Where(k => scheduler.GetTriggersOfJob(k).Count == 1)
+                    .Select(k => scheduler.GetJobDetail(k).JobType).ToList();
+                List<Type> built = Jobs().Select(j => (Type)j[0]).ToList();
+                Assert.Empty(built.Except(scheduled));
+                Assert.Equal(built.Count, scheduled.Count);
+            }
+            finally
+            {
+                scheduler.Shutdown(false);
+            }
+        }
+
+        /// <summary>
+        /// No SQL Server runs here: each job must get as far as its first database call.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(Jobs))]
+        public void JobRunsUpToItsDatabaseCall(Type jobType)
+        {
+            MemoryAppender memory = new MemoryAppender();
+            BasicConfigurator.Configure(memory);
+            ((IJob)Activator.CreateInstance(jobType)).Execute(null);
+            LoggingEvent[] errors = memory.GetEvents().Where(e => e.Level >= Level.Error).ToArray();
+            Assert.NotEmpty(errors);
+            Assert.All(errors, e => Assert.Contains("SqlException", e.RenderedMessage + e.GetExceptionString()));
+        }
+    }
+}
