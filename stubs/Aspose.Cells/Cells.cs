@@ -12,12 +12,10 @@ namespace Aspose.Cells
     {
         private readonly ISheet sheet;
         private readonly DataFormatter formatter = new DataFormatter();
-        private readonly IFormulaEvaluator evaluator;
 
-        internal Cells(IWorkbook workbook, ISheet sheet)
+        internal Cells(ISheet sheet)
         {
             this.sheet = sheet;
-            evaluator = workbook.GetCreationHelper().CreateFormulaEvaluator();
         }
 
         /// <summary>
@@ -63,7 +61,7 @@ namespace Aspose.Cells
         /// <summary>
         /// Copies the block of <paramref name="totalRows"/> rows and <paramref name="totalColumns"/> columns that
         /// starts at (<paramref name="firstRow"/>, <paramref name="firstColumn"/>) into a DataTable of string
-        /// columns, each cell as it is displayed (formulas evaluated). When <paramref name="exportColumnName"/> is
+        /// columns, each cell as it is displayed (a formula as the value saved with it). When <paramref name="exportColumnName"/> is
         /// true, the first row of the block names the columns and the other rows are the data; otherwise the
         /// columns get default names. A missing cell is left DBNull.
         /// </summary>
@@ -96,7 +94,25 @@ namespace Aspose.Cells
         private string CellText(int rowIndex, int columnIndex)
         {
             ICell cell = sheet.GetRow(rowIndex)?.GetCell(columnIndex);
-            return cell == null ? null : formatter.FormatCellValue(cell, evaluator);
+            if (cell == null)
+                return null;
+            if (cell.CellType != CellType.Formula)
+                return formatter.FormatCellValue(cell);
+
+            // A formula gives the value saved with it in the file (NPOI's formula evaluator fails under Mono).
+            switch (cell.CachedFormulaResultType)
+            {
+                case CellType.Numeric:
+                    return formatter.FormatRawCellContents(cell.NumericCellValue, cell.CellStyle.DataFormat, cell.CellStyle.GetDataFormatString());
+                case CellType.String:
+                    return cell.StringCellValue;
+                case CellType.Boolean:
+                    return cell.BooleanCellValue ? "TRUE" : "FALSE";
+                case CellType.Error:
+                    return FormulaError.ForInt(cell.ErrorCellValue).String;
+                default:
+                    return "";
+            }
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Aspose.Cells
         /// </summary>
         public Worksheet this[int index]
         {
-            get { return new Worksheet(workbook, workbook.GetSheetAt(index)); }
+            get { return new Worksheet(workbook.GetSheetAt(index)); }
         }
     }
 
@@ -67,9 +67,9 @@ namespace Aspose.Cells
     /// </summary>
     public class Worksheet
     {
-        internal Worksheet(IWorkbook workbook, ISheet sheet)
+        internal Worksheet(ISheet sheet)
         {
-            Cells = new Cells(workbook, sheet);
+            Cells = new Cells(sheet);
         }
 
         /// <summary>
