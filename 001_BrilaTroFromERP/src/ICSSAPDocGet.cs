@@ -12,6 +12,7 @@ using System.Data.Linq;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
+using SAPGetDocInfoZS = BrilaTro.FromERP.SAPGetDocInfo;
 
 namespace BrilaTro.FromERP
 {

@@ -5,6 +5,7 @@ using System.Web.Services;
 using System.ComponentModel;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
+using ZWEBS_GERNR = BrilaTro.FromERP.SAPGetDocInfo.ZWEBS_GERNR;
 
 namespace BrilaTro.FromERP.SAPGetDocInfoVPN
 {

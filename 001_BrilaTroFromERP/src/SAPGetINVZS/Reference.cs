@@ -168,4 +168,161 @@ namespace BrilaTro.FromERP.SAPGetINVZS
             set { this.wERKSField = value; }
         }
     }
+
+    [Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
+    public class ZWMS_MARA
+    {
+        private string wERKSField;
+        private string lGORTField;
+        private string mATNRField;
+        private string mTARTField;
+        private string mAKTXField;
+        private string dESCRField;
+        private string mEINSField;
+        private string mATKLField;
+        private string eXTWGField;
+        private decimal nTGEWField;
+        private string lTKZAField;
+        private string tEST1Field;
+        private string tEST2Field;
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string WERKS
+        {
+            get { return this.wERKSField; }
+            set { this.wERKSField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string LGORT
+        {
+            get { return this.lGORTField; }
+            set { this.lGORTField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string MATNR
+        {
+            get { return this.mATNRField; }
+            set { this.mATNRField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string MTART
+        {
+            get { return this.mTARTField; }
+            set { this.mTARTField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string MAKTX
+        {
+            get { return this.mAKTXField; }
+            set { this.mAKTXField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string DESCR
+        {
+            get { return this.dESCRField; }
+            set { this.dESCRField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string MEINS
+        {
+            get { return this.mEINSField; }
+            set { this.mEINSField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string MATKL
+        {
+            get { return this.mATKLField; }
+            set { this.mATKLField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string EXTWG
+        {
+            get { return this.eXTWGField; }
+            set { this.eXTWGField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public decimal NTGEW
+        {
+            get { return this.nTGEWField; }
+            set { this.nTGEWField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string LTKZA
+        {
+            get { return this.lTKZAField; }
+            set { this.lTKZAField = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string TEST1
+        {
+            get { return this.tEST1Field; }
+            set { this.tEST1Field = value; }
+        }
+
+        [XmlElement(Form = XmlSchemaForm.Unqualified)]
+        public string TEST2
+        {
+            get { return this.tEST2Field; }
+            set { this.tEST2Field = value; }
+        }
+    }
+
+    [Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:rfc:functions")]
+    public class ZWMS_SK_MARAResponse
+    {
+        private ZWMS_MARA[] t_MARAField;
+
+        [XmlArray(Form = XmlSchemaForm.Unqualified)]
+        [XmlArrayItem("item", Form = XmlSchemaForm.Unqualified, IsNullable = false)]
+        public ZWMS_MARA[] T_MARA
+        {
+            get { return this.t_MARAField; }
+            set { this.t_MARAField = value; }
+        }
+    }
+
+    [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.9032.0")]
+    public delegate void CallZWMS_SK_MARACompletedEventHandler(object sender, CallZWMS_SK_MARACompletedEventArgs e);
+
+    [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.9032.0")]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    public class CallZWMS_SK_MARACompletedEventArgs : AsyncCompletedEventArgs
+    {
+        private object[] results;
+
+        internal CallZWMS_SK_MARACompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState)
+            : base(exception, cancelled, userState)
+        {
+            this.results = results;
+        }
+
+        public ZWMS_SK_MARAResponse Result
+        {
+            get
+            {
+                this.RaiseExceptionIfNecessary();
+                return (ZWMS_SK_MARAResponse)this.results[0];
+            }
+        }
+    }
 }
