@@ -11,7 +11,6 @@ namespace BrilaTro.FromERP.GetItemAge
     /// <summary>
     /// SAP 库龄服务 ZWMS_SK_KB_WXQKCZL 的客户端；地址取自配置键 BrilaTro_FromERP_GetItemAge_ZWMS_SK_KB_WXQKCZL。
     /// </summary>
-    [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [WebServiceBinding(Name = "ZWMS_SK_KB_WXQKCZL", Namespace = "urn:sap-com:document:sap:soap:functions:mc-style")]
@@ -56,7 +55,6 @@ namespace BrilaTro.FromERP.GetItemAge
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:soap:functions:mc-style")]
@@ -91,7 +89,6 @@ namespace BrilaTro.FromERP.GetItemAge
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:soap:functions:mc-style")]
@@ -124,7 +121,6 @@ namespace BrilaTro.FromERP.GetItemAge
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:soap:functions:mc-style")]
@@ -165,7 +161,6 @@ namespace BrilaTro.FromERP.GetItemAge
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:soap:functions:mc-style")]

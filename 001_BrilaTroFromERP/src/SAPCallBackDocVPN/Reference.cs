@@ -11,7 +11,6 @@ namespace BrilaTro.FromERP.SAPCallBackDocVPN
     /// <summary>
     /// SAP 单据回写服务 ZWMS_SK_WS_PZ 的客户端；地址取自配置键 BrilaTro_FromERP_SAPCallBackDocVPN_ZWMS_SK_WS_PZ。
     /// </summary>
-    [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [WebServiceBinding(Name = "ZWMS_SK_WS_PZ", Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -32,7 +31,6 @@ namespace BrilaTro.FromERP.SAPCallBackDocVPN
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -92,7 +90,6 @@ namespace BrilaTro.FromERP.SAPCallBackDocVPN
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -125,7 +122,6 @@ namespace BrilaTro.FromERP.SAPCallBackDocVPN
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -166,7 +162,6 @@ namespace BrilaTro.FromERP.SAPCallBackDocVPN
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -183,7 +178,6 @@ namespace BrilaTro.FromERP.SAPCallBackDocVPN
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:rfc:functions")]

@@ -11,7 +11,6 @@ namespace BrilaTro.FromERP.SAPDispatchGetZS
     /// <summary>
     /// SAP 交货单读取服务 ZWMS_SK_DO_READ 的客户端；地址取自配置键 BrilaTro_FromERP_SAPDispatchGetZS_ZWMS_SK_DO_READ。
     /// </summary>
-    [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [WebServiceBinding(Name = "ZWMS_SK_DO_READ", Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -32,7 +31,6 @@ namespace BrilaTro.FromERP.SAPDispatchGetZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -84,7 +82,6 @@ namespace BrilaTro.FromERP.SAPDispatchGetZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -149,7 +146,6 @@ namespace BrilaTro.FromERP.SAPDispatchGetZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -262,7 +258,6 @@ namespace BrilaTro.FromERP.SAPDispatchGetZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -287,7 +282,6 @@ namespace BrilaTro.FromERP.SAPDispatchGetZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:rfc:functions")]

@@ -11,7 +11,6 @@ namespace BrilaTro.FromERP.SAPGetChkDocInfoZS
     /// <summary>
     /// SAP 检验批读取服务 ZWMS_SK_WS_CHECK 的客户端；地址取自配置键 BrilaTro_FromERP_SAPGetChkDocInfoZS_ZWMS_SK_WS_CHECK。
     /// </summary>
-    [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [WebServiceBinding(Name = "ZWMS_SK_WS_CHECK", Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -32,7 +31,6 @@ namespace BrilaTro.FromERP.SAPGetChkDocInfoZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -83,7 +81,6 @@ namespace BrilaTro.FromERP.SAPGetChkDocInfoZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -196,7 +193,6 @@ namespace BrilaTro.FromERP.SAPGetChkDocInfoZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -301,7 +297,6 @@ namespace BrilaTro.FromERP.SAPGetChkDocInfoZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:rfc:functions")]

@@ -11,7 +11,6 @@ namespace BrilaTro.FromERP.SAPGetDocInfo {
     /// <summary>
     /// SAP 单据读取服务 ZWMS_SK_WS_HEAD 的客户端；地址取自配置键 BrilaTro_FromERP_SAPGetDocInfo_ZWMS_SK_WS_HEAD。
     /// </summary>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.9032.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Web.Services.WebServiceBindingAttribute(Name="ZWMS_SK_WS_HEAD", Namespace="urn:sap-com:document:sap:rfc:functions")]
@@ -30,7 +29,6 @@ namespace BrilaTro.FromERP.SAPGetDocInfo {
         }
     }
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9032.0")]
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]

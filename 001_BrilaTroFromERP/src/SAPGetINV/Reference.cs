@@ -388,7 +388,6 @@ namespace BrilaTro.FromERP.SAPGetINV
         }
     }
 
-    [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.4084.0")]
     public delegate void CallZWMS_SK_MARACompletedEventHandler(object sender, CallZWMS_SK_MARACompletedEventArgs e);
 
     [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.4084.0")]

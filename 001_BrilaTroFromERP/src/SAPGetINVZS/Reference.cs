@@ -170,7 +170,6 @@ namespace BrilaTro.FromERP.SAPGetINVZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -283,7 +282,6 @@ namespace BrilaTro.FromERP.SAPGetINVZS
     }
 
     [Serializable]
-    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(AnonymousType = true, Namespace = "urn:sap-com:document:sap:rfc:functions")]
@@ -300,10 +298,8 @@ namespace BrilaTro.FromERP.SAPGetINVZS
         }
     }
 
-    [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.9032.0")]
     public delegate void CallZWMS_SK_MARACompletedEventHandler(object sender, CallZWMS_SK_MARACompletedEventArgs e);
 
-    [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.9032.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     public class CallZWMS_SK_MARACompletedEventArgs : AsyncCompletedEventArgs
