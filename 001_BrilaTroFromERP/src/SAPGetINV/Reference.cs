@@ -388,6 +388,8 @@ namespace BrilaTro.FromERP.SAPGetINV
         }
     }
 
+    public delegate void CallZWMS_SK_MARACompletedEventHandler(object sender, CallZWMS_SK_MARACompletedEventArgs e);
+
     [System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.8.4084.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
