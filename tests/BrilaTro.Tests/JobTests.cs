@@ -13,6 +13,8 @@ namespace BrilaTro.Tests
 {
     public class JobTests
     {
+        private const string OutsideCallFailed = @"(?s)^(System\.AggregateException: .*?---> )?(System\.Data\.SqlClient\.SqlException|System\.Net\.Http\.HttpRequestException|System\.Net\.WebException|MySql\.Data\.MySqlClient\.MySqlException)";
+
         public static IEnumerable<object[]> Jobs()
         {
             return new[] { typeof(LANTAVIAHelper).Assembly, typeof(BrilaTro.FromERP.U8.Common).Assembly }
@@ -42,18 +44,19 @@ namespace BrilaTro.Tests
         }
 
         /// <summary>
-        /// No SQL Server runs here: each job must get as far as its first database call.
+        /// No SQL Server, MySQL or web service runs here: each job must get as far as its first
+        /// call to one of them, and fail only there.
         /// </summary>
         [Theory]
         [MemberData(nameof(Jobs))]
-        public void JobRunsUpToItsDatabaseCall(Type jobType)
+        public void JobRunsUpToItsFirstOutsideCall(Type jobType)
         {
             MemoryAppender memory = new MemoryAppender();
             BasicConfigurator.Configure(memory);
             ((IJob)Activator.CreateInstance(jobType)).Execute(null);
             LoggingEvent[] errors = memory.GetEvents().Where(e => e.Level >= Level.Error).ToArray();
             Assert.NotEmpty(errors);
-            Assert.All(errors, e => Assert.Contains("SqlException", e.RenderedMessage + e.GetExceptionString()));
+            Assert.All(errors, e => Assert.Matches(OutsideCallFailed, e.RenderedMessage + e.GetExceptionString()));
         }
     }
 }
