@@ -340,10 +340,9 @@ namespace BrilaTro.FromERP.U8
 
 
                     // The closing batch stores the run's start time in #TempUser and clears the
-                    // staging table once more. LANTAVIAHelper.Time receives the ErpCode in the position
-                    // where the other user jobs pass the tenant id.
+                    // staging table once more.
                     strSQL = @"select '" + NowTime + @"' MTIME into  #TempUser "+ @"  delete " + CESCConnectString + ".DBO.ICSMESUserLists ";
-                    strSQL = LANTAVIAHelper.Time(NameSpace, Key, XML_WorkPoint, strSQL, "#TempUser");
+                    strSQL = LANTAVIAHelper.Time(NameSpace, Key, TenantId, strSQL, "#TempUser");
 
 
                     strSQL = strSQL + "  DROP TABLE #TempUser ";
