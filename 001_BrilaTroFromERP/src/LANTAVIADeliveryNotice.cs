@@ -9,7 +9,7 @@
  */
 using BrilaTro.FromERP.SAPGetChkDocInfoZS;
 using BrilaTro.Frame.Data.Entity;
-using BrilaTro.Base.Config;
+using AppConfig = BrilaTro.Base.Config.AppConfig;
 using log4net;
 using log4net.Config;
 using Newtonsoft.Json;

@@ -8,6 +8,8 @@ using System.Configuration;
 using System.Reflection;
 using System.IO;
 using System.Diagnostics;
+using System.Security.Cryptography;
+using MySql.Data.MySqlClient;
 
 namespace BrilaTro.FromERP
 {
@@ -150,11 +152,11 @@ namespace BrilaTro.FromERP
         /// </summary>
         /// <param name="Namespace"></param>
         /// <param name="Class"></param>
-        /// <param name="WorkPoint"></param>
+        /// <param name="WorkPointCode"></param>
         /// <param name="sql"></param>
-        /// <param name="TempTableName"></param>
+        /// <param name="TableName"></param>
         /// <returns></returns>
-        public static string Time(string Namespace, string Class, string WorkPoint, string sql, string TempTableName)
+        public static string Time(string Namespace, string Class, string WorkPointCode, string sql, string TableName)
         {
             try
             {
@@ -175,7 +177,98 @@ namespace BrilaTro.FromERP
                                             ";
                 // Sql and the temp table name are inserted unescaped; any braces in sql that were
                 // meant for a later string.Format stay as literal text and are not filled here.
-                return string.Format(str, EscapeSql(Namespace), EscapeSql(Class), EscapeSql(WorkPoint), sql, TempTableName);
+                return string.Format(str, EscapeSql(Namespace), EscapeSql(Class), EscapeSql(WorkPointCode), sql, TableName);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString());
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// 时间控制（按GetOldERPDB返回的WorkPointCode），与Time相同
+        /// </summary>
+        /// <param name="Namespace"></param>
+        /// <param name="Class"></param>
+        /// <param name="WorkPointCode"></param>
+        /// <param name="sql"></param>
+        /// <param name="TableName"></param>
+        /// <returns></returns>
+        public static string Time4Old(string Namespace, string Class, string WorkPointCode, string sql, string TableName)
+        {
+            return Time(Namespace, Class, WorkPointCode, sql, TableName);
+        }
+
+        /// <summary>
+        /// 取出最后同步时间（ICSERPTime，与Time相同的键），记录不存在时插入2000-01-01
+        /// </summary>
+        /// <param name="conStr"></param>
+        /// <param name="Namespace"></param>
+        /// <param name="Class"></param>
+        /// <param name="WorkPointCode"></param>
+        /// <returns></returns>
+        public static DateTime GetTime(string conStr, string Namespace, string Class, string WorkPointCode)
+        {
+            try
+            {
+                string sql = @"DECLARE @LastTime datetime='2000-01-01'
+                                            --同步时间表不存在插入记录
+                                            IF NOT EXISTS(SELECT ID FROM ICSERPTime WHERE Namespace=@Namespace AND Class=@Class AND WorkPoint=@WorkPoint)
+	                                            BEGIN
+		                                            INSERT INTO ICSERPTime VALUES(@Namespace,@Class,CONVERT(VARCHAR(10),@LastTime,23),CONVERT(VARCHAR(10),@LastTime,24),GETDATE(),@WorkPoint,@LastTime)
+	                                            END
+                                            --取出最后同步日期
+                                            SELECT DateTime FROM ICSERPTime WHERE Namespace=@Namespace AND Class=@Class AND WorkPoint=@WorkPoint";
+                object res = ExecuteScalar(conStr, sql,
+                    new SqlParameter("@Namespace", Namespace),
+                    new SqlParameter("@Class", Class),
+                    new SqlParameter("@WorkPoint", WorkPointCode));
+                return Convert.ToDateTime(res);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString());
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// 更新时间表同步日期（ICSERPTime，与Time相同的键）
+        /// </summary>
+        /// <param name="conStr"></param>
+        /// <param name="Namespace"></param>
+        /// <param name="Class"></param>
+        /// <param name="WorkPointCode"></param>
+        /// <param name="LastTime">最后同步时间</param>
+        public static void UpdateTime(string conStr, string Namespace, string Class, string WorkPointCode, DateTime LastTime)
+        {
+            try
+            {
+                string sql = @"UPDATE ICSERPTime SET Date=CONVERT(VARCHAR(10),@LastTime,23),Time=CONVERT(VARCHAR(10),@LastTime,24),DateTime=@LastTime,MTIME=GETDATE()  WHERE Namespace=@Namespace AND Class=@Class AND WorkPoint=@WorkPoint";
+                ExecuteDateNonQuery(conStr, sql,
+                    new SqlParameter("@LastTime", SqlDbType.DateTime) { Value = LastTime },
+                    new SqlParameter("@Namespace", Namespace),
+                    new SqlParameter("@Class", Class),
+                    new SqlParameter("@WorkPoint", WorkPointCode));
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString());
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// 获取数据库服务器时间
+        /// </summary>
+        /// <param name="conStr"></param>
+        /// <returns></returns>
+        public static DateTime GetServiceTime(string conStr)
+        {
+            try
+            {
+                return Convert.ToDateTime(ExecuteScalar(conStr, "SELECT GETDATE()"));
             }
             catch (Exception ex)
             {
@@ -304,6 +397,117 @@ namespace BrilaTro.FromERP
         }
 
         /// <summary>
+        /// 执行Sql数据带事务，成功返回true；conns不为null时连接保持打开并加入conns（全局临时表在连接关闭前可用），由调用方关闭
+        /// </summary>
+        /// <param name="conStr"></param>
+        /// <param name="sql"></param>
+        /// <param name="conns">保持打开的连接，可为null</param>
+        /// <returns></returns>
+        public static bool ExecuteDate1(string conStr, string sql, List<SqlConnection> conns)
+        {
+            SqlConnection dbConnection = new SqlConnection(conStr);
+            bool keep = false;
+            try
+            {
+                dbConnection.Open();
+                ExecuteTran(dbConnection, sql);
+                if (conns != null)
+                {
+                    // Callers run this from several tasks at once with one shared list.
+                    lock (conns)
+                    {
+                        conns.Add(dbConnection);
+                    }
+                    keep = true;
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString() + Environment.NewLine + "异常SQL：" + Environment.NewLine + sql);
+                return false;
+            }
+            finally
+            {
+                if (!keep)
+                    dbConnection.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// 执行Sql数据带事务，出错回滚并抛出异常
+        /// </summary>
+        /// <param name="conStr"></param>
+        /// <param name="sql"></param>
+        public static void ExecuteDateNew(string conStr, string sql)
+        {
+            try
+            {
+                using (SqlConnection dbConnection = new SqlConnection(conStr))
+                {
+                    dbConnection.Open();
+                    ExecuteTran(dbConnection, sql);
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString() + Environment.NewLine + "异常SQL：" + Environment.NewLine + sql);
+                throw;
+            }
+        }
+
+        private static void ExecuteTran(SqlConnection dbConnection, string sql)
+        {
+            using (SqlTransaction sqlTran = dbConnection.BeginTransaction())
+            {
+                using (SqlCommand cmd = new SqlCommand())
+                {
+                    cmd.Connection = dbConnection;
+                    cmd.Transaction = sqlTran;
+                    cmd.CommandTimeout = 100;
+                    cmd.CommandText = sql;
+                    try
+                    {
+                        cmd.ExecuteNonQuery();
+                        sqlTran.Commit();
+                    }
+                    catch
+                    {
+                        sqlTran.Rollback();
+                        throw;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 执行Sql（不带事务），返回受影响行数，出错抛出异常
+        /// </summary>
+        /// <param name="conStr"></param>
+        /// <param name="sql"></param>
+        /// <param name="cmdParms"></param>
+        /// <returns></returns>
+        public static int ExecuteDateNonQuery(string conStr, string sql, params SqlParameter[] cmdParms)
+        {
+            try
+            {
+                using (SqlConnection dbConnection = new SqlConnection(conStr))
+                {
+                    using (SqlCommand cmd = new SqlCommand())
+                    {
+                        PrepareCommand(cmd, dbConnection, null, CommandType.Text, sql, cmdParms);
+                        return cmd.ExecuteNonQuery();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString() + Environment.NewLine + "异常SQL：" + Environment.NewLine + sql);
+                throw;
+            }
+        }
+
+        /// <summary>
         /// 中文转拼音
         /// </summary>
         /// <param name="str"></param>
@@ -369,7 +573,7 @@ namespace BrilaTro.FromERP
         /// <param name="connection"></param>
         /// <param name="cmdText"></param>
         /// <returns></returns>
-        public static DataTable ExecuteTable(string connection, string cmdText)
+        public static DataTable ExecuteTable(string connection, string cmdText, params SqlParameter[] cmdParms)
         {
             try
             {
@@ -386,6 +590,8 @@ namespace BrilaTro.FromERP
                         using (SqlCommand cmd = new SqlCommand())
                         {
                             cmd.CommandText = cmdText;
+                            if (cmdParms != null)
+                                cmd.Parameters.AddRange(cmdParms);
                             DataSet ds = new DataSet();
                             SqlDataAdapter adap = new SqlDataAdapter(cmd);
                             adap.SelectCommand.Connection = dbConnection;
@@ -441,6 +647,35 @@ namespace BrilaTro.FromERP
             }
         }
 
+        /// <summary>
+        /// 查询单个数值
+        /// </summary>
+        /// <param name="connectionString"></param>
+        /// <param name="cmdText"></param>
+        /// <param name="cmdParms"></param>
+        /// <returns></returns>
+        public static object ExecuteScalar(string connectionString, string cmdText, params SqlParameter[] cmdParms)
+        {
+            try
+            {
+                using (SqlConnection conn = new SqlConnection(connectionString))
+                {
+                    using (SqlCommand cmd = new SqlCommand())
+                    {
+                        PrepareCommand(cmd, conn, null, CommandType.Text, cmdText, cmdParms);
+                        object res0 = cmd.ExecuteScalar();
+                        cmd.Parameters.Clear();
+                        return res0;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString() + Environment.NewLine + "异常SQL：" + Environment.NewLine + cmdText);
+                throw;
+            }
+        }
+
         private static void PrepareCommand(System.Data.Common.DbCommand cmd, System.Data.Common.DbConnection conn,
             System.Data.Common.DbTransaction isOpenTrans, CommandType cmdType, string cmdText,
             System.Data.Common.DbParameter[] cmdParms)
@@ -468,6 +703,39 @@ namespace BrilaTro.FromERP
             {
                 string sql = @"SELECT *  FROM [dbo].[Sys_WorkPoint]";
                 return ExecuteTable(conStr, sql);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString());
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// 取站点（按WorkPointCode的作业用），与GetERPDB相同
+        /// </summary>
+        /// <param name="conStr"></param>
+        /// <returns></returns>
+        public static DataTable GetOldERPDB(string conStr)
+        {
+            return GetERPDB(conStr);
+        }
+
+        /// <summary>
+        /// 取自定义字段配置：作业（表）名与站点对应的ERPColumn、WMSColumn
+        /// </summary>
+        /// <param name="conStr"></param>
+        /// <param name="JobName">作业（表）名</param>
+        /// <param name="TenantId">站点</param>
+        /// <returns></returns>
+        public static DataTable GetConfigStr(string conStr, string JobName, string TenantId)
+        {
+            try
+            {
+                string sql = @"SELECT ERPColumn,WMSColumn FROM ICSConfigColumn WHERE JobName=@JobName AND TenantId=@TenantId";
+                return ExecuteTable(conStr, sql,
+                    new SqlParameter("@JobName", JobName),
+                    new SqlParameter("@TenantId", TenantId));
             }
             catch (Exception ex)
             {
@@ -518,6 +786,95 @@ namespace BrilaTro.FromERP
             sqlda.SelectCommand = cmd;
             sqlda.Fill(res);
             return res;
+        }
+
+        /// <summary>
+        /// 查询MySql返回DataSet
+        /// </summary>
+        /// <param name="sql"></param>
+        /// <param name="connectionString"></param>
+        /// <returns></returns>
+        public static DataSet ExecuteQueryMySql(string sql, string connectionString)
+        {
+            try
+            {
+                using (MySqlConnection conn = new MySqlConnection(connectionString))
+                {
+                    using (MySqlCommand cmd = new MySqlCommand(sql, conn))
+                    {
+                        DataSet ds = new DataSet();
+                        MySqlDataAdapter adap = new MySqlDataAdapter(cmd);
+                        adap.Fill(ds);
+                        return ds;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex.ToString() + Environment.NewLine + "异常SQL：" + Environment.NewLine + sql);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// 接口签名：client_id、client_secret、timestamp依次拼接后MD5（32位小写）
+        /// </summary>
+        /// <param name="client_id"></param>
+        /// <param name="client_secret"></param>
+        /// <param name="timestamp">毫秒时间戳</param>
+        /// <returns></returns>
+        public static string ApiSign(string client_id, string client_secret, long timestamp)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(client_id + client_secret + timestamp));
+                StringBuilder sb = new StringBuilder();
+                foreach (byte b in hash)
+                {
+                    sb.Append(b.ToString("x2"));
+                }
+                return sb.ToString();
+            }
+        }
+
+        /// <summary>
+        /// 写文本日志：D:\插件日志\{txtName}\log{yy-MM-dd}.txt，写日志出错不影响作业
+        /// </summary>
+        /// <param name="input">日志内容</param>
+        /// <param name="txtName">子目录名，可为空</param>
+        public static void WriteLogFile(string input, string txtName)
+        {
+            try
+            {
+                string writelog = @"D:\插件日志\";
+                if (!Directory.Exists(writelog))
+                {
+                    Directory.CreateDirectory(writelog);
+                }
+                string filepath = writelog + txtName;
+                if (!Directory.Exists(filepath))
+                {
+                    Directory.CreateDirectory(filepath);
+                }
+
+                string txtpath = filepath + "\\" + "log" + DateTime.Now.ToString("yy-MM-dd") + ".txt";
+                FileInfo fileInfo = new FileInfo(txtpath);
+                // Over 10 MB the day's file is moved aside and a new one is started.
+                if (fileInfo.Exists && fileInfo.Length > 10485760)
+                {
+                    File.Move(txtpath, txtpath + "." + DateTime.Now.ToString("HHmmss"));
+                }
+                using (StreamWriter sw = new StreamWriter(txtpath, true))
+                {
+                    sw.WriteLine("*****************Start*****************");
+                    sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                    sw.WriteLine(input);
+                    sw.WriteLine("------------------END------------------------");
+                }
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 }

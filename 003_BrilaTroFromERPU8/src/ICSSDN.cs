@@ -38,7 +38,7 @@ namespace BrilaTro.FromERP.U8
         {
             try
             {
-                string conn = BrilaTro.FromERP.U8.LANTAVIAHelper.GetConnectString();
+                string conn = BrilaTro.FromERP.LANTAVIAHelper.GetConnectString();
 
                 string classname = System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Namespace;
 
@@ -46,7 +46,7 @@ namespace BrilaTro.FromERP.U8
                 foreach (DataRow dr in dt.Rows)
                 {
                     string ExtensionColunm = "";
-                    DataTable dta = BrilaTro.FromERP.U8.LANTAVIAHelper.GetConfigStr(conn, "ICSSDN", dr["TenantId"].ToString());
+                    DataTable dta = BrilaTro.FromERP.LANTAVIAHelper.GetConfigStr(conn, "ICSSDN", dr["TenantId"].ToString());
                     foreach (DataRow oo in dta.Rows)
                     {
                         if (oo["ERPColumn"].ToString() == "")

@@ -84,7 +84,7 @@ namespace BrilaTro.FromERP.U8
 
                 Dictionary<string, string> dic = new Dictionary<string, string>();
 
-                string conn = BrilaTro.FromERP.U8.LANTAVIAHelper.GetConnectString();
+                string conn = BrilaTro.FromERP.LANTAVIAHelper.GetConnectString();
 
                 string classname = System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Namespace;
 
