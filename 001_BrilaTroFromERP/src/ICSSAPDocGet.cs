@@ -5,6 +5,7 @@ using Microsoft.Exchange.WebServices.Data;
 using Newtonsoft.Json;
 using Quartz;
 using RestSharp;
+using RestSharp.Authenticators;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using BrilaTro.FromERP.GetItemAge;
 using RestSharp;
+using RestSharp.Authenticators;
 namespace BrilaTro.FromERP
 {
     //库龄明细和计算

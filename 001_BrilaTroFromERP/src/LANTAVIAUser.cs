@@ -43,7 +43,7 @@ namespace BrilaTro.FromERP
                     string Location = dr["WorkPointCode"].ToString();
                     string procedureName = this.GetType().Name + Location;
                     ERPDB = string.Format(ERPDB, Location);
-                    string guid = Common.GuId();
+                    string guid = SRMUser.GuId();
                     string selectSQL = @"select b.cPsn_Num AS UserCode,b.cPsn_Name AS UserName,b.cDept_num AS DepCode,c.cDepName AS DepName,
                                         NEWID() AS ID,CASE WHEN b.rEmployState='10' THEN '1' ELSE '0' END AS StartFlag,
                                         b.dEnterUnitDate AS CreateDate,
@@ -94,7 +94,7 @@ LEFT JOIN {1}.dbo.[hr_hi_person] b With(NoLock) ON a.F_Account=b.cPsn_Num
                     Dictionary<string, string> execInsertSQL2 = new Dictionary<string, string>();
                     execInsertSQL2.Add("F_Id", "a.F_Id");
                     execInsertSQL2.Add("F_UserId", "a.F_Id");
-                    string Secretkey = SRMUser.Md5.md5(Common.CreateNo(), 16).ToLower();
+                    string Secretkey = SRMUser.Md5.md5(SRMUser.CreateNo(), 16).ToLower();
                     string Passwordstr = SRMUser.Md5.md5(SRMUser.DESEncrypt.Encrypt(SRMUser.Md5.md5("123456", 32).ToLower(), Secretkey).ToLower(), 32).ToLower();
                     execInsertSQL2.Add("F_UserPassword", "'" + Passwordstr + "'");
                     execInsertSQL2.Add("F_UserSecretkey", "'" + Secretkey + "'");

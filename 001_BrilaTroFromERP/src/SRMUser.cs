@@ -5,7 +5,6 @@
  * password hash derived from a fixed default password. The nested Md5 and DESEncrypt helpers
  * produce that hash, and CreateNo supplies the random seed for the key.
  */
-using BrilaTro.Base.Config.AppConfig;
 using System;
 using System.IO;
 using System.Linq;

@@ -9,6 +9,7 @@ using System.Net.Mail;
 using System.Timers;
 using System.Linq;
 using BrilaTro.FromERP.U8.Model;
+using BrilaTro.FromERP.Model;
 using Newtonsoft.Json;
 using BrilaTro.FromERP.U8.Enum;
 using Aspose.Cells;

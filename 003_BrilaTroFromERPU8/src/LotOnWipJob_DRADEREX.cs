@@ -6,6 +6,7 @@ using System.Reflection;
 using BrilaTro.FromERP.U8;
 using Newtonsoft.Json;
 using BrilaTro.FromERP.U8.Model;
+using BrilaTro.FromERP.Model;
 using BrilaTro.FromERP.U8.Enum;
 
 namespace BrilaTro.FromERP.U8

@@ -67,7 +67,7 @@ namespace BrilaTro.FromERP.U8
                     string strInputSql = @"
   select '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + @"' as MTIME into  #TempCustomer ";
                     //添加时间
-                    strInputSql = LANTAVIAHelper.Time(ns, ERPID, WorkPointCode: TenantId, strInputSql, TableName: "#TempCustomer");
+                    strInputSql = LANTAVIAHelper.Time(ns, ERPID, TenantId, strInputSql, "#TempCustomer");
 
                     strInputSql += "DROP TABLE #TempCustomer";
 

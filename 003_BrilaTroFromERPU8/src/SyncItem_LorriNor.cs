@@ -68,7 +68,7 @@ namespace BrilaTro.FromERP.U8
                     string strInputSql = @"
   select '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + @"' as MTIME into  #TempItem ";
                     //添加时间
-                    strInputSql = LANTAVIAHelper.Time(ns, ERPID, WorkPointCode: TenantId, strInputSql, TableName: "#TempItem");
+                    strInputSql = LANTAVIAHelper.Time(ns, ERPID, TenantId, strInputSql, "#TempItem");
 
                     strInputSql += "DROP TABLE #TempItem";
 

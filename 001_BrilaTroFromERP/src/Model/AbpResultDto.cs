@@ -5,9 +5,9 @@ namespace BrilaTro.FromERP.Model
     /// <summary>
     /// Response envelope: Success tells whether Result or Error carries the outcome.
     /// </summary>
-    public class AbpResultDto
+    public class AbpResultDto<T>
     {
-        public object Result { get; set; }
+        public T Result { get; set; }
         public bool Success { get; set; }
         public ErrorDto Error { get; set; }
     }

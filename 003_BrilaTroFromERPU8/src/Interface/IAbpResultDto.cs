@@ -4,7 +4,7 @@ namespace BrilaTro.FromERP.U8.Interface
     {
         bool Success { get; set; }
 
-        Model.ErrorDto Error { get; set; }
+        BrilaTro.FromERP.Model.ErrorDto Error { get; set; }
 
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 
-namespace BrilaTro.FromERP.U8
+namespace BrilaTro.FromERP
 {
     /// <summary>
     /// 任意类型到指定类型强制转型的扩展方法库
