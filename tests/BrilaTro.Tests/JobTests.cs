@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BrilaTro.FromERP;
 using log4net.Appender;
 using log4net.Config;
@@ -13,7 +14,14 @@ namespace BrilaTro.Tests
 {
     public class JobTests
     {
-        private const string OutsideCallFailed = @"(?s)^(System\.AggregateException: .*?---> )?(System\.Data\.SqlClient\.SqlException|System\.Net\.Http\.HttpRequestException|System\.Net\.WebException|MySql\.Data\.MySqlClient\.MySqlException)";
+        // A logged exception of a failed outside call, or the message of SqlClient's refused connection.
+        private const string OutsideCallFailed = @"^(System\.AggregateException: .*---> )?(System\.Data\.SqlClient\.SqlException|System\.Net\.Http\.HttpRequestException|System\.Net\.WebException|MySql\.Data\.MySqlClient\.MySqlException)|Snix_Connect";
+
+        /// <summary>
+        /// Built before any job runs, as the host does: under the test host a job's SOAP call can
+        /// leave the test's configuration file unreadable for later tests.
+        /// </summary>
+        private static readonly IScheduler Scheduler = BrilaTro.Service.Program.CreateScheduler();
 
         public static IEnumerable<object[]> Jobs()
         {
@@ -26,7 +34,7 @@ namespace BrilaTro.Tests
         [Fact]
         public void HostSchedulesEveryJobOfTheBuild()
         {
-            IScheduler scheduler = BrilaTro.Service.Program.CreateScheduler();
+            IScheduler scheduler = Scheduler;
             scheduler.Start();
             try
             {
@@ -56,7 +64,7 @@ namespace BrilaTro.Tests
             ((IJob)Activator.CreateInstance(jobType)).Execute(null);
             LoggingEvent[] errors = memory.GetEvents().Where(e => e.Level >= Level.Error).ToArray();
             Assert.NotEmpty(errors);
-            Assert.All(errors, e => Assert.Matches(OutsideCallFailed, e.RenderedMessage + e.GetExceptionString()));
+            Assert.All(errors, e => Assert.Matches(new Regex(OutsideCallFailed, RegexOptions.Singleline), e.RenderedMessage + e.GetExceptionString()));
         }
     }
 }
