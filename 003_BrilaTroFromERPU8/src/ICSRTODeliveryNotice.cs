@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
-using DSWDataObj;
 using log4net;
 using log4net.Config;
 using Quartz;

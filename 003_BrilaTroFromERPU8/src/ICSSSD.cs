@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
-using DSWDataObj;
 using Quartz;
 using log4net;
 using System.Data;

@@ -1,6 +1,3 @@
-using BrilaTro.Common;
-using BrilaTro.DataProvider;
-using BrilaTro.DataProvider.DataAccess;
 using log4net;
 using MySql.Data.MySqlClient;
 using Quartz;

@@ -1,4 +1,3 @@
-using BrilaTro.Service.RuleProvider;
 using log4net;
 using Quartz;
 using System;
