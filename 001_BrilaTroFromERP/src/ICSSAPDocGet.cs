@@ -239,7 +239,7 @@ namespace BrilaTro.FromERP
                                                 // Sequence and InvCode. Existing lines keep their
                                                 // received quantity and local sequence number.
                                                 IsNew = true;
-                                                argSingle = new LANTAVIADeliveryNotice();
+                                                argSingle = new BrilaTro.Frame.Data.Entity.LANTAVIADeliveryNotice();
                                                 argSingle.ID = AppConfig.GetGuid();
                                                 argSingle.RCVQuantity = 0;
                                                 argSingle.DNCode = Item.DANJU;
@@ -360,7 +360,7 @@ namespace BrilaTro.FromERP
                                                 if (argSingle == null)
                                                 {
                                                     IsNew = true;
-                                                    argSingle = new LANTAVIADeliveryNotice();
+                                                    argSingle = new BrilaTro.Frame.Data.Entity.LANTAVIADeliveryNotice();
                                                     argSingle.ID = AppConfig.GetGuid();
                                                     argSingle.RCVQuantity = 0;
                                                     argSingle.DNCode = Item.DANJU;
@@ -510,7 +510,7 @@ namespace BrilaTro.FromERP
                                             if (argSingle == null)
                                             {
                                                 IsNew = true;
-                                                argSingle = new ICSOApply();
+                                                argSingle = new BrilaTro.Frame.Data.Entity.ICSOApply();
                                                 argSingle.ID = AppConfig.GetGuid();
                                                 argSingle.IssueQuantity = 0;
                                                 argSingle.ApplyCode = Item.DANJU;
@@ -609,7 +609,7 @@ namespace BrilaTro.FromERP
                                                 if (argSingle == null)
                                                 {
                                                     IsNew = true;
-                                                    argSingle = new ICSOApply();
+                                                    argSingle = new BrilaTro.Frame.Data.Entity.ICSOApply();
                                                     argSingle.ID = AppConfig.GetGuid();
                                                     argSingle.IssueQuantity = 0;
                                                     argSingle.ApplyCode = Item.DANJU;
@@ -748,7 +748,7 @@ namespace BrilaTro.FromERP
                                             if (argSingle == null)
                                             {
                                                 IsNew = true;
-                                                argSingle = new ICSMOApply();
+                                                argSingle = new BrilaTro.Frame.Data.Entity.ICSMOApply();
                                                 argSingle.ID = AppConfig.GetGuid();
                                                 argSingle.IssueQuantity = 0;
                                                 // ApplyID and ApplyDetailID are fresh GUIDs on each
@@ -882,7 +882,7 @@ namespace BrilaTro.FromERP
                                                 if (argSingle == null)
                                                 {
                                                     IsNew = true;
-                                                    argSingle = new ICSMOApply();
+                                                    argSingle = new BrilaTro.Frame.Data.Entity.ICSMOApply();
                                                     argSingle.ID = AppConfig.GetGuid();
                                                     argSingle.IssueQuantity = 0;
                                                     argSingle.ApplyID = AppConfig.GetGuid();
@@ -1301,7 +1301,7 @@ namespace BrilaTro.FromERP
                                             if (argSingle == null)
                                             {
                                                 IsNew = true;
-                                                argSingle = new LANTAVIAManufactureReceive();
+                                                argSingle = new BrilaTro.Frame.Data.Entity.LANTAVIAManufactureReceive();
                                                 argSingle.ID = AppConfig.GetGuid();
                                                 argSingle.RCVQuantity = 0;
                                                 argSingle.RCVCode = Item.DANJU;
@@ -1419,7 +1419,7 @@ namespace BrilaTro.FromERP
                                                 if (argSingle == null)
                                                 {
                                                     IsNew = true;
-                                                    argSingle = new LANTAVIAManufactureReceive();
+                                                    argSingle = new BrilaTro.Frame.Data.Entity.LANTAVIAManufactureReceive();
                                                     argSingle.ID = AppConfig.GetGuid();
                                                     argSingle.RCVQuantity = 0;
                                                     argSingle.RCVCode = Item.DANJU;
@@ -1574,7 +1574,7 @@ namespace BrilaTro.FromERP
                                             if (argSingle == null)
                                             {
                                                 IsNew = true;
-                                                argSingle = new LANTAVIATransfer();
+                                                argSingle = new BrilaTro.Frame.Data.Entity.LANTAVIATransfer();
                                                 argSingle.ID = AppConfig.GetGuid();
                                                 argSingle.TransferQuantity = 0;
                                                 argSingle.TransferNO = Item.DANJU;
@@ -1689,7 +1689,7 @@ namespace BrilaTro.FromERP
                                                 if (argSingle == null)
                                                 {
                                                     IsNew = true;
-                                                    argSingle = new LANTAVIATransfer();
+                                                    argSingle = new BrilaTro.Frame.Data.Entity.LANTAVIATransfer();
                                                     argSingle.ID = AppConfig.GetGuid();
                                                     argSingle.TransferQuantity = 0;
                                                     argSingle.TransferNO = Item.DANJU;
@@ -2621,7 +2621,7 @@ namespace BrilaTro.FromERP
                                                 if (argSingle == null)
                                                 {
                                                     IsNew = true;
-                                                    argSingle = new LANTAVIAOtherIn();
+                                                    argSingle = new BrilaTro.Frame.Data.Entity.LANTAVIAOtherIn();
                                                     argSingle.ID = AppConfig.GetGuid();
                                                     argSingle.InQuantity = 0;
                                                     argSingle.InCode = Item.DANJU;
@@ -2766,7 +2766,7 @@ namespace BrilaTro.FromERP
                                                     if (argSingle == null)
                                                     {
                                                         IsNew = true;
-                                                        argSingle = new LANTAVIAOtherIn();
+                                                        argSingle = new BrilaTro.Frame.Data.Entity.LANTAVIAOtherIn();
                                                         argSingle.ID = AppConfig.GetGuid();
                                                         argSingle.InQuantity = 0;
                                                         argSingle.InCode = Item.DANJU;

@@ -151,7 +151,7 @@ ISNULL(A3.ModifiedOn,A3.CreatedOn) AS MTIME
                     strSql = strSql + @"DROP TABLE #TempPick";
                     strSql = string.Format(strSql, ERPDB, tenantid);
 
-                    var resultIns = LANTAVIAHelper.ExecuteDate(connectstring, strSql);
+                    LANTAVIAHelper.ExecuteDate(connectstring, strSql);
                 }
 
             }
