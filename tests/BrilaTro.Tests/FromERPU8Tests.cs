@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using BrilaTro.FromERP.Model;
+using BrilaTro.FromERP.U8;
+using BrilaTro.FromERP.U8.Enum;
+using BrilaTro.FromERP.U8.Extension;
+using Xunit;
+
+namespace BrilaTro.Tests
+{
+    public class FromERPU8Tests
+    {
+        [Fact]
+        public void MillisecondsTimeStampCountsFromTheUnixEpochInUtc()
+        {
+            Assert.Equal(0L, new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToMillisecondsTimeStamp());
+            Assert.Equal(1700000000123L, new DateTime(2023, 11, 14, 22, 13, 20, 123, DateTimeKind.Utc).ToMillisecondsTimeStamp());
+        }
+
+        [Fact]
+        public void HttpClientPostSendsTokenAndHeadersAndReadsTheAnswer()
+        {
+            using (var server = new LocalServer(200, "{\"Result\":\"ok\",\"Success\":true}"))
+            {
+                var headers = new Dictionary<string, string> { { "tenantId", "6000" } };
+                AbpResultDto<string> answer = HttpHelper.HttpClientPost<AbpResultDto<string>>(server.Url, "{\"a\":1}", headers, "application/json", "tok").Result;
+
+                Assert.True(answer.Success);
+                Assert.Equal("ok", answer.Result);
+                Assert.Equal("{\"a\":1}", server.RequestBody);
+                Assert.Equal("Bearer tok", server.RequestHeaders["Authorization"]);
+                Assert.Equal("6000", server.RequestHeaders["tenantId"]);
+            }
+        }
+
+        [Fact]
+        public void HttpClientPostReadsAnAbpErrorButThrowsOnOtherFailures()
+        {
+            const string abpError = "{\"Success\":false,\"Error\":{\"Message\":\"单据不存在\"}}";
+            using (var server = new LocalServer(500, abpError))
+            {
+                AbpResultDto<string> answer = HttpHelper.HttpClientPost<AbpResultDto<string>>(server.Url, "{}", apiType: ApiType.ABP.ToString()).Result;
+                Assert.False(answer.Success);
+                Assert.Equal("单据不存在", answer.Error.Message);
+            }
+            using (var server = new LocalServer(500, abpError))
+            {
+                var failure = Assert.ThrowsAny<Exception>(() => HttpHelper.HttpClientPost<AbpResultDto<string>>(server.Url, "{}").Result);
+                Assert.Contains("单据不存在", failure.InnerException.Message);
+            }
+            using (var server = new LocalServer(400, "bad request"))
+            {
+                var failure = Assert.ThrowsAny<Exception>(() => HttpHelper.HttpClientPost<AbpResultDto<string>>(server.Url, "{}", apiType: ApiType.ABP.ToString()).Result);
+                Assert.Contains("bad request", failure.InnerException.Message);
+            }
+        }
+    }
+}
