@@ -54,5 +54,23 @@ namespace BrilaTro.Tests
                 Assert.Contains("bad request", failure.InnerException.Message);
             }
         }
+
+        [Fact]
+        public void PostToOAFollowsARedirectAndWrapsFailures()
+        {
+            using (var target = new LocalServer(200, "{\"code\":\"1\"}"))
+            using (var server = new LocalServer(302, "", location: target.Url + "moved"))
+            {
+                Assert.Equal("{\"code\":\"1\"}", LANTAVIAUser_U8.PostToOA(server.Url, "{\"params\":{}}", "tok", "app", "user"));
+                Assert.Equal("{\"params\":{}}", target.RequestBody);
+                Assert.Equal("tok", target.RequestHeaders["token"]);
+                Assert.Equal("user", target.RequestHeaders["userid"]);
+            }
+            using (var server = new LocalServer(404, "missing"))
+            {
+                var failure = Assert.ThrowsAny<Exception>(() => LANTAVIAUser_U8.PostToOA(server.Url, "{}", "tok", "app", "user"));
+                Assert.StartsWith("提交OA异常：", failure.Message);
+            }
+        }
     }
 }

@@ -8,8 +8,8 @@ using System.Threading.Tasks;
 namespace BrilaTro.Tests
 {
     /// <summary>
-    /// An HTTP server on 127.0.0.1 that answers the first request with the given status and body,
-    /// and keeps that request's headers and body for the test to read.
+    /// An HTTP server on 127.0.0.1 that answers the first request with the given status, body and
+    /// redirect location, and keeps that request's headers and body for the test to read.
     /// </summary>
     internal sealed class LocalServer : IDisposable
     {
@@ -20,7 +20,7 @@ namespace BrilaTro.Tests
         public WebHeaderCollection RequestHeaders { get; private set; }
         public string RequestBody { get; private set; }
 
-        public LocalServer(int status, string body, string contentType = "application/json")
+        public LocalServer(int status, string body, string contentType = "application/json", string location = null)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -39,6 +39,10 @@ namespace BrilaTro.Tests
                 }
                 byte[] answer = Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = status;
+                if (location != null)
+                {
+                    context.Response.RedirectLocation = location;
+                }
                 context.Response.ContentType = contentType + "; charset=utf-8";
                 context.Response.ContentLength64 = answer.Length;
                 context.Response.OutputStream.Write(answer, 0, answer.Length);
