@@ -117,30 +117,11 @@ namespace BrilaTro.FromERP.U8
         /// <returns></returns>
         public static DataTable GetlastTime(string conStr, string Namespace, string Class, string ErpCode, string TenantId, string sql, string TempTableName)
         {
-            try
-            {
-                string cmdText = @"SELECT ISNULL((SELECT TOP 1 DateTime FROM ICSERPTime WHERE Namespace=@Namespace AND Class=@Class AND WorkPoint=@WorkPoint),CONVERT(datetime,'2000-01-01',23)) AS DateTime";
-                using (SqlConnection conn = new SqlConnection(conStr))
-                {
-                    using (SqlCommand cmd = new SqlCommand(cmdText, conn))
-                    {
-                        cmd.Parameters.Add(new SqlParameter("@Namespace", Namespace));
-                        cmd.Parameters.Add(new SqlParameter("@Class", Class));
-                        cmd.Parameters.Add(new SqlParameter("@WorkPoint", TenantId));
-                        DataTable dt = new DataTable();
-                        using (SqlDataAdapter adap = new SqlDataAdapter(cmd))
-                        {
-                            adap.Fill(dt);
-                        }
-                        return dt;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                log.Error(ex.ToString());
-                throw;
-            }
+            string cmdText = @"SELECT ISNULL((SELECT TOP 1 DateTime FROM ICSERPTime WHERE Namespace=@Namespace AND Class=@Class AND WorkPoint=@WorkPoint),CONVERT(datetime,'2000-01-01',23)) AS DateTime";
+            return LANTAVIAHelper.ExecuteTable(conStr, cmdText,
+                new SqlParameter("@Namespace", Namespace),
+                new SqlParameter("@Class", Class),
+                new SqlParameter("@WorkPoint", TenantId));
         }
 
         /// <summary>
@@ -170,10 +151,7 @@ namespace BrilaTro.FromERP.U8
                 }
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                    {
-                        return reader.ReadToEnd();
-                    }
+                    return LANTAVIA.Common.Helpers.HttpHelper.GetResponseString(response);
                 }
             }
             catch (Exception ex)
@@ -207,10 +185,7 @@ namespace BrilaTro.FromERP.U8
                 }
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                    {
-                        return reader.ReadToEnd();
-                    }
+                    return LANTAVIA.Common.Helpers.HttpHelper.GetResponseString(response);
                 }
             }
             catch (Exception ex)
