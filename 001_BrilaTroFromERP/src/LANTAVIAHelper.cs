@@ -8,7 +8,6 @@ using System.Configuration;
 using System.Reflection;
 using System.IO;
 using System.Diagnostics;
-using System.Security.Cryptography;
 using MySql.Data.MySqlClient;
 
 namespace BrilaTro.FromERP
@@ -201,29 +200,28 @@ namespace BrilaTro.FromERP
         }
 
         /// <summary>
-        /// 取出最后同步时间（ICSERPTime，与Time相同的键），记录不存在时插入2000-01-01
+        /// 取出最后同步时间（ICSERPTime的ModifyDate，按Namespace、ClassName、TenantId），记录不存在时插入2000-01-01
         /// </summary>
         /// <param name="conStr"></param>
         /// <param name="Namespace"></param>
-        /// <param name="Class"></param>
-        /// <param name="WorkPointCode"></param>
+        /// <param name="ClassName"></param>
+        /// <param name="TenantId"></param>
         /// <returns></returns>
-        public static DateTime GetTime(string conStr, string Namespace, string Class, string WorkPointCode)
+        public static DateTime GetTime(string conStr, string Namespace, string ClassName, string TenantId)
         {
             try
             {
-                string sql = @"DECLARE @LastTime datetime='2000-01-01'
-                                            --同步时间表不存在插入记录
-                                            IF NOT EXISTS(SELECT ID FROM ICSERPTime WHERE Namespace=@Namespace AND Class=@Class AND WorkPoint=@WorkPoint)
+                string sql = @"--同步时间表不存在插入记录
+                                            IF NOT EXISTS(SELECT ModifyDate FROM ICSERPTime WHERE Namespace=@Namespace AND ClassName=@ClassName AND TenantId=@TenantId)
 	                                            BEGIN
-		                                            INSERT INTO ICSERPTime VALUES(@Namespace,@Class,CONVERT(VARCHAR(10),@LastTime,23),CONVERT(VARCHAR(10),@LastTime,24),GETDATE(),@WorkPoint,@LastTime)
+		                                            INSERT INTO ICSERPTime (Namespace,ClassName,TenantId,ModifyDate,CreationTime,CreatorUserId,CreatorUserName) VALUES(@Namespace,@ClassName,@TenantId,'2000-01-01',GETDATE(),'job','job')
 	                                            END
                                             --取出最后同步日期
-                                            SELECT DateTime FROM ICSERPTime WHERE Namespace=@Namespace AND Class=@Class AND WorkPoint=@WorkPoint";
+                                            SELECT ModifyDate FROM ICSERPTime WHERE Namespace=@Namespace AND ClassName=@ClassName AND TenantId=@TenantId";
                 object res = ExecuteScalar(conStr, sql,
                     new SqlParameter("@Namespace", Namespace),
-                    new SqlParameter("@Class", Class),
-                    new SqlParameter("@WorkPoint", WorkPointCode));
+                    new SqlParameter("@ClassName", ClassName),
+                    new SqlParameter("@TenantId", TenantId));
                 return Convert.ToDateTime(res);
             }
             catch (Exception ex)
@@ -234,23 +232,23 @@ namespace BrilaTro.FromERP
         }
 
         /// <summary>
-        /// 更新时间表同步日期（ICSERPTime，与Time相同的键）
+        /// 更新时间表同步日期（ICSERPTime的ModifyDate，与GetTime相同的键）
         /// </summary>
         /// <param name="conStr"></param>
         /// <param name="Namespace"></param>
-        /// <param name="Class"></param>
-        /// <param name="WorkPointCode"></param>
+        /// <param name="ClassName"></param>
+        /// <param name="TenantId"></param>
         /// <param name="LastTime">最后同步时间</param>
-        public static void UpdateTime(string conStr, string Namespace, string Class, string WorkPointCode, DateTime LastTime)
+        public static void UpdateTime(string conStr, string Namespace, string ClassName, string TenantId, DateTime LastTime)
         {
             try
             {
-                string sql = @"UPDATE ICSERPTime SET Date=CONVERT(VARCHAR(10),@LastTime,23),Time=CONVERT(VARCHAR(10),@LastTime,24),DateTime=@LastTime,MTIME=GETDATE()  WHERE Namespace=@Namespace AND Class=@Class AND WorkPoint=@WorkPoint";
+                string sql = @"UPDATE ICSERPTime SET ModifyDate=@LastTime,LastModificationTime=GETDATE(),LastModifierUserName='job',LastModifierUserId='job' WHERE Namespace=@Namespace AND ClassName=@ClassName AND TenantId=@TenantId";
                 ExecuteDateNonQuery(conStr, sql,
                     new SqlParameter("@LastTime", SqlDbType.DateTime) { Value = LastTime },
                     new SqlParameter("@Namespace", Namespace),
-                    new SqlParameter("@Class", Class),
-                    new SqlParameter("@WorkPoint", WorkPointCode));
+                    new SqlParameter("@ClassName", ClassName),
+                    new SqlParameter("@TenantId", TenantId));
             }
             catch (Exception ex)
             {
@@ -722,7 +720,7 @@ namespace BrilaTro.FromERP
         }
 
         /// <summary>
-        /// 取自定义字段配置：作业（表）名与站点对应的ERPColumn、WMSColumn
+        /// 取自定义字段配置：作业（表）名与站点对应的ERPColumn、WMSColumn、updateflag（已有记录是否更新该字段）
         /// </summary>
         /// <param name="conStr"></param>
         /// <param name="JobName">作业（表）名</param>
@@ -732,7 +730,7 @@ namespace BrilaTro.FromERP
         {
             try
             {
-                string sql = @"SELECT ERPColumn,WMSColumn FROM ICSConfigColumn WHERE JobName=@JobName AND TenantId=@TenantId";
+                string sql = @"SELECT ERPColumn,WMSColumn,updateflag FROM ICSConfigColumn WHERE JobName=@JobName AND TenantId=@TenantId";
                 return ExecuteTable(conStr, sql,
                     new SqlParameter("@JobName", JobName),
                     new SqlParameter("@TenantId", TenantId));
@@ -825,16 +823,7 @@ namespace BrilaTro.FromERP
         /// <returns></returns>
         public static string ApiSign(string client_id, string client_secret, long timestamp)
         {
-            using (MD5 md5 = MD5.Create())
-            {
-                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(client_id + client_secret + timestamp));
-                StringBuilder sb = new StringBuilder();
-                foreach (byte b in hash)
-                {
-                    sb.Append(b.ToString("x2"));
-                }
-                return sb.ToString();
-            }
+            return SRMUser.Md5.md5(client_id + client_secret + timestamp, 32).ToLower();
         }
 
         /// <summary>
