@@ -13,7 +13,7 @@ namespace BrilaTro.FromERP.U8
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// 客户端证书（.pfx/.p12）路径，为空时不带证书
+        /// 客户端证书（.pfx/.p12）路径
         /// </summary>
         public string Clientp12path { get; set; }
 
@@ -44,11 +44,8 @@ namespace BrilaTro.FromERP.U8
                 RestClient client = new RestClient(url);
                 client.Timeout = timeout;
                 client.Authenticator = new HttpBasicAuthenticator(user, password);
-                if (!string.IsNullOrEmpty(Clientp12path))
-                {
-                    client.ClientCertificates = new X509CertificateCollection();
-                    client.ClientCertificates.Add(new X509Certificate2(Clientp12path, Clientp12PassWord));
-                }
+                client.ClientCertificates = new X509CertificateCollection();
+                client.ClientCertificates.Add(new X509Certificate2(Clientp12path, Clientp12PassWord));
 
                 RestRequest request = new RestRequest(Method.POST);
                 request.AddParameter("text/xml;charset=UTF-8", data, ParameterType.RequestBody);

@@ -1,3 +1,4 @@
+using BrilaTro.FromERP.U8.Extension;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -14,7 +15,7 @@ namespace BrilaTro.FromERP.U8
     /// <summary>
     /// YonSuite（用友云）开放接口辅助类：令牌、接口地址、请求与上次同步时间。
     /// 配置取自 LANTAVIAHelper.GetConfigString() 的 appSettings：
-    /// app_id、app_secret（自建应用的 appKey、appSecret），YSTokenUrl（令牌网关地址），
+    /// YSAppKey、YSAppSecret（自建应用的 appKey、appSecret），YSTokenUrl（令牌网关地址），
     /// YSSelectUrl（业务接口网关地址），YSConnectString（中间库连接字符串），CESCConnectString（中间库库名）。
     /// </summary>
     public class YSHepler
@@ -33,9 +34,9 @@ namespace BrilaTro.FromERP.U8
             try
             {
                 Dictionary<string, string> config = LANTAVIAHelper.GetConfigString();
-                string appKey = config["app_id"];
-                string appSecret = config["app_secret"];
-                string timestamp = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds).ToString();
+                string appKey = config["YSAppKey"];
+                string appSecret = config["YSAppSecret"];
+                string timestamp = DateTime.Now.ToMillisecondsTimeStamp().ToString();
 
                 SortedDictionary<string, string> parameters = new SortedDictionary<string, string>(StringComparer.Ordinal);
                 parameters.Add("appKey", appKey);
