@@ -1,6 +1,8 @@
-// Stand-in for NPinyin (not served here): only the member this project calls. It holds no pinyin
-// table, so the text is returned as it is: letters and digits pass through, Chinese characters are not
-// transliterated.
+// Stand-in for NPinyin (not served here): only the member this project calls. The pinyin comes
+// from the served ICU4N transliterator "Han-Latin; Latin-ASCII", one syllable per character,
+// separated by spaces and without tone marks.
+using ICU4N.Text;
+
 namespace NPinyin
 {
     /// <summary>
@@ -8,12 +10,14 @@ namespace NPinyin
     /// </summary>
     public static class Pinyin
     {
+        private static readonly Transliterator HanToAscii = Transliterator.GetInstance("Han-Latin; Latin-ASCII");
+
         /// <summary>
-        /// Returns <paramref name="str"/> as it is (the stand-in has no pinyin table).
+        /// Returns the pinyin of <paramref name="str"/>; letters and digits pass through.
         /// </summary>
         public static string GetPinyin(string str)
         {
-            return str;
+            return HanToAscii.Transliterate(str);
         }
     }
 }
