@@ -35,13 +35,20 @@ namespace BrilaTro.Tests
         public void HostSchedulesEveryJobOfTheBuild()
         {
             IScheduler scheduler = Scheduler;
+            List<Type> built = Jobs().Select(j => (Type)j[0]).ToList();
+            // The job file is read when the scheduler starts; its triggers are stored paused, so no
+            // job runs in the test host beside the other tests.
+            foreach (string group in built.Select(t => t.Namespace).Distinct())
+            {
+                scheduler.PauseTriggers(GroupMatcher<TriggerKey>.GroupEquals(group));
+            }
             scheduler.Start();
             try
             {
                 List<Type> scheduled = scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup())
                     .Where(k => scheduler.GetTriggersOfJob(k).Count == 1)
+                    .Where(k => scheduler.GetTriggerState(scheduler.GetTriggersOfJob(k)[0].Key) == TriggerState.Paused)
                     .Select(k => scheduler.GetJobDetail(k).JobType).ToList();
-                List<Type> built = Jobs().Select(j => (Type)j[0]).ToList();
                 Assert.Empty(built.Except(scheduled));
                 Assert.Equal(built.Count, scheduled.Count);
             }
