@@ -83,7 +83,7 @@ namespace BrilaTro.FromERP.U8
                     AbpUsers.Add("Id", "convert(nvarchar(32),replace(newid(),'-',''))");
                     AbpUsers.Add("NeedToChangeThePassword", "'0'");
                     AbpUsers.Add("Name", "a.UserName");
-                    AbpUsers.Add("Surname", "");
+                    AbpUsers.Add("Surname", "''");
                     AbpUsers.Add("CreationTime", "getdate()");
                     AbpUsers.Add("CreatorUserId", "'83e3329eca341b9742003a1b8a8246e5'");
                     AbpUsers.Add("IsDeleted", "'0'");
