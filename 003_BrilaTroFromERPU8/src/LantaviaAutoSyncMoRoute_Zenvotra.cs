@@ -61,7 +61,7 @@ and not exists (select MoCode from LantaviaMo2Route with(nolock) where MoCode=a.
                             DataRow dr1 = tab.Rows[i];
                             sql2 += @"
 	    insert into LantaviaMo2Route (MoId,RouteId,MoCode,MoSeq, RouteCode,IsMRoute, TenantId,CreationTime,CreatorUserId,CreatorUserName)
-	   select top 1 " + dr1["Id"].ToInt64() + ",Id,'" + dr1["MoCode"].ToString().Replace("'", "''") + "'," + dr1["MoSeq"].ToInt64() + ",RouteCode,'Y','" + tenantId + @"',GETDATE(),'c65321b94c804dc26eb93a0ba67c8a2a','syncuser' from LantaviaItem2Route a  where ItemCode='" + dr1["ItemCode"].ToString().Replace("'", "''") + @"' and a.IsRef='Y'  and TenantId='" + tenantId + @"'  ";
+	   select top 1 " + dr1["Id"].ToInt64() + ",RouteId,'" + dr1["MoCode"].ToString().Replace("'", "''") + "'," + dr1["MoSeq"].ToInt64() + ",RouteCode,'Y','" + tenantId + @"',GETDATE(),'c65321b94c804dc26eb93a0ba67c8a2a','syncuser' from LantaviaItem2Route a  where ItemCode='" + dr1["ItemCode"].ToString().Replace("'", "''") + @"' and a.IsRef='Y'  and TenantId='" + tenantId + @"'  ";
                             sql2 += @"
    insert into LantaviaMoRoute2Op (MoId,RouteId,OpId,MoCode,MoSeq, RouteCode,OpCode,OpSeq,OpControl ,OpLevel ,OpControlSeq,ParallelOp
         ,TenantId,CreationTime,CreatorUserId,CreatorUserName)
