@@ -89,7 +89,6 @@ from LantaviaMo a
 where 1=1
 and a.TenantId='{0}'
 and a.MoStatus='mostatus_initial'
-and a.MoCode='100MO2504180001'
 order by a.CreationTime desc
 
 
