@@ -93,6 +93,7 @@ namespace BrilaTro.FromERP.U8
                                 (case WHEN inv.bFree10=1 THEN isnull(b.cFree10,'') ELSE '' END) as cFree10,CAST('' AS NVARCHAR(500)) as Colspan,  
                                 '{0}' as TenantId,
                                 b.cWhCode as WarehouseCode                      
+                               {2}
                                 INTO #LANTAVIADelive
                                  from {1}.DBO.PU_ArrivalVouch a
                                 inner join {1}.DBO.PU_ArrivalVouchs b on a.ID =b.ID

@@ -111,6 +111,7 @@ b.Define23 EATTRIBUTE2, b.Define24 EATTRIBUTE3, b.Define25 EATTRIBUTE4, b.Define
 b.Define27 EATTRIBUTE6, b.Define28 EATTRIBUTE7, b.Define29 EATTRIBUTE8, b.Define30 EATTRIBUTE9, b.Define31 EATTRIBUTE10
 ,b.RelsUser as ERPStartUser, b.Qty as StartWorkQty, '' as LocationCode, d.Description as MoDocType, case when b.CloseUser is not null then '3' else '2' end as DocState,
 '' as Default29, 0 as InitialQuantity, a.CreateUser as ERPCreateUser, '{2}' as Org
+                                        {3}
                                         INTO #TempMO
                                         FROM [172.16.22.191].[UFDATA_001_2025].dbo.mom_order a 
                                         INNER JOIN [172.16.22.191].[UFDATA_001_2025].dbo.mom_orderdetail b ON a.MoId = b.MoId

@@ -302,6 +302,7 @@ namespace BrilaTro.FromERP.U8
                                       ,  '{0}' as TenantId ,
 --b.cDefine22 EATTRIBUTE1 ,
 (case when iQuantity>0 then '1' else '2' end) EATTRIBUTE2 ,(case when iQuantity>0 then '1' else '2' end) type
+                                        {2}
                                         INTO #TempPickIN
                                         FROM {1}.dbo.RdRecord08 a 
                                         LEFT JOIN {1}.dbo.rdrecords08 b ON a.ID=b.ID

@@ -97,6 +97,7 @@ namespace BrilaTro.FromERP.U8
                                       ,  '{0}' as TenantId 
                                       
 ,(case when iQuantity>0 then '1' else '2' end) EATTRIBUTE2,(case when iQuantity>0 then '1' else '2' end) type
+                                        {2}
                                         INTO #TempPick
                                         FROM {1}.dbo.RdRecord09 a 
                                         LEFT JOIN {1}.dbo.rdrecords09 b ON b.ID=a.ID

@@ -413,6 +413,7 @@ namespace BrilaTro.FromERP.U8
 (case WHEN inv.bFree9=1 THEN isnull(a.cFree9,'') ELSE '' END) as cFree9,
 (case WHEN inv.bFree10=1 THEN isnull(a.cFree10,'') ELSE '' END) as cFree10,CAST('' AS NVARCHAR(500)) as Colspan
  ,  '{0}' as TenantId   
+                                         {2}
                                          INTO #TempPOArrive
                                         FROM {1}.dbo.RdRecords01 a 
                                         INNER JOIN {1}.dbo.RdRecord01 b ON a.ID = b.ID

@@ -96,6 +96,7 @@ namespace BrilaTro.FromERP.U8
                                     (case WHEN inv.bFree9=1 THEN isnull(b.cFree9,'') ELSE '' END) as cFree9,
                                     (case WHEN inv.bFree10=1 THEN isnull(b.cFree10,'') ELSE '' END) as cFree10,CAST('' AS NVARCHAR(500)) as Colspan
                                      ,  '{0}' as TenantId   
+                                        {2}
                                         INTO  #TempTrans
                                         FROM {1}.dbo.TransVouch a 
                                         INNER JOIN {1}.dbo.TransVouchs b ON a.cTVCode = b.cTVCode

@@ -135,6 +135,7 @@ namespace BrilaTro.FromERP.U8
                     sb.AppendLine(@" ISNULL(id,'')  AS Default1,");
                     sb.AppendLine(@" LEFT(ISNULL(lastname,''),1)   AS SurName,");
                     sb.AppendLine(@" SUBSTRING(ISNULL(lastname,''),2,LEN(ISNULL(lastname,''))) AS Name");
+                    sb.AppendLine(@" {2}");
                     sb.AppendLine(@" INTO #TempUser");
                     sb.AppendLine(@" FROM (");
                     sb.AppendLine(@" SELECT * FROM (VALUES");

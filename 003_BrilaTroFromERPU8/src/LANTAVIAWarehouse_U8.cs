@@ -82,6 +82,7 @@ namespace BrilaTro.FromERP.U8
                                         dModifyDate AS MTIME,
                                         0 AS BatchEnable,
                                         '{0}' as TenantId
+                                        {2}
                                         INTO #TempWarehouse
                                         FROM {1}.dbo.Warehouse
                                         WHERE dWhEndDate IS NULL AND  dModifyDate>=@LastTime
