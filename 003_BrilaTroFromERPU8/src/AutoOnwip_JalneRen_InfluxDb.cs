@@ -60,8 +60,8 @@ namespace BrilaTro.FromERP.U8
                 string TenantType = GetType().Name + tenantCode;        //获取当前租户任务调度表CODE
                 DateTime penDate = LANTAVIAHelper.GetTime(conSqlStr, exeFile, TenantType, tenantId); //t二次增量
                 DateTime serviceTime = LANTAVIAHelper.GetServiceTime(conSqlStr);     //获取数据库系统时间
-                string httpUrl = LANTAVIAHelper.GetConfig().AppSettings.Settings["JalneRenInfluxQueryApi"].ToString();
-                string token = LANTAVIAHelper.GetConfig().AppSettings.Settings["InfluxTocken"].ToString();
+                string httpUrl = LANTAVIAHelper.GetConfig().AppSettings.Settings["JalneRenInfluxQueryApi"].Value;
+                string token = LANTAVIAHelper.GetConfig().AppSettings.Settings["InfluxTocken"].Value;
                 var ss =  HttpHelper.HttpClientGet<InfluxReturnDto>($"{httpUrl}?db=db001&q=select * from p_plc_points Where time > now() -1h", "application/json", token).GetAwaiter();
                 foreach (var result in ss.GetResult().results)
                 {
@@ -92,8 +92,8 @@ namespace BrilaTro.FromERP.U8
     public class InfluxSeries
     {
         public string name { get; set; }
-        public List<InfluxValues> values { get; set; }
-        public InfluxColumns columns { get; set; }
+        public List<List<object>> values { get; set; }
+        public List<string> columns { get; set; }
     }
 
     public class InfluxColumns

@@ -56,6 +56,22 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void HttpClientGetReadsAnInfluxDbQueryAnswer()
+        {
+            const string answer = "{\"results\":[{\"statement_id\":0,\"series\":[{\"name\":\"p_plc_points\","
+                + "\"columns\":[\"time\",\"point\",\"value\"],\"values\":[[\"2025-01-01T00:00:00Z\",\"A1\",1.5],[\"2025-01-01T00:00:10Z\",\"A2\",null]]}]}]}";
+            using (var server = new LocalServer(200, answer))
+            {
+                InfluxSeries series = HttpHelper.HttpClientGet<InfluxReturnDto>(server.Url, "application/json", "tok").Result.results[0].series[0];
+                Assert.Equal(new List<string> { "time", "point", "value" }, series.columns);
+                Assert.Equal(2, series.values.Count);
+                Assert.Equal("A1", series.values[0][1]);
+                Assert.Equal(1.5, series.values[0][2]);
+                Assert.Null(series.values[1][2]);
+            }
+        }
+
+        [Fact]
         public void PostToOAFollowsARedirectAndWrapsFailures()
         {
             using (var target = new LocalServer(200, "{\"code\":\"1\"}"))
