@@ -69,8 +69,9 @@ namespace BrilaTro.FromERP.U8
 										a.iQuantity AS Quantity,
                                         isnull(a.iNum,0) as Amount,
 										0 as RCVQuantity,
-										 b.cWhCode AS WhCode,
-										 --b.bredvouch as Type,
+										 b.cWhCode AS WarehouseCode,
+										 b.bredvouch as Type,
+										 inv.cComUnitCode AS TransUnit,
 										  '1' as Status,
 										  b.cMaker  as  CreatePerson,
 										  b.dnmaketime as CreateDateTime,
@@ -89,6 +90,7 @@ namespace BrilaTro.FromERP.U8
 (case WHEN inv.bFree9=1 THEN isnull(a.cFree9,'') ELSE '' END) as cFree9,
 (case WHEN inv.bFree10=1 THEN isnull(a.cFree10,'') ELSE '' END) as cFree10,CAST('' AS NVARCHAR(500)) as Colspan
  ,  '{0}' as TenantId   
+                                         {2}
                                          INTO #TempPOArrive
                                         FROM {1}.dbo.RdRecords01 a 
                                         INNER JOIN {1}.dbo.RdRecord01 b ON a.ID = b.ID
