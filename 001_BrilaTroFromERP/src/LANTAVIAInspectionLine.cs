@@ -187,8 +187,8 @@ left join dbo.LantaviaPurchaseOrder  ICSPO on ICSPO.PODetailId=ICSDN.PODetailId
                     Dictionary<string, string> dicEQ = new Dictionary<string, string>();
                     dicEQ.Add("DocNo", "a.DocNo");
                     dicEQ.Add("DocLineNo", "a.DocLineNo");
-                    dicEQ.Add("SourceCode", "a.SourceCode");
-                    dicEQ.Add("SourceSequence", "a.SourceSequence");
+                    dicEQ.Add("SourceCode", "a.SourceDocNo");
+                    dicEQ.Add("SourceSequence", "a.SourceLineNo");
                     dicEQ.Add("LineStatus", "a.LineStatus");
                     dicEQ.Add("InspectionUser", "a.InspectionUser");
                     dicEQ.Add("InspectionDate", "a.InspectionDate");
