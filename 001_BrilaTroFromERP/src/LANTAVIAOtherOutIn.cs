@@ -139,7 +139,7 @@ LEFT JOIN (SELECT CAST(AutoID AS VARCHAR)+'入' str1
                     data.Add("Status", "a.Status");
                     data.Add("MTIME", "a.MTIME");
                     sql += LANTAVIAHelper.UpdateSQL("b",data) + @" #TempPick a
-                            INNER JOIN LANTAVIAOtherOutIn b ON a.ErpAutoID+a.TransType=b.ErpAutoID+a.TransType and a.WorkPoint=b.WorkPoint
+                            INNER JOIN LANTAVIAOtherOutIn b ON a.ErpAutoID+a.TransType=b.ErpAutoID+b.TransType and a.WorkPoint=b.WorkPoint
                             WHERE a.WorkPoint='" + WorkPointSql + "' ";
 
                     // ErpAutoID, ErpID, iFQuantity and the job user are set only on insert, so an
@@ -152,7 +152,7 @@ LEFT JOIN (SELECT CAST(AutoID AS VARCHAR)+'入' str1
                     data.Add("MUSERName", "'job'");
                     data.Add("WorkPoint", "'" + WorkPointSql + "'");
                     sql += LANTAVIAHelper.InsertSQL("LANTAVIAOtherOutIn", data) + @"  #TempPick a
-                            LEFT JOIN LANTAVIAOtherOutIn b ON a.ErpAutoID+a.TransType=b.ErpAutoID+a.TransType and a.WorkPoint=b.WorkPoint
+                            LEFT JOIN LANTAVIAOtherOutIn b ON a.ErpAutoID+a.TransType=b.ErpAutoID+b.TransType and a.WorkPoint=b.WorkPoint
                             WHERE b.ID IS NULL and a.WorkPoint='" + WorkPointSql + @"' 
                             ";
                     // Skipped by the early RETURN, so the temp tables then remain until the
