@@ -61,10 +61,10 @@ namespace BrilaTro.FromERP
                     try
                     {
                         Table<BrilaTro.Frame.Data.Entity.LANTAVIAManufactureReceive> data = db.LANTAVIAManufactureReceive;
-                        // Receipts are filtered by RCVQuantity != 0, and each converted receipt
+                        // Receipts are filtered by RCVQuantity == 0, and each converted receipt
                         // gets RCVQuantity set to its Quantity. A receipt with Quantity 0
                         // therefore stays at 0 and is picked up again on every run.
-                        List<BrilaTro.Frame.Data.Entity.LANTAVIAManufactureReceive> sssss = data.Where(e => e.Status == "3" && e.RCVQuantity != 0 && e.WorkPoint== "1701").ToList();
+                        List<BrilaTro.Frame.Data.Entity.LANTAVIAManufactureReceive> sssss = data.Where(e => e.Status == "3" && e.RCVQuantity == 0 && e.WorkPoint== "1701").ToList();
                         DateTime now = DateTime.Now;
                         string UserId = "JOB";
                         string UserName = "JOB";
