@@ -22,8 +22,7 @@ using Aspose.Cells;
 namespace BrilaTro.FromERP
 {
    /// <summary>
-   /// Quartz job. Despite its name, Execute(IJobExecutionContext) only sends a fixed test message
-   /// through EWS. The stock report lives in Execute().
+   /// Quartz job. Execute(IJobExecutionContext) runs the stock report in Execute().
    /// </summary>
    public class ICSWHSendMail : IJob
     {
@@ -40,7 +39,7 @@ namespace BrilaTro.FromERP
                 lock (key)
                 {
                     log.Info($"开始……………………………………………………………………");
-                    SendEmail();
+                    Execute();
                     log.Info($"结束……………………………………………………………………");
                 }
             }
