@@ -47,12 +47,12 @@ namespace BrilaTro.FromERP
                     string key = this.GetType().Name + workpoint;
                     configstr = string.Format(configstr, workpoint);
                     string sql = @"select 
-                               a.cCode,as IssueCode,
+                               a.cCode as IssueCode,
                                b.irowno as Sequence,
                                c.MoCode as SourceCode,
                                d.SortSeq as SourceSequence,
                                b.cInvCode as InvCode,
-                               b.iQuantity as Quantity
+                               b.iQuantity as Quantity,
                                b.iNum as Amount,
                                a.cWhCode as WHCode,
                                a.bredvouch as Type,
@@ -64,7 +64,7 @@ namespace BrilaTro.FromERP
                                ISNULL(a.dnmodifytime, a.dnmaketime) AS MTIME
                                       ,  '{0}' as WorkPoint       
                                INTO  #TempRd
-                               from rdrecord11 a
+                               from {1}.dbo.rdrecord11 a
                                inner  join {1}.dbo.rdrecords11 b on a.ID=b.ID
                                left join {1}.dbo.mom_order c on a.iproorderid=c.MoId
                                left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId
@@ -83,28 +83,27 @@ LEFT JOIN {1}.dbo.[rdrecords11] b With(NoLock) ON ISNULL(a.IssueDetailID,'')=b.a
 		WHERE a.WorkPoint='{0}' and b.autoID IS NULL     
 
 	DELETE ICSMOIssue 
-	WHERE WorkPoint='{0}' and  ISNULL(a.IssueDetailID,'') IN ( SELECT IssueDetailID from #tableICSMOIssue)
+	WHERE WorkPoint='{0}' and  ISNULL(IssueDetailID,'') IN ( SELECT IssueDetailID from #tableICSMOIssue)
 
                                 ";
                     sql += @"
 ";
 
                     System.Collections.Generic.Dictionary<string, string> sets = new System.Collections.Generic.Dictionary<string, string>();
-                    sets.Add("TransferNO", "a.TransferNO");
+                    sets.Add("IssueCode", "a.IssueCode");
                     sets.Add("Sequence", "a.Sequence");
-                    sets.Add("FromWarehouseCode", "a.FromWarehouseCode");
-                    sets.Add("FromLocationCode", "a.FromLocationCode");
-                    sets.Add("ToWarehouseCode", "a.ToWarehouseCode");
+                    sets.Add("SourceCode", "a.SourceCode");
+                    sets.Add("SourceSequence", "a.SourceSequence");
+                    sets.Add("WHCode", "a.WHCode");
                     sets.Add("Status", "a.Status");
                     sets.Add("InvCode", "a.InvCode");
                     sets.Add("Quantity", "a.Quantity");
                     sets.Add("Amount", "a.Amount");
                     sets.Add("Type", "a.Type");
-                    sets.Add("Memo", "a.Memo");
                     sets.Add("CreateDateTime", "a.CreateDateTime");
                     sets.Add("CreatePerson", "a.CreatePerson");
-                    sets.Add("TransferID", "a.TransferID");
-                    sets.Add("TransferDetailID", "a.TransferDetailID");
+                    sets.Add("IssueID", "a.IssueID");
+                    sets.Add("IssueDetailID", "a.IssueDetailID");
                     sets.Add("ExtensionID", "''");
                     sets.Add("MUSER", "'job'");
                     sets.Add("MUSERNAME", "'job'");
@@ -115,7 +114,7 @@ LEFT JOIN {1}.dbo.[rdrecords11] b With(NoLock) ON ISNULL(a.IssueDetailID,'')=b.a
                             INNER JOIN ICSMOIssue b ON a.IssueDetailID=b.IssueDetailID and a.WorkPoint=b.WorkPoint
                             WHERE a.WorkPoint='" + workpoint + "' ";
                     sets.Add("ID", "newid()");
-                    sets.Add("TransferQuantity", "0");
+                    sets.Add("IssueQuantity", "0");
                     sql += "\r\n";
                     sql += LANTAVIAHelper.InsertSQL("ICSMOIssue", sets) + @"  #TempRd a
                             LEFT JOIN ICSMOIssue b ON a.IssueDetailID=b.IssueDetailID and a.WorkPoint=b.WorkPoint
