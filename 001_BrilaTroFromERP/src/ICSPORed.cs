@@ -65,6 +65,10 @@ namespace BrilaTro.FromERP
                     string ssss = @"        SELECT
                                         CAST (b.MODetailsID AS VARCHAR(50)) AS Free2,
                                         b.MOID AS Free1,
+                                        CAST (b.MODetailsID AS VARCHAR(50)) AS PODetailID,
+                                        b.MOID AS POID,
+                                        isnull(ss.AutoID ,'')as PRDetailID,
+                                        isnull(ss.ID,'') as PRID,
                                         c.cCode AS POCode,
                                         CAST (b.iVouchRowNo AS VARCHAR(50))  AS PORow, 
 
@@ -96,7 +100,7 @@ namespace BrilaTro.FromERP
                                         c.dDate AS DateTime1,
                                         c.cVerifier  AS DateTime2User,
                                         c.dVerifyDate AS DateTime2,
-                                        CASE WHEN b.dbCloseTime IS NULL THEN '' ELSE '关闭' END AS ISUrgent
+                                        CASE WHEN b.dbCloseTime IS NULL THEN '' ELSE '关闭' END AS ISUrgent,
                                   --(CASE WHEN inv.bCheckBatch=1 THEN isnull(b.cBatch,'') ELSE '' END) as cBatch,
                                 isnull(b.cItemCode,'') ProjectCode,'' cBatch,'' version ,'' brand,
                                 (case WHEN inv.bFree1=1 THEN isnull(b.cFree1,'') ELSE '' END) as cFree1,
@@ -114,9 +118,9 @@ namespace BrilaTro.FromERP
                                         FROM {1}.dbo.OM_MODetails b
                                         LEFT JOIN {1}.dbo.OM_MOMain c ON b.MOID = c.MOID
                                         
-                                        LEFT JOIN {1}.dbo.Inventory d ON b.cInvCode = d.cInvCode
+                                        LEFT JOIN {1}.dbo.Inventory inv ON b.cInvCode = inv.cInvCode
                                         LEFT JOIN {1}.dbo.PurchaseType pt ON c.cPTCode = pt.cPTCode
-                                        LEFT JOIN {1}.dbo.ComputationUnit g ON d.cComUnitCode = g.cComunitCode
+                                        LEFT JOIN {1}.dbo.ComputationUnit g ON inv.cComUnitCode = g.cComunitCode
                                         LEFT JOIN {1}.dbo.Vendor v ON c.cVenCode = v.cVenCode
                                         LEFT JOIN {1}.dbo.Department q ON c.cDepCode = q.cDepCode
                                         LEFT JOIN {1}.dbo.Person p ON c.cPersonCode = p.cPersonCode
