@@ -64,7 +64,6 @@ from (select  TransferNO,sum(Quantity) Quantity,WorkPoint
 inner join (select TransCode,sum(Quantity) Quantity,WorkPoint from LANTAVIAWareHouseLotInfoLog  
             where TransType='15'  
             group by TransCode,WorkPoint ) b on a.TransferNO=b.TransCode and a.Quantity=b.Quantity and a.WorkPoint=b.WorkPoint
-where  a.TransferNO='0717010011273'
 
 DROP TABLE #TransferNO ";
 
@@ -205,7 +204,7 @@ DROP TABLE #TransferNO ";
 	                            AND Sequence = @p1 
 	                            AND WorkPoint = @p2 
 	                            AND Type = @p3";
-                string EATTRIBUTE1 = QueryTable(cmd, sqllocationCode, TransCode, TransSequence, WorkPoint, TransType).ToString();
+                string EATTRIBUTE1 = QueryTable(cmd, sqllocationCode, TransCode, TransSequence, WorkPoint, TransType).Rows[0]["EATTRIBUTE1"].ToString();
                 if (EATTRIBUTE1 == null || EATTRIBUTE1 == "")
                 {
                     locationCode = WorkPoint;
