@@ -68,12 +68,12 @@ namespace BrilaTro.FromERP
 
                 // The query has no WorkPoint filter, so every plant iteration selects the same
                 // ASNs, and each is mailed once per plant row.
-                string sql = @"SELECT  a.ASNID, a.STNO,a.VENDORCODE,b.cVenName AS VENDORNAME,a.Auditor,CONVERT(NVARCHAR(50),a.CREATETIME,23) as CREATETIME,
+                string sql = @"SELECT  a.ASNID, a.STNO,a.VENDORCODE,b.VenName AS VENDORNAME,a.Auditor,CONVERT(NVARCHAR(50),a.CREATETIME,23) as CREATETIME,
                            a.CREATEUSER,a.ADDITION1,a.ADDITION2,CONVERT(NVARCHAR(50),
                            a.EXPARRIVALDATE,23) as EXPARRIVALDATE,
                            CASE WHEN c.cCode IS NULL THEN a.STSTATUS ELSE '3' END AS STATUS
                            FROM dbo.ICSASN a 
-                           LEFT JOIN dbo.LANTAVIAVendor b ON a.VENDORCODE=b.cVenCode and a.WOrkPoint=b.WorkPoint
+                           LEFT JOIN dbo.LANTAVIAVendor b ON a.VENDORCODE=b.VenCode and a.WOrkPoint=b.WorkPoint
                            LEFT JOIN ICSPOArrive c ON a.STNO = c.STNO
 						   where  datediff( dd, EXPARRIVALDATE,getdate())>=3 and a.STSTATUS='2' and c.cCode IS NULL ";
 
