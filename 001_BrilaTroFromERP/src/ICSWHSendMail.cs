@@ -165,10 +165,7 @@ VALUES (newid(), '{SqlEscape(SendDisplayName)}', '{SqlEscape(SendPort)}', '{SqlE
                     {
                         string DOWN_File = ZLFExcel(dataTablex, titleMail);  //下载路径，类似于： C:\Windows\data.rar   
                         log.Info(DOWN_File);
-                        // Argument order here is display name, port, "", address. The callee takes
-                        // host, port, display name, address, so the display name becomes the SMTP
-                        // host and the sender's display name is empty.
-                        SendEmail(SendDisplayName, Convert.ToInt32(SendPort), "", SendAddress, SendPassword, TO, CC, titleMail, true, sHTML, DOWN_File);
+                        SendEmail(SendHost, Convert.ToInt32(SendPort), SendDisplayName, SendAddress, SendPassword, TO, CC, titleMail, true, sHTML, DOWN_File);
                     }
                     catch (Exception e)
                     {
