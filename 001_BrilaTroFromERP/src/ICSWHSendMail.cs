@@ -22,8 +22,7 @@ using Aspose.Cells;
 namespace BrilaTro.FromERP
 {
    /// <summary>
-   /// Quartz job. Despite its name, Execute(IJobExecutionContext) only sends a fixed test message
-   /// through EWS. The stock report lives in Execute().
+   /// Quartz job. Execute(IJobExecutionContext) runs the stock report in Execute().
    /// </summary>
    public class ICSWHSendMail : IJob
     {
@@ -40,7 +39,7 @@ namespace BrilaTro.FromERP
                 lock (key)
                 {
                     log.Info($"开始……………………………………………………………………");
-                    SendEmail();
+                    Execute();
                     log.Info($"结束……………………………………………………………………");
                 }
             }
@@ -166,10 +165,7 @@ VALUES (newid(), '{SqlEscape(SendDisplayName)}', '{SqlEscape(SendPort)}', '{SqlE
                     {
                         string DOWN_File = ZLFExcel(dataTablex, titleMail);  //下载路径，类似于： C:\Windows\data.rar   
                         log.Info(DOWN_File);
-                        // Argument order here is display name, port, "", address. The callee takes
-                        // host, port, display name, address, so the display name becomes the SMTP
-                        // host and the sender's display name is empty.
-                        SendEmail(SendDisplayName, Convert.ToInt32(SendPort), "", SendAddress, SendPassword, TO, CC, titleMail, true, sHTML, DOWN_File);
+                        SendEmail(SendHost, Convert.ToInt32(SendPort), SendDisplayName, SendAddress, SendPassword, TO, CC, titleMail, true, sHTML, DOWN_File);
                     }
                     catch (Exception e)
                     {
