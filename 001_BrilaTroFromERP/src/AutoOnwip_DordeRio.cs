@@ -167,6 +167,7 @@ namespace BrilaTro.FromERP
                     string mesbn = tableNames_[1];
                     string sql3 = "Select Max(工序出站时间) from " + tbn + "; --drop table " + tbn;
                     object lastExecutionTime = LANTAVIAHelper.ExecuteScalar(connStr_My, sql3);
+                    if (lastExecutionTime == null || lastExecutionTime == DBNull.Value) continue;
                     LANTAVIAHelper.UpdateTime(connStr_My, nameSpace, Name + ":" + mesbn, TenantId, Convert.ToDateTime(lastExecutionTime));
                 }
                 return;
@@ -185,8 +186,8 @@ namespace BrilaTro.FromERP
                         if (a.State == ConnectionState.Open)
                         {
                             a.Close();
-                            a.Dispose();
                         }
+                        a.Dispose();
                     }
                     );
             }
