@@ -89,7 +89,7 @@ where a.F_EnCode = 'SQESendMail'";
                     var sTo = sToMail.TrimEnd(',');
                     string sCc = "";
                     var Subject = "SQE复判提醒";
-                    bool IsBodyHtml = true;
+                    bool IsBodyHtml = false;
                     var time = System.DateTime.Now.GetDateTimeFormats('D')[0].ToString();
                     var Body = $@"SQE复判：";
                     Body += "\r\n";
@@ -107,12 +107,13 @@ where a.F_EnCode = 'SQESendMail'";
         {
             try
             {
-                SmtpClient smtp = new SmtpClient();
+                using (SmtpClient smtp = new SmtpClient())
+                {
                 smtp.UseDefaultCredentials = false;
                 smtp.Host = SendHost; //指定发送邮件的服务器
                 smtp.Port = SendPort; //指定端口为
                 smtp.Credentials = new NetworkCredential(SendAddress, SendPassword);//用户名和密码
-                MailMessage mailMessage = new MailMessage()
+                using (MailMessage mailMessage = new MailMessage()
                 {
                     Subject = Subject,
                     SubjectEncoding = Encoding.GetEncoding("utf-8"),
@@ -120,7 +121,8 @@ where a.F_EnCode = 'SQESendMail'";
                     From = new MailAddress(SendAddress, SendDisplayName),
                     IsBodyHtml = IsBodyHtml,//指定邮件格式,支持HTML格式
                     Body = Body,//邮件内容
-                };
+                })
+                {
                 string[] strToMailArr = TOAddress.Split(',');
                 foreach (var strToMail in strToMailArr)
                 {
@@ -138,6 +140,8 @@ where a.F_EnCode = 'SQESendMail'";
                     }
                 }
                 smtp.Send(mailMessage);//发送邮件
+                }
+                }
             }
             catch (Exception ex) { throw ex; }
         }
