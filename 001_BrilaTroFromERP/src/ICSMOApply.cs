@@ -50,8 +50,8 @@ namespace BrilaTro.FromERP
         }
 
         /// <summary>
-        /// Builds and runs one batch per site. The try wraps the whole loop, so an error on one
-        /// site is logged and the sites after it are skipped until the next run.
+        /// Builds and runs one batch per site. Each site has its own try, so an error on one
+        /// site is logged and the sites after it are still synced.
         /// </summary>
         public void Execute()
         {
@@ -62,6 +62,8 @@ namespace BrilaTro.FromERP
                 DataTable dt = LANTAVIAHelper.GetERPDB(connectString);
                 foreach (DataRow r in dt.Rows)
                 {
+                    try
+                    {
                     // The ERPDB setting is a format pattern with {0} standing for the site code: a
                     // pattern "ERP_{0}" with site "01" gives "ERP_01". It is read again on each
                     // row because DBName is overwritten by the formatted value.
@@ -225,6 +227,11 @@ LEFT JOIN {1}.dbo.[MaterialAppVouchs] b With(NoLock) ON a.ApplyDetailID=b.AutoID
                     // The whole batch runs in one call, so the temp tables stay visible to all of
                     // its statements.
                     LANTAVIAHelper.ExecuteDate(connectString, SQL);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
 
             }
