@@ -121,7 +121,7 @@ namespace BrilaTro.FromERP
                                inner  join {1}.dbo.rdrecords11 b on a.ID=b.ID
                                LEFT JOIN {1}.dbo.Inventory inv ON b.cInvCode = inv.cInvCode
                                left join {1}.dbo.mom_order c on a.iproorderid=c.MoId
-                               left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId
+                               left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId AND d.MoDId=(SELECT m.MoDId FROM {1}.dbo.mom_moallocate m WHERE m.AllocateId=b.iMPoIds)
                                where   ISNULL(a.cHandler , '')='' and (a.cSource='生产订单' or a.cSource='领料申请单') and a.cBusType='领料' AND ISNULL(a.dnmodifytime, a.dnmaketime)>=@LastTime
                                  update #TempRd set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'+isNULL(Version,'')+'~'+isNULL(Brand,'')+'~'+isNULL(cFree1,'')+'~'+isnull(cFree2,'')+'~'+isnull(cFree3,'')+'~'+isnull(cFree4,'')+'~'+isnull(cFree5,'')+'~'+isnull(cFree6,'')+'~'+isnull(cFree7,'')+'~'+isnull(cFree8,'')+'~'+isnull(cFree9,'')+'~'+isnull(cFree10,'')
                                 select distinct
