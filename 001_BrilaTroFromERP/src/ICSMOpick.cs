@@ -75,7 +75,7 @@ namespace BrilaTro.FromERP
 
 SELECT 
 a.MoCode,b.SortSeq SEQ1,b.InvCode,b.Qty QTY1,c.AllocateId AS PickID,d.AllocateId AS ParentPickID,
-c.SortSeq SEQ2,c.InvCode INV1,c.Qty QTY2,e.InvCode INV2,c.Qty/d.Factor SETE,isnull(isnull(c.AuxQty,0)/d.Factor,0) ParentAmount,null ParentQuantity
+c.SortSeq SEQ2,c.InvCode INV1,c.Qty QTY2,e.InvCode INV2,c.Qty/d.Factor SETE,isnull(isnull(c.AuxQty,0)/d.Factor,0) ParentAmount,CAST(null AS FLOAT) ParentQuantity
 into  #TempBOM1
 FROM {1}.dbo.mom_order a
 INNER JOIN {1}.dbo.mom_orderdetail b ON a.MoId = b.MoId
