@@ -39,6 +39,8 @@ namespace BrilaTro.FromERP
                 DataTable dt = LANTAVIAHelper.GetERPDB(connectString);
                 foreach (DataRow dr in dt.Rows)
                 {
+                    try
+                    {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string Location = dr["WorkPointCode"].ToString();
                     string procedureName = this.GetType().Name + Location;
@@ -160,7 +162,11 @@ LEFT JOIN {1}.dbo.[MaterialAppVouchs] b With(NoLock) ON a.ApplyDetailID=b.AutoID
                     selectSQL += @" DROP TABLE #TempPick ";
                     selectSQL += @"  DROP TABLE #TempExtension  DROP TABLE #tableICSOApply"; selectSQL = string.Format(selectSQL, Location, ERPDB);
                     LANTAVIAHelper.ExecuteDate(connectString, selectSQL);
-
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
