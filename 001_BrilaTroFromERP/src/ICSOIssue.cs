@@ -62,9 +62,8 @@ namespace BrilaTro.FromERP
                     newsql = string.Format(newsql, WorkPointCode);
 
                     // Takes issues of type 委外发料 sourced from 委外订单 or 领料申请单 with an empty cHandler,
-                    // changed at or after @LastTime. The join to mom_orderdetail is on MoId only,
-                    // so an order with several detail rows repeats each issue line once per detail
-                    // row.
+                    // changed at or after @LastTime. Only the first mom_orderdetail row (lowest
+                    // SortSeq) of the order is taken, so each issue line appears once.
                     string sql = @"select 
                                a.cCode as IssueCode,
                                b.irowno as Sequence,
@@ -99,7 +98,7 @@ namespace BrilaTro.FromERP
                                inner  join {1}.dbo.rdrecords11 b on a.ID=b.ID
                                LEFT JOIN {1}.dbo.Inventory inv ON b.cInvCode = inv.cInvCode
                                left join {1}.dbo.mom_order c on a.iproorderid=c.MoId
-                               left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId
+                               OUTER APPLY (SELECT TOP 1 od.SortSeq FROM {1}.dbo.mom_orderdetail od WHERE od.MoId=c.MoId ORDER BY od.SortSeq) d
                                where   ISNULL(a.cHandler , '')=''  and (a.cSource='委外订单' or a.cSource='领料申请单') and a.cBusType='委外发料' AND ISNULL(a.dnmodifytime, a.dnmaketime)>=@LastTime
                                  update #TempRd set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'+isNULL(Version,'')+'~'+isNULL(Brand,'')+'~'+isNULL(cFree1,'')+'~'+isnull(cFree2,'')+'~'+isnull(cFree3,'')+'~'+isnull(cFree4,'')+'~'+isnull(cFree5,'')+'~'+isnull(cFree6,'')+'~'+isnull(cFree7,'')+'~'+isnull(cFree8,'')+'~'+isnull(cFree9,'')+'~'+isnull(cFree10,'')
                                 select distinct
