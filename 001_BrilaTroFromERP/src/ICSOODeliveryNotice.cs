@@ -38,6 +38,8 @@ namespace BrilaTro.FromERP
                 DataTable dt = LANTAVIAHelper.GetERPDB(SqlConn);
                 foreach (DataRow r in dt.Rows)
                 {
+                    try
+                    {
                     string ColspanPath = "";
                     DataTable dtconfig = LANTAVIAHelper.GetConfigStr(SqlConn, "ICSOODeliveryNotice", r["TenantId"].ToString());
                     foreach (DataRow Path in dtconfig.Rows)
@@ -223,6 +225,11 @@ namespace BrilaTro.FromERP
 
                     Sql = string.Format(Sql, TenantId, db, ColspanPath, ErpID);
                     LANTAVIAHelper.ExecuteDate(SqlConn, Sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
