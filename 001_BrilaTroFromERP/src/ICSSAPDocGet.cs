@@ -429,6 +429,7 @@ namespace BrilaTro.FromERP
                                     P_YB.Z_GERNR = new SAPGetDocInfoZS.ZWEBS_GERNR[1];
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
+                                    DiscardPendingChanges(dc);
                                     log.Error(ex.ToString());
                                 }
                             }
@@ -664,6 +665,7 @@ namespace BrilaTro.FromERP
                                     P_YB.Z_GERNR = new SAPGetDocInfoZS.ZWEBS_GERNR[1];
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
+                                    DiscardPendingChanges(dc);
                                     log.Error(ex.ToString());
                                 }
                             }
@@ -963,6 +965,7 @@ namespace BrilaTro.FromERP
                                     P_YB.Z_GERNR = new SAPGetDocInfoZS.ZWEBS_GERNR[1];
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
+                                    DiscardPendingChanges(dc);
                                     log.Error(ex.Message.ToString());
                                 }
                             }
@@ -1219,6 +1222,7 @@ namespace BrilaTro.FromERP
                                     P_YB.Z_GERNR = new SAPGetDocInfoZS.ZWEBS_GERNR[1];
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
+                                    DiscardPendingChanges(dc);
                                     log.Error(ex.ToString());
                                 }
                             }
@@ -1492,6 +1496,7 @@ namespace BrilaTro.FromERP
                                     P_YB.Z_GERNR = new SAPGetDocInfoZS.ZWEBS_GERNR[1];
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
+                                    DiscardPendingChanges(dc);
                                     log.Error(ex.ToString());
                                 }
                             }
@@ -1758,6 +1763,7 @@ namespace BrilaTro.FromERP
                                     P_YB.Z_GERNR = new SAPGetDocInfoZS.ZWEBS_GERNR[1];
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
+                                    DiscardPendingChanges(dc);
                                     log.Error(ex.ToString());
                                 }
 
@@ -1871,6 +1877,7 @@ namespace BrilaTro.FromERP
                                             }
                                             dc.SubmitChanges();
                                             //调拨出货过账
+                                            IsNew = false;
                                             var argSingleout = dc.ICSMTDOC.SingleOrDefault(a => a.MTDOCCode == Item.DANJU && a.SAPSequence == Item.POSNR && a.ExtensionID == ExtensionID && a.MTDOCType == "2" && a.WorkPoint == Info.WERKS);
                                             if (argSingleout == null)
                                             {
@@ -2008,6 +2015,7 @@ namespace BrilaTro.FromERP
                                                 }
                                                 dc.SubmitChanges();
                                                 //调拨出货过账
+                                                IsNew = false;
                                                 var argSingleout = dc.ICSMTDOC.SingleOrDefault(a => a.MTDOCCode == Item.DANJU && a.SAPSequence == Item.POSNR && a.ExtensionID == ExtensionID && a.MTDOCType == "2" && a.WorkPoint == Info.WERKS);
                                                 if (argSingleout == null)
                                                 {
@@ -2067,6 +2075,7 @@ namespace BrilaTro.FromERP
                                     P_YB.Z_GERNR = new SAPGetDocInfoZS.ZWEBS_GERNR[1];
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
+                                    DiscardPendingChanges(dc);
                                     log.Error(ex.ToString());
                                 }
                             }
@@ -2242,6 +2251,7 @@ namespace BrilaTro.FromERP
                                             }
                                             dc.SubmitChanges();
 
+                                            IsNew = false;
                                             var argSingleout = dc.ICSMTDOC.SingleOrDefault(a => a.MTDOCCode == Item.DANJU && a.SAPSequence == Item.POSNR && a.ExtensionID == ExtensionAfter && a.MTDOCType == "2" && a.WorkPoint == Info.WERKS);
                                             if (argSingleout == null)
                                             {
@@ -2429,6 +2439,7 @@ namespace BrilaTro.FromERP
                                                 }
                                                 dc.SubmitChanges();
 
+                                                IsNew = false;
                                                 var argSingleout = dc.ICSMTDOC.SingleOrDefault(a => a.MTDOCCode == Item.DANJU && a.SAPSequence == Item.POSNR && a.ExtensionID == ExtensionAfter && a.MTDOCType == "2" && a.WorkPoint == Info.WERKS);
                                                 if (argSingleout == null)
                                                 {
@@ -2488,6 +2499,7 @@ namespace BrilaTro.FromERP
                                     P_YB.Z_GERNR = new SAPGetDocInfoZS.ZWEBS_GERNR[1];
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
+                                    DiscardPendingChanges(dc);
                                     log.Error(ex.ToString());
                                 }
                             }
@@ -2735,7 +2747,7 @@ namespace BrilaTro.FromERP
                                                     argSingle.WorkPoint = Info.WERKS;
                                                     argSingle.CreatePerson = Info.XINGMING;
                                                     argSingle.CreateDateTime = Convert.ToDateTime(Info.DATE_C);
-                                                    argSingle.Quantity = Item.LINGYSL;
+                                                    argSingle.Quantity = 1;
                                                     argSingle.Amount = 0;
                                                     argSingle.WHCode = Item.LGORT.Trim();
                                                     argSingle.Status = "1";
@@ -2778,7 +2790,7 @@ namespace BrilaTro.FromERP
                                                     argSingle.WorkPoint = Info.WERKS;
                                                     argSingle.CreatePerson = Info.XINGMING;
                                                     argSingle.CreateDateTime = Convert.ToDateTime(Info.DATE_C);
-                                                    argSingle.Quantity = Item.LINGYSL;
+                                                    argSingle.Quantity = 1;
                                                     argSingle.Amount = 0;
                                                     argSingle.WHCode = Item.LGORT.Trim();
                                                     argSingle.Status = "1";
@@ -2825,6 +2837,7 @@ namespace BrilaTro.FromERP
                                     P_YB.Z_GERNR = new SAPGetDocInfoZS.ZWEBS_GERNR[1];
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
+                                    DiscardPendingChanges(dc);
                                     log.Error(ex.ToString());
                                 }
                             }
@@ -2842,6 +2855,21 @@ namespace BrilaTro.FromERP
             {
                 log.Error(ex.ToString());
             }
+        }
+
+        /// <summary>
+        /// Drops inserts and edits still pending in the context after a document's transaction
+        /// was rolled back, so they are not sent again with the next document.
+        /// </summary>
+        private static void DiscardPendingChanges(DataContext dc)
+        {
+            ChangeSet changes = dc.GetChangeSet();
+            foreach (object entity in changes.Inserts)
+            {
+                dc.GetTable(entity.GetType()).DeleteOnSubmit(entity);
+            }
+            dc.Transaction = null;
+            dc.Refresh(RefreshMode.OverwriteCurrentValues, changes.Updates);
         }
 
         #region 接口调用
