@@ -57,8 +57,8 @@ namespace BrilaTro.FromERP
         {
 
 
-            // A single try covers the whole loop, so an exception for one plant skips all plants
-            // after it in this run.
+            // Each plant has its own try inside the loop, so an exception for one plant is logged
+            // and the plants after it in this run are still synced.
             try
             {
                 var conStr = LANTAVIAHelper.GetConnectString();
@@ -66,6 +66,8 @@ namespace BrilaTro.FromERP
                 var dt = LANTAVIAHelper.GetERPDB(conStr);
                 foreach (DataRow dr in dt.Rows)
                 {
+                    try
+                    {
                     // Read again on each pass because string.Format below replaces the template;
                     // reusing the formatted value would lose its {0} placeholder for the next
                     // plant.
@@ -183,6 +185,11 @@ LEFT JOIN {1}.dbo.[SO_SODetails] b With(NoLock) ON a.iSOsID=b.iSOsID
                     // SQL would have to be doubled or Format throws.
                     sql = string.Format(sql, WorkPointSql, ERPDB);
                     LANTAVIAHelper.ExecuteDate(conStr, sql);
+                    }
+                    catch (Exception exPoint)
+                    {
+                        log.Error(dr["WorkPointCode"].ToString() + " " + exPoint.ToString());
+                    }
                 }
             }
             catch (Exception ex)
