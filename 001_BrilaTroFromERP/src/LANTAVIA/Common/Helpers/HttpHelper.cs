@@ -28,8 +28,10 @@ namespace LANTAVIA.Common.Helpers
 		//Ping测试
 		public static bool PingTest (string ip)
         {
-			Ping ping = new Ping();
-			PingReply reply = ping.Send(IPAddress.Parse(ip), 1000);
+			PingReply reply;
+			using (Ping ping = new Ping()) {
+				reply = ping.Send(IPAddress.Parse(ip), 1000);
+			}
 			if (reply.Status == IPStatus.Success) {
 				return true;
 			}
@@ -48,6 +50,7 @@ namespace LANTAVIA.Common.Helpers
 			try {
 				var request = WebRequest.Create(url);
 				var response = request.GetResponse();
+				response.Close();
 			}
 			catch (WebException ex) {
 				return false;
