@@ -41,6 +41,8 @@ namespace BrilaTro.FromERP
                 DataTable dt = LANTAVIAHelper.GetERPDB(conStr);
                 foreach (DataRow map in dt.Rows)
                 {
+                try
+                {
                 //获取变量
                 var fieldStr = "";
                 System.Data.DataTable columnSql = LANTAVIAHelper.GetConfigStr(conStr, "LANTAVIABrrowOut", map["TenantId"].ToString());
@@ -192,6 +194,11 @@ LEFT JOIN {1}.dbo.[InvDoc_LendLine] b With(NoLock) ON a.BrrowDetailID=b.ID
                 sql = string.Format(sql, supplierId, str, fieldStr, whCode);
                 LANTAVIAHelper.ExecuteDate(conStr, sql);
                 log.Info(sql);
+                }
+                catch (Exception ex)
+                {
+                    log.Error(ex.ToString());
+                }
                 }
             }
             catch (Exception ex)
