@@ -39,6 +39,8 @@ namespace BrilaTro.FromERP
                 DataTable dt = LANTAVIAHelper.GetERPDB(conStr);
                 foreach (DataRow map in dt.Rows)
                 {
+                try
+                {
                 //获取变量
                 var fieldStr = "";
                 System.Data.DataTable columnSql = LANTAVIAHelper.GetConfigStr(conStr, "LantaviaCustomer", map["Tenantid"].ToString());
@@ -64,14 +66,14 @@ namespace BrilaTro.FromERP
                                       A.ID as Id,
                                       A.Code as CusCode,
                                       B.Name as CusName,
-                                      ISNULL(A.CreatedOn,A.ModifiedOn) AS MTIME,
+                                      ISNULL(A.ModifiedOn,A.CreatedOn) AS MTIME,
                                       '{0}' as TenantId
 			                          {2}
 			                      INTO #TempCustomer
                                 from {1}.dbo.[CBO_Customer]  A 
                                 LEFT JOIN {1}.dbo.[CBO_Customer_trl] B ON A.ID=B.ID AND B.SysMLFlag = 'zh-CN'
 			                    LEFT JOIN {1}.dbo.[Base_Organization] C ON A.Org=C.ID
-                                WHERE C.id='{3}' AND ISNULL(A.CreatedOn,A.ModifiedOn)>=@LastTime
+                                WHERE C.id='{3}' AND ISNULL(A.ModifiedOn,A.CreatedOn)>=@LastTime
                                         ORDER BY A.Code
 
                                         IF NOT EXISTS(SELECT * FROM #TempCustomer)
@@ -113,6 +115,11 @@ namespace BrilaTro.FromERP
                 sql = string.Format(sql, supplierId, str, fieldStr, erpId);
                 LANTAVIAHelper.ExecuteDate(conStr, sql);
                 log.Info(sql);
+                }
+                catch (Exception ex)
+                {
+                    log.Error(ex.ToString());
+                }
                 }
             }
             catch (Exception ex)
