@@ -149,11 +149,19 @@ namespace BrilaTro.FromERP
                             foreach (var HeadInfo in response.ZCHECK_HEAD)
                             {
 
-                                // Numbering restarts at 10 for each lot header and rises by 10
-                                // only when a notice is newly inserted. For example, items that
-                                // are new, then existing, then new get 10 and 20, and the existing
+                                // Numbering starts 10 past the highest Sequence already stored for
+                                // the lot and plant (10 for a new lot) and rises by 10 only when a
+                                // notice is newly inserted. For example, with 10 stored, items that
+                                // are new, then existing, then new get 20 and 30, and the existing
                                 // one keeps its stored Sequence.
                                 string Sequence = "10";
+                                int maxSequence = 0;
+                                foreach (string usedSequence in de.LANTAVIADeliveryNotice.Where(a => a.DNCode == HeadInfo.PRUEFLOS && a.WorkPoint == HeadInfo.WERKS).Select(a => a.Sequence).ToList())
+                                {
+                                    int usedNumber;
+                                    if (int.TryParse(usedSequence, out usedNumber) && usedNumber > maxSequence) maxSequence = usedNumber;
+                                }
+                                if (maxSequence > 0) Sequence = (maxSequence + 10).ToString();
                                 foreach (var Item in ZCHECK_ITEM.Where(a => a.PRUEFLOS == HeadInfo.PRUEFLOS))
                                 {
                                     PRUEFLOS = Item.PRUEFLOS;
