@@ -402,7 +402,7 @@ namespace BrilaTro.FromERP
                                                     Colspan = "~" + bar.GERNR + "~~~~~~~~~~~~";
                                                 }
                                                 //判断拓展属性是否存在
-                                                LANTAVIAExtension sinewyExtension = dc.LANTAVIAExtension.SingleOrDefault(a => a.Colspan == Colspan);
+                                                LANTAVIAExtension sinewyExtension = dc.LANTAVIAExtension.SingleOrDefault(a => a.Colspan == Colspan && a.WorkPoint == Item.WERKS);
                                                 if (sinewyExtension == null)
                                                 {
                                                     ExtensionID = AppConfig.GetGuid();
