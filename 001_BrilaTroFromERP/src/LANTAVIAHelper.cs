@@ -170,7 +170,7 @@ namespace BrilaTro.FromERP
                                             --根据时间过滤所需数据放入临时表，必须要有MTIME字段
                                             {3}
                                             --从临时表取出最后修改日期
-                                            SELECT @LastTime=MAX(MTIME) FROM {4} 
+                                            SELECT @LastTime=ISNULL(MAX(MTIME),@LastTime) FROM {4} 
                                             --更新时间表同步日期
                                             UPDATE ICSERPTime SET Date=CONVERT(VARCHAR(10),@LastTime,23),Time=CONVERT(VARCHAR(10),@LastTime,24),DateTime=@LastTime,MTIME=GETDATE()  WHERE Namespace='{0}' AND Class='{1}' AND WorkPoint='{2}'
                                             ";
@@ -370,6 +370,7 @@ namespace BrilaTro.FromERP
                                 {
                                     sqlTran.Rollback();
                                     log.Error(ex.ToString() + Environment.NewLine + "异常SQL：" + Environment.NewLine + sql);
+                                    throw;
                                 }
                             }
                         }

@@ -35,7 +35,7 @@ namespace BrilaTro.Tests
 
             Assert.Contains("WHERE Namespace='BrilaTro.FromERP' AND Class='ICSBOM6000' AND WorkPoint='O''Neil'", sql);
             Assert.Contains("SELECT * INTO #TempBOM FROM bom WHERE MTIME>=@LastTime", sql);
-            Assert.Contains("SELECT @LastTime=MAX(MTIME) FROM #TempBOM", sql);
+            Assert.Contains("SELECT @LastTime=ISNULL(MAX(MTIME),@LastTime) FROM #TempBOM", sql);
             Assert.True(sql.IndexOf("INTO #TempBOM") < sql.IndexOf("UPDATE ICSERPTime"));
         }
     }
