@@ -43,6 +43,8 @@ namespace BrilaTro.FromERP
                 string projectName = this.GetType().Namespace;
                 foreach (DataRow erpDr in LANTAVIAHelper.GetERPDB(connstr).Rows)
                 {
+                  try
+                  {
                     rcvDB = "";
                     paraTable = LANTAVIAHelper.GetConfigStr(connstr, "LANTAVIAInspectionDoc", erpDr["TenantCode"].ToString());
                     foreach (DataRow pDr in paraTable.Rows)
@@ -204,12 +206,12 @@ namespace BrilaTro.FromERP
                     dic1.Add("CreatorUserName", "'job'");
                     dic1.Add("TenantId", $"'{tenantId}'");
                     a += "\r\n";
-                    a += LANTAVIAHelper.InsertSQL("LANTAVIAInspectionDoc", dic1) + @"  #TempINS a
+                    a += LANTAVIAHelper.InsertSQL("LANTAVIAInspectionDoc", dic1) + @"  (SELECT *, ROW_NUMBER() OVER (PARTITION BY DocNo ORDER BY RCVID) AS HeaderRowNo FROM #TempINS) a
                             LEFT JOIN LANTAVIAInspectionDoc b ON a.DocNo=b.DocNo and a.TenantId=b.TenantId
                             inner join LANTAVIAExtension c on a.Colspan=c.Colspan    and a.TenantId=c.TenantId
                             --INNER JOIN ICSINVENTORY d ON a.InvCode=d.ItemCode   and a.TenantId=d.TenantId                         
                             --LEFT JOIN LantaviaWarehouse e ON a.WarehouseCode=e.WarehouseCode   and a.TenantId=e.TenantId
-                            WHERE b.DocNo IS NULL and a.TenantId='" + tenantId + "' ";
+                            WHERE b.DocNo IS NULL and a.HeaderRowNo=1 and a.TenantId='" + tenantId + "' ";
 
                     a += " DROP TABLE #TempINS";
                    
@@ -217,6 +219,11 @@ namespace BrilaTro.FromERP
                     a = string.Format(a, tenantId, erpDB, rcvDB, erpID);
                     LANTAVIAHelper.ExecuteDate(connstr, a);
                     log.Info(a);
+                  }
+                  catch (Exception ex)
+                  {
+                    log.Error(ex.ToString());
+                  }
                 }
 
 
