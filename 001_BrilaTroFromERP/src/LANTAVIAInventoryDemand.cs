@@ -143,7 +143,7 @@ namespace BrilaTro.FromERP
                     dic1.Add("CreatorUserName", "'job'");
                     dic1.Add("TenantId", $"'{tenantId}'");
                     a += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dic1) + @"#TempExtension a
-                        LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan  and a.TenantId=b.TenantId
+                        LEFT JOIN LANTAVIAExtension b ON a.Colspan=b.Colspan  and a.TenantId=b.TenantId
                         WHERE b.Colspan IS NULL";
 
                     a += "--删除数据\r\n\r\nSELECT  a.DemandDetailId INTO #tableICSMOApply\r\n" +
