@@ -78,7 +78,8 @@ namespace BrilaTro.FromERP
                             foreach (var item in MARARESPONSE.T_MARA)
                             {
                                 string invCode = item.MATNR.TrimStart('0');
-                                LANTAVIAInventory linv = dbc.LANTAVIAInventory.SingleOrDefault(a => a.InvCode == invCode && a.WorkPoint == item.WERKS);
+                                LANTAVIAInventory linv = dbc.LANTAVIAInventory.SingleOrDefault(a => a.InvCode == invCode && a.WorkPoint == item.WERKS)
+                                    ?? LANTAVIAInventoryList.FirstOrDefault(a => a.InvCode == invCode && a.WorkPoint == item.WERKS);
                                 if (linv == null)
                                 {
                                     linv = new LANTAVIAInventory();
@@ -106,6 +107,9 @@ namespace BrilaTro.FromERP
                                     LANTAVIAInventoryList.Add(linv);
                                 }
 
+                                if (dbc.LANTAVIAInventoryDetail.Any(d => d.WorkPoint == item.WERKS && d.INVCode == invCode && d.WHCode == item.LGORT)
+                                    || LANTAVIAInventoryDetailList.Any(d => d.WorkPoint == item.WERKS && d.INVCode == invCode && d.WHCode == item.LGORT))
+                                    continue;
                                 LANTAVIAInventoryDetail linvDetail = new LANTAVIAInventoryDetail();
                                 linvDetail.ID = BrilaTro.Base.Config.AppConfig.AppConfig.GetGuid();
                                 linvDetail.MUSER = "JOB";
