@@ -79,7 +79,7 @@ namespace BrilaTro.FromERP
                             SumCount++;
                             sql += @"   IF EXISTS(select INVCode from LANTAVIAInventory where InvCode='"+ Quote(item.MATNR.TrimStart('0')) +"' AND WorkPoint='"+ Quote(item.WERKS) +@"')
                                         BEGIN
-	                                        UPDate LANTAVIAInventory set InvName='"+ item.MAKTX.Replace('\'', '\"') + "',InvDesc='"+ item.DESCR.Replace('\'', '\"') + @"'
+	                                        UPDate LANTAVIAInventory set InvName='"+ Quote(item.MAKTX) + "',InvDesc='"+ Quote(item.DESCR) + @"'
                                             ,InvUnit='" + Quote(item.MEINS) + "',ClassCode='" + Quote(item.MATKL) + "',ClassName='" + Quote(item.EXTWG) + @"'
 	                                        ,InvRate ='"+ Quote(Convert.ToString(item.NTGEW)) +"',InvBrand='"+ Quote(item.MTART) + @"',MUSER='JOB',MUSERName='JOB',MTIME=GETDATE(),LotEnable='1'
                                             ,DrawingNo='" + Quote(item.TEST1) + @"',Version='" + Quote(item.TEST2) + @"'
@@ -92,7 +92,7 @@ namespace BrilaTro.FromERP
                                         ,InvIQC,InvFQC,EffectiveEnable,EffectiveDays,BatchEnable,LotEnable,PrintEnable
                                         ,MUSER,MUSERName,MTIME,WorkPoint,DrawingNo,Version)
                                          values
-                                        ('" + BrilaTro.Base.Config.AppConfig.AppConfig.GetGuid() + "','" + Quote(item.MATNR.TrimStart('0')) + "','" + item.MAKTX.Replace('\'', '\"') + "','" + item.DESCR.Replace('\'', '\"') + @"'
+                                        ('" + BrilaTro.Base.Config.AppConfig.AppConfig.GetGuid() + "','" + Quote(item.MATNR.TrimStart('0')) + "','" + Quote(item.MAKTX) + "','" + Quote(item.DESCR) + @"'
                                         ,'" + Quote(item.MEINS) + "','" + Quote(item.MATKL) + "','" + Quote(item.EXTWG) + "','" + Quote(Convert.ToString(item.NTGEW)) + "','" + Quote(item.MTART) + @"'
                                         ,0,0,0,0,0,1,0
                                         ,'JOB','JOB','" + DateTime.Now + "','" + Quote(item.WERKS) + "','" + Quote(item.TEST1) + "','" + Quote(item.TEST2) + @"')
