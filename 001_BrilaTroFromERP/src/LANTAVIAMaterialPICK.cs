@@ -47,6 +47,8 @@ namespace BrilaTro.FromERP
                 DataTable erp = LANTAVIAHelper.GetERPDB(connectStr);
                 foreach (DataRow row in erp.Rows)
                 {
+                    try
+                    {
                     string erpDBName = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string workPointCode = row["WorkPointCode"].ToString();
                     string jobName = GetType().Name + workPointCode;
@@ -173,6 +175,11 @@ LEFT JOIN {1}.dbo.[MO_IssueDocLine] b With(NoLock) ON a.ApplyDetailID=b.ID
                     sql = sql + @"  DROP TABLE #TempExtension   DROP TABLE #tableICSMOApply";
                     sql = string.Format(sql, workPointSql, erpDBName);
                     LANTAVIAHelper.ExecuteDate(connectStr, sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
