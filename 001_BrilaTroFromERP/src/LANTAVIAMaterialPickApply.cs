@@ -39,6 +39,8 @@ namespace BrilaTro.FromERP
                 DataTable dt = LANTAVIAHelper.GetERPDB(SqlConn);
                 foreach (DataRow r in dt.Rows)
                 {
+                    try
+                    {
                     string ColspanPath = "";
                     DataTable dtconfig = LANTAVIAHelper.GetConfigStr(SqlConn, "ICSMOApply", r["TenantId"].ToString());
                     foreach (DataRow Path in dtconfig.Rows)
@@ -204,6 +206,11 @@ LEFT JOIN {1}.dbo.[Issue_IssueApplyDocLine] b With(NoLock) ON a.ApplyDetailID=b.
 
                     Sql = string.Format(Sql, TenantId, db, ColspanPath, ErpID);
                     LANTAVIAHelper.ExecuteDate(SqlConn, Sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
