@@ -216,14 +216,14 @@ namespace BrilaTro.FromERP
                             INNER JOIN ICSMOApplyNegDetail b ON a.ID=b.ID  and a.TenantId=b.TenantId
                             inner join LANTAVIAExtension c on a.Colspan=c.Colspan and a.TenantId=c.TenantId
                             INNER JOIN ICSINVENTORY d ON a.InvCode=d.ItemCode   and a.TenantId=d.TenantId
-                            INNER JOIN LantaviaWarehouse e ON a.WHCode=e.WarehouseCode   and a.TenantId=e.TenantId
+                            LEFT JOIN LantaviaWarehouse e ON a.WHCode=e.WarehouseCode   and a.TenantId=e.TenantId
                             WHERE a.TenantId='" + TenantId + @"' ";
                     dicLineEQ.Add("IssueNegQuantity", "'0'");
                     body += LANTAVIAHelper.InsertSQL("ICSMOApplyNegDetail", dicLineEQ) + @"  #TempPick a
                             LEFT JOIN ICSMOApplyNegDetail b ON a.ID=b.ID  and a.TenantId=b.TenantId
                             inner join LANTAVIAExtension c on a.Colspan=c.Colspan and a.TenantId=c.TenantId
                             INNER JOIN ICSINVENTORY d ON a.InvCode=d.ItemCode   and a.TenantId=d.TenantId
-                            INNER JOIN LantaviaWarehouse e ON a.WHCode=e.WarehouseCode   and a.TenantId=e.TenantId
+                            LEFT JOIN LantaviaWarehouse e ON a.WHCode=e.WarehouseCode   and a.TenantId=e.TenantId
                             WHERE b.ID IS NULL and a.TenantId='" + TenantId + @"' ";
                     #endregion
 
@@ -236,7 +236,14 @@ namespace BrilaTro.FromERP
                     #endregion
                     #endregion
                     body = string.Format(body, TenantId, DB, JOnsParam, business);
-                    LANTAVIAHelper.ExecuteDate(DBWMS, body);
+                    try
+                    {
+                        LANTAVIAHelper.ExecuteDate(DBWMS, body);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
