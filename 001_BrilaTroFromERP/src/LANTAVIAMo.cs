@@ -38,10 +38,12 @@ namespace BrilaTro.FromERP
                 string name = GetType().Namespace;
 
                 DataTable dtWorkPoint = LANTAVIAHelper.GetERPDB(connectionString);
-                // The try/catch wraps the whole loop, so an error on one plant stops all the
+                // Each plant has its own try/catch, so an error on one plant does not stop the
                 // plants after it in this run.
                 foreach (DataRow drWorkPoint in dtWorkPoint.Rows)
                 {
+                  try
+                  {
                     // The config value is read again on every pass because string.Format replaces
                     // the {0} in the template with the plant code.
                     string dbname = LANTAVIAHelper.GetConfigString()["ERPDB"];
@@ -203,6 +205,11 @@ LEFT JOIN {1}.dbo.[mom_orderdetail] b With(NoLock) ON a.MODetailID=CAST(b.MoDId 
                     // The full script goes to the shop-floor database in one call. The temp tables
                     // exist only for that batch.
                     LANTAVIAHelper.ExecuteDate(connectionString, sqlMO);
+                  }
+                  catch (Exception ex)
+                  {
+                      log.Error(ex.ToString());
+                  }
                 }
             }
             catch(Exception ex)
