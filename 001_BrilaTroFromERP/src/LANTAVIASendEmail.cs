@@ -66,8 +66,8 @@ namespace BrilaTro.FromERP
                 sourceDB = string.Format(sourceDB, WorkPointCode);
 
 
-                // The query has no WorkPoint filter, so every plant iteration selects the same
-                // ASNs, and each is mailed once per plant row.
+                // The query is filtered by WorkPoint, so each plant iteration selects only its
+                // own ASNs.
                 string sql = @"SELECT  a.ASNID, a.STNO,a.VENDORCODE,b.VenName AS VENDORNAME,a.Auditor,CONVERT(NVARCHAR(50),a.CREATETIME,23) as CREATETIME,
                            a.CREATEUSER,a.ADDITION1,a.ADDITION2,CONVERT(NVARCHAR(50),
                            a.EXPARRIVALDATE,23) as EXPARRIVALDATE,
@@ -77,6 +77,7 @@ namespace BrilaTro.FromERP
                            LEFT JOIN ICSPOArrive c ON a.STNO = c.STNO
 						   where  datediff( dd, EXPARRIVALDATE,getdate())>=3 and a.STSTATUS='2' and c.cCode IS NULL ";
 
+                sql += " and a.WorkPoint='" + WorkPointCode.Replace("'", "''") + "' ";
                 DataTable dtPO = LANTAVIAHelper.ExecuteTable(ConnectionString, sql);
 
                 // Mail is only sent when the MailOpen setting is exactly "true" (case-sensitive).
@@ -112,9 +113,10 @@ namespace BrilaTro.FromERP
                                 E_MAIL = E_MAIL + row1["F_Email"].ToString() + ",";
                             }
 
-                            // With no matching user, TOAddress is empty and the mail has no To
-                            // address.
+                            // With no matching user, TOAddress is empty and the ASN is
+                            // skipped.
                             string TOAddress = E_MAIL.TrimEnd(',');
+                            if (string.IsNullOrEmpty(TOAddress)) continue;
                             string CCAddress = "";
                             string Subject = "有来自示例SRM平台送货订单信息";
                             bool IsBodyHtml = false;
@@ -158,15 +160,14 @@ namespace BrilaTro.FromERP
             // the error text on failure. The exception is then rethrown.
             try
             {
-                SmtpClient client = new SmtpClient
+                using (SmtpClient client = new SmtpClient
                 {
                     UseDefaultCredentials = false,
                     Host = SendHost,
                     Port = SendPort,
                     Credentials = new NetworkCredential(SendAddress, SendPassword)
-                };
-
-                MailMessage mail = new MailMessage
+                })
+                using (MailMessage mail = new MailMessage
                 {
                     Subject = Subject,
                     SubjectEncoding = Encoding.GetEncoding("utf-8"),
@@ -174,7 +175,8 @@ namespace BrilaTro.FromERP
                     From = new MailAddress(SendAddress, SendDisplayName),
                     IsBodyHtml = IsBodyHtml,
                     Body = Body
-                };
+                })
+                {
 
                 // Splitting on ',' and skipping empty pieces tolerates leading, trailing or
                 // doubled commas.
@@ -197,6 +199,7 @@ namespace BrilaTro.FromERP
                 }
 
                 client.Send(mail);
+                }
 
                 // If logging fails after a successful send, the catch logs again as failed and
                 // rethrows, so the mail is recorded as status 2 even though it went out.
