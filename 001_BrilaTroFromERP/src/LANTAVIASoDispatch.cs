@@ -62,6 +62,8 @@ namespace BrilaTro.FromERP
                 DataTable dt = LANTAVIAHelper.GetERPDB(connect);
                 foreach (DataRow row in dt.Rows)
                 {
+                    try
+                    {
                     // The configured ERPDB string is re-read on each pass because string.Format
                     // replaces it with the plant-specific database name two lines below.
                     string ERPConfig = LANTAVIAHelper.GetConfigString()["ERPDB"];
@@ -243,12 +245,16 @@ LEFT JOIN {1}.dbo.[DispatchLists] b With(NoLock) ON a.SDNDetailID=CAST(b.AutoID 
                     // all the SQL must be concatenated before this point.
                     sql = string.Format(sql, sqlWorkPoint, ERPConfig);
                     LANTAVIAHelper.ExecuteDate(connect, sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failure for one plant is logged so that later plants still run.
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
             {
-                // A failure for one plant is logged here and also ends the loop, so later plants
-                // in the table are not processed on this run.
                 log.Error(ex.ToString());
             }
         }
