@@ -47,8 +47,8 @@ namespace BrilaTro.FromERP
         }
 
         /// <summary>
-        /// One try covers the whole site loop, so an exception on one site stops the remaining
-        /// sites for this run.
+        /// Each site has its own try, so an exception on one site is logged and the remaining sites
+        /// still run.
         /// </summary>
         public void Execute()
         {
@@ -59,6 +59,8 @@ namespace BrilaTro.FromERP
                 DataTable dt = LANTAVIAHelper.GetERPDB(connectString);
                 foreach (DataRow r in dt.Rows)
                 {
+                    try
+                    {
                     // The pattern is read again on each iteration because DBName is overwritten
                     // with the formatted name, e.g. "ERP_{0}" becomes "ERP_01" for site "01".
                     string DBName = LANTAVIAHelper.GetConfigString()["ERPDB"];
@@ -223,6 +225,11 @@ LEFT JOIN {1}.dbo.[TransVouchs] b With(NoLock) ON ISNULL(a.TransferDetailID,'')=
                     // Sends the whole script in one call, so the temp tables remain visible to
                     // each statement until they are dropped.
                     LANTAVIAHelper.ExecuteDate(connectString, SQL);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
 
             }
