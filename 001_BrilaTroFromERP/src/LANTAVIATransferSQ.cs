@@ -71,6 +71,8 @@ namespace BrilaTro.FromERP
                 // and every WorkPoint filter.
                 foreach (System.Data.DataRow dr in dt.Rows)
                 {
+                    try
+                    {
 
                     // The configured ERPDB value is a format template whose {0} takes the plant
                     // code, giving each plant its own ERP database name.
@@ -236,13 +238,18 @@ LEFT JOIN {1}.dbo.[ST_AppTransVouchs] b With(NoLock) ON ISNULL(a.TransferDetailI
                     // throw.
                     sqlTransfer = string.Format(sqlTransfer, cWorkPointSql, erpDB);
                     LANTAVIAHelper.ExecuteDate(strConn, sqlTransfer);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
 
             }
             catch (Exception ex)
             {
-                // An exception for any plant is logged here and ends the loop, so the remaining
-                // plants wait for the next run.
+                // An exception outside the per-plant work is logged here; each plant's own
+                // exception is logged inside the loop and the remaining plants still run.
                 log.Error(ex.ToString());
             }
         }
