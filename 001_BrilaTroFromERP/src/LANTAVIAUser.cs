@@ -48,8 +48,8 @@ namespace BrilaTro.FromERP
                                         NEWID() AS ID,CASE WHEN b.rEmployState='10' THEN '1' ELSE '0' END AS StartFlag,
                                         b.dEnterUnitDate AS CreateDate,
                                         'job' AS CreateUserCode,
-                                        b.dLastDate AS ModifyUserCode,
-                                        '' AS ModifyDate,
+                                        'job' AS ModifyUserCode,
+                                        b.dLastDate AS ModifyDate,
                                         GETDATE() AS MTIME 
                                         ,'{0}' as F_Location
                                         INTO #TempUser
