@@ -56,10 +56,9 @@ namespace BrilaTro.FromERP
                     string sql = $@"select RuleCode,a.Prefix,a.Suffix,a.DateCode,a.SerialLength,a.RuleSeq
 from SysLabelRule a with(nolock) where RuleCode='Mo2Lot'  and TenantId='{SqlText(tenantId)}'  ";
                     DataTable dtRule = LANTAVIAHelper.ExecuteTable(connectString, sql);
-                    // This returns from the whole run instead of skipping the tenant, so every
-                    // tenant after the first one without a Mo2Lot rule is left unprocessed.
+                    // A tenant without a Mo2Lot rule is skipped and the next tenant is processed.
                     if (dtRule == null || dtRule.Rows.Count == 0)
-                        return;
+                        continue;
                     /*
                      * step 002 读取未生成LOT作业信息
                     供电信息临时工单带"NK"，电池工单带"FW”
@@ -112,17 +111,20 @@ where Id={ConvertExt.ToInt64(workOrderItem["Id"])} and MoStatus='mostatus_initia
                                  */
                                 row3str = row3str + $@"
  insert into LantaviaMo2Lot (MoId,MoCode,MoSeq,Lotno,LotSeq,LotQty,LotStatus,PrintTimes,TenantId,CreationTime,CreatorUserId,CreatorUserName)
- select {ConvertExt.ToInt64(workOrderItem["Id"])},'{SqlText(ConvertExt.ToStringExt(workOrderItem["MoCode"]))}',{ConvertExt.ToInt64(workOrderItem["MoSeq"])},'{SqlText(lotno)}',1,{ConvertExt.ToDecimal(workOrderItem["MoPlanQty"])},'lotstatus_new',0,'{SqlText(tenantId)}',GETDATE(),'c65321b94c804dc26eb93a0ba67c8a2a','jobuser'";
+ select {ConvertExt.ToInt64(workOrderItem["Id"])},'{SqlText(ConvertExt.ToStringExt(workOrderItem["MoCode"]))}',{ConvertExt.ToInt64(workOrderItem["MoSeq"])},'{SqlText(lotno)}',1,1,'lotstatus_new',0,'{SqlText(tenantId)}',GETDATE(),'c65321b94c804dc26eb93a0ba67c8a2a','jobuser'";
                             }
 
                             // The lots are written before the status update. If this fails, the
                             // order stays initial with no lots and is picked up again on the next
                             // run.
                             LANTAVIAHelper.ExecuteDate(connectString, row3str);
+                            LANTAVIAHelper.ExecuteDate(connectString, row2str2);
+                            row2str2 = "";
                         }
-                        // The status updates for all orders go in one batch after every lot
-                        // insert. They only change orders still in mostatus_initial.
-                        LANTAVIAHelper.ExecuteDate(connectString, row2str2);
+                        // Each order's status update runs right after its own lot insert. It only
+                        // changes orders still in mostatus_initial.
+                        if (row2str2 != "")
+                            LANTAVIAHelper.ExecuteDate(connectString, row2str2);
 
                     }
                 }
