@@ -205,7 +205,8 @@ and a.ProcessingStatus=1
                     DataTable dataTable = LANTAVIAHelper.ExecuteTable(connectStr, sql);
                     if (dataTable == null || dataTable.Rows.Count == 0)
                     {
-                        throw new Exception(" 没有要处理的铭牌、FAT数据");
+                        LANTAVIAHelper.WriteLogFile(" 没有要处理的铭牌、FAT数据", "");
+                        continue;
                     }
 
                     #endregion
