@@ -377,10 +377,9 @@ namespace NFine.Data.Extensions
         public static bool ExecuteNonQueryWithConnAndGO(string connString, string sql)
         {
             bool rtn = true;
-            // \b means "GO" inside a longer identifier does not split, but it still splits on a
-            // standalone word GO inside a string literal or comment. Splitting "A GO B" gives the
-            // batches "A " and " B".
-            string[] sqlList = Regex.Split(sql, @"\bGO\b", RegexOptions.IgnoreCase);
+            // Splits only on a line that holds GO alone, so the word GO inside a statement, string
+            // literal or comment on a line with other text does not split.
+            string[] sqlList = Regex.Split(sql, @"^\s*GO\s*$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             using (SqlConnection conn = GetConnByString(connString))
             {
                 conn.Open();
