@@ -115,7 +115,7 @@ values ('" + row["CreateTime"].ToString().Replace("'", "''") + "','" + row["IPAd
                     if (_Cas600.Count() == 0)
                     {
                         log.Info("没有数据行");
-                        return;
+                        continue;
                     }
                     string data = JsonConvert.SerializeObject(_Cas600); //数据串
                     var postResultFor600 = HttpHelper.HttpClientPost<ResponseInfoDto>(LANTAVIAHelper.GetConfigString()["RenrevoCapUrl"], data, new Dictionary<string, string> { { "deipaaskeyauth", "YOUR_DEIPAAS_KEY" } }, "application/json", "", "").Result;
