@@ -153,7 +153,7 @@ from
                             if (SubKey != null)
                             {
                                 var value = values[keys.FindIndex(x => x == SubKey)];
-                                columns.Add("ItemCode", item.ItemCode.Replace(SubKey, value).Replace("-", ""));
+                                columns.Add("ItemCode", (value + item.ItemCode.Substring(SubKey.Length)).Replace("-", ""));
                             }
                             else
                             {
@@ -195,7 +195,7 @@ from
                             }
                             foreach (KeyValuePair<string, string> keyValuePair in columns)
                             {
-                                sqlDataItem += " '" + keyValuePair.Value?.Replace("'", "''") + "' as " + keyValuePair.Key + @" ,";
+                                sqlDataItem += " '" + keyValuePair.Value?.Replace("'", "''").Replace("{", "{{").Replace("}", "}}") + "' as " + keyValuePair.Key + @" ,";
 
 
                             }
@@ -213,7 +213,7 @@ select  a.ItemCode,a.ItemAddCode,a.ItemName,a.ItemDesc,a.ItemStd,'itemtype_finis
 ,left( a.ItemAttribute,1),a.ITEMUnit,a.ItemMainCategoryCode,a.ITEMMODEL,a.ItemCasNo,a.ItemMolecularFormula,a.GR,a.Free1,a.Free2,a.Free3,a.Free4
 ,Mtime,'job','job','{0}'
 from #tempFromErp4ItemCode a
-left join LantaviaInventory b with(nolock) on a.itemcode=b.itemcode
+left join LantaviaInventory b with(nolock) on a.itemcode=b.itemcode and b.TenantId='{0}'
 where 1=1
 and b.id is null
 
@@ -226,7 +226,7 @@ ItemName=a.ItemName,ItemDesc=a.ItemDesc,ItemStd=a.ItemStd,ItemAttribute=left( a.
 ,ItemCasNo=a.ItemCasNo,ItemMolecularFormula=a.ItemMolecularFormula,Default1=a.Free1,Default2=a.Free2,Default3=a.Free3,Default4=a.Free4
 ,LastModificationTime=a.Mtime,LastModifierUserId='job',LastModifierUserName='job'
 from #tempFromErp4ItemCode  a
-left join LantaviaInventory b with(nolock) on a.itemcode=b.itemcode
+left join LantaviaInventory b with(nolock) on a.itemcode=b.itemcode and b.TenantId='{0}'
 where 1=1
 and b.Id  is not null
 
