@@ -48,6 +48,8 @@ namespace BrilaTro.FromERP
                 DataTable dtIce = LANTAVIAHelper.GetERPDB(strConn);
                 foreach (DataRow dr in dtIce.Rows)
                 {
+                    try
+                    {
 
                     DateTime beginTime = new DateTime(2000, 1, 1, 0, 0, 0);
                     DateTime endTime = DateTime.Now; //正式使用的代码 用此代码
@@ -149,6 +151,7 @@ left join
 select sum(RecordingHours) RecordingHours,
 t.LotNo,t.OpCode
 from LantaviaManualRecording t with(nolock)
+where t.TenantId='{0}'
 group by t.LotNo,t.OpCode
 ) f on a.Lotno=f.LotNo and e.OpCode=f.OpCode
 left join
@@ -156,15 +159,16 @@ left join
 where t.CollectStatus='End' 
 and t.IsHistory='N'
 and t.CollectForm='Standard'
+and t.TenantId='{0}'
 group by t.LotNo,t.OpCode
 ) g on a.Lotno=g.LotNo and e.OpCode=g.OpCode
 left join
 (
-select t.LotNo,t.OpCode ,sum(t.GoodQty) GoodQty from LantaviaLotOnWip t with(nolock)group by t.LotNo,t.OpCode
+select t.LotNo,t.OpCode ,sum(t.GoodQty) GoodQty from LantaviaLotOnWip t with(nolock) where t.TenantId='{0}' group by t.LotNo,t.OpCode
 ) g2 on a.Lotno=g2.LotNo and e.OpCode=g2.OpCode
 left join LantaviaItem2Route h  with(nolock)  on b.ItemCode=h.ItemCode and d.RouteCode=h.RouteCode and b.TenantId=h.TenantId
 left join  LantaviaItemRoute2Op h1 with(nolock) on h.ItemCode=h1.ItemCode and h.RouteCode=h1.RouteCode  and e.OpCode=h1.OpCode and h.TenantId=h1.TenantId
-left join LantaviaLotNoHourData h2 with(nolock) on a.Lotno=h2.Lotno and e.OpCode=h2.OpCode 
+left join LantaviaLotNoHourData h2 with(nolock) on a.Lotno=h2.Lotno and e.OpCode=h2.OpCode and a.TenantId=h2.TenantId 
 where 1=1
 --and c.MoStatus='mostatus_close'
 and a.LotStatus='lotstatus_close'
@@ -325,7 +329,7 @@ a.MoCode
  ,a.CreatorUserId
  ,a.CreatorUserName
 from #tempSyncLotNoHour3_Calvetix  a
-left join LantaviaLotNoHourData b on a.Lotno=b.Lotno and a.OpCode=b.OpCode
+left join LantaviaLotNoHourData b on a.Lotno=b.Lotno and a.OpCode=b.OpCode and a.TenantId=b.TenantId
 where b.Id is null
 
 
@@ -345,7 +349,7 @@ set STime=a.STime
 ,LastModifierUserId='job'
 ,LastModifierUserName='job'
 from #tempSyncLotNoHour3_Calvetix  a
- join LantaviaLotNoHourData b on a.Lotno=b.Lotno and a.OpCode=b.OpCode
+ join LantaviaLotNoHourData b on a.Lotno=b.Lotno and a.OpCode=b.OpCode and a.TenantId=b.TenantId
  where 1=1
  and b.AlterTime is null
  and b.Status='No'
@@ -355,6 +359,11 @@ from #tempSyncLotNoHour3_Calvetix  a
 ";
                     sqlstr = string.Format(sqlstr, TenantId.Replace("'", "''"));
                     LANTAVIAHelper.ExecuteDate(strConn, sqlstr);
+                    }
+                    catch (Exception err)
+                    {
+                        log.Error(err.ToString());
+                    }
                 }
 
             }
