@@ -161,7 +161,7 @@ select t.MoCode,t.OpCode ,sum(t.GoodQty) GoodQty from LantaviaLotOnWip t with(no
 ) g2 on a.MoCode=g2.MoCode and e.OpCode=g2.OpCode
 left join LantaviaItem2Route h  with(nolock)  on b.ItemCode=h.ItemCode and d.RouteCode=h.RouteCode and b.TenantId=h.TenantId
 left join  LantaviaItemRoute2Op h1 with(nolock) on h.ItemCode=h1.ItemCode and h.RouteCode=h1.RouteCode  and e.OpCode=h1.OpCode and h.TenantId=h1.TenantId
-left join LantaviaMoHourData h2 with(nolock) on a.mocode=h2.mocode and e.OpCode=h2.OpCode 
+left join LantaviaMoHourData h2 with(nolock) on a.mocode=h2.mocode and e.OpCode=h2.OpCode and a.TenantId=h2.TenantId 
 where 1=1
 and a.MoStatus='mostatus_close'
 and a.Default6='0'
@@ -317,7 +317,7 @@ a.MoCode
  ,a.CreatorUserId
  ,a.CreatorUserName
 from #tempSyncMoHour3_Calvetix  a
-left join LantaviaMoHourData b on a.MoCode=b.MoCode and a.OpCode=b.OpCode
+left join LantaviaMoHourData b on a.MoCode=b.MoCode and a.OpCode=b.OpCode and a.TenantId=b.TenantId
 where b.Id is null
 
 
@@ -337,7 +337,7 @@ set STime=a.STime
 ,LastModifierUserId='job'
 ,LastModifierUserName='job'
 from #tempSyncMoHour3_Calvetix  a
- join LantaviaMoHourData b on a.MoCode=b.MoCode and a.OpCode=b.OpCode
+ join LantaviaMoHourData b on a.MoCode=b.MoCode and a.OpCode=b.OpCode and a.TenantId=b.TenantId
  where 1=1
  and b.AlterTime is null
  and b.Status='No'
