@@ -158,6 +158,7 @@ namespace BrilaTro.FromERP.U8
                     string mesname = names[1];
                     string checkMaxTime = "Select Max(工序出站时间) from " + tempName + "; --drop table " + tempName;//找时间
                     object maxtime = LANTAVIAHelper.ExecuteScalar(conStr, checkMaxTime);
+                    if (maxtime == null || maxtime == DBNull.Value) continue;
                     LANTAVIAHelper.UpdateTime(conStr, classNamespace, classFullName + ":" + mesname, TenantId, Convert.ToDateTime(maxtime));
                 }
 
