@@ -118,6 +118,7 @@ namespace BrilaTro.FromERP.U8
                     string Default3 = tableName1.Split(':')[1];
                     string updateEqpMesSql = "Select Max(绑定时间) from " + tablename;
                     object time = LANTAVIAHelper.ExecuteScalar(conStr, updateEqpMesSql);
+                    if (time == null || time == DBNull.Value) continue;
                     LANTAVIAHelper.UpdateTime(conStr, falt, TenantType + ":" + Default3, tenantId, Convert.ToDateTime(time));
                 }
 
