@@ -225,7 +225,9 @@ namespace BrilaTro.FromERP.U8
                     erpSql = erpSql.Trim("UNION ALL ".ToCharArray());
                     Org_sContent = Org_sContent.Trim("UNION ALL ".ToCharArray());
 
-                    string insertSql = $@"
+                    string insertSql = "";
+                    if (!string.IsNullOrEmpty(erpSql))
+                    insertSql += $@"
                         Insert into LantaviaAutoLotOnWip(TenantId,LotNo,OpCode,OkQty,OnwipDate,HasOnwip,CreationTime,StartOnwipId,EndOnwipId,FromTable,NgQty)
                                               select '{tenantId}',A.LotNo,A.OpCode,A.OkQty,A.MTIME,0,A.MTIME,A.StartOnwipId,A.EndOnwipId,A.TableName,0
                                               from ({erpSql}) A
@@ -233,6 +235,7 @@ namespace BrilaTro.FromERP.U8
                                               On A.LotNo=B.LotNo and A.OpCode=B.OpCode and a.TableName=b.TableName 
                                               Where A.EndOnwipId>IsNull(B.EndOnwipId,'0')
                                               ";
+                    if (!string.IsNullOrEmpty(Org_sContent))
                     insertSql += $@"
                         Insert into LantaviaAutoLotOnWip(TenantId,LotNo,OpCode,OkQty,OnwipDate,HasOnwip,CreationTime,StartOnwipId,EndOnwipId,FromTable,NgQty)
                                               select '{tenantId}',A.LotNo,A.OpCode,A.OkQty,A.MTIME,0,A.MTIME,A.StartOnwipId,A.EndOnwipId,A.TableName,0
@@ -241,6 +244,7 @@ namespace BrilaTro.FromERP.U8
                                               On A.LotNo=B.LotNo and A.OpCode=B.OpCode and a.TableName=b.TableName 
                                               Where A.EndOnwipId>IsNull(B.EndOnwipId,'0')
                                               ";
+                    if (!string.IsNullOrEmpty(zhusu_sContent))
                     insertSql += $@"
                         Insert into LantaviaAutoLotOnWip(TenantId,LotNo,OpCode,OkQty,OnwipDate,HasOnwip,CreationTime,StartOnwipId,EndOnwipId,FromTable,NgQty)
                                               select '{tenantId}',A.LotNo,A.OpCode,A.OkQty,A.MTIME,0,A.MTIME,A.StartOnwipId,A.EndOnwipId,A.TableName,0
@@ -249,7 +253,8 @@ namespace BrilaTro.FromERP.U8
                                               On A.LotNo=B.LotNo and A.OpCode=B.OpCode and a.TableName=b.TableName 
                                               Where A.EndOnwipId>IsNull(B.EndOnwipId,'0')";
                     log.Info(insertSql);
-                    LANTAVIAHelper.ExecuteDate(connectionString, insertSql);
+                    if (!string.IsNullOrEmpty(insertSql))
+                        LANTAVIAHelper.ExecuteDate(connectionString, insertSql);
                     #endregion
                     #region 报工
                     string sql = $@"
@@ -320,16 +325,17 @@ namespace BrilaTro.FromERP.U8
 
                             sql = @"select A.LotNo,A.OpCode,Max(A.LotQty) as LotQty,sum(isnull(B.NgQty,0)) as NGQty,sum(a.GoodQty) as GoodQty,
 								Max(onwip.CollectStatus) as CollectStatus,
-								IsNull((select sum(GoodQty) as GoodQty From  LantaviaLotOnWipDetail WHERE  IsHistory='N' AND LOTNO=@LotNo AND OPCODE=@BeforeOp ),0) AS BeforeGoodQty
+								IsNull((select sum(GoodQty) as GoodQty From  LantaviaLotOnWipDetail WHERE  IsHistory='N' AND LOTNO=@LotNo AND OPCODE=@BeforeOp AND TenantId=@TenantId ),0) AS BeforeGoodQty
 								from LantaviaLotOnWipDetail A
-								Left  Join  LantaviaLotEcData B ON A.Id=B.DetailId
+								Left  Join  (select DetailId,sum(NgQty) as NgQty from LantaviaLotEcData group by DetailId) B ON A.Id=B.DetailId
 								Left  Join LantaviaLotOnWip onwip on onwip.LotNo=a.LotNo and onwip.OpCode=a.OpCode and onwip.TenantId=a.TenantId
-								Where a.IsHistory='N'  AND A.LOTNO=@LotNo AND A.OPCODE=@OpCode
+								Where a.IsHistory='N'  AND A.LOTNO=@LotNo AND A.OPCODE=@OpCode AND A.TenantId=@TenantId
 								Group by a.LotNo,a.OpCode";
                             DataRow onwipTable = QueryTable(connectionString, sql,
                                 new SqlParameter("@LotNo", lotNo),
                                 new SqlParameter("@BeforeOp", beforeOp),
-                                new SqlParameter("@OpCode", opCode)).Rows[0];
+                                new SqlParameter("@OpCode", opCode),
+                                new SqlParameter("@TenantId", tenantId)).Rows[0];
                             decimal lotQty = Convert.ToDecimal(onwipTable["LotQty"]);
                             decimal goodQty = Convert.ToDecimal(onwipTable["GoodQty"]);
                             decimal ngQty = Convert.ToDecimal(onwipTable["NGQty"]);
@@ -353,7 +359,7 @@ namespace BrilaTro.FromERP.U8
 SegCode, SSCode, McCode, ResCode, EqpCode, CrewCode, ShiftDay, Action, ActionResult, NGTimes, CollectStatus, BeginUserId, EndUserId, BeginTime, EndTime, Processed,CreationTime, CreatorUserId, CreatorUserName, CollectForm, IsHistory)
                                         SELECT A.TENANTID,A.LOTNO,A.LotSeq,A.MOCODE,A.MoSeq,A.LOTNO,A.LotSeq,A.LOTNO,a.LotSeq,A.SEQ+1,NULL,A.ITEMCODE,A.LOTQTY,@OkQty,'0',@OkQty,'lotstatus_use',A.ShiftTypeCode,A.SHIFTCODE,A.TPCODE,A.OPCODE,A.ROUTECODE,
                                         A.SEGCODE,A.SSCODE,A.MCCODE,A.RESCODE,A.EQPCODE,A.CREWCODE,A.SHIFTDAY,@LotStatus,@LotStatus,A.NGTIMES,'End',@UserName,@UserName,@OnwipDate,@OnwipDate,'Y',getdate(),@UserId,@UserName,A.CollectForm,'N'
-                                        FROM ICSLOTONWIPDETAIL A WHERE A.LOTNO=@LotNo AND A.TENANTID=@TenantId AND A.SEQ=(SELECT MAX(SEQ) FROM ICSLOTONWIPDETAIL WHERE ICSLOTONWIPDETAIL.LOTNO=A.LOTNO AND ICSLOTONWIPDETAIL.OPCODE=A.OPCODE AND ICSLOTONWIPDETAIL.TENANTID=A.TENANTID)
+                                        FROM ICSLOTONWIPDETAIL A WHERE A.LOTNO=@LotNo AND A.OPCODE=@OpCode AND A.TENANTID=@TenantId AND A.SEQ=(SELECT MAX(SEQ) FROM ICSLOTONWIPDETAIL WHERE ICSLOTONWIPDETAIL.LOTNO=A.LOTNO AND ICSLOTONWIPDETAIL.OPCODE=A.OPCODE AND ICSLOTONWIPDETAIL.TENANTID=A.TENANTID)
                                       
                                         ";
                                 #endregion
