@@ -40,8 +40,8 @@ namespace BrilaTro.FromERP.U8
                         "a.*\r\n" +
                         "from LantaviaMatCheckResult a with(nolock)\r\n" +
                         "where 1=1\r\n" +
-                        "and a.WorkPoint='KC47'\r\n" +
-                        "and a.CheckNo='CR202410290034'\r\n" +
+                        "and a.WorkPoint='" + WorkPointCode.Replace("'", "''") + "'\r\n" +
+                        "--and a.CheckNo='CR202410290034'\r\n" +
                         "--and a.IsCheckComplete='是'\r\n" +//判定完成
                         "--and a.AsnCode='DNA08S000072400088'\r\n" +
                         "--and a.InvCode='8S11332'\r\n" +
@@ -83,7 +83,7 @@ where a.F_EnCode = 'SQESendMail'";
                     string TOAddress = Mails.TrimEnd(',');
                     string CCAddress = "";
                     string Subject = "SQE复判提醒";//邮件标题
-                    bool IsBodyHtml = true;
+                    bool IsBodyHtml = false;
                     string dt1 = DateTime.Now.GetDateTimeFormats('D')[0].ToString();//取得日期
                     string Body = "SQE复判：";
                     Body += "\r\n";
@@ -102,7 +102,8 @@ where a.F_EnCode = 'SQESendMail'";
             try
             {
 
-                SmtpClient m_SmtpClient = new SmtpClient();
+                using (SmtpClient m_SmtpClient = new SmtpClient())
+                {
                 m_SmtpClient.UseDefaultCredentials = false;
                 //指定SMTP服务器地址
                 m_SmtpClient.Host = SendHost;
@@ -110,7 +111,8 @@ where a.F_EnCode = 'SQESendMail'";
                 m_SmtpClient.Credentials = new NetworkCredential(SendAddress, SendPassword);
         
 
-                MailMessage Msg = new MailMessage();
+                using (MailMessage Msg = new MailMessage())
+                {
                 Msg.Subject = Subject;
                 Msg.SubjectEncoding = Encoding.GetEncoding("utf-8");
                 Msg.BodyEncoding = Encoding.GetEncoding("utf-8");
@@ -136,6 +138,8 @@ where a.F_EnCode = 'SQESendMail'";
                 }
 
                 m_SmtpClient.Send(Msg);
+                }
+                }
             }
             catch (System.Exception ex)
             {
