@@ -483,7 +483,7 @@ namespace BrilaTro.FromERP
                 return false;
 
             string str = o.ToString();
-            Regex reg = new Regex(@"^-?[0-9]*$");
+            Regex reg = new Regex(@"^-?[0-9]+$");
 
             return reg.IsMatch(str);
         }
