@@ -153,7 +153,7 @@ namespace BrilaTro.FromERP.U8
 
                 httpClient.Timeout = TimeSpan.FromMinutes(2);
                 var res = httpClient.PostAsync(url, content).Result;
-                if (res.StatusCode == HttpStatusCode.OK)
+                if (res.StatusCode != HttpStatusCode.OK)
                 {
                     res.EnsureSuccessStatusCode();
                 }

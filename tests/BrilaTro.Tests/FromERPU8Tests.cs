@@ -56,6 +56,17 @@ namespace BrilaTro.Tests
         }
 
         [Fact]
+        public void PostFormThrowsWhenTheTokenRequestIsRefused()
+        {
+            var input = new BrilaTro.FromERP.U8.Model.TokenInputDto { route = "r", grant_type = "password", client_id = "id", client_secret = "secret", username = "job", sign = "s", clientExplorer = "job" };
+            using (var server = new LocalServer(401, "{\"access_token\":\"\"}"))
+            {
+                Assert.ThrowsAny<Exception>(() => HttpHelper.PostForm<BrilaTro.FromERP.U8.Model.TokenDto, BrilaTro.FromERP.U8.Model.TokenInputDto>(server.Url, input).Result);
+                Assert.Contains("client_id=id", server.RequestBody);
+            }
+        }
+
+        [Fact]
         public void HttpClientGetReadsAnInfluxDbQueryAnswer()
         {
             const string answer = "{\"results\":[{\"statement_id\":0,\"series\":[{\"name\":\"p_plc_points\","
