@@ -43,12 +43,12 @@ namespace BrilaTro.FromERP.U8
                     ERPSql = string.Format(ERPSql, code);
 
                     string sql = @"select 
-                               a.cCode,as IssueCode,
+                               a.cCode as IssueCode,
                                b.irowno as Sequence,
                                c.MoCode as SourceCode,
                                d.SortSeq as SourceSequence,
                                b.cInvCode as InvCode,
-                               b.iQuantity as Quantity
+                               b.iQuantity as Quantity,
                                b.iNum as Amount,
                                a.cWhCode as WHCode,
                                a.bredvouch as Type,
@@ -60,11 +60,11 @@ namespace BrilaTro.FromERP.U8
                                ISNULL(a.dnmodifytime, a.dnmaketime) AS MTIME
                                       ,  '{0}' as WorkPoint       
                                INTO  #TempRd
-                               from rdrecord11 a
+                               from {1}.dbo.rdrecord11 a
                                inner  join {1}.dbo.rdrecords11 b on a.ID=b.ID
                                left join {1}.dbo.mom_order c on a.iproorderid=c.MoId
-                               left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId
-                               and   ISNULL(a.cHandler , '')<>''  AND ISNULL(a.dnmodifytime, a.dnmaketime)>=@LastTime
+                               left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId AND d.MoDId=(SELECT m.MoDId FROM {1}.dbo.mom_moallocate m WHERE m.AllocateId=b.iMPoIds)
+                               where   ISNULL(a.cHandler , '')<>''  AND ISNULL(a.dnmodifytime, a.dnmaketime)>=@LastTime
                                       
                                      
                                         IF NOT EXISTS(SELECT * FROM #TempRd)
@@ -80,7 +80,7 @@ LEFT JOIN {1}.dbo.[rdrecords11] b With(NoLock) ON ISNULL(a.IssueDetailID,'')=b.a
 		WHERE a.WorkPoint='{0}' and b.autoID IS NULL     
 
 	DELETE ICSMOIssue 
-	WHERE WorkPoint='{0}' and  ISNULL(a.IssueDetailID,'') IN ( SELECT IssueDetailID from #tableICSMOIssue)
+	WHERE WorkPoint='{0}' and  ISNULL(IssueDetailID,'') IN ( SELECT IssueDetailID from #tableICSMOIssue)
 
                                 ";                          
                           
@@ -88,21 +88,21 @@ LEFT JOIN {1}.dbo.[rdrecords11] b With(NoLock) ON ISNULL(a.IssueDetailID,'')=b.a
 ";
 
                     Dictionary<string, string> ColumnUpdate = new Dictionary<string, string>();
-                    ColumnUpdate.Add("TransferNO", "a.TransferNO");
+                    ColumnUpdate.Add("IssueCode", "a.IssueCode");
                     ColumnUpdate.Add("Sequence", "a.Sequence");
-                    ColumnUpdate.Add("FromWarehouseCode", "a.FromWarehouseCode");
-                    ColumnUpdate.Add("FromLocationCode", "a.FromLocationCode");
-                    ColumnUpdate.Add("ToWarehouseCode", "a.ToWarehouseCode");
+                    ColumnUpdate.Add("SourceCode", "a.SourceCode");
+                    ColumnUpdate.Add("SourceSequence", "a.SourceSequence");
+                    ColumnUpdate.Add("WHCode", "a.WHCode");
                     ColumnUpdate.Add("Status", "a.Status");
                     ColumnUpdate.Add("InvCode", "a.InvCode");
                     ColumnUpdate.Add("Quantity", "a.Quantity");
                     ColumnUpdate.Add("Amount", "a.Amount");
                     ColumnUpdate.Add("Type", "a.Type");
-                    ColumnUpdate.Add("Memo", "a.Memo");
+                    ColumnUpdate.Add("Memo", "''");
                     ColumnUpdate.Add("CreateDateTime", "a.CreateDateTime");
                     ColumnUpdate.Add("CreatePerson", "a.CreatePerson");
-                    ColumnUpdate.Add("TransferID", "a.TransferID");
-                    ColumnUpdate.Add("TransferDetailID", "a.TransferDetailID");
+                    ColumnUpdate.Add("IssueID", "a.IssueID");
+                    ColumnUpdate.Add("IssueDetailID", "a.IssueDetailID");
                     ColumnUpdate.Add("ExtensionID", "''");
                     ColumnUpdate.Add("MUSER", "'job'");
                     ColumnUpdate.Add("MUSERNAME", "'job'");
