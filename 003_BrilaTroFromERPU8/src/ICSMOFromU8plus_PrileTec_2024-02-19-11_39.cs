@@ -69,7 +69,7 @@ namespace BrilaTro.FromERP.U8
                     string ErpID = workpoint["ErpID"].ToString();
                     string icsjobname = this.GetType().Name + TenantCode;
                     WorkpointERPDBLink workpointERPDBLink = workpoint_ERPDBLinks.FindLast(a => a.Workpoint == TenantCode);
-                    if (workpointERPDBLink == null) return;
+                    if (workpointERPDBLink == null) continue;
                     string LANTAVIAFromERPConnectStr = workpointERPDBLink.ERPDB;
                     #region 工单表头+表体
                     string sql = @"
