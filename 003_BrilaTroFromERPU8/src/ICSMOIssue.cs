@@ -48,6 +48,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable tbErp = LANTAVIAHelper.GetERPDB(ConnectionStr);
                 foreach (DataRow itemErp in tbErp.Rows)
                 {
+                    try
+                    {
 
                     //获取自定义字段
                     string ExtendFields = "";
@@ -262,6 +264,11 @@ namespace BrilaTro.FromERP.U8
                     ERPScriptStr = string.Format(ERPScriptStr, TenantId, ERPDB, ExtendFields, iAppVerNO);
 
                     LANTAVIAHelper.ExecuteDate(ConnectionStr, ERPScriptStr);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
 
 
                 }
