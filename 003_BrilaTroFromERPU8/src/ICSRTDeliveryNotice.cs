@@ -38,6 +38,8 @@ namespace BrilaTro.FromERP.U8
 
                 foreach (DataRow erpdbinfo in dt.Rows)
                 {
+                    try
+                    {
                     string strColumn = "";
                     DataTable Configdt = LANTAVIAHelper.GetConfigStr(ConnectString, "LANTAVIADeliveryNotice", erpdbinfo["TenantId"].ToString());
                     foreach (DataRow dr in Configdt.Rows)
@@ -230,6 +232,11 @@ namespace BrilaTro.FromERP.U8
 
                     LANTAVIAHelper.ExecuteDate(ConnectString, sql);
                     log.Info(sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
