@@ -42,6 +42,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt = LANTAVIAHelper.GetERPDB(conn);
 				foreach (DataRow item in dt.Rows)
 				{
+					try
+					{
 					string DBName = LANTAVIAHelper.GetConfigString()["ERPDB"];
 					// 获取租户
 					string TenantId = item["TenantId"].ToString();
@@ -193,6 +195,11 @@ namespace BrilaTro.FromERP.U8
 
 					sql = string.Format(sql, TenantId, DBName, ErpID);
 					LANTAVIAHelper.ExecuteDate(conn, sql);
+					}
+					catch (Exception ex)
+					{
+						log.Error(ex.ToString());
+					}
 				}
             }
 			catch (Exception ex)
