@@ -45,6 +45,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt = LANTAVIAHelper.GetERPDB(conn);
                 foreach (DataRow dr in dt.Rows)
                 {
+                  try
+                  {
                     string ExtensionColunm = "";
                     DataTable dta = BrilaTro.FromERP.LANTAVIAHelper.GetConfigStr(conn, "ICSSDN", dr["TenantId"].ToString());
                     foreach (DataRow oo in dta.Rows)
@@ -254,6 +256,11 @@ namespace BrilaTro.FromERP.U8
                     sql = string.Format(sql, BAccountID, ERPDB, ExtensionColunm, ERPID);
 
                     LANTAVIAHelper.ExecuteDate(conn, sql);
+                  }
+                  catch (Exception ex)
+                  {
+                      log.Error(ex.ToString());
+                  }
                 }
 
             }
