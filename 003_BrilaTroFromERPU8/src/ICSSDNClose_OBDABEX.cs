@@ -56,6 +56,8 @@ namespace BrilaTro.FromERP.U8
 
                         foreach (DataRow dr in dt.Rows)
                         {
+                          try
+                          {
                             var content = new StringContent(JsonConvert.SerializeObject(new[]
                             {
                                 new
@@ -68,6 +70,15 @@ namespace BrilaTro.FromERP.U8
                             }), Encoding.UTF8, "application/json");
                             var response = client.PostAsync("api/CloseShipPlanLine", content).Result;
                             var rec = response.Content.ReadAsStringAsync().Result;
+                            if (!response.IsSuccessStatusCode)
+                                log.Error(dr["ShipPlan"].ToString() + " " + dr["DocLineNo"].ToString() + " " + (int)response.StatusCode + " " + rec);
+                            else
+                                log.Info(dr["ShipPlan"].ToString() + " " + dr["DocLineNo"].ToString() + " " + rec);
+                          }
+                          catch (Exception ex)
+                          {
+                            log.Error(dr["ShipPlan"].ToString() + " " + dr["DocLineNo"].ToString() + " " + ex.ToString());
+                          }
                         }
                     }
                 }
