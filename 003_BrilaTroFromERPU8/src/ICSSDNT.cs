@@ -44,6 +44,8 @@ namespace BrilaTro.FromERP.U8
                 var erpDB_Json = LANTAVIAHelper.GetERPDB(sqlConnString);
                 foreach (DataRow row in erpDB_Json.Rows)
                 {
+                    try
+                    {
                     string colspan = "";//动态列
                     var ConfigJson = LANTAVIAHelper.GetConfigStr(sqlConnString, "LANTAVIAReturnIn", row["TenantId"].ToString());
                     foreach (DataRow item2 in ConfigJson.Rows)
@@ -246,6 +248,11 @@ namespace BrilaTro.FromERP.U8
 
                     // 执行同步
                     LANTAVIAHelper.ExecuteDate(sqlConnString, sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
