@@ -44,6 +44,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable erpDB_TABLE = LANTAVIAHelper.GetERPDB(conn);
                 foreach (DataRow drv in erpDB_TABLE.Rows)
                 {
+                  try
+                  {
                     string hsColumn = "";
  DataTable dt_config = LANTAVIAHelper.GetConfigStr(conn, "ICSSDN", drv["TenantId"].ToString());
                     foreach (DataRow dataRow in dt_config.Rows)
@@ -210,6 +212,11 @@ left join {1}.dbo.Customer h ON b.cCusCode = h.cCusCode
                     sql += " DROP TABLE #TempExtension DROP TABLE #tableICSSDN";
                     sql = string.Format(sql, dtId, ERPDB, hsColumn, erpid);
                     LANTAVIAHelper.ExecuteDate(conn, sql);
+                  }
+                  catch (Exception ex)
+                  {
+                    log.Error(ex.ToString());
+                  }
 
                 }
 
