@@ -41,6 +41,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt = LANTAVIAHelper.GetERPDB(conn);
 				foreach (DataRow item in dt.Rows)
 				{
+					try
+					{
 					string mapColumn = "";
 					DataTable _dtmes = LANTAVIAHelper.GetConfigStr(conn, "ICSSSD", item["TenantCode"].ToString());
 					foreach (DataRow I in _dtmes.Rows)
@@ -281,6 +283,11 @@ namespace BrilaTro.FromERP.U8
 						   " DROP TABLE #tableICSSSD";
 					sql = string.Format(sql, TenantId, DBName, mapColumn, ErpID);
 					LANTAVIAHelper.ExecuteDate(conn, sql);
+					}
+					catch (Exception ex)
+					{
+						log.Error(ex.ToString());
+					}
 				}
             }
             catch(Exception ex)
