@@ -38,7 +38,7 @@ namespace BrilaTro.FromERP.U8
             }
         }
 
-        public async void Execute()
+        public void Execute()
         {
             try
             {
@@ -213,7 +213,7 @@ namespace BrilaTro.FromERP.U8
                 log.Info("创建定额工时Req：" + Newtonsoft.Json.JsonConvert.SerializeObject(itemList));
                 if (itemList.Any())
                 {
-                    var res = await HttpHelper.HttpClientPost<AddStdWorkHourReq>(requrlHead, Newtonsoft.Json.JsonConvert.SerializeObject(itemList));
+                    var res = HttpHelper.HttpClientPost<AddStdWorkHourReq>(requrlHead, Newtonsoft.Json.JsonConvert.SerializeObject(itemList)).GetAwaiter().GetResult();
                     if (res != null)
                     {
                         if (res.IsOK)
