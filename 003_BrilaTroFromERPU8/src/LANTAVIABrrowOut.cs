@@ -33,6 +33,8 @@ namespace BrilaTro.FromERP.U8
                 System.Data.DataTable dt = LANTAVIAHelper.GetERPDB(conStr);
                 foreach (System.Data.DataRow d in dt.Rows)
                 {
+                  try
+                  {
                     string erpdb = "";
                     System.Data.DataTable conConfigList = LANTAVIAHelper.GetConfigStr(conStr, "LANTAVIABrrowOut", d["TenantId"].ToString());
                     foreach (System.Data.DataRow r in conConfigList.Rows)
@@ -181,7 +183,11 @@ namespace BrilaTro.FromERP.U8
                     SelectERPDataSql += "  DROP TABLE #TempExtension  DROP TABLE #tableLANTAVIABrrow ";
                     SelectERPDataSql = string.Format(SelectERPDataSql, TenantId, ERPDB, erpdb);
                     LANTAVIAHelper.ExecuteDate(conStr, SelectERPDataSql);
-
+                  }
+                  catch (Exception ex)
+                  {
+                      log.Error(ex.ToString());
+                  }
                 }
             }
             catch (Exception ex)
