@@ -139,7 +139,7 @@ update #LANTAVIADelive set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+
                                     SELECT  a.DNDetailID INTO #tableLANTAVIADeliveryNotice
                                     FROM LANTAVIADeliveryNotice a With(NoLock)
                                     LEFT JOIN {1}.dbo.PU_ArrivalVouchs b With(NoLock) ON a.DNDetailID=b.Autoid
-	                                WHERE a.TenantId='{0}' and a.DNCode is NULL and b.Autoid IS NULL
+	                                WHERE a.TenantId='{0}' and a.ASNCode is NULL and b.Autoid IS NULL
 
                                     DELETE LANTAVIADeliveryNotice 
                                     WHERE TenantId='{0}' and  DNDetailID IN ( SELECT DNDetailID from #tableLANTAVIADeliveryNotice)
