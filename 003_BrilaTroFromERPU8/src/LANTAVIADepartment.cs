@@ -39,6 +39,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable FatoryDT = LANTAVIAHelper.GetERPDB(conn);
                 foreach (DataRow WorkPointItem in FatoryDT.Rows)
                 {
+                    try
+                    {
                     string mark = "";
                     DataTable mark_dt = LANTAVIAHelper.GetConfigStr(conn, "LANTAVIADepartment", WorkPointItem["TenantCode"].ToString());
                     foreach (DataRow dr in mark_dt.Rows)
@@ -70,7 +72,7 @@ namespace BrilaTro.FromERP.U8
                                      INTO #TempUser
                                      from   
                                      {1}.DBO.CBO_Department a With(NoLock)
-								     LEFT JOIN{1}.DBO.CBO_Department_trl b With(NoLock) ON a.ID=b.ID  AND SysMLFlag='zh-CN'
+								     LEFT JOIN {1}.DBO.CBO_Department_trl b With(NoLock) ON a.ID=b.ID  AND SysMLFlag='zh-CN'
                                      left Join {1}.DBO.Base_Organization c With(NoLock) ON a.Org=c.Id
                                      where  ISNULL(a.ModifiedOn ,a.CreatedOn)>=@LastTime
                                      ORDER BY a.Code";
@@ -109,6 +111,11 @@ LEFT JOIN {1}.dbo.[CBO_Department] b With(NoLock) ON a.DepCode=b.Code
                     SQL = LANTAVIAHelper.Time(name, jobtime, TenantCode, SQL, "#TempUser"); //判断 时间 
                     SQL += " DROP TABLE #TempUser  DROP TABLE #tableLANTAVIADepartment";
                     LANTAVIAHelper.ExecuteDate(conn, SQL);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
