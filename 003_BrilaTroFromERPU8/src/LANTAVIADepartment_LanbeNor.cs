@@ -49,6 +49,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt = LANTAVIAHelper.GetERPDB(strConn);
                 foreach (DataRow dr in dt.Rows)
                 {
+                    try
+                    {
                     string ColumnStr = "";
                     //动态列(取动态列映射)
                     DataTable dtColumn = LANTAVIAHelper.GetConfigStr(strConn, "LANTAVIADepartment", dr["TenantCode"].ToString());
@@ -84,7 +86,7 @@ namespace BrilaTro.FromERP.U8
                                      INTO #TempUser
                                      from   
                                      {1}.DBO.CBO_Department a With(NoLock)
-								     LEFT JOIN{1}.DBO.CBO_Department_trl b With(NoLock) ON a.ID=b.ID  AND SysMLFlag='zh-CN'
+								     LEFT JOIN {1}.DBO.CBO_Department_trl b With(NoLock) ON a.ID=b.ID  AND SysMLFlag='zh-CN'
                                      left Join {1}.DBO.Base_Organization c With(NoLock) ON a.Org=c.Id
                                      where  ISNULL(a.ModifiedOn ,a.CreatedOn)>=@LastTime
                                      ORDER BY a.Code";
@@ -133,6 +135,11 @@ LEFT JOIN {1}.dbo.[CBO_Department] b With(NoLock) ON a.DepCode=b.Code
                     strSQL = strSQL + " DROP TABLE #TempUser  DROP TABLE #tableLANTAVIADepartment";
 
                     LANTAVIAHelper.ExecuteDate(strConn, strSQL);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error("TenantCode=" + dr["TenantCode"].ToString() + " " + ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
