@@ -172,6 +172,10 @@ LEFT JOIN {1}.dbo.[MO_MOOutput] b With(NoLock) ON a.DABDOCDetailID=b.id
                     ide.Add("DABDOCID", "a.DABDOCID");
                     ide.Add("DABDOCDetailID", "a.DABDOCDetailID");
                     ide.Add("ExtensionID", "c.ID");
+                    foreach (DataRow dr2 in Config.Rows)
+                    {
+                        ide.Add(dr2["WMSColumn"].ToString(), "a." + dr2["WMSColumn"].ToString());
+                    }
                     sql += LANTAVIAHelper.UpdateSQL("b", ide) + @" #TempPickAssem a
                             INNER JOIN LANTAVIADisassemblyDoc b With(NoLock) ON a.DABDOCDetailID=b.DABDOCDetailID  and a.TenantId=b.TenantId
                              inner join LANTAVIAExtension c With(NoLock) on a.Colspan=c.Colspan   and a.TenantId=c.TenantId
