@@ -41,6 +41,8 @@ namespace BrilaTro.FromERP.U8
 
                 foreach (DataRow erpdbinfo in dt.Rows)
                 {
+                    try
+                    {
                     string strColumn = "";
                     DataTable Configdt = LANTAVIAHelper.GetConfigStr(ConnectString, "LANTAVIAPurchaseReceive", erpdbinfo["TenantCode"].ToString());
                     foreach (DataRow dr in Configdt.Rows)
@@ -222,8 +224,11 @@ LEFT JOIN {1}.dbo.PM_RcvLine b With(NoLock) ON a.RCVDetailID=b.ID
                     sql = string.Format(sql, TenantId, ERPDB, strColumn, ErpID);
 
                     LANTAVIAHelper.ExecuteDate(ConnectString, sql);
-
-
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(erpdbinfo["TenantCode"] + ": " + ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
