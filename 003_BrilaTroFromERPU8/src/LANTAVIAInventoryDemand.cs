@@ -143,7 +143,7 @@ namespace BrilaTro.FromERP.U8
                     DictionaryExtension.Add("TenantId", "'" + TenantId + "'");
                     Select += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", DictionaryExtension) + "#TempExtension a" +
                         @"
-                        LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan  and a.TenantId=b.TenantId
+                        LEFT JOIN LANTAVIAExtension b ON a.Colspan=b.Colspan  and a.TenantId=b.TenantId
                         WHERE b.Colspan IS NULL";
                     Select += @"--删除数据
 
