@@ -72,7 +72,7 @@ namespace BrilaTro.FromERP.U8
                                   );
 
                     if (oWorkpointERPDBLink1 == null)
-                        return;
+                        continue;
 
                     string ERPDB = oWorkpointERPDBLink1.ERPDB;
                     string strSQL = @" 
