@@ -55,7 +55,7 @@ namespace BrilaTro.FromERP.U8
                     string ErpId = drERP["ErpID"].ToString();
                     string wpid = GetType().Name + TenantCode;
                     WorkpointERPDBLink Link = list.FindLast(i => i.Workpoint == TenantCode);
-                    if(Link==null) { return; }
+                    if(Link==null) { continue; }
                     string ERPSql = Link.ERPDB;//U8DB
                     string sql = @" 
 
@@ -130,7 +130,7 @@ AND a.dModifyDate>=@LastTime
                     ColumnUpdate.Add("ItemType", "'itemtype_finishedproduct'");
                     ColumnUpdate.Add("ItemContype", "'item_control_lot'");
                     ColumnUpdate.Add("ItemControlType", "'item_control_lot'");
-                    ColumnUpdate.Add("ItemDrawingNo", "b.ItemDrawingNo");
+                    ColumnUpdate.Add("ItemDrawingNo", "a.ItemDrawingNo");
                     sql += LANTAVIAHelper.UpdateSQL("b", ColumnUpdate) + @" #TempINV a
                             INNER JOIN ICSINVENTORY b ON a.ItemCode=b.ItemCode  
 	                        left join LantaviaMainCategoryCode d on b.ItemMainCategoryCode=d.ItemMainCategoryCode and b.TenantId=d.TenantId
