@@ -170,7 +170,7 @@ namespace BrilaTro.FromERP.U8
                                                             '{SqlFormatValue(AmountUnit)}' as AmountUnit,
 					(case when isnull('{SqlFormatValue(fAssociatedUnit)}','') = '' then '0' else '1' end) AmountEnable, 
                                                             '{SqlFormatValue(ClassName)}' as ClassName,
-                                                           {SqlNumber(mainUnitCount)} / {SqlNumber(assistUnitCount)} as InvRate,
+                                                           1.0 * {SqlNumber(mainUnitCount)} / {SqlNumber(assistUnitCount)} as InvRate,
                                                             '365' as EffectiveDays,
                                                             '{isbatch}' as fInExcess,
                                                             '{isQuality}' as EffectiveEnable,
