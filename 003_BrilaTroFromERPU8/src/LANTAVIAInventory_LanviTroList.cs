@@ -70,6 +70,11 @@ namespace BrilaTro.FromERP.U8
                     {
                         Id = Jsonobjsss["data"][0]["orgId"].ToString();
                     }
+                    else
+                    {
+                        log.Error(Jsonobjsss.ToString());
+                        continue;
+                    }
                     DYS dys = new DYS();
                     List<DYSs> a = new List<DYSs>();
                     string strTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");//当前系统时间
@@ -81,6 +86,7 @@ namespace BrilaTro.FromERP.U8
                     string requestStrTmp2 = JsonConvert.SerializeObject(dys);
                     JObject Jsonobjsss2 = JObject.Parse(YSHepler.HttpPost(Org + "/yonbip/digitalModel/product/integration/querylist?access_token=" + strd + "", requestStrTmp2, "", "POST"));
                     string strSQl;
+                    bool synced = true;
                     if (Jsonobjsss2["code"].ToString() == "200")//判断云上系统状态 
                     {
 
@@ -106,9 +112,23 @@ namespace BrilaTro.FromERP.U8
                                     LANTAVIAHelper.ExecuteDate(conn, sqls);
 
                                 }
+                                else
+                                {
+                                    synced = false;
+                                    break;
+                                }
                             }
 
                         }
+                    }
+                    else
+                    {
+                        synced = false;
+                    }
+                    if (!synced)
+                    {
+                        log.Error(Jsonobjsss2.ToString());
+                        continue;
                     }
 
                     strSQl = "select '" + strTime + "' MTIME into  #TempINV   delete " + strCE + ".DBO.ICSMESInventoryLists ";
@@ -185,6 +205,7 @@ namespace BrilaTro.FromERP.U8
             {
 
                 log.Error(ex.ToString());
+                throw;
             }
         }
 
