@@ -110,10 +110,9 @@ when '03' then 'itemtype_semimanufacture' else '' end  ItemType ,
                                
                                 SELECT a.ItemCode INTO #tableICSINVENTORY
                                 FROM ICSINVENTORY a With(NoLock)
-                                LEFT JOIN {1}.dbo.[CBO_ItemMaster] b With(NoLock) ON a.ItemCode=b.code
+                                LEFT JOIN {1}.dbo.[CBO_ItemMaster] b With(NoLock) ON a.ItemCode=b.code AND b.Org={2}
 	                            WHERE b.code is null 
 						        and  a.TenantId='{0}'
-						        AND b.Org={2}
 
                                 DELETE ICSINVENTORY 
                                 WHERE TenantId='{0}' and  ItemCode IN ( SELECT ItemCode from #tableICSINVENTORY) ";
@@ -138,7 +137,7 @@ when '03' then 'itemtype_semimanufacture' else '' end  ItemType ,
                     updaterows.Add("PrintEnable", "0");
                     updaterows.Add("OverType", "a.备料超额类型");
                     updaterows.Add("LastModificationTime", "a.Mtime");
-                    updaterows.Add("ItemType", "'itemtype_finishedproduct'");
+                    updaterows.Add("ItemType", "a.ItemType");
                     updaterows.Add("ItemContype", "'item_control_lot'");
                     updaterows.Add("ItemControlType", "'item_control_lot'");
                     updaterows.Add("ItemDrawingNo", "a.ItemDrawingNo");
