@@ -127,7 +127,7 @@ namespace BrilaTro.FromERP.U8
                     ColumnUpdate.Add("ItemType", "'itemtype_finishedproduct'");
                     ColumnUpdate.Add("ItemContype", "'item_control_nocontrol'");
                     ColumnUpdate.Add("ItemControlType", "'item_control_nocontrol'");
-                    ColumnUpdate.Add("ItemDrawingNo", "b.ItemDrawingNo");
+                    ColumnUpdate.Add("ItemDrawingNo", "a.ItemDrawingNo");
                     sql += LANTAVIAHelper.UpdateSQL("b", ColumnUpdate) + @" #TempINV a
                             INNER JOIN ICSINVENTORY b ON a.ItemCode=b.ItemCode  
 	                        left join LantaviaMainCategoryCode d on b.ItemMainCategoryCode=d.ItemMainCategoryCode and b.TenantId=d.TenantId
