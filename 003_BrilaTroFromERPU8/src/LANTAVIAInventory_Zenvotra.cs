@@ -103,10 +103,9 @@ a.DescFlexField_PrivateDescSeg1 ItemDrawingNo
                                
                                 SELECT a.ItemCode INTO #tableICSINVENTORY
                                 FROM ICSINVENTORY a With(NoLock)
-                                LEFT JOIN {1}.dbo.[CBO_ItemMaster] b With(NoLock) ON a.ItemCode=b.code
+                                LEFT JOIN {1}.dbo.[CBO_ItemMaster] b With(NoLock) ON a.ItemCode=b.code AND b.Org={2}
 	                            WHERE b.code is null 
 						        and  a.TenantId='{0}'
-						        AND b.Org={2}
 
                                 DELETE ICSINVENTORY 
                                 WHERE TenantId='{0}' and  ItemCode IN ( SELECT ItemCode from #tableICSINVENTORY) ";
