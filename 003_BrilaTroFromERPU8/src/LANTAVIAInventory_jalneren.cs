@@ -36,6 +36,8 @@ namespace BrilaTro.FromERP.U8
                 string ProName = GetType().Namespace;
                 foreach (DataRow drERP in LANTAVIAHelper.GetERPDB(ConnectionString).Rows)
                 {
+                    try
+                    {
                     string ERPSql = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string TenantId = drERP["TenantId"].ToString();
                     string TenantCode = drERP["TenantCode"].ToString();
@@ -58,7 +60,7 @@ where  LastPlannedDate >= @LastTime
 --删除数据
                                 SELECT a.ItemCode INTO #tableICSINVENTORY
                                 FROM ICSINVENTORY a With(NoLock)
-                                LEFT JOIN " + ERPSql + @".dbo.MES_ItemInventory b With(NoLock) 
+                                LEFT JOIN " + string.Format(ERPSql, ErpId) + @".dbo.MES_ItemInventory b With(NoLock) 
                                    ON a.ItemCode=b.ItemNumber collate Chinese_PRC_CI_AS
 	                            WHERE b.ItemNumber is null 
 						        and  a.TenantId='{0}'
@@ -99,6 +101,11 @@ where  LastPlannedDate >= @LastTime
 
                     sql = string.Format(sql, TenantId);
                     LANTAVIAHelper.ExecuteDate(ConnectionString, sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
