@@ -117,7 +117,7 @@ namespace BrilaTro.FromERP.U8
 
 
                 sql += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", valueTE) + @"#TempExtension a
-                        LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan  and a.WorkPoint=b.WorkPoint
+                        LEFT JOIN LANTAVIAExtension b ON a.Colspan=b.Colspan  and a.WorkPoint=b.WorkPoint
                         WHERE b.Colspan IS NULL";
                 sql += "\r\n";
                 #endregion
