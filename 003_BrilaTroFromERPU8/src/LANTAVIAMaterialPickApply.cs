@@ -45,6 +45,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable customerTable = LANTAVIAHelper.GetERPDB(connectionString);
                 foreach (DataRow item in customerTable.Rows)
                 {
+                    try
+                    {
                     string sList = "";
 
                     DataTable dtList = LANTAVIAHelper.GetConfigStr(connectionString, "ICSMOApply", item["TenantId"].ToString());
@@ -216,6 +218,11 @@ LEFT JOIN {1}.dbo.[Issue_IssueApplyDocLine] b With(NoLock) ON a.ApplyDetailID=b.
 
                     sql = string.Format(sql, tenantId, getERPSql, sList, systemCode);
                     LANTAVIAHelper.ExecuteDate(connectionString, sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
