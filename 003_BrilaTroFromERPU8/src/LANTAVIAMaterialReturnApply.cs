@@ -192,6 +192,7 @@ namespace BrilaTro.FromERP.U8
                     sql += LANTAVIAHelper.UpdateSQL("b", keyValues2) + @" #TempHeadPick a
                             INNER JOIN ICSMOApplyNeg b ON a.ID=b.ID  and a.TenantId=b.TenantId
                             WHERE a.TenantId='" + tenantId + @"' ";
+                    keyValues2.Add("ID", "a.ID");
                     sql += LANTAVIAHelper.InsertSQL("ICSMOApplyNeg", keyValues2) + @"  #TempHeadPick a
                             LEFT JOIN ICSMOApplyNeg b ON a.ID=b.ID  and a.TenantId=b.TenantId
                             WHERE b.ID IS NULL and a.TenantId='" + tenantId + @"' ";
@@ -222,6 +223,7 @@ namespace BrilaTro.FromERP.U8
                             WHERE a.TenantId='" + tenantId + @"' ";
 
                     keyValues3.Add("IssueNegQuantity", "'0'");
+                    keyValues3.Add("ID", "a.ID");
                     //插入
                     sql += LANTAVIAHelper.InsertSQL("ICSMOApplyNegDetail", keyValues3) + @"  #TempPick a
                             LEFT JOIN ICSMOApplyNegDetail b ON a.ID=b.ID  and a.TenantId=b.TenantId
