@@ -123,7 +123,7 @@ SELECT  a.MoCode AS MOCODE ,
                     MoBomDic.Add("LastModifierUserName", "'job'");
                     MoBomDic.Add("LastModificationTime", "a.Mtime");
                     MoBomDic.Add("MOFAC", "a.MOFAC");
-                    MoBomDic.Add("BackFlushType", "a.MOBITEMLOCATION");
+                    MoBomDic.Add("BackFlushType", "a.MOBOMITEMUOM");
                     //更新
                     SQL = SQL + LANTAVIAHelper.UpdateSQL("b", MoBomDic) + @" #TempBOM a
                             INNER JOIN ICSMOBOM b ON a.MOBITEMECN=b.Default1 AND    B.TenantId='{1}'
