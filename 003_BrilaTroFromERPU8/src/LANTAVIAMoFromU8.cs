@@ -82,7 +82,7 @@ namespace BrilaTro.FromERP.U8
 
                     if (workpointERPDBLink == null)
                     {
-                        return;
+                        continue;
                     }
                     string ERPDBStr = workpointERPDBLink.ERPDB;
 
