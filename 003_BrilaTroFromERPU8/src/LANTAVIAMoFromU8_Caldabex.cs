@@ -70,7 +70,7 @@ namespace BrilaTro.FromERP.U8
                     var workpoint_erpdb= workpoint_erpdbs.FindLast(a => a.Workpoint == TenantCode);
                     if (workpoint_erpdb==null)
                     {
-                        return ;
+                        continue;
                     }
                     string ERPDB = workpoint_erpdb.ERPDB;
 
