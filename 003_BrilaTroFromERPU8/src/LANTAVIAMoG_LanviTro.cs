@@ -87,6 +87,8 @@ namespace BrilaTro.FromERP.U8
                     {
                         foreach (DataRow mocodefrow in dtmocusker.Rows)
                         {
+                            try
+                            {
                             string DImo = "";
                             string id = mocodefrow["YSID"].ToString();
                             string orgid = mocodefrow["Org"].ToString();
@@ -135,8 +137,7 @@ namespace BrilaTro.FromERP.U8
                                     }
                                     else
                                     {
-                                        sql += " union all {0} ";
-                                        sql = string.Format(sql, mo);
+                                        sql += " union all " + mo;
                                     }
                                 }
 
@@ -184,8 +185,7 @@ namespace BrilaTro.FromERP.U8
                                                     }
                                                     else
                                                     {
-                                                        DImo += " union all {0} ";
-                                                        DImo = string.Format(DImo, bom);
+                                                        DImo += " union all " + bom;
                                                     }
                                                 }
                                             }
@@ -248,9 +248,6 @@ namespace BrilaTro.FromERP.U8
                                 sql += @" DROP TABLE #TempMO ";
 
 
-                                sql = string.Format(sql, OrgCode);
-
-
 
                                 if (DImo != "")
                                 {
@@ -298,7 +295,7 @@ INNER JOIN LantaviaSBom c ON a.ITEMCODE=c.ItemCode AND  a.MOBITEMCODE=c.SBItemCo
                                     DImo += @" DROP TABLE #TempBOM ";
 
                                     DImo += @"  update " + CESC + ".DBO.ICSMESMoList set isin = 1 WHERE OrgCode = '" + SqlText(OrgCode) + @"' and ysid = '" + SqlText(id) + @"' ";
-                                    DImo = string.Format(DImo, OrgCode);
+
 
 
 
@@ -318,6 +315,11 @@ INNER JOIN LantaviaSBom c ON a.ITEMCODE=c.ItemCode AND  a.MOBITEMCODE=c.SBItemCo
                             {
                                 sql = " update " + CESC + ".DBO.ICSMESMoList set isin=1,MSG='" + SqlText(res["message"].ToString()) + "' WHERE OrgCode='" + SqlText(OrgCode) + "' and ysid='" + SqlText(id) + "' ";
                                 LANTAVIAHelper.ExecuteDate(sqlConn, sql);
+                            }
+                            }
+                            catch (Exception ex)
+                            {
+                                log.Error(ex.ToString());
                             }
 
 
