@@ -90,6 +90,8 @@ namespace BrilaTro.FromERP.U8
 
                 foreach (DataRow Rows in sqldr.Rows)
                 {
+                    try
+                    {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string OrgCode = Rows["ErpCode"].ToString();
                     string Tenant = Rows["TenantId"].ToString();
@@ -127,6 +129,7 @@ namespace BrilaTro.FromERP.U8
                     {
                         ORG = ((JValue)orgResult["data"][0]["orgId"]).ToString();
                     }
+                    else throw new Exception(orgResult.ToString());
 
 
 
@@ -182,10 +185,12 @@ namespace BrilaTro.FromERP.U8
 
                                     LANTAVIAHelper.ExecuteDate(db, sql);
                                 }
+                                else throw new Exception(result.ToString());
                             }
 
                         }
                     }
+                    else throw new Exception(result.ToString());
 
 
                     var sql2 = @"select '" + simp.open_auditTime_end + "' MTIME into  #TempMO   delete " + CESC + ".DBO.ICSMESMoLists ";
@@ -195,6 +200,11 @@ namespace BrilaTro.FromERP.U8
                     sql2 = string.Format(sql2, OrgCode, ERPDB);
 
                     LANTAVIAHelper.ExecuteDate(db, sql2);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
 
 
 
@@ -267,6 +277,7 @@ namespace BrilaTro.FromERP.U8
             catch (Exception ex)
             {
                 log.Error(ex.ToString());
+                throw;
 
             }
         }
