@@ -156,8 +156,8 @@ namespace BrilaTro.FromERP.U8
                                         }
                                         else
                                         {
-                                            SQL = SQL + " union all {0} ";
-                                            SQL = string.Format(SQL, comm);
+                                            SQL = SQL + " union all ";
+                                            SQL = SQL + comm;
                                         }
                                     }
 
@@ -306,7 +306,6 @@ namespace BrilaTro.FromERP.U8
 
                                     SQL = SQL + " DROP TABLE #TempMO ";
 
-                                    SQL = string.Format(SQL, ERP_ORG);
                                     if (BomSql != "")
                                     {
 
@@ -400,7 +399,7 @@ namespace BrilaTro.FromERP.U8
                             else
                             {
                                 //现存ERP的数据,未查到->直接修改状态为已执行即可
-                                SQL = SQL + " update " + DataCenter + ".DBO.ICSMESMoList set isin=1,MSG='" + SqlText(Body["message"].ToString()) + "' WHERE OrgCode='" + ERP_ORG + "' and ysid='" + SqlText(YSID) + "' ";
+                                SQL = " update " + DataCenter + ".DBO.ICSMESMoList set isin=1,MSG='" + SqlText(Body["message"].ToString()) + "' WHERE OrgCode='" + ERP_ORG + "' and ysid='" + SqlText(YSID) + "' ";
                                 LANTAVIAHelper.ExecuteDate(ICSdb, SQL);
                             }
 
