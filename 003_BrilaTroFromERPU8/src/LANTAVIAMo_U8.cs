@@ -47,6 +47,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt = LANTAVIAHelper.GetERPDB(connectstring);
                 foreach (DataRow item in dt.Rows)
                 {
+                    try
+                    {
                     string strsql = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string tenantId = item["TenantId"].ToString();
                     string tenantCode = item["TenantCode"].ToString();
@@ -113,14 +115,14 @@ b.Define27 EATTRIBUTE6, b.Define28 EATTRIBUTE7, b.Define29 EATTRIBUTE8, b.Define
 '' as Default29, 0 as InitialQuantity, a.CreateUser as ERPCreateUser, '{2}' as Org
                                         {3}
                                         INTO #TempMO
-                                        FROM [172.16.22.191].[UFDATA_001_2025].dbo.mom_order a 
-                                        INNER JOIN [172.16.22.191].[UFDATA_001_2025].dbo.mom_orderdetail b ON a.MoId = b.MoId
-                                        INNER JOIN [172.16.22.191].[UFDATA_001_2025].dbo.mom_morder c ON b.MoDId = c.MoDId
+                                        FROM {1}.dbo.mom_order a 
+                                        INNER JOIN {1}.dbo.mom_orderdetail b ON a.MoId = b.MoId
+                                        INNER JOIN {1}.dbo.mom_morder c ON b.MoDId = c.MoDId
                                         --LEFT JOIN [172.16.22.191].[UFDATA_001_2025].dbo.mom_orderdetail_extradefine d ON b.MoDId = d.MoDId
-left join [172.16.22.191].[UFDATA_001_2025].dbo.mom_motype d on b.MoTypeId=d.MoTypeId
-                                         LEFT JOIN [172.16.22.191].[UFDATA_001_2025].dbo.Inventory inv ON b.InvCode = inv.cInvCode
-                                        LEFT JOIN [172.16.22.191].[UFDATA_001_2025].dbo.Customer cus ON b.CustCode = cus.cCusCode
-                                        LEFT JOIN [172.16.22.191].[UFDATA_001_2025].dbo.SO_SODetails so ON b.OrderDId = so.iSOsID
+left join {1}.dbo.mom_motype d on b.MoTypeId=d.MoTypeId
+                                         LEFT JOIN {1}.dbo.Inventory inv ON b.InvCode = inv.cInvCode
+                                        LEFT JOIN {1}.dbo.Customer cus ON b.CustCode = cus.cCusCode
+                                        LEFT JOIN {1}.dbo.SO_SODetails so ON b.OrderDId = so.iSOsID
                                         --LEFT JOIN [172.16.22.191].[UFDATA_001_2025].dbo.CusInvContrapose cusInv ON cusinv.cCusCode = b.CustCode AND b.InvCode = cusInv.cInvCode
                                         where ISNULL (b.RelsUser,'') <> ''
                                         and  CASE WHEN ISNULL(a.ModifyTime, a.CreateTime)>ISNULL(b.CloseTime,ISNULL(b.RelsTime,ISNULL(a.ModifyTime, a.CreateTime))) THEN ISNULL(a.ModifyTime, a.CreateTime) ELSE ISNULL(b.CloseTime,ISNULL(b.RelsTime,ISNULL(a.ModifyTime, a.CreateTime))) END>= @LastTime
@@ -160,13 +162,13 @@ left join [172.16.22.191].[UFDATA_001_2025].dbo.mom_motype d on b.MoTypeId=d.MoT
 
                     //删除
                     SQL += @" 
-                                SELECT  a.MoCode INTO #tableICSMO
+                                SELECT  a.MODetailID INTO #tableICSMO
                                 FROM ICSMO a With(NoLock)
                                 LEFT JOIN {1}.dbo.mom_orderdetail b With(NoLock) ON a.MODetailID=b.MoDId  
 	                                WHERE a.TenantId='{0}' and b.MoId IS NULL 
 
                                 DELETE ICSMO 
-                                WHERE TenantId='{0}' and  mocode IN ( SELECT MoCode from #tableICSMO)
+                                WHERE TenantId='{0}' and  MODetailID IN ( SELECT MODetailID from #tableICSMO)
                                 ";
 
                     // 更新生产订单
@@ -244,6 +246,11 @@ left join [172.16.22.191].[UFDATA_001_2025].dbo.mom_motype d on b.MoTypeId=d.MoT
                     SQL = string.Format(SQL, tenantId, strsql, org, FiledList);
 
                     LANTAVIAHelper.ExecuteDate(connectstring, SQL);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
 
             }
