@@ -75,13 +75,14 @@ and a.MOLineStatus!=5
                     sql += @"
                         end 
                         --删除数据
-                                SELECT  a.MoCode INTO #tableICSMO
+                                SELECT  a.MoCode,a.MoSeq INTO #tableICSMO
                                 FROM ICSMO a With(NoLock)
                                 LEFT JOIN " + ERPDBStr + @".dbo.MES_MH_MOReceipt b With(NoLock) ON a.Mocode=b.MONumber collate Chinese_PRC_CI_AS and a.MoSeq = b.MOLineNumber
                                  WHERE a.TenantId='{0}' and b.MONumber collate Chinese_PRC_CI_AS IS NULL 
 
-                                DELETE ICSMO 
-                                WHERE TenantId='{0}' and  moCode IN ( SELECT MoCode from #tableICSMO)
+                                DELETE c FROM ICSMO c
+                                INNER JOIN #tableICSMO t ON c.MoCode = t.MoCode and c.MoSeq = t.MoSeq
+                                WHERE c.TenantId='{0}'
                                 ";
 
                     Dictionary<string, string> sqlupdatec = new Dictionary<string, string> { };
