@@ -40,6 +40,8 @@ namespace BrilaTro.FromERP.U8
 
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(sqlUserName).Rows)
                 {
+                  try
+                  {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     //租户ID
                     string TenantId = dr["WorkPointCode"].ToString();
@@ -143,6 +145,11 @@ LEFT JOIN (SELECT CAST(AutoID AS VARCHAR)+'入' str1
 
 
                     LANTAVIAHelper.ExecuteDate(sqlUserName, sSql);
+                  }
+                  catch (Exception ex)
+                  {
+                    log.Error(ex.ToString());
+                  }
                 }
             }
             catch (Exception ex)
