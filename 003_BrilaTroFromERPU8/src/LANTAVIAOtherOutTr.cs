@@ -41,6 +41,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable erpdt = LANTAVIAHelper.GetERPDB(strConn);
                 foreach (DataRow erpItem in erpdt.Rows)
                 {
+                    try
+                    {
 
                     string get = "";
                     DataTable LANTAVIAOtherOut = LANTAVIAHelper.GetConfigStr(strConn, "LANTAVIAOtherOut", erpItem["TenantId"].ToString());
@@ -113,7 +115,7 @@ namespace BrilaTro.FromERP.U8
                                         LEFT JOIN {1}.dbo.Base_Organization A13 ON A1.Org=A13.ID
                                         LEFT JOIN {1}.dbo.Base_Organization A21 ON A3.Org=A21.ID
                                         LEFT JOIN {1}.dbo.Base_Organization A20 ON A6.Org=A20.ID
-                                        LEFT JOIN {1}.dbo.InvDoc_TransferIn_Trl A14 ON A14.ID=A1.ID
+                                        LEFT JOIN {1}.dbo.InvDoc_TransferOut_Trl A14 ON A14.ID=A1.ID AND A14.SysMLFlag='zh-CN'
                                         LEFT JOIN {1}.dbo.Base_UOM A9 ON A2.StoreUOM=A9.ID
                                         LEFT JOIN {1}.dbo.Base_UOM_Trl A10 ON A10.ID = A9.ID AND A10.SysMLFlag='zh-CN'
                                         where ISNULL(A2.ModifiedOn ,A2.CreatedOn)>=@LastTime and A1.Status<2 AND A13.ID='{3}' 
@@ -225,6 +227,11 @@ namespace BrilaTro.FromERP.U8
                     sql = string.Format(sql, TenantId, strConn1, get, ERPDB);
 
                     LANTAVIAHelper.ExecuteDate(strConn, sql);
+                    }
+                    catch (Exception tenantErr)
+                    {
+                        log.Error(tenantErr.ToString());
+                    }
 
                 }
             }
