@@ -171,7 +171,14 @@ namespace BrilaTro.FromERP.U8
                     sSql = string.Format(sSql, TenantId, ERPDB);
 
 
-                    LANTAVIAHelper.ExecuteDate(sqlUserName, sSql);
+                    try
+                    {
+                        LANTAVIAHelper.ExecuteDate(sqlUserName, sSql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
