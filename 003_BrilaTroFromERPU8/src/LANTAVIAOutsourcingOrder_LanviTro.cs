@@ -101,6 +101,8 @@ namespace BrilaTro.FromERP.U8
                     {
                         foreach (DataRow item in getICSMESOutsourcingOrderListTable.Rows)
                         {
+                          try
+                          {
                             string YSID = item["YSID"].ToString();
                             Thread.Sleep(200);
                             string purchaseorderinfo = YSHepler.PostByTokenGet(status + "/yonbip/mfg/subcontractorder/detail?access_token=" + token + @"&id=" + YSID, head, "");
@@ -122,7 +124,7 @@ namespace BrilaTro.FromERP.U8
                                     var vouchdate = jdata["data"]?["vouchdate"]?.ToString();
                                     var auditTime = jdata["data"]?["auditTime"]?.ToString();
                                     var warehouseId = JData2["warehouseId"]?.ToString();
-                                    var orderMaterial = JData2["orderMaterial"]?[0]?["id"].ToString();
+                                    var orderMaterial = JData2["orderMaterial"]?.FirstOrDefault()?["id"]?.ToString();
                                     var subcontractVendorIdName = jdata["data"]?["subcontractVendorIdName"]?.ToString();
                                     string selectText = @"                select '" + SqlText(Id) + @"' AS ErpID,
                                                             '" + SqlText(code) + @"' AS OutCode,
@@ -181,9 +183,11 @@ select id
 
 ";
                                     Getcommand += @" DROP TABLE #TempINV ";
-                                    Getcommand = selectText + string.Format(Getcommand, connstr) + @" update " + YSCONN + @".DBO.ICSMESOutsourcingOrderList set isin=1 WHERE OrgCode='" + connstr + @"' and ysid='" + SqlText(YSID) + @"' ";
+                                    Getcommand = selectText + string.Format(Getcommand, connstr);
                                     LANTAVIAHelper.ExecuteDate(connString, Getcommand);
                                 }
+                                Getcommand = @" update " + YSCONN + @".DBO.ICSMESOutsourcingOrderList set isin=1 WHERE OrgCode='" + connstr + @"' and ysid='" + SqlText(YSID) + @"' ";
+                                LANTAVIAHelper.ExecuteDate(connString, Getcommand);
                                 continue;
                             }
                             else
@@ -191,6 +195,11 @@ select id
                                 Getcommand = @" update " + YSCONN + @".DBO.ICSMESOutsourcingOrderList set isin=1,MSG='" + SqlText(jdata["message"].ToString()) + @"' WHERE OrgCode='" + connstr + @"' and ysid='" + SqlText(YSID) + @"' ";
                                 LANTAVIAHelper.ExecuteDate(connString, Getcommand);
                             }
+                          }
+                          catch (Exception ex)
+                          {
+                              log.Error(ex.ToString());
+                          }
                         }
                     }
                 }
