@@ -61,6 +61,8 @@ namespace BrilaTro.FromERP.U8
 
                 foreach (DataRow orgdr in LANTAVIAHelper.GetERPDB(lantaviaConnectString).Rows)
                 {
+                  try
+                  {
 
                     string conlumn = "";
                     DataTable dt = LANTAVIAHelper.GetConfigStr(lantaviaConnectString, "LANTAVIAReturnIn",  orgdr["TenantId"].ToString());
@@ -223,6 +225,11 @@ LEFT JOIN {1}.dbo.[InvDoc_LendBackLine] b With(NoLock) ON a.ReturnDetailID=b.ID
                     //插入
                     LANTAVIAHelper.ExecuteDate(lantaviaConnectString, sql);
 
+                  }
+                  catch (Exception ex)
+                  {
+                      log.Error("TenantId:" + orgdr["TenantId"].ToString() + " " + ex.ToString());
+                  }
                 }
 
 
