@@ -51,6 +51,7 @@ namespace BrilaTro.FromERP.U8
                            LEFT JOIN dbo.LANTAVIAVendor b ON a.VENDORCODE=b.cVenCode and a.WOrkPoint=b.WorkPoint
                            LEFT JOIN ICSPOArrive c ON a.STNO = c.STNO
 						   where  datediff( dd, EXPARRIVALDATE,getdate())>=3 and a.STSTATUS='2' and c.cCode IS NULL ";
+                sql += " and a.WorkPoint='" + TenantId.Replace("'", "''") + "' ";
                 DataTable dt1 = LANTAVIAHelper.ExecuteTable(ConnectionString, sql);
                 if (dt1.Rows.Count > 0 && LANTAVIAHelper.GetConfigString("MailOpen") == "true")
                 {
@@ -98,7 +99,14 @@ namespace BrilaTro.FromERP.U8
                         Body += "                                                                                                                                           " + FDate;
 
                         //发送并记录
-                        SendEmail(ConnectionString, SendHost, SendPort, SendDisplayName, SendAddress, SendPassword, TOAddress, CCAddress, Subject, IsBodyHtml, Body);
+                        try
+                        {
+                            SendEmail(ConnectionString, SendHost, SendPort, SendDisplayName, SendAddress, SendPassword, TOAddress, CCAddress, Subject, IsBodyHtml, Body);
+                        }
+                        catch (Exception ex)
+                        {
+                            log.Error(ex.ToString());
+                        }
                     }
 
 
@@ -125,13 +133,15 @@ namespace BrilaTro.FromERP.U8
         {
             try
             {
-                SmtpClient client = new SmtpClient();
+                using (SmtpClient client = new SmtpClient())
+                {
                 client.UseDefaultCredentials = false;
                 client.Host = SendHost;
                 client.Port = SendPort;
                 client.Credentials = new NetworkCredential(SendAddress, SendPassword);
 
-                MailMessage message = new MailMessage();
+                using (MailMessage message = new MailMessage())
+                {
                 message.Subject = Subject;
                 message.SubjectEncoding = Encoding.GetEncoding("utf-8");
                 message.BodyEncoding = Encoding.GetEncoding("utf-8");
@@ -153,6 +163,8 @@ namespace BrilaTro.FromERP.U8
                     }
                 }
                 client.Send(message);
+                }
+                }
                 InsertData(ConnectionString, SendHost, SendPort, SendDisplayName, SendAddress, SendPassword, TOAddress, CCAddress, Subject, IsBodyHtml, Body, "1", null);
             }
             catch (Exception ex)
