@@ -229,7 +229,14 @@ namespace BrilaTro.FromERP.U8
                     strInsertSQL += " DROP TABLE #TempSO";
                     strInsertSQL += " DROP TABLE #TempExtension DROP TABLE #tableICSSDN";
                     strInsertSQL = string.Format(strInsertSQL, strWordPointCode, strERPDBKEY);
-                    LANTAVIAHelper.ExecuteDate(constr, strInsertSQL);
+                    try
+                    {
+                        LANTAVIAHelper.ExecuteDate(constr, strInsertSQL);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(strWordPointCode + ":" + ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
