@@ -38,6 +38,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt = LANTAVIAHelper.GetERPDB(ConnectString);
                 foreach (DataRow dr in dt.Rows)
                 {
+                    try
+                    {
                     string fields = "";
                     DataTable newDt = LANTAVIAHelper.GetConfigStr(ConnectString, "LANTAVIATransferApplication", dr["TenantId"].ToString());
                     foreach (DataRow newDr in newDt.Rows)
@@ -235,6 +237,11 @@ LEFT JOIN {1}.dbo.[InvDoc_TransApplyLine] b With(NoLock) ON ISNULL(a.TransferDet
                     sql += "  DROP TABLE #TempExtension  DROP TABLE #tableLANTAVIATransfer";
                     sql = string.Format(sql, TenantId, dbName, fields, ID);
                     LANTAVIAHelper.ExecuteDate(ConnectString, sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
