@@ -113,7 +113,7 @@ namespace BrilaTro.FromERP.U8
                                         LEFT JOIN {1}.dbo.Base_Organization A13 ON A1.Org=A13.ID
                                         LEFT JOIN {1}.dbo.Base_Organization A21 ON A3.Org=A21.ID
                                         LEFT JOIN {1}.dbo.Base_Organization A20 ON A6.Org=A20.ID
-                                        LEFT JOIN {1}.dbo.InvDoc_TransferIn_Trl A14 ON A14.ID=A1.ID
+                                        LEFT JOIN {1}.dbo.InvDoc_TransferOut_Trl A14 ON A14.ID=A1.ID AND A14.SysMLFlag='zh-CN'
                                         LEFT JOIN {1}.dbo.Base_UOM A9 ON A2.StoreUOM=A9.ID
                                         LEFT JOIN {1}.dbo.Base_UOM_Trl A10 ON A10.ID = A9.ID AND A10.SysMLFlag='zh-CN'
                                         where ISNULL(A2.ModifiedOn ,A2.CreatedOn)>=@LastTime and A1.Status=1 AND A13.ID='{3}' -- and a2.SrcDocInfo_SrcDoc_EntityID <>0
@@ -153,7 +153,7 @@ namespace BrilaTro.FromERP.U8
                         LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan   and a.TenantId=b.TenantId
                         WHERE b.Colspan IS NULL";
                     #endregion
-                    sql += "--删除数据\r\n                               -- DELETE LANTAVIATransfer where ISNULL(TransferDetailID,'') NOT IN ( SELECT autoID FROM {1}.dbo.TransVouchs ) \r\n\r\n                                SELECT  ISNULL(a.TransferDetailID,'') TransferDetailID INTO #tableLANTAVIATransfer\r\n                                FROM LANTAVIATransfer a With(NoLock)\r\n                                LEFT JOIN {1}.dbo.[InvDoc_TransOutLine] b With(NoLock) ON ISNULL(a.TransferDetailID,'')=b.ID\r\n	                                WHERE a.TenantId='{0}' and b.ID IS NULL   and a.Type='2'\r\n\r\n                                DELETE LANTAVIATransfer \r\n                                WHERE TenantId='{0}' and  ISNULL(TransferDetailID,'') IN ( SELECT TransferDetailID from #tableLANTAVIATransfer)\r\n                                AND Type='3'\r\n\r\n                                ";
+                    sql += "--删除数据\r\n                               -- DELETE LANTAVIATransfer where ISNULL(TransferDetailID,'') NOT IN ( SELECT autoID FROM {1}.dbo.TransVouchs ) \r\n\r\n                                SELECT  ISNULL(a.TransferDetailID,'') TransferDetailID INTO #tableLANTAVIATransfer\r\n                                FROM LANTAVIATransfer a With(NoLock)\r\n                                LEFT JOIN {1}.dbo.[InvDoc_TransOutLine] b With(NoLock) ON ISNULL(a.TransferDetailID,'')=b.ID\r\n	                                WHERE a.TenantId='{0}' and b.ID IS NULL   and a.Type='2'\r\n\r\n                                DELETE LANTAVIATransfer \r\n                                WHERE TenantId='{0}' and  ISNULL(TransferDetailID,'') IN ( SELECT TransferDetailID from #tableLANTAVIATransfer)\r\n                                AND Type='2'\r\n\r\n                                ";
                     sql += "\r\n";
                     #region 同步
                     Dictionary<string, string> dic = new Dictionary<string, string>();
