@@ -38,6 +38,8 @@ namespace BrilaTro.FromERP.U8
                 var name = GetType().Namespace;
                 foreach (DataRow drWorkPoint in LANTAVIAHelper.GetERPDB(constr).Rows)
                 {
+                    try
+                    {
                     var strERPDBKEY = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     var strWordPointCode = drWorkPoint["WorkPointCode"].ToString();
                     var strJobKey = GetType().Name + strWordPointCode;
@@ -173,6 +175,11 @@ namespace BrilaTro.FromERP.U8
                     strInsertSQL += "  DROP TABLE #TempExtension  DROP TABLE #tableLANTAVIATransfer";
                     strInsertSQL = string.Format(strInsertSQL, strWordPointCode, strERPDBKEY);
                     LANTAVIAHelper.ExecuteDate(constr, strInsertSQL);
+                    }
+                    catch (Exception exPoint)
+                    {
+                        log.Error(exPoint.ToString());
+                    }
                 }
             }
             catch (Exception ex)
