@@ -59,6 +59,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable DT_ERPDB = LANTAVIAHelper.GetERPDB(mesConnStr);
                 foreach (DataRow Dr_ERPDB in DT_ERPDB.Rows)
                 {
+                    try
+                    {
                     // Col_SQL gathers one ", expression AS column" fragment per configured row, in
                     // row order, and reaches the select through {2}. The rows (aa.X, A) and ('',
                     // B) give ",aa.X AS A,'' AS B"; with no rows it stays empty and the select
@@ -111,7 +113,7 @@ namespace BrilaTro.FromERP.U8
                                         ee.Code as F_Location,
                                         '{0}' as TenantId,
                                         LEFT(bb.name, 1) AS SurName, 
-                                        SUBSTRING(bb.name, 2, LEN(bb.name) - 1) AS Name 
+                                        SUBSTRING(bb.name, 2, LEN(bb.name)) AS Name 
                                         {2}
                                         INTO #TempUser
                                         from  {1}.DBO.CBO_Operators aa with (nolock) 
@@ -198,7 +200,7 @@ namespace BrilaTro.FromERP.U8
                     Dic_U.Add("LastModificationTime", "getdate()");
                     Dic_U.Add("LastModifierUserId", "'786c0bbbf3be64e73a8c3a14b44b0900'");
                     SQL = SQL + LANTAVIAHelper.UpdateSQL("b", Dic_U) + @" #TempUser a
-                            inner join dbo.SysUserInfo b on a.UserCode  =b.UserName   and b.TenantId='{0}'
+                            inner join dbo.SysUserInfo b on a.UserCode  =b.UserCode   and b.TenantId='{0}'
                             WHERE a.UserName!=b.UserName ";
 
                     Dictionary<string, string> Dic_U2 = new Dictionary<string, string>();
@@ -229,14 +231,19 @@ namespace BrilaTro.FromERP.U8
                     // straight to the catch.
                     LANTAVIAHelper.ExecuteDate(mesConnStr, SQL);
                     log.Info(SQL);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
 
                 }
 
             }
             catch (Exception ex)
             {
-                // The try covers the whole loop, so a failing tenant ends the run for every tenant
-                // after it.
+                // Each tenant's batch has its own catch inside the loop, so a failing tenant does
+                // not stop the tenants after it.
                 log.Error(ex.ToString());
             }
 
