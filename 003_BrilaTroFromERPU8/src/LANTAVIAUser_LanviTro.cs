@@ -63,7 +63,7 @@ namespace BrilaTro.FromERP.U8
                     WHERE A.Org='" + ERPID + @"'
 
 
-                                   IF  (SELECT COUNT(1) FROM #TempUser)>1
+                                   IF  (SELECT COUNT(1) FROM #TempUser)>0
                                           BEGIN      ";
 
                     sql = LANTAVIAHelper.Time(NameSpace, JobName, TenantId, sql, "#TempUser");
@@ -110,7 +110,7 @@ namespace BrilaTro.FromERP.U8
                     dictionary.Add("LastModifierUserId", "'83e3329eca341b9742003a1b8a8246e5'");
 
                     sql += LANTAVIAHelper.UpdateSQL("b", dictionary) + @" #TempUser a
-                            inner join dbo.SysUserInfo b on a.UserCode  =b.UserName   and b.TenantId='{0}'
+                            inner join dbo.SysUserInfo b on a.UserCode  =b.UserCode   and b.TenantId='{0}'
                             WHERE a.UserName!=b.UserName ";
 
                     Dictionary<string, string> SysUserInfo = new Dictionary<string, string>();
