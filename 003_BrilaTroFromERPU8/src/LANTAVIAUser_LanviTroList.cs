@@ -30,6 +30,8 @@ namespace BrilaTro.FromERP.U8
         /// </summary>
         private static object key = new object();
 
+        private static bool bulkFailed;
+
         private static readonly log4net.ILog log =
         log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);// 获得当前的类属性类型
 
@@ -258,6 +260,8 @@ namespace BrilaTro.FromERP.U8
                     string SelectUrl = YSHepler.GetSELECTURL();
 
                     string ORGCodes = "";
+                    bool synced = true;
+                    bulkFailed = false;
                     ORG org = new ORG
                     {
                         includeDisabled = true,
@@ -268,6 +272,7 @@ namespace BrilaTro.FromERP.U8
 
 
                     JObject jmodel_ORG = JObject.Parse(YSHepler.HttpPost(SelectUrl + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + access_token, data, "", "POST"));
+                    if (jmodel_ORG["code"].ToString() != "200") synced = false;
                     // Without code 200, ORGCodes stays empty and the staff query goes out with an
                     // empty orgVid. A reply lacking code, or with an empty data array, throws and
                     // ends the run.
@@ -293,6 +298,7 @@ namespace BrilaTro.FromERP.U8
                     string data1 = JsonConvert.SerializeObject(dys);
 
                     JObject jmodel1 = JObject.Parse(YSHepler.HttpPost(SelectUrl + "/yonbip/hrcloud/staff/listmdd?access_token=" + access_token, data1, "", "POST"));
+                    if (jmodel1["code"].ToString() != "200") synced = false;
                     // A non-200 first page skips all paging for this tenant.
                     if (jmodel1["code"].ToString() == "200")
                     {
@@ -319,6 +325,7 @@ namespace BrilaTro.FromERP.U8
                             dys.pageIndex = i;
                             data1= JsonConvert.SerializeObject(dys);
                             jmodel1 = JObject.Parse(YSHepler.HttpPost(SelectUrl + "/yonbip/hrcloud/staff/listmdd?access_token=" + access_token, data1, "", "POST"));
+                            if (jmodel1["code"].ToString() != "200") synced = false;
                             // A page without code 200 is skipped, and the loop moves on to the
                             // next page number.
                             if (jmodel1["code"].ToString() == "200")
@@ -339,6 +346,7 @@ namespace BrilaTro.FromERP.U8
 
 
 
+                    if (!synced || bulkFailed) continue;
                     // The closing batch stores the run's start time in #TempUser and clears the
                     // staging table once more.
                     strSQL = @"select '" + NowTime + @"' MTIME into  #TempUser "+ @"  delete " + CESCConnectString + ".DBO.ICSMESUserLists ";
@@ -421,14 +429,14 @@ namespace BrilaTro.FromERP.U8
 
                         bulkCopy.WriteToServer(dataTable);
                     }
-                    // Existing rows matched on YSID and Org only get ISIN set back to 0 and keep
-                    // their stored CODE and NAME; new pairs are inserted with all fields.
+                    // Existing rows matched on YSID and Org get ISIN set back to 0 and take
+                    // the incoming CODE and NAME; new pairs are inserted with all fields.
                     using (SqlCommand command = new SqlCommand(@"
                         MERGE INTO ICSMESUserList AS Target
                         USING ICSMESUserLists AS Source
                         ON Target.YSID = Source.YSID and Target.Org = Source.Org
                         WHEN MATCHED THEN
-                        UPDATE SET Target.ISIN = 0
+                        UPDATE SET Target.ISIN = 0, Target.CODE = Source.CODE, Target.NAME = Source.NAME
                         WHEN NOT MATCHED BY TARGET THEN
                         INSERT (YSID, Org, ISIN,OrgCode,CODE,NAME)
                         VALUES (Source.YSID, Source.Org,0, Source.OrgCode,Source.CODE,Source.NAME);", connection))
@@ -439,8 +447,9 @@ namespace BrilaTro.FromERP.U8
             }
             catch (Exception ex)
             {
-                // Failures are logged and swallowed, so the caller still clears the staging table
-                // and goes on to the next page.
+                // Failures are logged and flagged, so the caller still clears the staging table
+                // and goes on to the next page, but does not record the run's time.
+                bulkFailed = true;
                 log.Error( ex.ToString());
             }
         }
