@@ -37,6 +37,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt = LANTAVIAHelper.GetERPDB(dbstr);
                 foreach (DataRow dr in dt.Rows)
                 {
+                    try
+                    {
                     string dbname_erp = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string wp = dr["WorkPointCode"].ToString();
 
@@ -107,6 +109,11 @@ LEFT JOIN {1}.dbo.[CBO_Operators] b With(NoLock) ON a.F_Account=b.Code
                     strSql = string.Format(strSql, wp, dbname_erp);
                     LANTAVIAHelper.ExecuteDate(dbstr, strSql);
                     SRMUser.User();
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(dr["WorkPointCode"] + ": " + ex.ToString());
+                    }
                 }
             }
 
