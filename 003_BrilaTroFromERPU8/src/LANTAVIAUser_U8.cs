@@ -56,6 +56,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable erpDB = LANTAVIAHelper.GetERPDB(P_SERVICENAME);
                 foreach (DataRow item in erpDB.Rows)
                 {
+                    try
+                    {
                     string addCol = "";
                     DataTable dt = LANTAVIAHelper.GetConfigStr(P_SERVICENAME, "Sys_SRM_User", item["TenantId"].ToString());
                     foreach (DataRow dtItem in dt.Rows)
@@ -168,6 +170,7 @@ namespace BrilaTro.FromERP.U8
                         sb.Append($"('{workcode}','{lastname}','{deptcode}','{deptname}',");
                         sb.Append($"'{status}','{created}','{modified}','{locationid}','{id}')");
                     }
+                    if (firstRow) continue;
                     sb.AppendLine();
                     sb.AppendLine(@") ASt(workcode,lastname,departmentcode,departmentname,status,created,modified,locationid,id)");
                     sb.AppendLine(@") AS src");
@@ -238,6 +241,11 @@ namespace BrilaTro.FromERP.U8
                     cmd = String.Format(cmd, TenantID, erpName, addCol, erpid);
                     LANTAVIAHelper.ExecuteDate(P_SERVICENAME, cmd);
                     #endregion 
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
@@ -255,15 +263,24 @@ namespace BrilaTro.FromERP.U8
             webRequest.Headers.Add("appid", AppID);
             webRequest.Headers.Add("cpk", xmlPublicKey);
             webRequest.ContentLength = bts.Length;
-            Stream stream = webRequest.GetRequestStream();
-            stream.Write(bts, 0, bts.Length);
-            Stream responseStream = webRequest.GetResponse().GetResponseStream();
-            StreamReader sr = new StreamReader(responseStream, Encoding.UTF8);
-            var res = sr.ReadToEnd();
-            sr.Close();
-            responseStream.Close();
-            stream.Close();
-            return res;
+            using (Stream stream = webRequest.GetRequestStream())
+            {
+                stream.Write(bts, 0, bts.Length);
+            }
+            try
+            {
+                using (WebResponse response = webRequest.GetResponse())
+                using (Stream responseStream = response.GetResponseStream())
+                using (StreamReader sr = new StreamReader(responseStream, Encoding.UTF8))
+                {
+                    return sr.ReadToEnd();
+                }
+            }
+            catch (WebException ex)
+            {
+                if (ex.Response != null) ex.Response.Close();
+                throw;
+            }
         }
 
         public static string PostForToken(string url, string parameters, string Secret, string AppID)
@@ -275,15 +292,24 @@ namespace BrilaTro.FromERP.U8
             webRequest.Headers.Add("appid", AppID);
             webRequest.Headers.Add("secret", Secret);
             webRequest.ContentLength = bts.Length;
-            Stream stream = webRequest.GetRequestStream();
-            stream.Write(bts, 0, bts.Length);
-            Stream responseStream = webRequest.GetResponse().GetResponseStream();
-            StreamReader sr = new StreamReader(responseStream, Encoding.UTF8);
-            var res = sr.ReadToEnd();
-            sr.Close();
-            responseStream.Close();
-            stream.Close();
-            return res;
+            using (Stream stream = webRequest.GetRequestStream())
+            {
+                stream.Write(bts, 0, bts.Length);
+            }
+            try
+            {
+                using (WebResponse response = webRequest.GetResponse())
+                using (Stream responseStream = response.GetResponseStream())
+                using (StreamReader sr = new StreamReader(responseStream, Encoding.UTF8))
+                {
+                    return sr.ReadToEnd();
+                }
+            }
+            catch (WebException ex)
+            {
+                if (ex.Response != null) ex.Response.Close();
+                throw;
+            }
         }
 
         public static string PostToOA(string url, string parameters, string Token, string AppID, string UserID)
@@ -364,7 +390,8 @@ namespace BrilaTro.FromERP.U8
                 }
                 if (fileInfo.Length > 10485760)
                 {
-                    File.Move(writelog + @"\Log\" + txtName + ".txt", Directory.GetCurrentDirectory() + DateTime.Now.TimeOfDay.ToString() + @"\Log\" + txtName + ".txt");
+                    File.Move(txtpath, filepath + "\\" + "log" + DateTime.Now.ToString("yy-MM-dd-HHmmss") + ".txt");
+                    fileInfo = new FileInfo(txtpath);
                 }
                 using (FileStream fs = fileInfo.OpenWrite())
                 {
