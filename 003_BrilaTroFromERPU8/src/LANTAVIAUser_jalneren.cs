@@ -57,7 +57,7 @@ namespace BrilaTro.FromERP.U8
                       INTO #TempUser
                       from  {1}.dbo.MES_UserAccess aa with (nolock) 
                        -- where   aa.UserID='E60'
-                                   IF  (SELECT COUNT(1) FROM #TempUser)>1
+                                   IF  (SELECT COUNT(1) FROM #TempUser)>0
                                           BEGIN      ";
 
                     sql = LANTAVIAHelper.Time(NameSpace, JobName, TenantId, sql, "#TempUser");
@@ -105,7 +105,7 @@ namespace BrilaTro.FromERP.U8
                     dictionary.Add("LastModifierUserId", "'5a3b68a96fc1080d7ad53a16dfc6c07c'");
 
                     sql += LANTAVIAHelper.UpdateSQL("b", dictionary) + @" #TempUser a
-                            inner join dbo.SysUserInfo b on a.UserCode  =b.UserName   and b.TenantId='{0}'
+                            inner join dbo.SysUserInfo b on a.UserCode  =b.UserCode   and b.TenantId='{0}'
                             WHERE a.UserName!=b.UserName ";
 
                     Dictionary<string, string> SysUserInfo = new Dictionary<string, string>();
