@@ -61,7 +61,7 @@ namespace BrilaTro.FromERP.U8
 
                     var workpointERPDBLink = workpointERPDBLinks.FindLast(a => a.Workpoint == TenantCode);
                     if (workpointERPDBLink == null)
-                        return;
+                        continue;
                     string ERPDB = workpointERPDBLink.ERPDB;
 
                     string sql = @"
