@@ -55,13 +55,13 @@ namespace BrilaTro.FromERP.U8
                                         0 As Asset,
 										0 AS Proxy,
 										0 AS InCost,
-                                        ISNULL(A.CreatedOn,A.ModifiedOn) AS MTIME,
+                                        ISNULL(A.ModifiedOn,A.CreatedOn) AS MTIME,
 										C.Code AS WorkPoint
                                         INTO #TempWarehouse
                                         FROM {1}.dbo.[CBO_Wh] A
                                         LEFT JOIN {1}.dbo.[CBO_Wh_Trl] AS B ON B.ID = A.ID AND B.SysMLFlag = 'zh-CN'
                                         LEFT JOIN {1}.dbo.Base_Organization C ON A.Org=C.ID
-                                        WHERE C.Code='{0}' AND ISNULL(A.CreatedOn,A.ModifiedOn)>=@LastTime
+                                        WHERE C.Code='{0}' AND ISNULL(A.ModifiedOn,A.CreatedOn)>=@LastTime
                                         ORDER BY A.Code
 
                                         IF NOT EXISTS(SELECT * FROM #TempWarehouse)
