@@ -61,7 +61,7 @@ namespace BrilaTro.FromERP.U8
 from SysLabelRule a with(nolock) where RuleCode='Mo2Lot'  and TenantId='{checkmotenantid}'  ";
                     DataTable ruledt = LANTAVIAHelper.ExecuteTable(localConnString, sql);
                     if (ruledt == null || ruledt.Rows.Count==0)
-                        return;
+                        continue;
 
                     foreach (var item in ruledic)
                     {
