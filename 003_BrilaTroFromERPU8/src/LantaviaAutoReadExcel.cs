@@ -58,26 +58,24 @@ namespace BrilaTro.FromERP.U8
                         {
                             string GTSalesDocNum = dr["GTSalesDocNum"].ToString().Replace("'", "''");
                             string GTSalesDocItem = dr["GTSalesDocItem"].ToString().Replace("'", "''");
-                            string GTPromiseShipDate = DateTime.Parse(dr["GTPromiseShipDate"].ToString()).ToString("yyyy-MM-dd");
-                            string GTOrderLineCreatedDate = DateTime.Parse(dr["GTOrderLineCreatedDate"].ToString()).ToString("yyyy-MM-dd");
-                            string GTLastRevisedPromisedDate = DateTime.Parse(dr["GTLastRevisedPromisedDate"].ToString()).ToString("yyyy-MM-dd");
-                            string GTOriginalRequestedDate = DateTime.Parse(dr["GTOriginalRequestedDate"].ToString()).ToString("yyyy-MM-dd");
-                            string GTLastRevisedRequestDate = DateTime.Parse(dr["GTLastRevisedRequestDate"].ToString()).ToString("yyyy-MM-dd");
+                            string GTPromiseShipDate = SqlDate(dr["GTPromiseShipDate"]);
+                            string GTOrderLineCreatedDate = SqlDate(dr["GTOrderLineCreatedDate"]);
+                            string GTLastRevisedPromisedDate = SqlDate(dr["GTLastRevisedPromisedDate"]);
+                            string GTOriginalRequestedDate = SqlDate(dr["GTOriginalRequestedDate"]);
+                            string GTLastRevisedRequestDate = SqlDate(dr["GTLastRevisedRequestDate"]);
 
                             #region 保存
-                            string strSQLHave = "Select GTSalesDocNum from LantaviaMoBackLog Where GTSalesDocNum ='" + GTSalesDocNum + "' and GTSalesDocItem ='" + GTSalesDocItem + "'";
+                            string strSQLHave = "Select GTSalesDocNum from LantaviaMoBackLog Where GTSalesDocNum ='" + GTSalesDocNum + "' and GTSalesDocItem ='" + GTSalesDocItem + "' and TenantId ='" + TenantId + "'";
 
                             DataTable dtHave = LANTAVIAHelper.ExecuteTable(strConn, strSQLHave);
                             if (dtHave.Rows.Count == 0)
                             {
-                                strSQL = strSQL + @"  Insert into LantaviaMoBackLog(GTSalesDocNum,GTSalesDocItem,GTPromiseShipDate,GTOrderLineCreatedDate,
+                                strSQL = strSQL + string.Format(@"  Insert into LantaviaMoBackLog(GTSalesDocNum,GTSalesDocItem,GTPromiseShipDate,GTOrderLineCreatedDate,
                                             GTLastRevisedPromisedDate,GTOriginalRequestedDate,GTLastRevisedRequestDate,
                                             TenantId,CreationTime,CreatorUserId,CreatorUserName)
-                                            Values('{0}','{1}','{2}','{3}',
-                                            '{4}','{5}','{6}',
-                                            '{7}',getdate(),'job','job');";
-
-                                strSQL = string.Format(strSQL, GTSalesDocNum, GTSalesDocItem, GTPromiseShipDate, GTOrderLineCreatedDate,
+                                            Values('{0}','{1}',{2},{3},
+                                            {4},{5},{6},
+                                            '{7}',getdate(),'job','job');", GTSalesDocNum, GTSalesDocItem, GTPromiseShipDate, GTOrderLineCreatedDate,
                                     GTLastRevisedPromisedDate, GTOriginalRequestedDate, GTLastRevisedRequestDate,
                                     TenantId);
                             }
@@ -101,6 +99,12 @@ namespace BrilaTro.FromERP.U8
             {
                 log.Error(ex.ToString());
             }
+        }
+
+        private static string SqlDate(object value)
+        {
+            string text = value.ToString();
+            return string.IsNullOrWhiteSpace(text) ? "NULL" : "'" + DateTime.Parse(text).ToString("yyyy-MM-dd") + "'";
         }
 
         public byte[] DownloadFile(string url)
