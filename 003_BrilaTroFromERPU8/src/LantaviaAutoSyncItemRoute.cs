@@ -59,7 +59,7 @@ namespace BrilaTro.FromERP.U8
                     foreach (var item in ruledic)
                     {
                         string sql = $@"     select a.ItemCode,a.Id from LantaviaInventory a with(nolock)
-	   where a.ItemCode like '{item.Key}%' and not exists (select ItemCode from LantaviaItem2Route with(nolock) where ItemCode=a.ItemCode)  and TenantId='{checkmotenantid}'  ";
+	   where a.ItemCode like '{item.Key}%' and not exists (select ItemCode from LantaviaItem2Route with(nolock) where ItemCode=a.ItemCode and TenantId=a.TenantId)  and TenantId='{checkmotenantid}'  ";
                         DataTable dt = LANTAVIAHelper.ExecuteTable(localConnString, sql);
                         if (dt != null && dt.Rows.Count>0)
                         {
