@@ -58,7 +58,7 @@ namespace BrilaTro.FromERP.U8
                     foreach (var item in ruledic)
                     {
                         string sql = $@"     select a.MoCode,a.MoSeq, a.Id from LantaviaMo a with(nolock)
-	   where a.ItemCode like '{item.Key}%' and a.MoCode  like 'MOSCZP%' and not exists (select MoCode from LantaviaMo2Route with(nolock) where MoCode=a.MoCode)  and TenantId='{checkmotenantid}'  ";
+	   where a.ItemCode like '{item.Key}%' and a.MoCode  like 'MOSCZP%' and not exists (select MoCode from LantaviaMo2Route with(nolock) where MoCode=a.MoCode and TenantId=a.TenantId)  and TenantId='{checkmotenantid}'  ";
                         DataTable dt = LANTAVIAHelper.ExecuteTable(localConnString, sql);
                         if (dt != null && dt.Rows.Count>0)
                         {
