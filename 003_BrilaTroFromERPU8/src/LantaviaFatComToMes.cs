@@ -58,7 +58,7 @@ namespace BrilaTro.FromERP.U8
 
                     string strSQLHavew = "  Update {0}.dbo.FAT set ProcessingStatus ='1' where FATID IN ("+ FATIDSet + ");";
                     strSQLHavew = string.Format(strSQLHavew, MidDB);
-                    strSQLHavew = strSQLHavew + " Update {0}.dbo.FAT set Status ='Y' where   ProcessingStatus ='1' and Status is null";
+                    strSQLHavew = strSQLHavew + " Update {0}.dbo.FAT set Status ='Y' where   ProcessingStatus ='1' and Status is null and FATID IN (" + FATIDSet + ")";
                     strSQLHavew = string.Format(strSQLHavew, ComDB);
                     LANTAVIAHelper.ExecuteDateNonQuery(strConn, strSQLHavew);
                 }
