@@ -56,8 +56,9 @@ namespace BrilaTro.FromERP.U8
                     sqlrh = string.Format(sqlrh, MidDB, PageDB);
                     LANTAVIAHelper.ExecuteDateNonQuery(ConStrCom, sqlrh);
 
-                    sqlrh = @"  update {0}.dbo.FAT set Status='Y' where Status is null and isnull(ProcessingStatus,'0') ='0'";
-                    sqlrh = string.Format(sqlrh, MidDB);
+                    sqlrh = @"  update a set Status='Y' from {0}.dbo.FAT a where a.Status is null and isnull(a.ProcessingStatus,'0') ='0'
+                            and exists (select 1 from {1}.dbo.FAT b where b.FATID = a.FATID)";
+                    sqlrh = string.Format(sqlrh, MidDB, PageDB);
                     LANTAVIAHelper.ExecuteDateNonQuery(ConStrCom, sqlrh);
                 }
             }
