@@ -232,7 +232,7 @@ and a.TenantId='{5}'
 and b.RouteDesc is not null
 
 
-   UPDATE ICSERPTime SET ModifyDate=@RouteModifiedTime,LastModificationTime=GETDATE(),LastModifierUserName='job'  ,LastModifierUserId='job'
+   UPDATE ICSERPTime SET ModifyDate=isnull(@RouteModifiedTime,ModifyDate),LastModificationTime=GETDATE(),LastModifierUserName='job'  ,LastModifierUserId='job'
                                 WHERE Namespace='{3}' AND ClassName='{4}' AND TenantId='{5}'
 
 ";
