@@ -73,7 +73,7 @@ namespace BrilaTro.FromERP.U8
 
                     if (ERPDB == null)
                     {
-                        return;
+                        continue;
                     }
                     string erpDB = ERPDB.ERPDB;
                     string cmd = @" select a.cInvCCode as ItemMainCategoryCode
