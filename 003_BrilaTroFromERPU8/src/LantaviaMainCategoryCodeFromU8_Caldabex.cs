@@ -72,7 +72,7 @@ namespace BrilaTro.FromERP.U8
                     WorkpointERPDBLink pointerpdblink = Workpoint_ERPDBList.FindLast(a => a.Workpoint == TenantCode);
                     if (pointerpdblink == null)
                     {
-                        return;
+                        continue;
                     }
 
                     string TenantERP = pointerpdblink.ERPDB;
