@@ -76,6 +76,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt = LANTAVIAHelper.GetERPDB(lantaviaConnectString);
                 foreach (DataRow row in dt.Rows)
                 {
+                    try
+                    {
                     var configString = LANTAVIAHelper.GetConfigString()["ERPDB"];//配置 连接 ERP 数据库
                     string ERPCODE = row["ErpCode"].ToString();
                     string TenantId = row["TenantId"].ToString();
@@ -158,7 +160,7 @@ return
 
 
                             sql = sql + LANTAVIAHelper.UpdateSQL("b", parameters) + @" #TempItemCategory a
-                            INNER JOIN LantaviaMainCategoryCode b ON a.ItemMainCategoryCode=b.ItemMainCategoryCode 
+                            INNER JOIN LantaviaMainCategoryCode b ON a.ItemMainCategoryCode=b.ItemMainCategoryCode and b.TenantId='" + TenantId + @"'
                             WHERE a.TenantId='" + TenantId + @"' ";
                             parameters.Add("CreationTime", "a.MTime");
                             parameters.Add("CreatorUserId", "'job'");
@@ -174,7 +176,11 @@ return
                             LANTAVIAHelper.ExecuteDate(lantaviaConnectString, sql);
                         }
                     }
-
+                    }
+                    catch (Exception exRow)
+                    {
+                        log.Error(exRow.ToString());
+                    }
                 }
             }
             catch (Exception ex)
