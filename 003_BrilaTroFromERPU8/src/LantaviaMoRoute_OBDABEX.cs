@@ -261,7 +261,7 @@ and b.RouteDesc is not null
 and b.OpCode  is not null
 
 
-   UPDATE ICSERPTime SET ModifyDate=@RouteModifiedTime,LastModificationTime=GETDATE(),LastModifierUserName='job'  ,LastModifierUserId='job'
+   UPDATE ICSERPTime SET ModifyDate=isnull(@RouteModifiedTime,ModifyDate),LastModificationTime=GETDATE(),LastModifierUserName='job'  ,LastModifierUserId='job'
                                WHERE Namespace='{3}' AND ClassName='{4}' AND TenantId='{5}'
 
 
