@@ -152,8 +152,8 @@ else Convert(varchar(10),a.ActualCompleteDate,120 ) end as ActualCompleteDate
                               --  DELETE ICSMO WHERE MODetailID NOT IN (SELECT CAST(MoDId AS VARCHAR) FROM {1}.dbo.[mom_orderdetail])
                                 SELECT  a.MoCode INTO #tableICSMO
                                 FROM ICSMO a With(NoLock)
-                                LEFT JOIN {1}.dbo.[MO_MO] b With(NoLock) ON a.Mocode=b.DocNO  
-	                                WHERE a.TenantId='{0}' and b.DocNO IS NULL   AND b.Org={2}
+                                LEFT JOIN {1}.dbo.[MO_MO] b With(NoLock) ON a.Mocode=b.DocNO AND b.Org={2}
+	                                WHERE a.TenantId='{0}' and b.DocNO IS NULL
 
                                 DELETE ICSMO 
                                 WHERE TenantId='{0}' and  mocode IN ( SELECT MoCode from #tableICSMO)
