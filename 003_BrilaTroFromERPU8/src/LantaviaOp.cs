@@ -72,10 +72,9 @@ RETURN";
                                -- DELETE ICSINVENTORY WHERE ItemCode NOT IN (SELECT cInvCode FROM {1}.dbo.[CBO_ItemMaster])
                             SELECT a.OpCode INTO #tableLantaviaOp
                                 FROM LantaviaOp a With(NoLock)
-                                LEFT JOIN {1}.dbo.[CBO_StdOperation] b With(NoLock) ON a.OpCode=b.Code
+                                LEFT JOIN {1}.dbo.[CBO_StdOperation] b With(NoLock) ON a.OpCode=b.Code AND b.Org={2}
 	                            WHERE b.code is null 
 								and a.TenantId='{0}'
-								AND b.Org={2}
 
                                 DELETE LantaviaOp 
                                 WHERE TenantId='{0}' and  OpCode IN ( SELECT OpCode from #tableLantaviaOp) ";
