@@ -152,7 +152,7 @@ LEFT JOIN {2}.dbo.PM_PurchaseOrder po  with(nolock) ON po.ID=pol.PurchaseOrder
 WHERE pol.CurrentOrg={0}
 
 
-select @RouteModifiedTime=max(RouteModifiedTime)   from #TempCBOOpOutOrderDetail
+select @RouteModifiedTime=isnull(max(RouteModifiedTime),@RouteModifiedTime)   from #TempCBOOpOutOrderDetail
 
 
 select 
