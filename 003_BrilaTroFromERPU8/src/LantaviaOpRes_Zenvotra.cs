@@ -36,7 +36,7 @@ namespace BrilaTro.FromERP.U8
 
         private static string SqlText(object value)
         {
-            return value.ToString().Replace("'", "''");
+            return value.ToString().Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
         }
 
         public void Execute()
@@ -89,7 +89,7 @@ namespace BrilaTro.FromERP.U8
                     if (dr.Rows.Count <= 0)
                     {
                         log.Info("未查询到工艺路线数据,同步结束");
-                        return;
+                        continue;
                     }
                     string opsql = @"     ";
                     int count = 0;
