@@ -108,7 +108,7 @@ and u9route.status=2
                     if (dtt.Rows.Count <= 0)
                     {
                         log.Info("未查询到工艺路线数据,同步结束");
-                        return;
+                        continue;
                     }
                     dtt.AsEnumerable().ToList().ForEach(a =>
                     {
@@ -231,7 +231,7 @@ and u9route.status=2
                             ItemCode = a["ItemCode"].ToString(),
                             RouteVersion = a["RoutingVersion"].ToString(),
                             Stime = a["Stime"].ToString(),
-                            Rtime = a["Rtime"].ToString(),
+                            Rtime = a["Rtime"] == DBNull.Value ? "NULL" : a["Rtime"].ToString(),
                             SEGCODE = a["SegCode"].ToString(),
                             SegName = a["SegNAME"].ToString(),
                             CrewCode = a["CrewCode"].ToString(),
