@@ -212,7 +212,7 @@ and a.TenantId='{5}'
 and b.RouteDesc is not null
 
 
-   UPDATE ICSERPTime SET ModifyDate=@RouteModifiedTime,LastModificationTime=GETDATE(),LastModifierUserName='job'  ,LastModifierUserId='job'
+   UPDATE ICSERPTime SET ModifyDate=isnull(@RouteModifiedTime,ModifyDate),LastModificationTime=GETDATE(),LastModifierUserName='job'  ,LastModifierUserId='job'
                                 WHERE Namespace='{3}' AND ClassName='{4}' AND TenantId='{5}'
 
 ";
@@ -229,7 +229,7 @@ and b.RouteDesc is not null
             }
             catch (Exception ex)
             {
-                throw ex;
+                throw;
             }
 
         }
