@@ -40,6 +40,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt1 = LANTAVIAHelper.GetERPDB(conStr);
                 foreach (DataRow dr1 in dt1.Rows)
                 {
+                    try
+                    {
                     string PlmDB = LANTAVIAHelper.GetConfigString()["PLMDB"];
                     string TenantId = dr1["TenantId"].ToString().Replace("'", "''");
                     string TenantCode = dr1["TenantCode"].ToString();
@@ -125,7 +127,7 @@ where isnull(n.PMF_UPDATETIME,n.PMF_CREATETIME)>=CAST(CAST(GETDATE() as date) as
                     };
                     sql = sql + LANTAVIAHelper.UpdateSQL("b", columns1) +
                         @"  #TempOPDetail a
-                            INNER JOIN icsop b ON b.opcode like a.工序编码Top+'[_]' and len( b.opcode)=len(a.工序编码Top)+3
+                            INNER JOIN icsop b ON b.opcode like a.工序编码Top+'[_][0-9][0-9]' and len( b.opcode)=len(a.工序编码Top)+3
                    WHERE b.TenantId='{0}'    ";
 
                     //更新工序名称
@@ -370,6 +372,11 @@ where isnull(n.PMF_UPDATETIME,n.PMF_CREATETIME)>=CAST(CAST(GETDATE() as date) as
                     sql = string.Format(sql, TenantId, PlmDB, ErpID);
 
                     LANTAVIAHelper.ExecuteDate(conStr, sql);
+                    }
+                    catch (Exception e)
+                    {
+                        log.Error(e.ToString());
+                    }
 
                 }
             }
