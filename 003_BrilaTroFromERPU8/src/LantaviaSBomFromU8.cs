@@ -60,7 +60,7 @@ namespace BrilaTro.FromERP.U8
                     WorkpointERPDBLink workpointERPDBLink = workpointERPDBLinkList.FindLast(a => a.Workpoint == TenantCode);
                     if (workpointERPDBLink == null)
                     {
-                        return;
+                        continue;
                     }
                     string ERPDB = workpointERPDBLink.ERPDB;
 
