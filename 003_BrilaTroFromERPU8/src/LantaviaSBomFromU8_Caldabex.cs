@@ -81,8 +81,8 @@ namespace BrilaTro.FromERP.U8
                     var DBModel = listDB.FindLast(a => a.Workpoint == TenantCode);
                     if (DBModel == null)
                     {
-                        //没有查询到该工厂,直接跳出
-                        return;
+                        //没有查询到该工厂,跳过该租户
+                        continue;
                     }
                     var ERPDB = DBModel.ERPDB;
                     #endregion
