@@ -163,7 +163,7 @@ namespace BrilaTro.FromERP.U8
                                     filDic.Add("SBItemContype", "'item_control_nocontrol'");
 
                                     SQLList = SQLList + LANTAVIAHelper.UpdateSQL("b", filDic) + @" #TempBOM a
-                            INNER JOIN ICSSBOM b ON a.ErpId=b.ErpId and a.SBOMVER=b.SBOMVER
+                            INNER JOIN LantaviaSBom b ON a.ErpId=b.ErpId and a.SBOMVER=b.SBOMVER
                             left join LantaviaInventory c on b.SBItemCode=c.ItemCode and b.TenantId=c.TenantId
                             left join LantaviaMainCategoryCode d on c.ItemMainCategoryCode=d.ItemMainCategoryCode and c.TenantId=d.TenantId
                             WHERE b.TenantId='" + BAccountID + @"' ";
@@ -174,7 +174,7 @@ namespace BrilaTro.FromERP.U8
                                     filDic.Add("TenantId", "'" + BAccountID + "'");
 
                                     SQLList = SQLList + LANTAVIAHelper.InsertSQL("LantaviaSBom", filDic) + @"  #TempBOM a
-                            LEFT JOIN ICSSBOM b ON a.ErpId=b.ErpId and b.TenantId='" + BAccountID + @"' and a.SBOMVER=b.SBOMVER
+                            LEFT JOIN LantaviaSBom b ON a.ErpId=b.ErpId and b.TenantId='" + BAccountID + @"' and a.SBOMVER=b.SBOMVER
                             left join LantaviaInventory c on a.SBITEMCODE=c.ItemCode and c.TenantId='" + BAccountID + @"'
                             left join LantaviaMainCategoryCode d on c.ItemMainCategoryCode=d.ItemMainCategoryCode and d.TenantId='" + BAccountID + @"'
                             WHERE 1=1	and b.id is null   ";
