@@ -100,6 +100,11 @@ namespace BrilaTro.FromERP.U8
                     {
                         ORG = jsoN11["data"][0]["orgId"].ToString();
                     }
+                    else
+                    {
+                        log.Error(jsoN11.ToString());
+                        continue;
+                    }
                     DYS DYSS = new DYS();
                     List<DYSs> DYSSS = new List<DYSs>();
                     string oxq = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -120,6 +125,7 @@ namespace BrilaTro.FromERP.U8
                     JObject ZJF = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/mfg/v1.0/bom/list?access_token=" + toekn, jso, "", "POST"));
 
                     string sql = "";
+                    bool pagesOk = true;
                     if (ZJF["code"].ToString() == "200")
                     {
                         List<InvLists> users = new List<InvLists>();
@@ -158,11 +164,25 @@ namespace BrilaTro.FromERP.U8
 
                                     LANTAVIAHelper.ExecuteDate(lantaviaConnectString, sql);
                                 }
+                                else
+                                {
+                                    pagesOk = false;
+                                    break;
+                                }
                             }
 
                         }
                     }
+                    else
+                    {
+                        pagesOk = false;
+                    }
 
+                    if (!pagesOk)
+                    {
+                        log.Error(ZJF.ToString());
+                        continue;
+                    }
 
                     sql = @"select '" + oxq + @"' MTIME into  #TempINV" +
                           @"   delete " + YSFThost + @".DBO.ICSMESBOMLists ";
@@ -244,6 +264,7 @@ namespace BrilaTro.FromERP.U8
             catch (Exception ex)
             {
                 log.Error(ex.ToString());
+                throw;
             }
         }
     }
