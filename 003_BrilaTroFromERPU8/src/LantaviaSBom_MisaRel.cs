@@ -97,7 +97,7 @@ LEFT JOIN {1}.dbo.[CBO_BOMComponent] b With(NoLock) ON a.ErpId=b.Id
 LEFT JOIN {1}.dbo.CBO_BOMMaster c With(NoLock) ON b.BOMMaster=c.Id
 WHERE b.id is null 
 and  a.TenantId='{0}'
-AND c.Org={2}
+AND (c.Org={2} OR c.Id IS NULL)
 
 	DELETE ICSSBOM 
 	WHERE TenantId='{0}' and  ErpId IN ( SELECT ErpId from #tableICSSBOM)
