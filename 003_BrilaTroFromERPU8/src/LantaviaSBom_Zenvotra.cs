@@ -38,6 +38,8 @@ namespace BrilaTro.FromERP.U8
                 string ns = GetType().Namespace;
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(connectString).Rows)
                 {
+                    try
+                    {
                     string sc = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string tenantid = dr["TenantId"].ToString();
                     string tenantcode = dr["TenantCode"].ToString();
@@ -186,6 +188,11 @@ left join LantaviaMainCategoryCode d on c.ItemMainCategoryCode=d.ItemMainCategor
 
                     sql = string.Format(sql, tenantid, sc, orgid);
                     LANTAVIAHelper.ExecuteDate(connectString, sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
 
 
