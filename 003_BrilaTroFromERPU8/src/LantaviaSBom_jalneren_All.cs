@@ -41,6 +41,8 @@ namespace BrilaTro.FromERP.U8
                 DataTable dt = LANTAVIAHelper.GetERPDB(erpConnstr);//获取ERP账套库
                 foreach (DataRow dr in dt.Rows)
                 {
+                    try
+                    {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string TenantId = dr["TenantId"].ToString();
                     string TenantCode = dr["TenantCode"].ToString();
@@ -211,6 +213,11 @@ and  a.TenantId='{0}'
                     sqlstr = string.Format(sqlstr, TenantId, ERPDB, ErpID);
 
                     LANTAVIAHelper.ExecuteDate(erpConnstr, sqlstr);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error("TenantCode:" + dr["TenantCode"].ToString() + " " + ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
