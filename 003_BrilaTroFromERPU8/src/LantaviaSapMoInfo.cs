@@ -265,6 +265,7 @@ namespace BrilaTro.FromERP.U8
 
                                
                     Update {0}.dbo.WorkOrders_RPA set State = 'Y' where WorkOrderNumber IN(Select WorkOrderNumber from #TempMoRPA)
+                        and WorkOrderNumber IN(Select MoCode from ICSMO)
 
                                 Drop Table #TempMoRPA";
                         sql = string.Format(sql, sErpDb);
