@@ -68,7 +68,7 @@ namespace BrilaTro.FromERP.U8
                     if (opDT.Rows.Count <= 0)
                     {
                         log.Info("未查询到车间数据,同步结束");
-                        return;
+                        continue;
                     }
 
 
@@ -85,11 +85,11 @@ namespace BrilaTro.FromERP.U8
                           a = a + 1;
                           if (a == opObj.Count)
                           {
-                              opsql = opsql + @" SELECT '" + dr.Code.Replace("'", "''") + @"' as Code,'" + dr.Name.Replace("'", "''") + @"' as Name  ";
+                              opsql = opsql + @" SELECT '" + dr.Code.Replace("'", "''").Replace("{", "{{").Replace("}", "}}") + @"' as Code,'" + dr.Name.Replace("'", "''").Replace("{", "{{").Replace("}", "}}") + @"' as Name  ";
                           }
                           else
                           {
-                              opsql = opsql + @" SELECT '" + dr.Code.Replace("'", "''") + @"' as Code,'" + dr.Name.Replace("'", "''") + @"' as Name   union all ";
+                              opsql = opsql + @" SELECT '" + dr.Code.Replace("'", "''").Replace("{", "{{").Replace("}", "}}") + @"' as Code,'" + dr.Name.Replace("'", "''").Replace("{", "{{").Replace("}", "}}") + @"' as Name   union all ";
                           }
 
                       });
