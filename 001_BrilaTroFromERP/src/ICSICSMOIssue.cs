@@ -67,8 +67,8 @@ namespace BrilaTro.FromERP
                                from {1}.dbo.rdrecord11 a
                                inner  join {1}.dbo.rdrecords11 b on a.ID=b.ID
                                left join {1}.dbo.mom_order c on a.iproorderid=c.MoId
-                               left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId
-                               and   ISNULL(a.cHandler , '')<>''  AND ISNULL(a.dnmodifytime, a.dnmaketime)>=@LastTime
+                               left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId AND d.MoDId=(SELECT m.MoDId FROM {1}.dbo.mom_moallocate m WHERE m.AllocateId=b.iMPoIds)
+                               where   ISNULL(a.cHandler , '')<>''  AND ISNULL(a.dnmodifytime, a.dnmaketime)>=@LastTime
                                       
                                      
                                         IF NOT EXISTS(SELECT * FROM #TempRd)
