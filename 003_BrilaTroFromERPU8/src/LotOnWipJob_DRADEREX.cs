@@ -208,7 +208,8 @@ and a.ProcessingStatus=1
                     DataTable dt = LANTAVIAHelper.ExecuteTable(strConn, sql);
                     if (dt == null || dt.Rows.Count == 0)
                     {
-                        throw new Exception(" 没有要处理的铭牌、FAT数据");
+                        LANTAVIAHelper.WriteLogFile(" 没有要处理的铭牌、FAT数据", "");
+                        continue;
                     }
 
                     LANTAVIAHelper.WriteLogFile("获取Token开始: ", "");
