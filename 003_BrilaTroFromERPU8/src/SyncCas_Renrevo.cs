@@ -127,7 +127,7 @@ values ('"+SqlText(row["CreateTime"].ToString()) + "','" +SqlText(row["IPAddress
                     if (capInputs.Count==0)
                     {
                         log.Info("没有数据行");
-                        return;
+                        continue;
                     }
 
                     var s = JsonConvert.SerializeObject(capInputs);
