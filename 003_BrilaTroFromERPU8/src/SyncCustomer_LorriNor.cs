@@ -157,7 +157,7 @@ from
 
                             foreach (var it in dic)
                             {
-                                sql += " '" + SqlText(it.Value) + "' as " + it.Key + " ,";
+                                sql += " '" + SqlText(it.Value)?.Replace("{", "{{").Replace("}", "}}") + "' as " + it.Key + " ,";
                             }
 
                             sql = sql.TrimEnd(',');
@@ -175,7 +175,7 @@ insert into LantaviaCustomer
 select  a.CusCode,a.CusName,CusAbbName,CusPerson,CusPhone,CusAddress,CusEmail, Free1,Free2,Free3,Free4
 ,Mtime,'job','job','{0}'
 from #tempFromErp4Customer a
- left join LantaviaCustomer b  with(nolock) on a.CusCode=b.CusCode
+ left join LantaviaCustomer b  with(nolock) on a.CusCode=b.CusCode and b.TenantId='{0}'
 where 1=1
 and b.id is null
 ";
@@ -186,7 +186,7 @@ CusName=a.CusName,CusShortName=a.CusAbbName,ContactUser=a.CusPerson,ContactPhone
 ,Default1=a.Free1,Default2=a.Free2,Default3=a.Free3,Default4=a.Free4
 ,LastModificationTime=a.Mtime,LastModifierUserId='job',LastModifierUserName='job'
 from #tempFromErp4Customer a
- left join LantaviaCustomer b  with(nolock) on a.CusCode=b.CusCode
+ left join LantaviaCustomer b  with(nolock) on a.CusCode=b.CusCode and b.TenantId='{0}'
 where 1=1
 and b.id is not null
 
