@@ -156,7 +156,7 @@ from
                             {
                                 var subKey2 = dicList2[dicList.FindIndex(x => x == subKey)];
 
-                                dic2.Add("ItemCode", item.ItemCode.Replace(subKey, subKey2).Replace("-", ""));
+                                dic2.Add("ItemCode", (subKey2 + item.ItemCode.Substring(subKey.Length)).Replace("-", ""));
                             }
                             else
                             {
@@ -194,7 +194,7 @@ from
 
                             foreach (var it in dic2)
                             {
-                                sql += " '" + SqlText(it.Value) + "' as " + it.Key + " ,";
+                                sql += " '" + SqlText(it.Value)?.Replace("{", "{{").Replace("}", "}}") + "' as " + it.Key + " ,";
                             }
 
                             sql = sql.TrimEnd(',');
@@ -214,7 +214,7 @@ select  a.ItemCode,a.ItemAddCode,a.ItemName,a.ItemDesc,a.ItemStd,'itemtype_finis
 ,left( a.ItemAttribute,1),a.ITEMUnit,a.ItemMainCategoryCode,a.ITEMMODEL,a.ItemCasNo,a.ItemMolecularFormula,a.GR,a.Free1,a.Free2,a.Free3,a.Free4
 ,Mtime,'job','job','{0}'
 from #tempFromErp4ItemCode a
-left join LantaviaInventory b with(nolock) on a.itemcode=b.itemcode
+left join LantaviaInventory b with(nolock) on a.itemcode=b.itemcode and b.TenantId='{0}'
 where 1=1
 and b.id is null
 ";
@@ -227,7 +227,7 @@ ItemName=a.ItemName,ItemDesc=a.ItemDesc,ItemStd=a.ItemStd,ItemAttribute=left( a.
 ,ItemCasNo=a.ItemCasNo,ItemMolecularFormula=a.ItemMolecularFormula,Default1=a.Free1,Default2=a.Free2,Default3=a.Free3,Default4=a.Free4
 ,LastModificationTime=a.Mtime,LastModifierUserId='job',LastModifierUserName='job'
 from #tempFromErp4ItemCode  a
-left join LantaviaInventory b with(nolock) on a.itemcode=b.itemcode
+left join LantaviaInventory b with(nolock) on a.itemcode=b.itemcode and b.TenantId='{0}'
 where 1=1
 and b.Id  is not null
 
