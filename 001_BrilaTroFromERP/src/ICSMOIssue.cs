@@ -72,6 +72,8 @@ namespace BrilaTro.FromERP
 
                 foreach (DataRow row in dtw.Rows)
                 {
+                    try
+                    {
                     // Any {0} in the ERPDB setting is replaced by the plant code on the next
                     // lines, so each plant can point at its own ERP database.
                     string erpdb = LANTAVIAHelper.GetConfigString()["ERPDB"];
@@ -266,12 +268,15 @@ LEFT JOIN {1}.dbo.[rdrecords11] b With(NoLock) ON ISNULL(a.IssueDetailID,'')=b.a
                     // Runs the composed batch on the connstr connection, where ICSMOIssue and
                     // LANTAVIAExtension live; ERP tables are reached through the database prefix.
                     LANTAVIAHelper.ExecuteDate(connstr, sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
             {
-                // The try wraps the whole loop, so a failure at one plant skips all later plants
-                // until the next run.
                 log.Error(ex.ToString());
             }
 
