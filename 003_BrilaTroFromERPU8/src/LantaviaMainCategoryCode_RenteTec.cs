@@ -101,10 +101,9 @@ RETURN";
                                -- DELETE ICSINVENTORY WHERE ItemCode NOT IN (SELECT cInvCode FROM {1}.dbo.[CBO_ItemMaster])
                             SELECT a.ItemMainCategoryCode INTO #tableItemCategory 
                                 FROM LantaviaMainCategoryCode a With(NoLock)
-                                LEFT JOIN {1}.dbo.[CBO_Category] b With(NoLock) ON a.ItemMainCategoryCode=b.Code
+                                LEFT JOIN {1}.dbo.[CBO_Category] b With(NoLock) ON a.ItemMainCategoryCode=b.Code AND b.Org={2}
 	                            WHERE b.code is null 
 								and a.TenantId='{0}'
-								AND b.Org={2}
 
                                 DELETE LantaviaMainCategoryCode 
                                 WHERE TenantId='{0}' and  ItemMainCategoryCode IN ( SELECT ItemMainCategoryCode from #tableItemCategory) ";
