@@ -165,7 +165,7 @@ and  a.TenantId='{0}'
 
                     sql = sql + LANTAVIAHelper.UpdateSQL("b", keyValues) + @" #TempBOM a
                             INNER JOIN ICSSBOM b ON a.ErpDetailID=b.ErpId
-left join LantaviaInventory c on b.SBItemCode=c.ItemCode and b.TenantId=c.TenantId
+left join LantaviaInventory c on a.子阶料编码=c.ItemCode and b.TenantId=c.TenantId
 left join LantaviaMainCategoryCode d on c.ItemMainCategoryCode=d.ItemMainCategoryCode and c.TenantId=d.TenantId
                        WHERE b.TenantId='{0}' and  a.Org={2} ";
 
