@@ -47,7 +47,7 @@ namespace BrilaTro.FromERP.U8
                     string sql = @"SELECT b.cDLCode AS DispatchCode,
                                         CAST(a.irowno AS NVARCHAR(50)) AS DispatchRow,
                                         ISNULL(d.cSOCode,'') AS SOCode,
-                                        CAST(ISNULL(d.iRowNo,'') AS NVARCHAR(50)) AS SORow,
+                                        ISNULL(CAST(d.iRowNo AS NVARCHAR(50)),'') AS SORow,
                                         b.cCusCode AS CusCode,
                                         b.cCusName AS CusName,
                                         CASE WHEN a.iQuantity>=0 THEN '1' ELSE '2' END AS Type,
