@@ -146,7 +146,7 @@ namespace BrilaTro.FromERP.U8
                                         left join {1}.dbo.[CBO_ItemMaster] as A7 With(NoLock) on (A.[ItemMaster] = A7.[ID])
                                         left join {1}.dbo.[CBO_MrpInfo] as MI With(NoLock) on (MI.ItemMaster = A7.[ID])
                                         left join {1}.dbo.[CBO_Operators] as O With(NoLock) on (MI.[Planer] = O.[ID])
-                                        left join {1}.dbo.[CBO_Operators_Trl] as Ot With(NoLock) on (Ot.[ID] = O.[ID])
+                                        left join {1}.dbo.[CBO_Operators_Trl] as Ot With(NoLock) on (Ot.SysMlFlag = 'zh-CN') and (Ot.[ID] = O.[ID])
                                         left join {1}.dbo.[MO_MO_Trl] as A8 With(NoLock) on (A8.SysMlFlag = 'zh-CN') and (A.[ID] = A8.[ID])  
                                         left join {1}.dbo.[CBO_BOMVersion] as A9 With(NoLock) on (A.[BOMVersion] = A9.[ID])  
                                         left join {1}.dbo.[CBO_ItemMaster_Trl] as A10 With(NoLock) on (A10.SysMlFlag = 'zh-CN') and (A7.[ID] = A10.[ID])  
