@@ -72,6 +72,8 @@ namespace BrilaTro.FromERP
 
                 foreach (DataRow row in dtw.Rows)
                 {
+                    try
+                    {
                     // Any {0} in the ERPDB setting is replaced by the plant code on the next
                     // lines, so each plant can point at its own ERP database.
                     string erpdb = LANTAVIAHelper.GetConfigString()["ERPDB"];
@@ -121,7 +123,7 @@ namespace BrilaTro.FromERP
                                inner  join {1}.dbo.rdrecords11 b on a.ID=b.ID
                                LEFT JOIN {1}.dbo.Inventory inv ON b.cInvCode = inv.cInvCode
                                left join {1}.dbo.mom_order c on a.iproorderid=c.MoId
-                               left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId
+                               left JOIN {1}.dbo.mom_orderdetail d ON c.MoId=d.MoId AND d.MoDId=(SELECT m.MoDId FROM {1}.dbo.mom_moallocate m WHERE m.AllocateId=b.iMPoIds)
                                where   ISNULL(a.cHandler , '')='' and (a.cSource='生产订单' or a.cSource='领料申请单') and a.cBusType='领料' AND ISNULL(a.dnmodifytime, a.dnmaketime)>=@LastTime
                                  update #TempRd set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'+isNULL(Version,'')+'~'+isNULL(Brand,'')+'~'+isNULL(cFree1,'')+'~'+isnull(cFree2,'')+'~'+isnull(cFree3,'')+'~'+isnull(cFree4,'')+'~'+isnull(cFree5,'')+'~'+isnull(cFree6,'')+'~'+isnull(cFree7,'')+'~'+isnull(cFree8,'')+'~'+isnull(cFree9,'')+'~'+isnull(cFree10,'')
                                 select distinct
@@ -266,12 +268,15 @@ LEFT JOIN {1}.dbo.[rdrecords11] b With(NoLock) ON ISNULL(a.IssueDetailID,'')=b.a
                     // Runs the composed batch on the connstr connection, where ICSMOIssue and
                     // LANTAVIAExtension live; ERP tables are reached through the database prefix.
                     LANTAVIAHelper.ExecuteDate(connstr, sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
             {
-                // The try wraps the whole loop, so a failure at one plant skips all later plants
-                // until the next run.
                 log.Error(ex.ToString());
             }
 
