@@ -163,7 +163,7 @@ and aa.code like 'JH%'
                     Dic_U.Add("LastModificationTime", "getdate()");
                     Dic_U.Add("LastModifierUserId", "'8bd2ff8c643f6db941d83a18809870e4'");
                     SQL = SQL + LANTAVIAHelper.UpdateSQL("b", Dic_U) + @" #TempUser a
-                            inner join dbo.SysUserInfo b on a.UserCode  =b.UserName   and b.TenantId='{0}'
+                            inner join dbo.SysUserInfo b on a.UserCode  =b.UserCode   and b.TenantId='{0}'
                             WHERE a.UserName!=b.UserName ";
 
                     // SysUserInfo rows are created only for codes with no matching UserCode in the
