@@ -120,7 +120,7 @@ from  #TempMoRoute4MPOpInPreOp a
  where  a.id is not  null
  and a.WorkCenter!='MP'
  and a.CollectStatus='End'
- and a.seq2+1= (select seq2  from #TempMoRoute4MPOpInPreOp b where b.Lotno=a.Lotno and b.WorkCenter='MP' and b.id is null )
+ and a.seq2+1 in (select seq2  from #TempMoRoute4MPOpInPreOp b where b.Lotno=a.Lotno and b.WorkCenter='MP' and b.id is null )
 
 ) b on a.SerialNo=b.LotNo
 where a.Status is null
@@ -157,7 +157,7 @@ from  #TempMoRoute4MPOpInPreOp a
  where  a.id is not  null
  and a.WorkCenter!='JL'
  and a.CollectStatus='End'
- and a.seq2+1= (select seq2  from #TempMoRoute4MPOpInPreOp b where b.Lotno=a.Lotno and b.WorkCenter='JL' and b.id is null )
+ and a.seq2+1 in (select seq2  from #TempMoRoute4MPOpInPreOp b where b.Lotno=a.Lotno and b.WorkCenter='JL' and b.id is null )
  --and a.Lotno='3011-2506-041902'
 
 ) c on a.TraceNo=c.LotNo
@@ -255,6 +255,11 @@ and a.ProcessingStatus=1
                         LANTAVIAHelper.WriteLogFile("查询跟踪单开始,表名:" + TableName + " ,序列号: " + LotNo, "");
                         AbpResultDto<LantaviaLotOnWipDto> LantaviaLotOnWipDtoResult = new AbpResultDto<LantaviaLotOnWipDto>();
                         LantaviaLotOnWipDtoResult = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(LANTAVIAHelper.GetConfigString()["DRADEREXLotOnWip"] +@"/LantaviaLotOnWip/QueryLotNoInfo", JsonContent, null, "application/json", AccessToken, ApiType.ABP.ToString()).Result;
+                        if (LantaviaLotOnWipDtoResult == null)
+                        {
+                            LANTAVIAHelper.WriteLogFile("查询跟踪单失败,表名:" + TableName + " ,序列号: " + LotNo, "");
+                            continue;
+                        }
                         if (LantaviaLotOnWipDtoResult.Success)
                         {
                             LantaviaLotOnWipDto = LantaviaLotOnWipDtoResult.Result;
@@ -295,6 +300,11 @@ and a.ProcessingStatus=1
                         LANTAVIAUrl = LANTAVIAHelper.GetConfigString()["DRADEREXLotOnWip"] + @"/LantaviaLotOnWip/LotOnWipBegin4Assemble";
                         JsonContent = JsonConvert.SerializeObject(LantaviaLotOnWipDto);
                         LantaviaLotOnWipDtoResult = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(LANTAVIAUrl, JsonContent, null, "application/json", AccessToken, ApiType.ABP.ToString()).Result;
+                        if (LantaviaLotOnWipDtoResult == null)
+                        {
+                            LANTAVIAHelper.WriteLogFile("装配开工失败,表名:" + TableName + " ,序列号: " + LotNo, "");
+                            continue;
+                        }
                         if (LantaviaLotOnWipDtoResult.Success)
                         {
                             LantaviaLotOnWipDto = LantaviaLotOnWipDtoResult.Result;
@@ -314,6 +324,11 @@ and a.ProcessingStatus=1
                         LantaviaLotOnWipDto.CollectQty = LantaviaLotOnWipDto.LotQty;
                         JsonContent = JsonConvert.SerializeObject(LantaviaLotOnWipDto);
                         LantaviaLotOnWipDtoResult = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(LANTAVIAUrl, JsonContent, null, "application/json", AccessToken, ApiType.ABP.ToString()).Result;
+                        if (LantaviaLotOnWipDtoResult == null)
+                        {
+                            LANTAVIAHelper.WriteLogFile("装配完工失败,表名:" + TableName + " ,序列号: " + LotNo, "");
+                            continue;
+                        }
                         if (LantaviaLotOnWipDtoResult.Success)
                         {
                             LantaviaLotOnWipDto = LantaviaLotOnWipDtoResult.Result;
