@@ -36,6 +36,8 @@ namespace BrilaTro.FromERP.U8
                 string Temp = this.GetType().Namespace;
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(cs).Rows)
                 {
+                    try
+                    {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string TenantId = dr["TenantId"].ToString();
                     string TenantCode = dr["TenantCode"].ToString();
@@ -274,6 +276,11 @@ namespace BrilaTro.FromERP.U8
                     Sql += @" DROP TABLE #tableICSMO ";
                     Sql = string.Format(Sql, TenantId, ERPDB, OrgCode, Columns);
                     LANTAVIAHelper.ExecuteDate(cs, Sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
 
                 }
 
@@ -312,6 +319,8 @@ namespace BrilaTro.FromERP.U8
                 string Temp = this.GetType().Namespace;
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(cs).Rows)
                 {
+                    try
+                    {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string WorkPointCode = dr["WorkPointCode"].ToString();
                     string msg = this.GetType().Name  + WorkPointCode;
@@ -437,6 +446,11 @@ LEFT JOIN {1}.dbo.[MO_IssueDocLine] b With(NoLock) ON a.ApplyDetailID=b.ID
                     Sql += "  DROP TABLE #TempExtension   DROP TABLE #tableICSMOApply";
                     Sql = string.Format(Sql, WorkPointCode, ERPDB);
                     LANTAVIAHelper.ExecuteDate(cs, Sql);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
