@@ -78,6 +78,7 @@ namespace NFine.Data.Extensions
             string[] conns = connectionString.Split(';');
 
             List<string> list = new List<string>();
+            bool hasTimeout = false;
 
             foreach (string item in conns)
             {
@@ -87,8 +88,14 @@ namespace NFine.Data.Extensions
                 }
                 else
                 {
+                    hasTimeout = true;
                     list.Add(string.Format("Connection Timeout={0}", timeOut));
                 }
+            }
+
+            if (!hasTimeout)
+            {
+                list.Add(string.Format("Connection Timeout={0}", timeOut));
             }
 
             SqlConnection conn = null;
@@ -646,7 +653,8 @@ namespace NFine.Data.Extensions
         {
             if (string.IsNullOrEmpty(ids))
             {
-                return null;
+                sql = string.Format(sql, "NULL");
+                return new SqlParameter[0];
             }
 
             string[] idArr = ids.Split(',');
