@@ -147,7 +147,7 @@ values ('"+SqlText(row["CreateTime"].ToString()) + "','" +SqlText(row["IPAddress
                     }
                     else
                     {
-                        throw new Exception(res.Result);
+                        log.Error(res.Result);
                     }
 
 
