@@ -42,6 +42,8 @@ namespace BrilaTro.FromERP.U8
                 string sNamespce = this.GetType().Namespace;
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(configConnStr).Rows)
                 {
+                    try
+                    {
 
                     DateTime minTime = new DateTime(2000, 1, 1, 0, 0, 0);
                     DateTime date = DateTime.Now;
@@ -347,6 +349,11 @@ from #tempSyncLotNoHour3_Calvetix  a
 
                     sqlSelect = string.Format(sqlSelect, tenantId.Replace("'", "''"));
                     LANTAVIAHelper.ExecuteDate(configConnStr, sqlSelect);
+                    }
+                    catch (Exception tenantErr)
+                    {
+                        log.Error(tenantErr.ToString());
+                    }
 
                 }
 
