@@ -42,6 +42,8 @@ namespace BrilaTro.FromERP.U8
                 string sNamespce = this.GetType().Namespace;
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(configConnStr).Rows)
                 {
+                    try
+                    {
 
                     DateTime minTime = new DateTime(2000, 1, 1, 0, 0, 0);
                     DateTime date = DateTime.Now;
@@ -339,6 +341,11 @@ from #tempSyncMoHour3_Calvetix  a
 
                     sqlSelect = string.Format(sqlSelect, tenantId.Replace("'", "''"));
                     LANTAVIAHelper.ExecuteDate(configConnStr, sqlSelect);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex.ToString());
+                    }
 
                 }
 
