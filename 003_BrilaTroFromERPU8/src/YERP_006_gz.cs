@@ -72,12 +72,12 @@ group by SPTDOC,YYYY,MM,DD
 order by SPTDOC
 
 update a set DBTO_AMT=b.DBTO_AMT,a.CRDTO_AMT=b.CRDTO_AMT,a.tmpme=b.tmpme from  #test a 
-left join #test2 b on a.SPTDOC=b.SPTDOC and a.MM=b.MM and a.DD=b.DD
+left join #test2 b on a.SPTDOC=b.SPTDOC and a.YYYY=b.YYYY and a.MM=b.MM and a.DD=b.DD
 where a.sptdoc is not null
 
 select autoid,sptdoc,YYYY,MM,DD into #test3 from #test where sptdoc is not null
 
-select s.* into #test4 from (select *,ROW_NUMBER() over (partition by sptdoc+CAST(MM AS VARCHAR(255))+CAST(DD AS VARCHAR(255)) order by autoid) as group_idx from #test3)s where s.group_idx>1
+select s.* into #test4 from (select *,ROW_NUMBER() over (partition by sptdoc,YYYY,MM,DD order by autoid) as group_idx from #test3)s where s.group_idx>1
 
 delete a  from #test a
 left join #test4 b on a.autoid=b.autoid
@@ -147,25 +147,25 @@ rollback transaction
 
 				string sql = @"begin transaction
 
-exec GL_Ledger @tblname=N'glfymxz',@KmCode=N'5602',@beginPeriod='{0}',@endPeriod='{1}',@bVouch=0,@bequal=1,@sum=0,@bMJ=1,@swhere=N'',@sAuth=N'',@ReportID=N'GL13',@ReportType=0,@iUnite=0
+exec GL_Ledger @tblname=N'glfymxz',@KmCode=N'6602',@beginPeriod='{0}',@endPeriod='{1}',@bVouch=0,@bequal=1,@sum=0,@bMJ=1,@swhere=N'',@sAuth=N'',@ReportID=N'GL13',@ReportType=0,@iUnite=0
 
 select autoid,iyear YYYY,imonth MM,iday DD,csign_no SPTDOC,cDigest SMR,cDCode ODR_ACC,md DBTO_AMT,mc CRDTO_AMT,tmpme tmpme
 into #test from tempdb..glfymxz a
 
-select  SPTDOC,MM,DD,sum(DBTO_AMT) DBTO_AMT,sum(CRDTO_AMT) CRDTO_AMT,sum(isnull(tmpme,0)) tmpme
+select  YYYY,SPTDOC,MM,DD,sum(DBTO_AMT) DBTO_AMT,sum(CRDTO_AMT) CRDTO_AMT,sum(isnull(tmpme,0)) tmpme
 into #test2
 from #test a 
 where SPTDOC is not null and DD IS NOT NULL
-group by SPTDOC,MM,DD
+group by SPTDOC,YYYY,MM,DD
 order by SPTDOC
 
 update a set DBTO_AMT=b.DBTO_AMT,a.CRDTO_AMT=b.CRDTO_AMT,a.tmpme=b.tmpme from  #test a 
-left join #test2 b on a.SPTDOC=b.SPTDOC and a.MM=b.MM and a.DD=b.DD
+left join #test2 b on a.SPTDOC=b.SPTDOC and a.YYYY=b.YYYY and a.MM=b.MM and a.DD=b.DD
 where a.sptdoc is not null
 
 select autoid,sptdoc,YYYY,MM,DD into #test3 from #test where sptdoc is not null
 
-select s.* into #test4 from (select *,ROW_NUMBER() over (partition by sptdoc+CAST(MM AS VARCHAR(255))+CAST(DD AS VARCHAR(255)) order by autoid) as group_idx from #test3)s where s.group_idx>1
+select s.* into #test4 from (select *,ROW_NUMBER() over (partition by sptdoc,YYYY,MM,DD order by autoid) as group_idx from #test3)s where s.group_idx>1
 
 delete a  from #test a
 left join #test4 b on a.autoid=b.autoid
@@ -276,7 +276,7 @@ rollback transaction
 						sbufferparam.Append(row["MM"] != null ? "<MM>" + row["MM"].ToString() + "</MM>" : "<MM></MM>");
 						sbufferparam.Append(row["DD"] != null ? "<DD>" + row["DD"].ToString() + "</DD>" : "<DD></DD>");
 						sbufferparam.Append(row["SPTDOC_NO"] != null ? "<SPTDOC_NO>" + row["SPTDOC_NO"].ToString() + "</SPTDOC_NO>" : "<SPTDOC_NO></SPTDOC_NO>");
-						sbufferparam.Append(row["SMR"] != null ? "<SMR>" + row["SMR"].ToString() + "</SMR>" : "<SMR></SMR>");
+						sbufferparam.Append(row["SMR"] != null ? "<SMR>" + System.Security.SecurityElement.Escape(row["SMR"].ToString()) + "</SMR>" : "<SMR></SMR>");
 						sbufferparam.Append(row["DBTO"] != null ? "<DBTO>" + row["DBTO"].ToString() + "</DBTO>" : "<DBTO></DBTO>");
 						sbufferparam.Append(row["CRDTO"] != null ? "<CRDTO>" + row["CRDTO"].ToString() + "</CRDTO>" : "<CRDTO></CRDTO>");
 						sbufferparam.Append(row["DBTO_CRDTO_DVSN"] != null ? "<DBTO_CRDTO_DVSN>" + row["DBTO_CRDTO_DVSN"].ToString() + "</DBTO_CRDTO_DVSN>" : "<DBTO_CRDTO_DVSN></DBTO_CRDTO_DVSN>");
