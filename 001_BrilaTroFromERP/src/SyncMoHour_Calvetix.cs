@@ -48,6 +48,8 @@ namespace BrilaTro.FromERP
                 DataTable dtIce = LANTAVIAHelper.GetERPDB(strConn);
                 foreach (DataRow dr in dtIce.Rows)
                 {
+                    try
+                    {
 
                     DateTime beginTime = new DateTime(2000, 1, 1, 0, 0, 0);
                     DateTime endTime = DateTime.Now; //正式使用的代码 用此代码
@@ -347,6 +349,11 @@ from #tempSyncMoHour3_Calvetix  a
 ";
                     sqlstr = string.Format(sqlstr, TenantId.Replace("'", "''"));
                     LANTAVIAHelper.ExecuteDate(strConn, sqlstr);
+                    }
+                    catch (Exception err)
+                    {
+                        log.Error(err.ToString());
+                    }
                 }
 
             }
