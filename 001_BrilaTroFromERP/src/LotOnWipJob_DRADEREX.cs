@@ -117,7 +117,7 @@ from  #TempMoRoute4MPOpInPreOp a
  where  a.id is not  null
  and a.WorkCenter!='MP'
  and a.CollectStatus='End'
- and a.seq2+1= (select seq2  from #TempMoRoute4MPOpInPreOp b where b.Lotno=a.Lotno and b.WorkCenter='MP' and b.id is null )
+ and a.seq2+1 in (select seq2  from #TempMoRoute4MPOpInPreOp b where b.Lotno=a.Lotno and b.WorkCenter='MP' and b.id is null )
 
 ) b on a.SerialNo=b.LotNo
 where a.Status is null
@@ -154,7 +154,7 @@ from  #TempMoRoute4MPOpInPreOp a
  where  a.id is not  null
  and a.WorkCenter!='JL'
  and a.CollectStatus='End'
- and a.seq2+1= (select seq2  from #TempMoRoute4MPOpInPreOp b where b.Lotno=a.Lotno and b.WorkCenter='JL' and b.id is null )
+ and a.seq2+1 in (select seq2  from #TempMoRoute4MPOpInPreOp b where b.Lotno=a.Lotno and b.WorkCenter='JL' and b.id is null )
  --and a.Lotno='3011-2506-041902'
 
 ) c on a.TraceNo=c.LotNo
@@ -254,6 +254,11 @@ and a.ProcessingStatus=1
                         LANTAVIAHelper.WriteLogFile("查询跟踪单开始,表名:" + TableName + " ,序列号: " + LotNo, "");
                         URL = LANTAVIAHelper.GetConfigString()["DRADEREXLotOnWip"] + "/LantaviaLotOnWip/QueryLotNoInfo";
                         AbpResultDto<LantaviaLotOnWipDto> ressKit = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(URL, paraContext, null, "application/json", ares.Result.AccessToken, ApiType.ABP.ToString()).Result;
+                        if (ressKit == null)
+                        {
+                            LANTAVIAHelper.WriteLogFile("查询跟踪单失败,表名:" + TableName + " ,序列号: " + LotNo, "");
+                            continue;
+                        }
                         if (ressKit.Success)
                         {
                             dto = ressKit.Result;
@@ -294,6 +299,11 @@ and a.ProcessingStatus=1
                         URL = LANTAVIAHelper.GetConfigString()["DRADEREXLotOnWip"] + "/LantaviaLotOnWip/LotOnWipBegin4Assemble";
                         paraContext = JsonConvert.SerializeObject(dto);
                         ressKit = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(URL, paraContext, null, "application/json", ares.Result.AccessToken, ApiType.ABP.ToString()).Result;
+                        if (ressKit == null)
+                        {
+                            LANTAVIAHelper.WriteLogFile("装配开工失败,表名:" + TableName + " ,序列号: " + LotNo, "");
+                            continue;
+                        }
                         if (ressKit.Success)
                         {
                             dto = ressKit.Result;
@@ -314,6 +324,11 @@ and a.ProcessingStatus=1
                         dto.CollectQty = dto.LotQty;
                         paraContext = JsonConvert.SerializeObject(dto);
                         ressKit = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(URL, paraContext, null, "application/json", ares.Result.AccessToken, ApiType.ABP.ToString()).Result;
+                        if (ressKit == null)
+                        {
+                            LANTAVIAHelper.WriteLogFile("装配完工失败,表名:" + TableName + " ,序列号: " + LotNo, "");
+                            continue;
+                        }
                         if (ressKit.Success)
                         {
                             dto = ressKit.Result;
