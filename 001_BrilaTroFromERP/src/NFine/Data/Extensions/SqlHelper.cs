@@ -66,10 +66,10 @@ namespace NFine.Data.Extensions
             bool rtnb = true;
 
             // Any segment containing "timeout" is replaced by "Connection Timeout=N". If no
-            // segment mentions a timeout, the string is used unchanged and the given timeout has
-            // no effect.
+            // segment mentions a timeout, "Connection Timeout=N" is added.
             string[] strArr = connectionString.Split(';');
             List<string> tmpList = new List<string>();
+            bool hasTimeout = false;
             foreach (string str in strArr)
             {
                 // The match is case-insensitive and by substring, so "Connect Timeout=15" is also
@@ -80,9 +80,11 @@ namespace NFine.Data.Extensions
                 }
                 else
                 {
+                    hasTimeout = true;
                     tmpList.Add(string.Format("Connection Timeout={0}", timeOut));
                 }
             }
+            if (!hasTimeout) tmpList.Add(string.Format("Connection Timeout={0}", timeOut));
 
             SqlConnection conn = null;
             try
@@ -460,11 +462,11 @@ namespace NFine.Data.Extensions
 
         public static SqlParameter[] GetWithInSqlParameters(ref string sql, string ids, SqlDbType idDbType)
         {
-            // For null or empty ids this returns null and leaves sql unformatted. The callers then
-            // pass null as spArr, and the Length check throws.
+            // For null or empty ids the list becomes NULL, which matches no row.
             if (string.IsNullOrEmpty(ids))
             {
-                return null;
+                sql = string.Format(sql, "NULL");
+                return new SqlParameter[0];
             }
             // Items are not trimmed, so "1, 2" gives " 2" as the value for @id1. An empty item
             // such as in "1,,2" becomes a NULL parameter.
