@@ -125,7 +125,7 @@ values ('" + row["CreateTime"].ToString().Replace("'", "''") + "','" + row["IPAd
                     }
                     else
                     {
-                        throw new Exception(postResultFor600.Result);
+                        log.Error(postResultFor600.Result);
 
                     }
 
