@@ -93,7 +93,7 @@ namespace BrilaTro.FromERP.U8
                     }
                     string opsql = @"     ";
                     int count = 0;
-                    List<d<string, string, string, string, string, string, string, string>> opObj = dr.AsEnumerable().Select(a => new d<string, string, string, string, string,string,string,string>(SqlText(a["ROUTECODE"]), SqlText(a["ItemCode"]), SqlText(NPinyin.Pinyin.GetPinyin(a["Opcode"].ToString()).Replace(" ", "")), SqlText(a["rescode"]), SqlText(a["resname"]), SqlText(a["TotalResUsage"]), SqlText(a["Sequence"]), SqlText(a["Priority"]))).ToList();
+                    List<OpResRow<string, string, string, string, string, string, string, string>> opObj = dr.AsEnumerable().Select(a => new OpResRow<string, string, string, string, string,string,string,string>(SqlText(a["ROUTECODE"]), SqlText(a["ItemCode"]), SqlText(NPinyin.Pinyin.GetPinyin(a["Opcode"].ToString()).Replace(" ", "")), SqlText(a["rescode"]), SqlText(a["resname"]), SqlText(a["TotalResUsage"]), SqlText(a["Sequence"]), SqlText(a["Priority"]))).ToList();
                     opObj.ForEach(b =>
                     {
                         count++;

@@ -3,9 +3,9 @@ namespace BrilaTro.FromERP.U8
     /// <summary>
     /// 工序资源的一行（LantaviaOpRes_Zenvotra）：工艺路线、产品、工序、资源、资源名称、资源用量、顺序、优先级
     /// </summary>
-    public class d<T1, T2, T3, T4, T5, T6, T7, T8>
+    public class OpResRow<T1, T2, T3, T4, T5, T6, T7, T8>
     {
-        public d(T1 ROUTECODE, T2 ItemCode, T3 Opcode, T4 rescode, T5 resname, T6 TotalResUsage, T7 Sequence, T8 Priority)
+        public OpResRow(T1 ROUTECODE, T2 ItemCode, T3 Opcode, T4 rescode, T5 resname, T6 TotalResUsage, T7 Sequence, T8 Priority)
         {
             this.ROUTECODE = ROUTECODE;
             this.ItemCode = ItemCode;
