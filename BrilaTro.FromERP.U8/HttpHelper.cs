@@ -175,8 +175,7 @@ namespace BrilaTro.FromERP.U8
             HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
             request.Method = "post";
             request.ContentType = "application/json";
-            string text = data;
-            byte[] plainText = Encoding.UTF8.GetBytes(text.ToString());
+            byte[] plainText = Encoding.UTF8.GetBytes(data);
             request.ContentLength = plainText.Length;
 
             using (Stream writer = request.GetRequestStream())
@@ -187,7 +186,7 @@ namespace BrilaTro.FromERP.U8
             {
                 using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                 {
-                    return JsonConvert.DeserializeObject<T>(reader.ReadToEnd().ToString());
+                    return JsonConvert.DeserializeObject<T>(reader.ReadToEnd());
                 }
             };
         }
