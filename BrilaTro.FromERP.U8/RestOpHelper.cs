@@ -6,7 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 namespace BrilaTro.FromERP.U8
 {
     /// <summary>
-    /// SAP PI（XISOAPAdapter）接口调用：以 HTTP Basic 认证 POST SOAP 报文，设置了证书时附带客户端证书
+    /// SAP PI（XISOAPAdapter）接口调用：以 HTTP Basic 认证 POST SOAP 报文，附带客户端证书
     /// </summary>
     public class RestOpHelper
     {
