@@ -42,7 +42,7 @@ namespace BrilaTro.FromERP.U8
             List<SqlConnection> conns = new List<SqlConnection>();
             try
             {
-                string falt = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 DataTable tenant = LANTAVIAHelper.GetERPDB(conStr);
                 DateTime dtime2000 = new DateTime(2000, 1, 1);
                 DateTime dtime = DateTime.Now;
@@ -51,8 +51,8 @@ namespace BrilaTro.FromERP.U8
                 string tenantCode = tenant.Rows[0]["TenantCode"].ToString();
                 string TenantType = this.GetType().Name + tenantCode; //租户code
 
-                string bomSql = " select Default3,Default4,SSCode  from LantaviaSS where TenantId='" + tenantId + "' and Default4 is not null";
-                DataTable dtSS = LANTAVIAHelper.ExecuteTable(conStr, bomSql); //数据源数据
+                string ssSql = " select Default3,Default4,SSCode  from LantaviaSS where TenantId='" + tenantId + "' and Default4 is not null";
+                DataTable dtSS = LANTAVIAHelper.ExecuteTable(conStr, ssSql); //数据源数据
                 DateTime serviceTime = LANTAVIAHelper.GetServiceTime(conStr);
                 string UserSql = "select Id from SysUserInfo where UserCode='Job' and tenantid='" + tenantId + "'";
                 string UserInfoId = LANTAVIAHelper.ExecuteScalar(conStr, UserSql)?.ToString();
@@ -62,24 +62,24 @@ namespace BrilaTro.FromERP.U8
                 foreach (DataRow dr in dtSS.Rows)
                 {
                     string Default3 = dr["SSCode"].ToString();
-                    DateTime penDate = LANTAVIAHelper.GetTime(conStr, falt, TenantType + ":" + Default3, tenantId);
+                    DateTime penDate = LANTAVIAHelper.GetTime(conStr, nameSpace, TenantType + ":" + Default3, tenantId);
                     string ssCode = dr["SSCode"].ToString();
-                    string url2 = dr["Default4"].ToString();
+                    string database = dr["Default4"].ToString();
                     string sql =
                 $@" select base.Barcode 条码,base.LaserCode 激光码,wo.DocNo 设备工单,
                                          rou.Code as 工艺路线编码,rou.Name as 工艺路线名称,'{ssCode}'+'_'+p.Code 工序编码,p.Code+p.Name as 工序名称
                                          ,dic.Namec as 物料类别,ma.Code as 物料编码,ma.Name as 物料名称,detail.PartBarcode as 部件条码,detail.CreateTime as 绑定时间,
                                           detail.ID, PM_Plan.SrcDocNo as 工单
                                           Into ##TempEqpMsgLoading{Default3}
-                                         from {url2}.DBO.QM_ProductPartsDetail as detail WITH(NOLOCK)
-                                         inner join {url2}.DBO.QM_ProductPartsMain as main  WITH(NOLOCK) on detail.QM_ProductPartsMain_Id=main.Id
-                                         inner join {url2}.DBO.QM_ProductBase as base WITH(NOLOCK) on main.ProductId=base.Id
-                                         left join  {url2}.DBO.PM_WorkOrder wo WITH(NOLOCK) on base.WorkOrderId = wo.Id
-                                         LEFT JOIN  {url2}.dbo.[PM_Plan] AS PM_Plan WITH(NOLOCK) ON BASE.[PlanID] = PM_Plan.[Id]
-                                         inner join {url2}.DBO.PR_ProcessRoute rou WITH(NOLOCK) on base.PR_ProcessRouteId = rou.Id
-                                         inner join {url2}.DBO.PR_Process p WITH(NOLOCK) on p.Id = main.WorkplaceId 
-                                         inner join {url2}.DBO.Basic_Material ma WITH(NOLOCK) on main.PartMaterialId=ma.Id
-                                         inner join {url2}.DBO.Basic_Dictionary dic WITH(NOLOCK) on ma.MaterialType=dic.Id
+                                         from {database}.DBO.QM_ProductPartsDetail as detail WITH(NOLOCK)
+                                         inner join {database}.DBO.QM_ProductPartsMain as main  WITH(NOLOCK) on detail.QM_ProductPartsMain_Id=main.Id
+                                         inner join {database}.DBO.QM_ProductBase as base WITH(NOLOCK) on main.ProductId=base.Id
+                                         left join  {database}.DBO.PM_WorkOrder wo WITH(NOLOCK) on base.WorkOrderId = wo.Id
+                                         LEFT JOIN  {database}.dbo.[PM_Plan] AS PM_Plan WITH(NOLOCK) ON BASE.[PlanID] = PM_Plan.[Id]
+                                         inner join {database}.DBO.PR_ProcessRoute rou WITH(NOLOCK) on base.PR_ProcessRouteId = rou.Id
+                                         inner join {database}.DBO.PR_Process p WITH(NOLOCK) on p.Id = main.WorkplaceId 
+                                         inner join {database}.DBO.Basic_Material ma WITH(NOLOCK) on main.PartMaterialId=ma.Id
+                                         inner join {database}.DBO.Basic_Dictionary dic WITH(NOLOCK) on ma.MaterialType=dic.Id
                                          where detail.DeleteMark=0 and detail.CreateTime>='{penDate}'
                                          order by detail.CreateTime desc
                                ";
@@ -119,7 +119,7 @@ namespace BrilaTro.FromERP.U8
                     string updateEqpMesSql = "Select Max(绑定时间) from " + tablename;
                     object time = LANTAVIAHelper.ExecuteScalar(conStr, updateEqpMesSql);
                     if (time == null || time == DBNull.Value) continue;
-                    LANTAVIAHelper.UpdateTime(conStr, falt, TenantType + ":" + Default3, tenantId, Convert.ToDateTime(time));
+                    LANTAVIAHelper.UpdateTime(conStr, nameSpace, TenantType + ":" + Default3, tenantId, Convert.ToDateTime(time));
                 }
 
                 #endregion
