@@ -49,16 +49,16 @@ namespace BrilaTro.FromERP.U8
             try
             {
                 string conSqlStr = LANTAVIAHelper.GetConnectString();     //连接任务调度数据库
-                string exeFile = GetType().Namespace;
-                DataTable tbTetnatDt = LANTAVIAHelper.GetERPDB(conSqlStr); //获取租户数据
+                string nameSpace = GetType().Namespace;
+                DataTable tenantTable = LANTAVIAHelper.GetERPDB(conSqlStr); //获取租户数据
                 string workDB = LANTAVIAHelper.GetConfigString("JalneRenWFMysql");     //工作流地址
                 DateTime dtime2000 = new DateTime(2000, 1, 1);       //获取2000年1月1日
                 DateTime dtime = DateTime.Now;       //获取当前时间
 
-                string tenantId = tbTetnatDt.Rows[0]["TenantId"].ToString();    //获取租户ID
-                string tenantCode = tbTetnatDt.Rows[0]["TenantCode"].ToString();    //获取租户CODE
+                string tenantId = tenantTable.Rows[0]["TenantId"].ToString();    //获取租户ID
+                string tenantCode = tenantTable.Rows[0]["TenantCode"].ToString();    //获取租户CODE
                 string TenantType = GetType().Name + tenantCode;        //获取当前租户任务调度表CODE
-                DateTime penDate = LANTAVIAHelper.GetTime(conSqlStr, exeFile, TenantType, tenantId); //t二次增量
+                DateTime penDate = LANTAVIAHelper.GetTime(conSqlStr, nameSpace, TenantType, tenantId); //t二次增量
                 DateTime serviceTime = LANTAVIAHelper.GetServiceTime(conSqlStr);     //获取数据库系统时间
                 string httpUrl = LANTAVIAHelper.GetConfig().AppSettings.Settings["JalneRenInfluxQueryApi"].Value;
                 string token = LANTAVIAHelper.GetConfig().AppSettings.Settings["InfluxTocken"].Value;
