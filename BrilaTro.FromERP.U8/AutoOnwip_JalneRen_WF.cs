@@ -141,7 +141,7 @@ Where a.MoCode+'-'+CAST(a.MoSeq AS nvarchar) in ({moCodeStr}) and a.TenantId='{t
                             }
 
                             string OpCollectTime = EscapeSqlText(dr_Data["OnwipDate"].ToString());
-                            string InstalledCustomer = EscapeSqlText(dr_Data["EqpCode"].ToString());
+                            string eqpCode = EscapeSqlText(dr_Data["EqpCode"].ToString());
                             string LineCode = EscapeSqlText(dr_Data["LineCode"].ToString().Contains("-") ? dr_Data["LineCode"].ToString().Split('-')[1].ToUpper() : dr_Data["LineCode"].ToString().ToUpper());
                             string IsTs = dr_Data["result"].ToString() == "0" ? "Good" : "NG";
                             if (IsTs == "Good")
@@ -231,7 +231,7 @@ Where a.MoCode+'-'+CAST(a.MoSeq AS nvarchar) in ({moCodeStr}) and a.TenantId='{t
 	                                       ActionList,IsCom,CollectStatus,CollectModel,BeginTime,EndTime,EqpCode,CreationTime,CreatorUserId,CreatorUserName,Seq)
 		                                         values('{tenantID}','{TLotNo}','1','{MoCode}','{MoSeq}','{TLotNo}','1','{sn}','1','{Itemcode}',
                                                                     {LotQty},1,0,'lotstatus_use','{RouteCode}','{OpCode}','Y','Good','Good',
-                                                                    'Good','N','Begin','SSS','{OpCollectTime}',null,'{InstalledCustomer}','{collectTime}','{"job"}','{"job"}',1)
+                                                                    'Good','N','Begin','SSS','{OpCollectTime}',null,'{eqpCode}','{collectTime}','{"job"}','{"job"}',1)
 
                                       insert into LantaviaLotSimulationReport(TenantId,LotNo,LotSeq,MoCode,MoSeq,TLotNo,TLotSeq,SLotNo,SLotSeq,ItemCode,
                                                                          LotQty,GoodQty,NGQty,LotStatus,ShiftTypeCode,ShiftCode,TpCode,RouteCode,OpCode,
@@ -240,7 +240,7 @@ Where a.MoCode+'-'+CAST(a.MoSeq AS nvarchar) in ({moCodeStr}) and a.TenantId='{t
                                                                   values('{tenantID}','{TLotNo}','1','{MoCode}','{MoSeq}','{TLotNo}','1','{sn}','1','{Itemcode}',
                                                                           {LotQty},1,0,'lotstatus_use','001','001','001','{RouteCode}','{OpCode}',
                                                                           '{SegCode}','{LineCode}','{OpCollectTime}','Y','Good','Good',0,
-                                                                          'Good','N','Begin','SSS','{OpCollectTime}',null,'{InstalledCustomer}','{collectTime}','{"job"}','{"job"}',1
+                                                                          'Good','N','Begin','SSS','{OpCollectTime}',null,'{eqpCode}','{collectTime}','{"job"}','{"job"}',1
                                                                         )
                                            end
  
@@ -267,7 +267,7 @@ Where a.MoCode+'-'+CAST(a.MoSeq AS nvarchar) in ({moCodeStr}) and a.TenantId='{t
                                    Processed, CreationTime, CreatorUserId, CreatorUserName, CollectForm, IsHistory,RouteCode)
                             values('{tenantID}','{TLotNo}','1','{MoCode}','{MoSeq}','{TLotNo}','1','{sn}',
                                     '1',1,'{Itemcode}',{LotQty},{GoodQty},{NgQty},1,'lotstatus_use',
-                                   '001','001','001','{OpCode}','{SegCode}','{InstalledCustomer}','{OpCollectTime}',
+                                   '001','001','001','{OpCode}','{SegCode}','{eqpCode}','{OpCollectTime}',
                                    '{LineCode}','{IsTs}','{IsTs}',{IsNG},'End','{BeginUserId}','{BeginUserId}','{OpCollectTime}','{OpCollectTime}',
                                     'Y','{collectTime}','{"job"}','{"job"}','Standard','N','{RouteCode}'
                               )
@@ -352,7 +352,7 @@ Where a.MoCode+'-'+CAST(a.MoSeq AS nvarchar) in ({moCodeStr}) and a.TenantId='{t
                                    Processed, CreationTime, CreatorUserId, CreatorUserName, CollectForm, IsHistory,RouteCode)
                             values('{tenantID}','{TLotNo}','1','{MoCode}','{MoSeq}','{TLotNo}','1','{sn}',
                                     '1',1,'{Itemcode}',{LotQty},{GoodQty},{NgQty},1,'lotstatus_use',
-                                   '001','001','001','{OpCode}','{SegCode}','{InstalledCustomer}','{OpCollectTime}',
+                                   '001','001','001','{OpCode}','{SegCode}','{eqpCode}','{OpCollectTime}',
                                    '{LineCode}','{IsTs}','{IsTs}',{IsNG},'End','{BeginUserId}','{BeginUserId}','{OpCollectTime}','{OpCollectTime}',
                                     'Y','{collectTime}','{"job"}','{"job"}','Standard','N','{RouteCode}'
                               )
