@@ -71,7 +71,7 @@ namespace BrilaTro.FromERP.U8
                     string TenantCode = itemErp["TenantCode"].ToString();
                     string JobName = this.GetType().Name + TenantCode;
 
-                    string iAppVerNO = itemErp["ErpID"].ToString();
+                    string erpId = itemErp["ErpID"].ToString();
                     ERPDB = string.Format(ERPDB, TenantId);
 
 
@@ -261,7 +261,7 @@ namespace BrilaTro.FromERP.U8
                     ERPScriptStr += @" DROP TABLE #TempRd ";
                     ERPScriptStr += @"  DROP TABLE #TempExtension   DROP TABLE #tableICSMOIssue";
 
-                    ERPScriptStr = string.Format(ERPScriptStr, TenantId, ERPDB, ExtendFields, iAppVerNO);
+                    ERPScriptStr = string.Format(ERPScriptStr, TenantId, ERPDB, ExtendFields, erpId);
 
                     LANTAVIAHelper.ExecuteDate(ConnectionStr, ERPScriptStr);
                     }
