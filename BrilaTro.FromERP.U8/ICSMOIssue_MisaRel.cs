@@ -62,7 +62,7 @@ namespace BrilaTro.FromERP.U8
                     string ERPDBStr = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string workpoint = item1["WorkPointCode"].ToString();//统一变更为使用组织Code
 
-                    string WorkPoint = GetType().Name + workpoint;
+                    string jobName = GetType().Name + workpoint;
 
                     ERPDBStr = string.Format(ERPDBStr, workpoint);
                     string sql = @"select 
@@ -121,7 +121,7 @@ namespace BrilaTro.FromERP.U8
                                         IF NOT EXISTS(SELECT * FROM #TempRd)
                                         RETURN";
 
-                    sql = LANTAVIAHelper.Time(NameSpace, WorkPoint, workpoint, sql, "#TempRd");//bsc数据替换工厂编码
+                    sql = LANTAVIAHelper.Time(NameSpace, jobName, workpoint, sql, "#TempRd");//bsc数据替换工厂编码
 
                     Dictionary<string, string> sqlupdatee = new Dictionary<string, string> { };
                     sqlupdatee.Add("ID", "NEWID()");
