@@ -36,9 +36,9 @@ namespace BrilaTro.FromERP.U8
         {
             try
             {
-                string sqlUserName = LANTAVIAHelper.GetConnectString();
-                string ddd = this.GetType().Namespace;
-                foreach (DataRow dr in LANTAVIAHelper.GetERPDB(sqlUserName).Rows)
+                string connectString = LANTAVIAHelper.GetConnectString();
+                string nameSpace = this.GetType().Namespace;
+                foreach (DataRow dr in LANTAVIAHelper.GetERPDB(connectString).Rows)
                 {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     //租户ID
@@ -115,7 +115,7 @@ left join #TempBOM2 c on b.PickID +ISNULL(b.ParentPickID,'')=c.PickID+ISNULL(b.P
 
                                         IF NOT EXISTS(SELECT * FROM #TempBOM)
                                         RETURN";
-                    sSql = LANTAVIAHelper.Time(ddd, key, TenantId, sSql, "#TempBOM");
+                    sSql = LANTAVIAHelper.Time(nameSpace, key, TenantId, sSql, "#TempBOM");
                     Dictionary<string, string> dic = new Dictionary<string, string>();
                   
 
@@ -199,7 +199,7 @@ LEFT JOIN {1}.dbo.[mom_moallocate] b With(NoLock) ON a.PickID=b.AllocateId
                     sSql += "  DROP TABLE #TempExtension   DROP TABLE #tableicsMOPick";
                     sSql = string.Format(sSql, TenantId, ERPDB);
                     log.Info(sSql);
-                    LANTAVIAHelper.ExecuteDate(sqlUserName, sSql);
+                    LANTAVIAHelper.ExecuteDate(connectString, sSql);
                 }
             }
             catch (Exception ex)
