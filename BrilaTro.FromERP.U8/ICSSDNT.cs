@@ -41,14 +41,14 @@ namespace BrilaTro.FromERP.U8
                 var nameSpace = this.GetType().Namespace;
 
                 // 获取ERPDB
-                var erpDB_Json = LANTAVIAHelper.GetERPDB(sqlConnString);
-                foreach (DataRow row in erpDB_Json.Rows)
+                var erpDbTable = LANTAVIAHelper.GetERPDB(sqlConnString);
+                foreach (DataRow row in erpDbTable.Rows)
                 {
                     try
                     {
                     string colspan = "";//动态列
-                    var ConfigJson = LANTAVIAHelper.GetConfigStr(sqlConnString, "LANTAVIAReturnIn", row["TenantId"].ToString());
-                    foreach (DataRow item2 in ConfigJson.Rows)
+                    var configColumns = LANTAVIAHelper.GetConfigStr(sqlConnString, "LANTAVIAReturnIn", row["TenantId"].ToString());
+                    foreach (DataRow item2 in configColumns.Rows)
                     {
                         if (item2["ERPColumn"].ToString() == "")
                         {
@@ -64,7 +64,7 @@ namespace BrilaTro.FromERP.U8
                     var tenantCode = row["TenantCode"].ToString();
                     var Erpid = row["ErpID"].ToString();
                     var Logname = this.GetType().Name + tenantCode;
-                    var tablePath = string.Format(sourceDB, tenantId);
+                    var erpDb = string.Format(sourceDB, tenantId);
 
                     /*
                      LANTAVIA 本地附属数据表
@@ -244,7 +244,7 @@ namespace BrilaTro.FromERP.U8
 
                     sql += $" DROP TABLE #TempSOt";
                     sql += $" DROP TABLE #TempExtension DROP TABLE #tableICSSDN";
-                    sql = string.Format(sql, tenantId, tablePath, colspan, Erpid);
+                    sql = string.Format(sql, tenantId, erpDb, colspan, Erpid);
 
                     // 执行同步
                     LANTAVIAHelper.ExecuteDate(sqlConnString, sql);
