@@ -40,10 +40,10 @@ namespace BrilaTro.FromERP.U8
                 foreach (DataRow drv in erpDB_TABLE.Rows)
                 {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
-                    string voucherType = drv["WorkPointCode"].ToString();
-                    string course = this.GetType().Name + voucherType;
+                    string workPoint = drv["WorkPointCode"].ToString();
+                    string jobName = this.GetType().Name + workPoint;
 
-                    ERPDB = string.Format(ERPDB, voucherType);
+                    ERPDB = string.Format(ERPDB, workPoint);
                     string sql = @"SELECT b.cDLCode AS DispatchCode,
                                         CAST(a.irowno AS NVARCHAR(50)) AS DispatchRow,
                                         ISNULL(d.cSOCode,'') AS SOCode,
@@ -77,7 +77,7 @@ namespace BrilaTro.FromERP.U8
 
                                         IF NOT EXISTS(SELECT * FROM #TempSO)
                                         RETURN";
-                    sql = LANTAVIAHelper.Time(namesapce, course, voucherType, sql, "#TempSO");
+                    sql = LANTAVIAHelper.Time(namesapce, jobName, workPoint, sql, "#TempSO");
                     sql += @"--删除数据
                                 --DELETE ICSSDN WHERE Term2 NOT IN  (SELECT AutoID FROM {1}.dbo.DispatchLists)  AND LEN(Term2)>0 
 
@@ -110,22 +110,22 @@ LEFT JOIN {1}.dbo.[DispatchLists] b With(NoLock) ON a.Term2=b.AutoID
                     //更新
                     sql = sql + LANTAVIAHelper.UpdateSQL("b", dic) + @" #TempSO a
                             INNER JOIN ICSSDN b ON a.Term2=b.Term2 and a.WorkPoint=b.WorkPoint
-                            WHERE a.WorkPoint='" + voucherType + "' ";
+                            WHERE a.WorkPoint='" + workPoint + "' ";
                     dic.Add("Term1", "a.Term1");
                     dic.Add("Term2", "a.Term2");
                     dic.Add("LotNo", "''");
                     dic.Add("Sign", "''");
                     dic.Add("MUSER", "'job'");
                     dic.Add("MUSERNAME", "'job'");
-                    dic.Add("WorkPoint", "'" + voucherType + "'");
+                    dic.Add("WorkPoint", "'" + workPoint + "'");
 
                     //插入
                     sql = sql + LANTAVIAHelper.InsertSQL("ICSSDN", dic) + @"  #TempSO a
                             LEFT JOIN ICSSDN b ON a.Term2=b.Term2 and a.WorkPoint=b.WorkPoint
-                            WHERE b.Term2 IS NULL and a.WorkPoint='" + voucherType + @"' 
+                            WHERE b.Term2 IS NULL and a.WorkPoint='" + workPoint + @"' 
                             ";
                     sql += " DROP TABLE #TempSO  DROP TABLE #tableICSSDN";
-                    sql = string.Format(sql, voucherType, ERPDB);
+                    sql = string.Format(sql, workPoint, ERPDB);
                     LANTAVIAHelper.ExecuteDate(conn, sql);
 
                 }
