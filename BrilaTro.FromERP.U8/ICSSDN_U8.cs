@@ -61,12 +61,12 @@ namespace BrilaTro.FromERP.U8
 
                     }
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
-                    string dtId = drv["TenantId"].ToString();
-                    string dtCode = drv["TenantCode"].ToString();
+                    string tenantId = drv["TenantId"].ToString();
+                    string tenantCode = drv["TenantCode"].ToString();
                     string erpid = drv["ErpID"].ToString();
-                    string course = this.GetType().Name + dtCode;
+                    string jobName = this.GetType().Name + tenantCode;
 
-                    ERPDB = string.Format(ERPDB, dtId);
+                    ERPDB = string.Format(ERPDB, tenantId);
                     string sql = @" SELECT b.cDLCode AS SDNCode,
                                         CAST(a.irowno AS NVARCHAR(50)) AS Sequence,
                                         ISNULL(d.cSoCode,'') AS SOCode,
@@ -117,7 +117,7 @@ left join {1}.dbo.Customer h ON b.cCusCode = h.cCusCode
 
                                         IF NOT EXISTS(SELECT * FROM #TempSO)
                                         RETURN";
-                    sql = LANTAVIAHelper.Time(namesapce, course, dtId, sql, "#TempSO");
+                    sql = LANTAVIAHelper.Time(namesapce, jobName, tenantId, sql, "#TempSO");
                     //扩展属性头部信息
 
                     Dictionary<string, string> dic1 = new Dictionary<string, string>();
@@ -139,7 +139,7 @@ left join {1}.dbo.Customer h ON b.cCusCode = h.cCusCode
                     dic1.Add("CreationTime", "GetDate()");
                     dic1.Add("CreatorUserId", "'job'");
                     dic1.Add("CreatorUserName", "'job'");
-                    dic1.Add("TenantId", "'" + dtId + "'");
+                    dic1.Add("TenantId", "'" + tenantId + "'");
 
                     sql = sql + LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dic1) + @"#TempExtension a
                         LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan  and a.TenantId=b.TenantId
@@ -193,24 +193,24 @@ left join {1}.dbo.Customer h ON b.cCusCode = h.cCusCode
                             inner join LANTAVIAExtension c on a.Colspan=c.Colspan  and a.TenantId=c.TenantId
                             INNER JOIN ICSINVENTORY d ON a.InvCode=d.ItemCode   and a.TenantId=d.TenantId                         
                             left JOIN LantaviaWarehouse e ON a.WHCode=e.WarehouseCode   and a.TenantId=e.TenantId
-                            WHERE a.TenantId='" + dtId + "' ";
+                            WHERE a.TenantId='" + tenantId + "' ";
                     dic.Add("SDNQuantity", "0");//送货数量
                     dic.Add("InitialQuantity", "0");//期初数量
                     dic.Add("CreationTime", "a.MTIME");
                     dic.Add("CreatorUserId", "'job'");
                     dic.Add("CreatorUserName", "'job'");
-                    dic.Add("TenantId", "'" + dtId + "'");
+                    dic.Add("TenantId", "'" + tenantId + "'");
                     //插入
                     sql = sql + LANTAVIAHelper.InsertSQL("ICSSDN", dic) + @"  #TempSO a
                             LEFT JOIN ICSSDN b With(NoLock) ON a.SDNDetailID=b.SDNDetailID and a.TenantId=b.TenantId
                             inner join LANTAVIAExtension c With(NoLock) ON a.Colspan=c.Colspan  and a.TenantId=c.TenantId
                             INNER JOIN ICSINVENTORY d With(NoLock) ON a.InvCode=d.ItemCode   and a.TenantId=d.TenantId                         
                             left JOIN LantaviaWarehouse e With(NoLock) ON a.WHCode=e.WarehouseCode   and a.TenantId=e.TenantId
-                            WHERE b.SDNDetailID IS NULL and a.TenantId='" + dtId + @"' 
+                            WHERE b.SDNDetailID IS NULL and a.TenantId='" + tenantId + @"' 
                             ";
                     sql += " DROP TABLE #TempSO";
                     sql += " DROP TABLE #TempExtension DROP TABLE #tableICSSDN";
-                    sql = string.Format(sql, dtId, ERPDB, hsColumn, erpid);
+                    sql = string.Format(sql, tenantId, ERPDB, hsColumn, erpid);
                     LANTAVIAHelper.ExecuteDate(conn, sql);
                   }
                   catch (Exception ex)
