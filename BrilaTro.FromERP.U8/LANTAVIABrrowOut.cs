@@ -35,14 +35,14 @@ namespace BrilaTro.FromERP.U8
                 {
                   try
                   {
-                    string erpdb = "";
+                    string extensionColumns = "";
                     System.Data.DataTable conConfigList = LANTAVIAHelper.GetConfigStr(conStr, "LANTAVIABrrowOut", d["TenantId"].ToString());
                     foreach (System.Data.DataRow r in conConfigList.Rows)
                     {
                         if (r["ERPColumn"].ToString() == "")
-                            erpdb += ",'' AS " + r["WMSColumn"].ToString();
+                            extensionColumns += ",'' AS " + r["WMSColumn"].ToString();
                         else
-                            erpdb += "," + r["ERPColumn"].ToString() + " AS " + r["WMSColumn"].ToString();
+                            extensionColumns += "," + r["ERPColumn"].ToString() + " AS " + r["WMSColumn"].ToString();
                     }
 
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
@@ -181,7 +181,7 @@ namespace BrilaTro.FromERP.U8
                     SelectERPDataSql += "DROP TABLE #Brrow ";
 
                     SelectERPDataSql += "  DROP TABLE #TempExtension  DROP TABLE #tableLANTAVIABrrow ";
-                    SelectERPDataSql = string.Format(SelectERPDataSql, TenantId, ERPDB, erpdb);
+                    SelectERPDataSql = string.Format(SelectERPDataSql, TenantId, ERPDB, extensionColumns);
                     LANTAVIAHelper.ExecuteDate(conStr, SelectERPDataSql);
                   }
                   catch (Exception ex)
