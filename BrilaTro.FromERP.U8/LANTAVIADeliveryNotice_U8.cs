@@ -58,7 +58,7 @@ namespace BrilaTro.FromERP.U8
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string tenantId = dr["TenantId"].ToString();
                     string tenantCode = dr["TenantCode"].ToString();
-                    string IDGUID = this.GetType().Name + tenantCode;
+                    string jobName = this.GetType().Name + tenantCode;
                     string ErpID = dr["ErpID"].ToString();
                     ERPDB = string.Format(ERPDB, tenantId);
                     string sql = "    " + @"
@@ -109,7 +109,7 @@ update #LANTAVIADelive set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+
                                 from  #LANTAVIADelive
                                         IF NOT EXISTS(SELECT * FROM #LANTAVIADelive)
                                         RETURN";
-                    sql = LANTAVIAHelper.Time(FunctionName, IDGUID, tenantId, sql, "#LANTAVIADelive");
+                    sql = LANTAVIAHelper.Time(FunctionName, jobName, tenantId, sql, "#LANTAVIADelive");
                     Dictionary<string, string> ide = new Dictionary<string, string>();
                     ide.Add("BatchCode", "a.cBatch");
                     ide.Add("version", "a.version");
