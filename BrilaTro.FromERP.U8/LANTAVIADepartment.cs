@@ -41,17 +41,17 @@ namespace BrilaTro.FromERP.U8
                 {
                     try
                     {
-                    string mark = "";
-                    DataTable mark_dt = LANTAVIAHelper.GetConfigStr(conn, "LANTAVIADepartment", WorkPointItem["TenantCode"].ToString());
-                    foreach (DataRow dr in mark_dt.Rows)
+                    string extensionColumns = "";
+                    DataTable configColumns = LANTAVIAHelper.GetConfigStr(conn, "LANTAVIADepartment", WorkPointItem["TenantCode"].ToString());
+                    foreach (DataRow dr in configColumns.Rows)
                     {
                         if (dr["ERPColumn"].ToString() == "")
                         {
-                            mark = mark + ",'' AS " + dr["WMSColumn"].ToString();
+                            extensionColumns = extensionColumns + ",'' AS " + dr["WMSColumn"].ToString();
                         }
                         else
                         {
-                            mark = mark + "," + dr["ERPColumn"].ToString() + " AS " + dr["WMSColumn"].ToString();
+                            extensionColumns = extensionColumns + "," + dr["ERPColumn"].ToString() + " AS " + dr["WMSColumn"].ToString();
                         }
                     }
                     string TenantDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
@@ -97,7 +97,7 @@ LEFT JOIN {1}.dbo.[CBO_Department] b With(NoLock) ON a.DepCode=b.Code
                     Valus.Add("CreatorUserId", "'job'");
                     Valus.Add("CreatorUserName", "'job'");
                     Valus.Add("TenantId", "'" + TenantCode + @"'");
-                    foreach (DataRow dr in mark_dt.Rows)
+                    foreach (DataRow dr in configColumns.Rows)
                     {
                         Valus.Add(dr["WMSColumn"].ToString(), "a." + dr["WMSColumn"].ToString());
                     }
@@ -107,7 +107,7 @@ LEFT JOIN {1}.dbo.[CBO_Department] b With(NoLock) ON a.DepCode=b.Code
                     SQL += LANTAVIAHelper.InsertSQL("LANTAVIADepartment", Valus) + @"  #TempUser a
                             LEFT JOIN LANTAVIADepartment b With(NoLock) ON a.DepCode=b.DepCode  and a.TenantId=b.TenantId
                             WHERE b.ID IS NULL and a.TenantId='" + TenantCode + @"' ";
-                    SQL = string.Format(SQL, TenantCode, TenantDB, mark);
+                    SQL = string.Format(SQL, TenantCode, TenantDB, extensionColumns);
                     SQL = LANTAVIAHelper.Time(name, jobtime, TenantCode, SQL, "#TempUser"); //判断 时间 
                     SQL += " DROP TABLE #TempUser  DROP TABLE #tableLANTAVIADepartment";
                     LANTAVIAHelper.ExecuteDate(conn, SQL);
