@@ -59,7 +59,7 @@ namespace BrilaTro.FromERP.U8
                     string tenantId = dr["TenantId"].ToString();
                     string tenantCode = dr["TenantCode"].ToString();
                     string ErpID = dr["ErpID"].ToString();
-                    string IDGUID = this.GetType().Name + tenantCode; 
+                    string jobName = this.GetType().Name + tenantCode; 
                     ERPDB = string.Format(ERPDB, tenantId);
                     string sql = @"SELECT  
                                         a.DocNo AS DABDOCCode,
@@ -116,7 +116,7 @@ namespace BrilaTro.FromERP.U8
                                 from  #TempPickAssem
                                         IF NOT EXISTS(SELECT * FROM #TempPickAssem)
                                         RETURN";
-                    sql = LANTAVIAHelper.Time(FileNames, IDGUID, tenantId, sql, "#TempPickAssem");
+                    sql = LANTAVIAHelper.Time(FileNames, jobName, tenantId, sql, "#TempPickAssem");
                     Dictionary<string, string> ide = new Dictionary<string, string>();
                     ide.Add("BatchCode", "a.cBatch");
                     ide.Add("version", "a.version");
