@@ -36,9 +36,9 @@ namespace BrilaTro.FromERP.U8
                 string strConn = LANTAVIAHelper.GetConnectString();
                 string Namespace = this.GetType().Namespace;
 
-                string ErpPublish = LANTAVIAHelper.GetConfigString()["AutoPrint"];
+                string autoPrint = LANTAVIAHelper.GetConfigString()["AutoPrint"];
 
-                string ErpSplit = LANTAVIAHelper.GetConfigString()["AutoSplit"];
+                string autoSplit = LANTAVIAHelper.GetConfigString()["AutoSplit"];
                 DataTable dtTenent = LANTAVIAHelper.GetERPDB(strConn);
                 foreach (DataRow item in dtTenent.Rows)
                 {
@@ -145,7 +145,7 @@ namespace BrilaTro.FromERP.U8
                     ICSINVENTORY.Add("ItemRate", "a.ItemRate");
                     ICSINVENTORY.Add("InvVersion", "''");
                     ICSINVENTORY.Add("InvBrand", "a.IsTrademark");
-                    if (!string.IsNullOrEmpty(ErpSplit) && ErpSplit == "True")
+                    if (!string.IsNullOrEmpty(autoSplit) && autoSplit == "True")
                     {
                         ICSINVENTORY.Add("LotEnable", "1");
                     }
@@ -155,7 +155,7 @@ namespace BrilaTro.FromERP.U8
                     }
 
 
-                    if (!string.IsNullOrEmpty(ErpPublish) && ErpPublish == "True")
+                    if (!string.IsNullOrEmpty(autoPrint) && autoPrint == "True")
                     {
                         ICSINVENTORY.Add("PrintEnable", "1");
                     }
