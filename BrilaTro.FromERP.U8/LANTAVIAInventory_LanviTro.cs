@@ -100,14 +100,14 @@ namespace BrilaTro.FromERP.U8
                             string YSORG = r["CreateOrg"].ToString();
 
                             System.Threading.Thread.Sleep(200);
-                            string mmm = JsonConvert.SerializeObject(new DetilBody
+                            string requestBody = JsonConvert.SerializeObject(new DetilBody
                             {
                                 id = YSID,
                                 orgId = YSORG
                             });
-                            mmm = "[" + mmm + "]";
+                            requestBody = "[" + requestBody + "]";
                             //查询标准产品详情
-                            JObject jsoN = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/digitalModel/product/batchdetailnew?access_token=" + toekn, mmm, "", "POST"));
+                            JObject jsoN = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/digitalModel/product/batchdetailnew?access_token=" + toekn, requestBody, "", "POST"));
                             if (jsoN["code"].ToString() == "200")
                             {
                                 string message = jsoN["message"]?.ToString();
@@ -127,11 +127,11 @@ namespace BrilaTro.FromERP.U8
                                     string invUnitName = jsoN["data"]?[0]?["unitName"]?.ToString();
                                     string classCode = jsoN["data"]?[0]?["manageClassCode"]?.ToString();
                                         //产品主单位指定换算 第一
-                                        List<JToken> LUT = jsoN["data"]?[0]?["productAssistUnitExchanges"]?.ToList();
+                                        List<JToken> assistUnitExchanges = jsoN["data"]?[0]?["productAssistUnitExchanges"]?.ToList();
                                     string AmountUnit = "";
                                     string mainUnitCount = "0";
                                     string assistUnitCount = "1";
-                                    if (LUT != null && LUT.Count > 0)
+                                    if (assistUnitExchanges != null && assistUnitExchanges.Count > 0)
                                     {
                                         //辅助单位编码
                                         AmountUnit = jsoN["data"]?[0]?["productAssistUnitExchanges"]?[0]?["assistUnit"]?.ToString();
