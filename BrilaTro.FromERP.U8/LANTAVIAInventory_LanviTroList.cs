@@ -54,10 +54,10 @@ namespace BrilaTro.FromERP.U8
                     string jobitemcode = this.GetType().Name + Item_ErpCode;
                     sqlstr = string.Format(sqlstr, Item_ErpCode);
 
-                    string Org = "";
-                    string strd = "";
-                    strd = YSHepler.GetToken();//获取云上系统令牌
-                    Org = YSHepler.GetSELECTURL();
+                    string selectUrl = "";
+                    string token = "";
+                    token = YSHepler.GetToken();//获取云上系统令牌
+                    selectUrl = YSHepler.GetSELECTURL();
                     Dictionary<string, string> requestTmp = new Dictionary<string, string>();
                     string Id = "";
                     ORG org = new ORG();
@@ -65,14 +65,14 @@ namespace BrilaTro.FromERP.U8
                     string[] codeA = new string[] { Item_ErpCode };
                     org.code = codeA;
                     string requestStrTmp = JsonConvert.SerializeObject(org);
-                    JObject Jsonobjsss = JObject.Parse(YSHepler.HttpPost(Org + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + strd + "", requestStrTmp, "", "POST"));
-                    if (Jsonobjsss["code"].ToString() == "200")
+                    JObject orgResult = JObject.Parse(YSHepler.HttpPost(selectUrl + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + token + "", requestStrTmp, "", "POST"));
+                    if (orgResult["code"].ToString() == "200")
                     {
-                        Id = Jsonobjsss["data"][0]["orgId"].ToString();
+                        Id = orgResult["data"][0]["orgId"].ToString();
                     }
                     else
                     {
-                        log.Error(Jsonobjsss.ToString());
+                        log.Error(orgResult.ToString());
                         continue;
                     }
                     DYS dys = new DYS();
@@ -84,29 +84,29 @@ namespace BrilaTro.FromERP.U8
                     dys.beginTime = Convert.ToDateTime(strBeginTime).ToString("yyyy-MM-dd HH:mm:ss");
                     dys.endTime = strTime;
                     string requestStrTmp2 = JsonConvert.SerializeObject(dys);
-                    JObject Jsonobjsss2 = JObject.Parse(YSHepler.HttpPost(Org + "/yonbip/digitalModel/product/integration/querylist?access_token=" + strd + "", requestStrTmp2, "", "POST"));
+                    JObject listResult = JObject.Parse(YSHepler.HttpPost(selectUrl + "/yonbip/digitalModel/product/integration/querylist?access_token=" + token + "", requestStrTmp2, "", "POST"));
                     string strSQl;
                     bool synced = true;
-                    if (Jsonobjsss2["code"].ToString() == "200")//判断云上系统状态 
+                    if (listResult["code"].ToString() == "200")//判断云上系统状态 
                     {
 
                         List<InvLists> invLists = new List<InvLists>();
-                        invLists = JsonConvert.DeserializeObject<List<InvLists>>(Jsonobjsss2["data"]["recordList"].ToString()).GroupBy(p => p.id).Select(g => g.First()).ToList();
+                        invLists = JsonConvert.DeserializeObject<List<InvLists>>(listResult["data"]["recordList"].ToString()).GroupBy(p => p.id).Select(g => g.First()).ToList();
                         BulkInsertUsers(invLists, Item_ErpCode, Id);
                         string sqls = " delete " + strCE + ".DBO.ICSMESInventoryLists ";
                         LANTAVIAHelper.ExecuteDate(conn, sqls);
-                        int num = Convert.ToInt32(Jsonobjsss2["data"]["endPageIndex"].ToString());
+                        int num = Convert.ToInt32(listResult["data"]["endPageIndex"].ToString());
                         if (num > 1)
                         {
                             for (int i = 2; i <= num; i++)
                             {
                                 dys.pageIndex = i;//页码
                                 requestStrTmp2 = JsonConvert.SerializeObject(dys);
-                                Jsonobjsss2 = JObject.Parse(YSHepler.HttpPost(Org + "/yonbip/digitalModel/product/integration/querylist?access_token=" + strd + "", requestStrTmp2, "", "POST"));
-                                if (Jsonobjsss2["code"].ToString() == "200")//判断云上系统状态
+                                listResult = JObject.Parse(YSHepler.HttpPost(selectUrl + "/yonbip/digitalModel/product/integration/querylist?access_token=" + token + "", requestStrTmp2, "", "POST"));
+                                if (listResult["code"].ToString() == "200")//判断云上系统状态
                                 {
                                     List<InvLists> invLists2 = new List<InvLists>();
-                                    invLists2 = JsonConvert.DeserializeObject<List<InvLists>>(Jsonobjsss2["data"]["recordList"].ToString()).GroupBy(p => p.id).Select(g => g.First()).ToList();
+                                    invLists2 = JsonConvert.DeserializeObject<List<InvLists>>(listResult["data"]["recordList"].ToString()).GroupBy(p => p.id).Select(g => g.First()).ToList();
                                     BulkInsertUsers(invLists2, Item_ErpCode, Id);
                                     sqls = " delete " + strCE + ".DBO.ICSMESInventoryLists ";
                                     LANTAVIAHelper.ExecuteDate(conn, sqls);
@@ -127,7 +127,7 @@ namespace BrilaTro.FromERP.U8
                     }
                     if (!synced)
                     {
-                        log.Error(Jsonobjsss2.ToString());
+                        log.Error(listResult.ToString());
                         continue;
                     }
 
