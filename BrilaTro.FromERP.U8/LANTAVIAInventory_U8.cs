@@ -37,16 +37,16 @@ namespace BrilaTro.FromERP.U8
 
                 foreach (DataRow drERP in LANTAVIAHelper.GetERPDB(ConnectionString).Rows)
                 {
-                    string foreach_1 = "";
+                    string extensionColumns = "";
                     foreach (DataRow drModels in LANTAVIAHelper.GetConfigStr(ConnectionString, "ICSINVENTORY", drERP["TenantCode"].ToString()).Rows)
                     {
                         if (drModels["ERPColumn"].ToString() == "")
                         {
-                            foreach_1 += ",'' AS " + drModels["WMSColumn"].ToString() + "";
+                            extensionColumns += ",'' AS " + drModels["WMSColumn"].ToString() + "";
                         }
                         else
                         {
-                            foreach_1 += "," + drModels["ERPColumn"].ToString() + " AS " + drModels["WMSColumn"].ToString() + "";
+                            extensionColumns += "," + drModels["ERPColumn"].ToString() + " AS " + drModels["WMSColumn"].ToString() + "";
                         }
                     }
                     string ERPSql = LANTAVIAHelper.GetConfigString()["ERPDB"];
@@ -144,7 +144,7 @@ namespace BrilaTro.FromERP.U8
 	                  ";
                     sql += @" DROP TABLE #TempINV  DROP TABLE #tableICSINVENTORY ";
 
-                    sql = string.Format(sql, TenantId, ERPSql, ErpId, foreach_1);
+                    sql = string.Format(sql, TenantId, ERPSql, ErpId, extensionColumns);
                     LANTAVIAHelper.ExecuteDate(ConnectionString, sql);
                 }
 
