@@ -41,9 +41,9 @@ namespace BrilaTro.FromERP.U8
             try
             {
                 string connectionString = LANTAVIAHelper.GetConnectString();
-                string testJobName = GetType().Namespace;
-                DataTable customerTable = LANTAVIAHelper.GetERPDB(connectionString);
-                foreach (DataRow item in customerTable.Rows)
+                string nameSpace = GetType().Namespace;
+                DataTable tenantTable = LANTAVIAHelper.GetERPDB(connectionString);
+                foreach (DataRow item in tenantTable.Rows)
                 {
                     try
                     {
@@ -62,12 +62,12 @@ namespace BrilaTro.FromERP.U8
                         }
                     }
 
-                    string getERPSql = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string tenantId = item["TenantId"].ToString();
                     string tenantCode = item["TenantCode"].ToString();
                     string systemCode = item["ErpID"].ToString();
                     string jobId = GetType().Name + tenantCode;
-                    getERPSql = string.Format(getERPSql, tenantId);
+                    erpDb = string.Format(erpDb, tenantId);
 
                     string sql = @"select 
                                A.DocNo as ApplyCode,
@@ -128,7 +128,7 @@ namespace BrilaTro.FromERP.U8
                                         RETURN";
 
 
-                    sql = LANTAVIAHelper.Time(testJobName, jobId, tenantId, sql, "#TempPick");
+                    sql = LANTAVIAHelper.Time(nameSpace, jobId, tenantId, sql, "#TempPick");
 
                     Dictionary<string, string> keyValues = new Dictionary<string, string>();
                     keyValues.Add("BatchCode", "a.cBatch");
@@ -216,7 +216,7 @@ LEFT JOIN {1}.dbo.[Issue_IssueApplyDocLine] b With(NoLock) ON a.ApplyDetailID=b.
                     sql += @"  DROP TABLE #TempExtension   DROP TABLE #tableICSMOApply";
 
 
-                    sql = string.Format(sql, tenantId, getERPSql, sList, systemCode);
+                    sql = string.Format(sql, tenantId, erpDb, sList, systemCode);
                     LANTAVIAHelper.ExecuteDate(connectionString, sql);
                     }
                     catch (Exception ex)
