@@ -39,9 +39,9 @@ namespace BrilaTro.FromERP.U8
             try
             {
                 string connectionString = LANTAVIAHelper.GetConnectString();
-                string testJobName = GetType().Namespace;
-                DataTable customerTable = LANTAVIAHelper.GetERPDB(connectionString);
-                foreach (DataRow item in customerTable.Rows)
+                string nameSpace = GetType().Namespace;
+                DataTable tenantTable = LANTAVIAHelper.GetERPDB(connectionString);
+                foreach (DataRow item in tenantTable.Rows)
                 {
                     string sList = "";
                     
@@ -59,12 +59,12 @@ namespace BrilaTro.FromERP.U8
                     }
 
                     //数据库连接
-                    string getERPSql = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string tenantId = item["TenantId"].ToString();
                     string tenantCode = item["TenantCode"].ToString();
                     string jobId = GetType().Name + tenantCode;
                     string systemCode = item["ErpID"].ToString();
-                    getERPSql = string.Format(getERPSql, tenantId);
+                    erpDb = string.Format(erpDb, tenantId);
 
                     //查询
                     string sql = @"select 
@@ -127,7 +127,7 @@ namespace BrilaTro.FromERP.U8
                                         RETURN";
 
 
-                    sql = LANTAVIAHelper.Time(testJobName, jobId, tenantId, sql, "#TempPick");
+                    sql = LANTAVIAHelper.Time(nameSpace, jobId, tenantId, sql, "#TempPick");
 
                     Dictionary<string, string> keyValues = new Dictionary<string, string>();
                     keyValues.Add("BatchCode", "a.cBatch");
@@ -236,7 +236,7 @@ namespace BrilaTro.FromERP.U8
                     sql += @"  DROP TABLE #TempExtension   DROP TABLE #tableICSMOApplyNeg DROP TABLE #tableICSMOApplyNegDetial";
 
 
-                    sql = string.Format(sql, tenantId, getERPSql, sList, systemCode);
+                    sql = string.Format(sql, tenantId, erpDb, sList, systemCode);
                     LANTAVIAHelper.ExecuteDate(connectionString, sql);
                 }
             }
