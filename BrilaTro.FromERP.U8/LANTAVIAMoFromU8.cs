@@ -74,9 +74,9 @@ namespace BrilaTro.FromERP.U8
                 {
                     string TenantId = item1["TenantId"].ToString();
                     string TenantCode = item1["TenantCode"].ToString();//统一变更为使用组织Code
-                    string ERPDB = item1["ErpID"].ToString();
+                    string erpId = item1["ErpID"].ToString();
 
-                    string WorkPoint = GetType().Name + TenantCode;
+                    string jobName = GetType().Name + TenantCode;
 
                     var workpointERPDBLink = workpointERPDBLinks.FindLast(a => a.Workpoint == TenantCode);
 
@@ -145,9 +145,9 @@ ELSE ISNULL(b.CloseTime,ISNULL(b.RelsTime,ISNULL(a.ModifyTime, a.CreateTime))) E
 						end";
 
 
-                    sql = string.Format(sql, ERPDB, ERPDBStr);
+                    sql = string.Format(sql, erpId, ERPDBStr);
 
-                    sql = LANTAVIAHelper.Time(NameSpace, WorkPoint, TenantId, sql, "#TempMO");//bsc数据替换工厂编码
+                    sql = LANTAVIAHelper.Time(NameSpace, jobName, TenantId, sql, "#TempMO");//bsc数据替换工厂编码
 
                     sql += @"--删除数据
                               
@@ -213,7 +213,7 @@ ELSE ISNULL(b.CloseTime,ISNULL(b.RelsTime,ISNULL(a.ModifyTime, a.CreateTime))) E
                     sql += "DROP TABLE #TempMO";
                     sql += " DROP TABLE #tableICSMO ";
 
-                    sql = string.Format(sql, TenantId, ERPDBStr, ERPDB);
+                    sql = string.Format(sql, TenantId, ERPDBStr, erpId);
 
 
 
