@@ -59,9 +59,9 @@ namespace BrilaTro.FromERP.U8
                 string CESC = YSHepler.GetCESCConnectString();
 
                 string ysurl = "";
-                string judege = "";
+                string token = "";
 
-                judege = YSHepler.GetToken();
+                token = YSHepler.GetToken();
                 ysurl = YSHepler.GetSELECTURL();
 
 
@@ -96,7 +96,7 @@ namespace BrilaTro.FromERP.U8
 
 
                             System.Threading.Thread.Sleep(300);
-                            var res = JObject.Parse(YSHepler.PostByTokenGet(ysurl + "/yonbip/mfg/productionorder/detail?access_token=" + judege + "&id=" + id, pars, ""));
+                            var res = JObject.Parse(YSHepler.PostByTokenGet(ysurl + "/yonbip/mfg/productionorder/detail?access_token=" + token + "&id=" + id, pars, ""));
 
                             if (((JValue)res["code"]).ToString() == "200")
                             {
@@ -106,7 +106,7 @@ namespace BrilaTro.FromERP.U8
                                 foreach (JObject jvMO in res["data"]["orderProduct"])
                                 {
                                     detailcount++;
-                                    string strwl = JObject.Parse(YSHepler.PostByTokenGet(ysurl + "/yonbip/digitalModel/admindept/detail?access_token=" + judege + "&id=" + str生产部门, pars, ""))["data"]["code"].ToString();
+                                    string strwl = JObject.Parse(YSHepler.PostByTokenGet(ysurl + "/yonbip/digitalModel/admindept/detail?access_token=" + token + "&id=" + str生产部门, pars, ""))["data"]["code"].ToString();
 
                                     string strMoCode = res["data"]?["code"] != null ? res["data"]["code"].ToString() : "";
                                     string strLineno = jvMO["lineNo"] != null ? jvMO["lineNo"].ToString() : "";
@@ -117,8 +117,8 @@ namespace BrilaTro.FromERP.U8
                                     string  DetailID = jvMO["id"] != null ? jvMO["id"].ToString() : "";
                                     string CPerson = res["data"]?["creator"] != null ? res["data"]["creator"].ToString() : "";
                                     string CDateTime = res["data"]?["createTime"] != null ? res["data"]["createTime"].ToString() : "";
-                                    string dataStart =  jvMO["finishDate"] != null ? jvMO["finishDate"].ToString() : "";
-                                    string dataEnd = jvMO["startDate"] != null ? jvMO["startDate"].ToString() : "";
+                                    string dueDate =  jvMO["finishDate"] != null ? jvMO["finishDate"].ToString() : "";
+                                    string startDate = jvMO["startDate"] != null ? jvMO["startDate"].ToString() : "";
                                     string strMOType = res["data"]?["transTypeName"] != null ? res["data"]["transTypeName"].ToString() : "";
 
                                     
@@ -126,7 +126,7 @@ namespace BrilaTro.FromERP.U8
                                     string mo = @"        select '" + SqlText(DetailID) + @"' as ID,'" + SqlText(strMoCode) + @"' as MOCODE,'" + SqlText(strLineno) + @"' as Sequence,'" + SqlText(strProcode) + @"' as InvCode,
                                         '" + SqlText(strQty) + @"' as Quantity,'" + SqlText(CPerson) + @"' as CreatePerson,'" + SqlText(CDateTime) + @"' as CreateDateTime,
                                         '" + SqlText(strQty1) + @"' as Amount,'0' as RCVQuantity,'" + SqlText(str生产部门) + @"' as DepCode,'' as WHCode,'2' as MOStatus,'' as MOMemo,'2' as ERPStatus,
-                                        '" + SqlText(dataEnd) + @"' as StartDate,'" + SqlText(dataStart) + @"' as DueDate,'" + SqlText(strMID) + @"' as MOID,'" + SqlText(DetailID) + @"' as MODetailID,
+                                        '" + SqlText(startDate) + @"' as StartDate,'" + SqlText(dueDate) + @"' as DueDate,'" + SqlText(strMID) + @"' as MOID,'" + SqlText(DetailID) + @"' as MODetailID,
                                         '" + SqlText(strMOType) + @"' MOType,'" + SqlText(CDateTime) + @"' as MTIME,'' ProjectCode,'' cBatch, '' version ,'' brand,
                                         '' as cFree1,'' as cFree2,'' as cFree3,'' as cFree4,'' as cFree5,'' as cFree6,'' as cFree7,'' as cFree8,'' as cFree9,
                                         '' as cFree10,CAST('' AS NVARCHAR(500)) as Colspan,'" + SqlText(OrgCode) + @"' WorkPoint    ";
