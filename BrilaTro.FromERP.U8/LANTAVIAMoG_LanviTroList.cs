@@ -85,26 +85,26 @@ namespace BrilaTro.FromERP.U8
                 string db = LANTAVIAHelper.GetConnectString();
 
                 string classpath = this.GetType().Namespace;
-                DataTable sqldr = LANTAVIAHelper.GetERPDB(db);
+                DataTable tenantTable = LANTAVIAHelper.GetERPDB(db);
 
 
-                foreach (DataRow Rows in sqldr.Rows)
+                foreach (DataRow row in tenantTable.Rows)
                 {
                     try
                     {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
-                    string OrgCode = Rows["ErpCode"].ToString();
-                    string Tenant = Rows["TenantId"].ToString();
+                    string OrgCode = row["ErpCode"].ToString();
+                    string Tenant = row["TenantId"].ToString();
                     string mothod = this.GetType().Name + OrgCode;
 
                     ERPDB = string.Format(ERPDB, OrgCode);
 
 
                     string ysurl = "";
-                    string judege = "";
+                    string token = "";
                     List<string> orgarry = new List<string>();
 
-                    judege = YSHepler.GetToken();
+                    token = YSHepler.GetToken();
                     ysurl = YSHepler.GetSELECTURL();
 
 
@@ -123,7 +123,7 @@ namespace BrilaTro.FromERP.U8
 
                     string orgJson = JsonConvert.SerializeObject(YS);
 
-                    var orgResult = JObject.Parse(YSHepler.HttpPost(ysurl + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + judege, orgJson, "", "POST"));
+                    var orgResult = JObject.Parse(YSHepler.HttpPost(ysurl + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + token, orgJson, "", "POST"));
 
                     if (((JValue)orgResult["code"]).ToString() == "200")
                     {
@@ -145,7 +145,7 @@ namespace BrilaTro.FromERP.U8
                     DY.simple = simp;
                     string json = JsonConvert.SerializeObject(DY);
 
-                    var result = JObject.Parse(YSHepler.HttpPost(ysurl + "/yonbip/mfg/productionorder/list?access_token=" + judege, json, "", "POST"));
+                    var result = JObject.Parse(YSHepler.HttpPost(ysurl + "/yonbip/mfg/productionorder/list?access_token=" + token, json, "", "POST"));
 
                     if (((JValue)result["code"]).ToString() == "200")
                     {
@@ -170,7 +170,7 @@ namespace BrilaTro.FromERP.U8
                                 DY.pageIndex = i;
                                 json = JsonConvert.SerializeObject(DY);
 
-                                result = JObject.Parse(YSHepler.HttpPost(ysurl + "/yonbip/mfg/productionorder/list?access_token=" + judege, json, "", "POST"));
+                                result = JObject.Parse(YSHepler.HttpPost(ysurl + "/yonbip/mfg/productionorder/list?access_token=" + token, json, "", "POST"));
                                 if (((JValue)result["code"]).ToString() == "200")
                                 {
                                     ret = new List<InvLists>();
