@@ -363,19 +363,19 @@ namespace BrilaTro.FromERP.U8
                                         Routinesql = Routinesql +
                                       " \r\n\r\n                                        IF NOT EXISTS(SELECT * FROM #TempMoOp)\r\n                                        RETURN ";
 
-                                        Dictionary<string, string> BomParam = new Dictionary<string, string>();
-                                        BomParam.Add("MoOpID", "a.MoOpID");
-                                        BomParam.Add("MoID", "a.MoID");
-                                        BomParam.Add("MoDetailId", "a.MoDetailId");
-                                        BomParam.Add("MoOpCode", "a.OpCode");
+                                        Dictionary<string, string> moOpParam = new Dictionary<string, string>();
+                                        moOpParam.Add("MoOpID", "a.MoOpID");
+                                        moOpParam.Add("MoID", "a.MoID");
+                                        moOpParam.Add("MoDetailId", "a.MoDetailId");
+                                        moOpParam.Add("MoOpCode", "a.OpCode");
 
-                                        BomParam.Add("TenantId", "'" + TenantId + "'");
-                                        BomParam.Add("CreationTime", "'" + DateTime.Now.ToString() + "'");
-                                        BomParam.Add("CreatorUserId", "'job'");
-                                        BomParam.Add("CreatorUserName", "'job'");
+                                        moOpParam.Add("TenantId", "'" + TenantId + "'");
+                                        moOpParam.Add("CreationTime", "'" + DateTime.Now.ToString() + "'");
+                                        moOpParam.Add("CreatorUserId", "'job'");
+                                        moOpParam.Add("CreatorUserName", "'job'");
 
                                         Routinesql = Routinesql + "\r\n";
-                                        Routinesql = Routinesql + LANTAVIAHelper.InsertSQL("LantaviaWwMoRoute2Op", BomParam) + "   #TempMoOp a\r\n" +
+                                        Routinesql = Routinesql + LANTAVIAHelper.InsertSQL("LantaviaWwMoRoute2Op", moOpParam) + "   #TempMoOp a\r\n" +
                                             "                                        LEFT JOIN LantaviaWwMoRoute2Op b ON a.MoID=b.MoID and a.MoDetailId = b.MoDetailId and a.MoOpID = b.MoOpID AND  B.TenantId='" + TenantId + "'\r\n" +
                                             "                                        WHERE b.MoDetailId IS NULL and b.MoID IS NULL and b.MoOpID IS NULL\r\n" +
                                             "                                        ";
@@ -483,55 +483,55 @@ namespace BrilaTro.FromERP.U8
 
                     string id = "";
 
-                    ORG aa5 = new ORG();
-                    aa5.includeDisabled = true;
+                    ORG orgQuery = new ORG();
+                    orgQuery.includeDisabled = true;
                     string[] strs = { ERP_ORG };
-                    aa5.code = strs;
+                    orgQuery.code = strs;
 
-                    string jsonStr = JsonConvert.SerializeObject(aa5);
+                    string jsonStr = JsonConvert.SerializeObject(orgQuery);
 
 
-                    JObject D1 = JObject.Parse(YSHepler.HttpPost(SELECTURL + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + token, jsonStr, "", "POST"));
-                    if (D1["code"].ToString() == "200")
+                    JObject orgResult = JObject.Parse(YSHepler.HttpPost(SELECTURL + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + token, jsonStr, "", "POST"));
+                    if (orgResult["code"].ToString() == "200")
                     {
-                        id = D1["data"][0]["orgId"].ToString();
+                        id = orgResult["data"][0]["orgId"].ToString();
                     }
 
 
-                    DYS aa21 = new DYS();
-                    aa21.pageSize = 500;
-                    aa21.pageIndex = 1;
-                    aa21.status = "1";
-                    aa21.orgId = id;
-                    simple aa3 = new simple();
-                    aa3.open_auditTime_begin = Convert.ToDateTime(CreateTime).ToString("yyyy-MM-dd HH:mm:ss");
-                    aa3.open_auditTime_end = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    aa21.simple = aa3;
-                    jsonStr = JsonConvert.SerializeObject(aa21);
-                    JObject D5 = JObject.Parse(YSHepler.HttpPost(SELECTURL + "/yonbip/mfg/productionorder/list?access_token=" + token, jsonStr, "", "POST"));
+                    DYS listQuery = new DYS();
+                    listQuery.pageSize = 500;
+                    listQuery.pageIndex = 1;
+                    listQuery.status = "1";
+                    listQuery.orgId = id;
+                    simple auditTime = new simple();
+                    auditTime.open_auditTime_begin = Convert.ToDateTime(CreateTime).ToString("yyyy-MM-dd HH:mm:ss");
+                    auditTime.open_auditTime_end = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    listQuery.simple = auditTime;
+                    jsonStr = JsonConvert.SerializeObject(listQuery);
+                    JObject listResult = JObject.Parse(YSHepler.HttpPost(SELECTURL + "/yonbip/mfg/productionorder/list?access_token=" + token, jsonStr, "", "POST"));
                     string sql = "";
-                    if (D5["code"].ToString() == "200")
+                    if (listResult["code"].ToString() == "200")
                     {
 
-                        BulkInsertUsers(JsonConvert.DeserializeObject<List<InvLists>>(D5["data"]["recordList"].ToString()).GroupBy(p => p.id).Select(g => g.First()).ToList(), ERP_ORG, id);
+                        BulkInsertUsers(JsonConvert.DeserializeObject<List<InvLists>>(listResult["data"]["recordList"].ToString()).GroupBy(p => p.id).Select(g => g.First()).ToList(), ERP_ORG, id);
 
 
 
                         sql = @" delete " + DataCenter + ".DBO.ICSMESMoLists ";
                         LANTAVIAHelper.ExecuteDate(LANTAVIA_DB, sql);
 
-                        int EndPageIndex = Convert.ToInt32(D5["data"]["endPageIndex"].ToString());
+                        int EndPageIndex = Convert.ToInt32(listResult["data"]["endPageIndex"].ToString());
 
                         if (EndPageIndex > 1)
                         {
                             for (int i = 2; i <= EndPageIndex; i++)
                             {
-                                aa21.pageIndex = i;
-                                jsonStr = JsonConvert.SerializeObject(aa21);
-                                D5 = JObject.Parse(YSHepler.HttpPost(SELECTURL + "/yonbip/mfg/productionorder/list?access_token=" + token, jsonStr, "", "POST"));
-                                if (D5["code"].ToString() == "200")
+                                listQuery.pageIndex = i;
+                                jsonStr = JsonConvert.SerializeObject(listQuery);
+                                listResult = JObject.Parse(YSHepler.HttpPost(SELECTURL + "/yonbip/mfg/productionorder/list?access_token=" + token, jsonStr, "", "POST"));
+                                if (listResult["code"].ToString() == "200")
                                 {
-                                    BulkInsertUsers(JsonConvert.DeserializeObject<List<InvLists>>(D5["data"]["recordList"].ToString()).GroupBy(p => p.id).Select(g => g.First()).ToList(), ERP_ORG, id);
+                                    BulkInsertUsers(JsonConvert.DeserializeObject<List<InvLists>>(listResult["data"]["recordList"].ToString()).GroupBy(p => p.id).Select(g => g.First()).ToList(), ERP_ORG, id);
 
 
                                     sql = @" delete " + DataCenter + ".DBO.ICSMESMoLists ";
@@ -542,7 +542,7 @@ namespace BrilaTro.FromERP.U8
 
                     }
 
-                    sql = "select '" + aa3.open_auditTime_end + "' MTIME into  #TempMO   delete " + DataCenter + ".DBO.ICSMESMoLists ";
+                    sql = "select '" + auditTime.open_auditTime_end + "' MTIME into  #TempMO   delete " + DataCenter + ".DBO.ICSMESMoLists ";
                     sql = LANTAVIAHelper.Time(NameSpace, JOBName, TenantId, sql, "#TempMO");
                     sql = sql + @"  DROP TABLE #TempMO ";
 
