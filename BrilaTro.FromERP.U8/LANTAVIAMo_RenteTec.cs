@@ -43,12 +43,12 @@ namespace BrilaTro.FromERP.U8
                 {
                     try
                     {
-                    string erpConnectstring = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string tenantid = row["TenantId"].ToString();
                     string tenantcode = row["TenantCode"].ToString();
-                    string warehous = row["ErpID"].ToString();
-                    string stockJob = this.GetType().Name + tenantcode;
-                    erpConnectstring = string.Format(erpConnectstring, tenantid);
+                    string erpId = row["ErpID"].ToString();
+                    string jobName = this.GetType().Name + tenantcode;
+                    erpDb = string.Format(erpDb, tenantid);
                     string sql = @"
                                         select  A.ID as ID,
                                         A.DocNO as MOCODE, 
@@ -131,8 +131,8 @@ else Convert(varchar(10),a.ActualCompleteDate,120 ) end as ActualCompleteDate
                                         RETURN
 
 										end";
-                    sql = string.Format(sql, warehous, erpConnectstring);
-                    sql = LANTAVIAHelper.Time(class_name, stockJob, tenantid, sql, "#TempMO");
+                    sql = string.Format(sql, erpId, erpDb);
+                    sql = LANTAVIAHelper.Time(class_name, jobName, tenantid, sql, "#TempMO");
                     sql += @"--删除数据
                               --  DELETE ICSMO WHERE MODetailID NOT IN (SELECT CAST(MoDId AS VARCHAR) FROM {1}.dbo.[mom_orderdetail])
                                 SELECT  a.MoCode INTO #tableICSMO
@@ -195,7 +195,7 @@ else Convert(varchar(10),a.ActualCompleteDate,120 ) end as ActualCompleteDate
                            WHERE 1=1	and b.MoCode is null and  a.Org={2}  ";
                     sql += @"DROP TABLE #TempMO";
                     sql +=" DROP TABLE #tableICSMO ";
-                    sql = string.Format(sql, tenantid, erpConnectstring, warehous);
+                    sql = string.Format(sql, tenantid, erpDb, erpId);
                     LANTAVIAHelper.ExecuteDate(sqlconnectstring, sql);
                     }
                     catch (Exception ex)
