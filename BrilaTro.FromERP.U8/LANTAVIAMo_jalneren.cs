@@ -49,8 +49,8 @@ namespace BrilaTro.FromERP.U8
                     string ERPDBStr = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string TenantId = item1["TenantId"].ToString();
                     string TenantCode = item1["TenantCode"].ToString();//统一变更为使用组织Code
-                    string ERPDB = item1["ErpID"].ToString();
-                    string WorkPoint = GetType().Name + TenantCode;
+                    string erpId = item1["ErpID"].ToString();
+                    string jobName = GetType().Name + TenantCode;
                     string sql = @"
     select distinct a.MONumber,a.MOLineNumber,a.ItemNumber,a.ItemOrderedQuantity,a.StartDate,a.WorkCenter,
 a.Planner,a.MOCreatedDate,a.MOLineType,a.MOLineStatus,a.ScheduledDate
@@ -70,7 +70,7 @@ and a.MOLineStatus!=5
                                           BEGIN ";
                     sql = string.Format(sql, TenantId);
 
-                    sql = LANTAVIAHelper.Time(NameSpace, WorkPoint, TenantId, sql, "#TempMO");//bsc数据替换工厂编码
+                    sql = LANTAVIAHelper.Time(NameSpace, jobName, TenantId, sql, "#TempMO");//bsc数据替换工厂编码
 
                     sql += @"
                         end 
