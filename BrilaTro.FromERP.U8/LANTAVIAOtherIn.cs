@@ -43,22 +43,22 @@ namespace BrilaTro.FromERP.U8
                 {
 
 
-                    string get = "";
-                    DataTable LANTAVIAOtherIn = LANTAVIAHelper.GetConfigStr(strConn, "LANTAVIAOtherIn", erpItem["TenantCode"].ToString());
-                    foreach (DataRow row in LANTAVIAOtherIn.Rows)
+                    string extensionColumns = "";
+                    DataTable configColumns = LANTAVIAHelper.GetConfigStr(strConn, "LANTAVIAOtherIn", erpItem["TenantCode"].ToString());
+                    foreach (DataRow row in configColumns.Rows)
                     {
                         if (row["ERPColumn"].ToString() == "")
-                        { get = get + ",'' AS " + row["WMSColumn"].ToString(); }
+                        { extensionColumns = extensionColumns + ",'' AS " + row["WMSColumn"].ToString(); }
                         else
                         {
-                            get = get + "," + row["ERPColumn"].ToString() + " AS " + row["WMSColumn"].ToString();
+                            extensionColumns = extensionColumns + "," + row["ERPColumn"].ToString() + " AS " + row["WMSColumn"].ToString();
                         }
                     }
 
                     string strConn1 = LANTAVIAHelper.GetConfigString()["ERPDB"]; //U9库链接
                     string TenantId = erpItem["TenantId"].ToString();//租户ID
                     string TenantCode = erpItem["TenantCode"].ToString();
-                    string ERPDB = erpItem["ErpID"].ToString();
+                    string erpId = erpItem["ErpID"].ToString();
                     string key = this.GetType().Name + TenantCode;
                     strConn1 = string.Format(strConn1, TenantId);
                     //核心
@@ -195,7 +195,7 @@ namespace BrilaTro.FromERP.U8
                     dic.Add("CreatorUserName", "'job'");
                     dic.Add("TenantId", "'" + TenantId + "'");
 
-                    foreach (DataRow row in LANTAVIAOtherIn.Rows)
+                    foreach (DataRow row in configColumns.Rows)
                     {
                         dic.Add(row["WMSColumn"].ToString(), "a." + row["WMSColumn"].ToString());
                     }
@@ -220,7 +220,7 @@ namespace BrilaTro.FromERP.U8
                             ";
                     sql += "DROP TABLE #TempPickIN";
                     sql += "  DROP TABLE #TempExtension  DROP TABLE #tableLANTAVIAOtherIn";
-                    sql = string.Format(sql, TenantId, strConn1, get, ERPDB);
+                    sql = string.Format(sql, TenantId, strConn1, extensionColumns, erpId);
 
                     LANTAVIAHelper.ExecuteDate(strConn, sql);
 
