@@ -35,10 +35,10 @@ namespace BrilaTro.FromERP.U8
         {
             try
             {
-                string sqlUserName = LANTAVIAHelper.GetConnectString();
+                string connectString = LANTAVIAHelper.GetConnectString();
                 string aa = this.GetType().Namespace;
 
-                foreach (DataRow dr in LANTAVIAHelper.GetERPDB(sqlUserName).Rows)
+                foreach (DataRow dr in LANTAVIAHelper.GetERPDB(connectString).Rows)
                 {
                   try
                   {
@@ -144,7 +144,7 @@ LEFT JOIN (SELECT CAST(AutoID AS VARCHAR)+'入' str1
                     sSql = string.Format(sSql, TenantId, ERPDB);
 
 
-                    LANTAVIAHelper.ExecuteDate(sqlUserName, sSql);
+                    LANTAVIAHelper.ExecuteDate(connectString, sSql);
                   }
                   catch (Exception ex)
                   {
