@@ -35,10 +35,10 @@ namespace BrilaTro.FromERP.U8
         {
             try
             {
-                string sqlUserName = LANTAVIAHelper.GetConnectString();
+                string connectString = LANTAVIAHelper.GetConnectString();
                 string aa = this.GetType().Namespace;
 
-                foreach (DataRow dr in LANTAVIAHelper.GetERPDB(sqlUserName).Rows)
+                foreach (DataRow dr in LANTAVIAHelper.GetERPDB(connectString).Rows)
                 {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     //租户ID
@@ -173,7 +173,7 @@ namespace BrilaTro.FromERP.U8
 
                     try
                     {
-                        LANTAVIAHelper.ExecuteDate(sqlUserName, sSql);
+                        LANTAVIAHelper.ExecuteDate(connectString, sSql);
                     }
                     catch (Exception ex)
                     {
