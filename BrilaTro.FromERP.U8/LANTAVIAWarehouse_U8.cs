@@ -41,12 +41,12 @@ namespace BrilaTro.FromERP.U8
                 var nameSpace = this.GetType().Namespace;
 
                 // 获取ERPDB
-                var erpDB_Json = LANTAVIAHelper.GetERPDB(sqlConnString);
-                foreach (DataRow row in erpDB_Json.Rows)
+                var erpDbTable = LANTAVIAHelper.GetERPDB(sqlConnString);
+                foreach (DataRow row in erpDbTable.Rows)
                 {
                     string colspan = "";//动态列
-                    var ConfigJson = LANTAVIAHelper.GetConfigStr(sqlConnString, "LANTAVIAWarehouse", row["TenantId"].ToString());
-                    foreach (DataRow item2 in ConfigJson.Rows)
+                    var configColumns = LANTAVIAHelper.GetConfigStr(sqlConnString, "LANTAVIAWarehouse", row["TenantId"].ToString());
+                    foreach (DataRow item2 in configColumns.Rows)
                     {
                         if (item2["ERPColumn"].ToString() == "")
                         {
@@ -63,7 +63,7 @@ namespace BrilaTro.FromERP.U8
                     var tenantCode = row["TenantCode"].ToString();
                     var Erpid = row["ErpID"].ToString();
                     var Logname = this.GetType().Name + tenantCode;
-                    var tablePath = string.Format(sourceDB, tenantId);
+                    var erpDb = string.Format(sourceDB, tenantId);
 
                     // ERP调整项
                     // 仓库编码cWhCode 
@@ -127,7 +127,7 @@ namespace BrilaTro.FromERP.U8
                     dic.Add("CreatorUserName", "'job'");
                     dic.Add("TenantId", "'" + tenantId + "'");
 
-                    foreach (DataRow item in ConfigJson.Rows)
+                    foreach (DataRow item in configColumns.Rows)
                     {
                         dic.Add(item["WMSColumn"].ToString(), "a." + item["WMSColumn"].ToString());
                     }
@@ -143,7 +143,7 @@ namespace BrilaTro.FromERP.U8
 
 
                     sql += $" DROP TABLE #TempWarehouse  DROP TABLE #tableLANTAVIAWarehouse";
-                    sql = string.Format(sql, tenantId, tablePath, colspan, Erpid);
+                    sql = string.Format(sql, tenantId, erpDb, colspan, Erpid);
 
                     // 执行同步
                     LANTAVIAHelper.ExecuteDate(sqlConnString, sql);
