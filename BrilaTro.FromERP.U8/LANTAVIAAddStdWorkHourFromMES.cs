@@ -42,7 +42,7 @@ namespace BrilaTro.FromERP.U8
         {
             try
             {
-                string requrlHead = GetConfig().ConnectionStrings.ConnectionStrings["APIAddStdWorkHour"].ConnectionString.ToString();
+                string requrlHead = GetConfig().ConnectionStrings.ConnectionStrings["APIAddStdWorkHour"].ConnectionString;
                 #region 创建定额工时接口
 
                 log.Info("获取创建定额工时接口 " + requrlHead);

@@ -87,7 +87,7 @@ namespace BrilaTro.FromERP.U8
 
                         string FBillNo = dr1["STNO"].ToString();
 
-                        string FDate = DateTime.Now.GetDateTimeFormats('D')[0].ToString();
+                        string FDate = DateTime.Now.GetDateTimeFormats('D')[0];
                         string Body = VENDORNAME + "：";
                         Body += "\r\n";
                         Body += "                               您好！有来自示例SRM送货订单：" + FBillNo + " ，已超3天未入库，请联系相关人员查询！";

@@ -66,7 +66,7 @@ namespace BrilaTro.FromERP
             try
             {
                 Configuration config = GetConfig();
-                string Str = config.ConnectionStrings.ConnectionStrings[name].ConnectionString.ToString();
+                string Str = config.ConnectionStrings.ConnectionStrings[name].ConnectionString;
 
                 return Str;
             }

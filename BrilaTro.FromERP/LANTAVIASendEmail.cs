@@ -124,7 +124,7 @@ namespace BrilaTro.FromERP
 
                            string STNO = rowPO["STNO"].ToString();
                             // Long date of the current culture, used in the signature line.
-                            string datetiem = DateTime.Now.GetDateTimeFormats('D')[0].ToString();//年月日
+                            string datetiem = DateTime.Now.GetDateTimeFormats('D')[0];//年月日
                             string body = VENDORNAME + "：";
                             body += ("\r\n");
                             body += "                               您好！有来自示例SRM送货订单："+STNO+" ，已超3天未入库，请联系相关人员查询！";
