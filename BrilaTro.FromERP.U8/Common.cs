@@ -39,7 +39,7 @@ namespace BrilaTro.FromERP.U8
         public static long ConvertDateTimeToInt(DateTime time)
         {
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0, 0));
-            long t = (time.Ticks - startTime.Ticks) / 10000;   //除10000调整为13位			
+            long t = (time.Ticks - startTime.Ticks) / TimeSpan.TicksPerMillisecond;   //按毫秒调整为13位			
             return t;
         }
     }

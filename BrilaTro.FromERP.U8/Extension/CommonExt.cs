@@ -11,7 +11,7 @@ namespace BrilaTro.FromERP.U8.Extension
         /// </summary>
         public static long ToMillisecondsTimeStamp(this DateTime dateTime)
         {
-            return (long)(dateTime.ToUniversalTime().Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerMillisecond;
+            return (dateTime.ToUniversalTime().Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerMillisecond;
         }
 
     }
