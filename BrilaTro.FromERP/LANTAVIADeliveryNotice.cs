@@ -311,7 +311,6 @@ namespace BrilaTro.FromERP
                     {
                         // The transaction is rolled back before logging, so no partial lots or
                         // extensions remain from this run.
-                        string PRUEFLOS1M = PRUEFLOS;
                         de.Transaction.Rollback();
                         log.Error(ex.ToString());
 
