@@ -966,7 +966,7 @@ namespace BrilaTro.FromERP
                                     ser.Timeout = 300000;
                                     ser.CallZWMS_SK_WS_HEAD(P_YB);
                                     DiscardPendingChanges(dc);
-                                    log.Error(ex.Message.ToString());
+                                    log.Error(ex.Message);
                                 }
                             }
 
@@ -2847,7 +2847,7 @@ namespace BrilaTro.FromERP
                     {
                         // This catches failures outside a single document's transaction, such as a
                         // failed fetch, and ends processing of the remaining plants for this run.
-                        log.Error(ex.Message.ToString());
+                        log.Error(ex.Message);
                     }
                 }
             }
