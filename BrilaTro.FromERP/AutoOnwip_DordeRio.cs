@@ -56,8 +56,8 @@ namespace BrilaTro.FromERP
                 //获取数据库时间
                 DateTime serviceTime = LANTAVIAHelper.GetServiceTime(connStr_My);
 
-                string strLastTime = "select Id from SysUserInfo where UserCode='Job' and tenantid='" + TenantId + "'";
-                string sysUserId = LANTAVIAHelper.ExecuteScalar(connStr_My, strLastTime)?.ToString();
+                string userIdSql = "select Id from SysUserInfo where UserCode='Job' and tenantid='" + TenantId + "'";
+                string sysUserId = LANTAVIAHelper.ExecuteScalar(connStr_My, userIdSql)?.ToString();
 
                 List<Task> tasks = new List<Task>();
 
