@@ -37,14 +37,14 @@ namespace BrilaTro.FromERP
 
         void Execute()
         {
-            string connStr_ERP = LANTAVIAHelper.GetConfigString()["ERPDB"];
+            string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
             string connStr_My = LANTAVIAHelper.GetConnectString();
             string nameSpace = this.GetType().Namespace;//Job所属的命名空间
             DataTable combinationdt = LANTAVIAHelper.GetOldERPDB(connStr_My);
             foreach (DataRow dr in combinationdt.Rows)
             {
-                var whCode = dr["WorkPointCode"].ToString();
-                string Name = this.GetType().Name + whCode;//获取功能名称
+                var workPointCode = dr["WorkPointCode"].ToString();
+                string Name = this.GetType().Name + workPointCode;//获取功能名称
                 //获取质检复判超过48小时未复判反馈异常合格接收
                  string sql = @"select
 a.*
