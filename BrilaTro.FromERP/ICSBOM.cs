@@ -57,7 +57,7 @@ namespace BrilaTro.FromERP
             try
             {
                 string connstr = LANTAVIAHelper.GetConnectString();
-                string tableName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
 
                 // The plant list; each row's WorkPointCode yields a separate batch.
                 DataTable dtw = LANTAVIAHelper.GetERPDB(connstr);
@@ -130,7 +130,7 @@ namespace BrilaTro.FromERP
                     // Passes the staging text to LANTAVIAHelper.Time with the per-plant job name and
                     // #TempBOM; the returned text replaces sql and everything else is appended to
                     // it.
-                    sql = LANTAVIAHelper.Time(tableName, jobName, WorkPointCode, sql, "#TempBOM");
+                    sql = LANTAVIAHelper.Time(nameSpace, jobName, WorkPointCode, sql, "#TempBOM");
                     sql += "\r\n";
                     // Deletes this plant's ICSSBOM rows whose moOpComponentId has no
                     // bom_opcomponent row in the ERP database, regardless of date. Rows with a
