@@ -44,7 +44,7 @@ namespace BrilaTro.FromERP
                 {
                     string configstr = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string workpoint = configRow["WorkPointCode"].ToString();
-                    string key = this.GetType().Name + workpoint;
+                    string jobName = this.GetType().Name + workpoint;
                     configstr = string.Format(configstr, workpoint);
                     string sql = @"select 
                                a.cCode as IssueCode,
@@ -73,7 +73,7 @@ namespace BrilaTro.FromERP
                                      
                                         IF NOT EXISTS(SELECT * FROM #TempRd)
                                         RETURN";
-                    sql = LANTAVIAHelper.Time(NameSpace, key, workpoint, sql, "#TempRd");
+                    sql = LANTAVIAHelper.Time(NameSpace, jobName, workpoint, sql, "#TempRd");
                     sql += @"--删除数据
                                 --DELETE ICSMOIssue where ISNULL(IssueDetailID,'') NOT IN ( SELECT autoID FROM {1}.dbo.rdrecords11 ) 
 
