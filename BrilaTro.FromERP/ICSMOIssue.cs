@@ -64,7 +64,7 @@ namespace BrilaTro.FromERP
                 string connstr = LANTAVIAHelper.GetConnectString();
                 // Holds the namespace string; it is used only as the first argument to
                 // LANTAVIAHelper.Time.
-                string tableName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
 
                 // One row per plant; each row's WorkPointCode drives its own batch in the loop
                 // below.
@@ -136,7 +136,7 @@ namespace BrilaTro.FromERP
                     // Hands the staging text to LANTAVIAHelper.Time together with the per-plant job
                     // name and the staging table name; the returned text replaces sql, and every
                     // later statement is appended to it.
-                    sql = LANTAVIAHelper.Time(tableName, jobName, WorkPointCode,
+                    sql = LANTAVIAHelper.Time(nameSpace, jobName, WorkPointCode,
                                    sql, "#TempRd");
 
 
