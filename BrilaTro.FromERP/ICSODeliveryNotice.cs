@@ -47,7 +47,7 @@ namespace BrilaTro.FromERP
             try
             {
                 string cnstr = LANTAVIAHelper.GetConnectString();
-                string JobQualifiedName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
 
                 DataTable WorkPoint = LANTAVIAHelper.GetERPDB(cnstr);
 
@@ -55,14 +55,14 @@ namespace BrilaTro.FromERP
                 {
                     // The ERPDB setting is a format string that takes the plant code as {0} and
                     // yields the ERP database name used as {1} in the batch.
-                    string newsql = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string WorkPointCode = drows["WorkPointCode"].ToString();
 
                     string JobName = this.GetType().Name + WorkPointCode;
 
                     // This resolved database name becomes {1} in the final string.Format, so any
                     // literal brace added to the SQL has to be doubled.
-                    newsql = string.Format(newsql, WorkPointCode);
+                    erpDb = string.Format(erpDb, WorkPointCode);
 
                     // Only audited lines of business type 委外加工 whose audit, modify or make time is
                     // at or after @LastTime are taken. Free-item columns are blanked when the item
@@ -116,7 +116,7 @@ update #ICSSODelive set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'
 
                     // Wraps the batch with the @LastTime handling for this job and plant; the
                     // named temp table is the one it reads from.
-                    sql = LANTAVIAHelper.Time(JobQualifiedName, JobName, WorkPointCode, sql, "#ICSSODelive");
+                    sql = LANTAVIAHelper.Time(nameSpace, JobName, WorkPointCode, sql, "#ICSSODelive");
 
                     // Column map for LANTAVIAExtension: a new row is inserted only for a key
                     // combination not yet recorded for this plant.
@@ -215,7 +215,7 @@ LEFT JOIN {1}.dbo.[PU_ArrivalVouchs] b With(NoLock) ON a.ODNDetailID=b.AutoID
 
                     // {0} is the plant code and {1} the ERP database, filled into every part of
                     // the batch together.
-                    sql = string.Format(sql, WorkPointCode, newsql);
+                    sql = string.Format(sql, WorkPointCode, erpDb);
 
 
                     LANTAVIAHelper.ExecuteDate(cnstr, sql);
