@@ -48,18 +48,18 @@ namespace BrilaTro.FromERP
             try
             {
                 string cnstr = LANTAVIAHelper.GetConnectString();
-                string JobQualifiedName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
 
                 DataTable WorkPoint = LANTAVIAHelper.GetERPDB(cnstr);
 
                 foreach (DataRow drows in WorkPoint.Rows)
                 {
-                    string newsql = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string WorkPointCode = drows["WorkPointCode"].ToString();
 
                     string JobName = this.GetType().Name + WorkPointCode;
 
-                    newsql = string.Format(newsql, WorkPointCode);
+                    erpDb = string.Format(erpDb, WorkPointCode);
 
                     // Takes issues of type 委外发料 sourced from 委外订单 or 领料申请单 with an empty cHandler,
                     // changed at or after @LastTime. Only the first mom_orderdetail row (lowest
@@ -112,7 +112,7 @@ namespace BrilaTro.FromERP
 
                     // Adds the @LastTime handling for this job and plant around the batch, reading
                     // from #TempRd.
-                    sql = LANTAVIAHelper.Time(JobQualifiedName, JobName, WorkPointCode, sql, "#TempRd");
+                    sql = LANTAVIAHelper.Time(nameSpace, JobName, WorkPointCode, sql, "#TempRd");
 
                     Dictionary<string, string> dic = new Dictionary<string, string>();
                     dic.Add("ID", "NEWID()");
@@ -203,7 +203,7 @@ LEFT JOIN {1}.dbo.[rdrecords11] b With(NoLock) ON ISNULL(a.IssueDetailID,'')=b.A
 
                     // Fills in the plant code as {0} and the ERP database as {1}; literal braces
                     // in the SQL must be doubled.
-                    sql = string.Format(sql, WorkPointCode, newsql);
+                    sql = string.Format(sql, WorkPointCode, erpDb);
 
 
                     LANTAVIAHelper.ExecuteDate(cnstr, sql);
