@@ -51,18 +51,18 @@ namespace BrilaTro.FromERP
         {
             try
             {
-                string LinkServer = LANTAVIAHelper.GetConnectString();
-                string proc_name = this.GetType().Namespace;
+                string connectString = LANTAVIAHelper.GetConnectString();
+                string nameSpace = this.GetType().Namespace;
 
                 #region 获取工厂
-                DataTable workpoint = LANTAVIAHelper.GetERPDB(LinkServer);
+                DataTable workpoint = LANTAVIAHelper.GetERPDB(connectString);
                 #endregion
                 foreach (DataRow dr in workpoint.Rows)
                 {
-                    string DBProject = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string workpointcode = dr["WorkPointCode"].ToString();
-                    string GetType = this.GetType().Name + workpointcode;
-                    DBProject = string.Format(DBProject, workpointcode);
+                    string jobName = this.GetType().Name + workpointcode;
+                    erpDb = string.Format(erpDb, workpointcode);
                     #region 获取需要传递的数据
                     // Sequence numbers the materials of each order line by MOMaterialsID
                     // descending, so the newest material gets 1. Quantity is rounded up, for
@@ -105,7 +105,7 @@ namespace BrilaTro.FromERP
                                         RETURN";
                     // Time applies the @LastTime filter. An empty #TempBOM returns early, so
                     // neither extension inserts nor pick deletions happen on that run.
-                    strSql = LANTAVIAHelper.Time(proc_name, GetType, workpointcode, strSql, "#TempBOM");
+                    strSql = LANTAVIAHelper.Time(nameSpace, jobName, workpointcode, strSql, "#TempBOM");
 
                     #region 赋值语句
                     // 赋值语句
@@ -201,9 +201,9 @@ LEFT JOIN {1}.dbo.[OM_MOMaterials] b With(NoLock) ON a.PickID= b.MOMaterialsID
                     strSql += @"  DROP TABLE #TempExtension   DROP TABLE #tableICSOOPick";
                     // {0} and {1} are filled for the whole batch here; literal braces in the SQL
                     // must be doubled.
-                    strSql = String.Format(strSql, workpointcode, DBProject);
+                    strSql = String.Format(strSql, workpointcode, erpDb);
 
-                    LANTAVIAHelper.ExecuteDate(LinkServer, strSql);
+                    LANTAVIAHelper.ExecuteDate(connectString, strSql);
                     #endregion
                 }
             }
