@@ -45,24 +45,24 @@ namespace BrilaTro.FromERP
             try
             {
                 string ConnectString = @LANTAVIAHelper.GetConnectString();
-                string sidleName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 System.Data.DataTable dt = LANTAVIAHelper.GetERPDB(ConnectString);
                 foreach (System.Data.DataRow dr in dt.Rows)
                 {
                     // The configured template takes the work point as {0}. The result is the ERP
                     // database prefix that replaces {1} in the batch below.
-                    string SQL = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string WorkPoint = dr["WorkPointCode"].ToString();
                     string ClassName = this.GetType().Name + WorkPoint;
                     // Formatted once here and again at the end. Any braces in the configured value
                     // must be written so that they survive both passes.
-                    SQL = string.Format(SQL, WorkPoint);
+                    erpDb = string.Format(erpDb, WorkPoint);
 
                     // The {0} and {1} placeholders are filled only at the end, after every part is
                     // appended. Braces added to this text in any other form would break
                     // string.Format. @LastTime is expected to be declared by LANTAVIAHelper.Time, which
                     // receives this text next.
-                    string ssss = @"        SELECT
+                    string sql = @"        SELECT
                                         CAST (b.MODetailsID AS VARCHAR(50)) AS Free2,
                                         b.MOID AS Free1,
                                         CAST (b.MODetailsID AS VARCHAR(50)) AS PODetailID,
@@ -138,7 +138,7 @@ namespace BrilaTro.FromERP
                                               // plus the work point, and the temp table name. This
                                               // looks like per-job, per-work-point state for the
                                               // incremental @LastTime filter.
-                                              ssss =LANTAVIAHelper.Time(sidleName,ClassName,WorkPoint,ssss,"#TempPO");
+                                              sql =LANTAVIAHelper.Time(nameSpace,ClassName,WorkPoint,sql,"#TempPO");
                                 // Maps LANTAVIAExtension columns to SQL expressions. Keys are target
                                 // columns and values are emitted as written, so literals need
                                 // their own quotes.
@@ -171,7 +171,7 @@ namespace BrilaTro.FromERP
                                 // appears on several #TempPO rows is inserted once per row,
                                 // because the source is #TempPO and not the distinct
                                 // #TempExtension.
-                                ssss += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dictionary) + @"#TempPO a
+                                sql += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dictionary) + @"#TempPO a
                         LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan and a.WorkPoint=b.WorkPoint
                         WHERE b.Colspan IS NULL";
 
@@ -179,7 +179,7 @@ namespace BrilaTro.FromERP
                                             // PODetailID plus the POType literal, so a row stays
                                             // only while its id exists in either ERP detail table
                                             // with the matching suffix.
-                                            ssss +=@"--删除数据
+                                            sql +=@"--删除数据
                                -- DELETE LANTAVIAPurchaseOrder WHERE PODetailID+POType NOT IN (SELECT CAST(ID AS VARCHAR)+'采购' FROM {1}.dbo.[PO_Podetails] UNION ALL SELECT CAST(MODetailsID AS VARCHAR)+'委外' FROM {1}.dbo.[OM_MODetails])
 
 
@@ -224,7 +224,7 @@ LEFT JOIN (SELECT CAST(ID AS VARCHAR)+'采购' str1
                                 dictionary2.Add("MTIME", "a.MTIME");
                                 // Updates existing rows only. The inner join to LANTAVIAExtension skips
                                 // any row whose attribute key has no extension row.
-                                ssss = ssss + LANTAVIAHelper.UpdateSQL("b", dictionary2) + @" #TempPO a
+                                sql = sql + LANTAVIAHelper.UpdateSQL("b", dictionary2) + @" #TempPO a
                           INNER JOIN LANTAVIAPurchaseOrder b ON  a.PODetailID+a.POType=b.PODetailID+b.POType and a.WorkPoint=b.WorkPoint
                           inner join LANTAVIAExtension c on a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=c.Colspan  and a.WorkPoint=c.WorkPoint
                             WHERE a.WorkPoint='" + WorkPoint + @"' ";
@@ -237,20 +237,20 @@ LEFT JOIN (SELECT CAST(ID AS VARCHAR)+'采购' str1
                                     dictionary2.Add("WorkPoint", "'" + WorkPoint + "'");
                                     // Inserts rows with no local match, joined the same way as the
                                     // update so the two never both touch one row.
-                                    ssss = ssss + LANTAVIAHelper.InsertSQL("LANTAVIAPurchaseOrder", dictionary2) + @"  #TempPO a
+                                    sql = sql + LANTAVIAHelper.InsertSQL("LANTAVIAPurchaseOrder", dictionary2) + @"  #TempPO a
                             LEFT JOIN LANTAVIAPurchaseOrder b  ON a.PODetailID+a.POType=b.PODetailID+b.POType and a.WorkPoint=b.WorkPoint
                         inner join LANTAVIAExtension c on a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=c.Colspan  and a.WorkPoint=c.WorkPoint
                             WHERE b.PODetailID IS NULL  and a.WorkPoint='" + WorkPoint + @"'  ";
 
-                                    ssss += "DROP TABLE #TempPO";
+                                    sql += "DROP TABLE #TempPO";
                       // Drops the temp tables when the batch runs to the end. When the early
                       // RETURN fires, #tableLANTAVIAPurchaseOrder is never created.
-                      ssss += "  DROP TABLE #TempExtension   DROP TABLE #tableLANTAVIAPurchaseOrder";
+                      sql += "  DROP TABLE #TempExtension   DROP TABLE #tableLANTAVIAPurchaseOrder";
                     // Final pass: {0} becomes the work point and {1} becomes the ERP database
                     // prefix.
-                    ssss = string.Format(
-                          ssss, WorkPoint, SQL);
-                    LANTAVIAHelper.ExecuteDate(ConnectString, ssss);
+                    sql = string.Format(
+                          sql, WorkPoint, erpDb);
+                    LANTAVIAHelper.ExecuteDate(ConnectString, sql);
 
                 }
             }
