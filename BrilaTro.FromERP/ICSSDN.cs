@@ -48,14 +48,14 @@ namespace BrilaTro.FromERP
             try
             {
                 string ConnectionString = LANTAVIAHelper.GetConnectString();
-                string clssName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 DataTable dt = LANTAVIAHelper.GetERPDB(ConnectionString);
                 foreach (DataRow row in dt.Rows)
                 {
                     string sourceDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string WorkPointCode = row["WorkPointCode"].ToString();
 
-                    string conigName = this.GetType().Name + WorkPointCode;
+                    string jobName = this.GetType().Name + WorkPointCode;
 
                     // Fills {0} in the configured ERPDB pattern with the plant code to get this
                     // plant's source database name.
@@ -98,12 +98,12 @@ namespace BrilaTro.FromERP
                                         RETURN";
 
 
-                    string labourSql = LANTAVIAHelper.Time(clssName, conigName, WorkPointCode, sql, "#TempSO");
+                    string batchSql = LANTAVIAHelper.Time(nameSpace, jobName, WorkPointCode, sql, "#TempSO");
 
 
 
                     // LEN(Term2)>0 keeps ICSSDN rows that have an empty Term2 out of the delete.
-                    labourSql += @"--删除数据
+                    batchSql += @"--删除数据
                                 --DELETE ICSSDN WHERE Term2 NOT IN  (SELECT AutoID FROM {1}.dbo.DispatchLists)  AND LEN(Term2)>0 
 
 SELECT  a.Term2 INTO #tableICSSDN
@@ -140,7 +140,7 @@ LEFT JOIN {1}.dbo.[DispatchLists] b With(NoLock) ON a.Term2=b.AutoID
                     param.Add("ORDERNO", "a.ORDERNO");
                     // Term1, Term2, MUSER and WorkPoint are not in the dictionary yet, so the
                     // update leaves identity and creator columns unchanged.
-                    labourSql += LANTAVIAHelper.UpdateSQL("b", param) + @" #TempSO a
+                    batchSql += LANTAVIAHelper.UpdateSQL("b", param) + @" #TempSO a
                             INNER JOIN ICSSDN b ON a.Term2=b.Term2 and a.WorkPoint=b.WorkPoint
                             WHERE a.WorkPoint='" + WorkPointCode + "' ";
                     #endregion
@@ -156,15 +156,15 @@ LEFT JOIN {1}.dbo.[DispatchLists] b With(NoLock) ON a.Term2=b.AutoID
                     param.Add("MUSER", "'job'");
                     param.Add("MUSERNAME", "'job'");
                     param.Add("WorkPoint", "'" + WorkPointCode + "'");
-                    labourSql += LANTAVIAHelper.InsertSQL("ICSSDN", param) + @"  #TempSO a
+                    batchSql += LANTAVIAHelper.InsertSQL("ICSSDN", param) + @"  #TempSO a
                             LEFT JOIN ICSSDN b ON a.Term2=b.Term2 and a.WorkPoint=b.WorkPoint
                             WHERE b.Term2 IS NULL and a.WorkPoint='" + WorkPointCode + @"' 
                             ";
                     #endregion
-                    labourSql += " DROP TABLE #TempSO  DROP TABLE #tableICSSDN";
+                    batchSql += " DROP TABLE #TempSO  DROP TABLE #tableICSSDN";
                     // Done last, since all sections rely on {0}=plant and {1}=source database.
-                    labourSql = string.Format(labourSql, WorkPointCode, sourceDB);
-                    LANTAVIAHelper.ExecuteDate(ConnectionString, labourSql);
+                    batchSql = string.Format(batchSql, WorkPointCode, sourceDB);
+                    LANTAVIAHelper.ExecuteDate(ConnectionString, batchSql);
                 }
             }
             catch (Exception ex)
