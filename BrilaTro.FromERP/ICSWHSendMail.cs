@@ -90,8 +90,8 @@ namespace BrilaTro.FromERP
            try
             {
                 string connString = LANTAVIAHelper.GetConnectString();
-                DataTable ERPDB = LANTAVIAHelper.GetERPDB(connString);
-                foreach (DataRow dr in ERPDB.Rows)
+                DataTable tenantTable = LANTAVIAHelper.GetERPDB(connString);
+                foreach (DataRow dr in tenantTable.Rows)
                 {
                     string WorkPointCode = dr["WorkPointCode"].ToString();
                     // This is return, not continue: the first work point that is not 1701 ends the
@@ -109,22 +109,22 @@ namespace BrilaTro.FromERP
                     // Settings come from the 'WHSendMail' item list. Item 001 holds the sender
                     // account, 002 the recipients, 003 the location prefix. A missing item throws
                     // IndexOutOfRange at [0].
-                    var TOAddress = dataTables.Select("F_ItemCode = '001'");
-                    var CCAddress = dataTables.Select("F_ItemCode = '002'");
+                    var senderRows = dataTables.Select("F_ItemCode = '001'");
+                    var recipientRows = dataTables.Select("F_ItemCode = '002'");
 
-                    var dataTables3 = dataTables.Select("F_ItemCode = '003'");
+                    var locationRows = dataTables.Select("F_ItemCode = '003'");
 
                     // Host and address both read F_Define1, so the SMTP host is the sender address
                     // itself.
-                    string SendHost = TOAddress[0]["F_Define1"].ToString();
-                    string SendAddress = TOAddress[0]["F_Define1"].ToString();
-                    string SendPassword = TOAddress[0]["F_Define2"].ToString();
-                    string SendPort = TOAddress[0]["F_Define3"].ToString();
-                    string SendDisplayName = TOAddress[0]["F_Define4"].ToString();
+                    string SendHost = senderRows[0]["F_Define1"].ToString();
+                    string SendAddress = senderRows[0]["F_Define1"].ToString();
+                    string SendPassword = senderRows[0]["F_Define2"].ToString();
+                    string SendPort = senderRows[0]["F_Define3"].ToString();
+                    string SendDisplayName = senderRows[0]["F_Define4"].ToString();
 
                     // TO and CC are comma-separated lists, split later in SendEmail.
-                    string TO = CCAddress[0]["F_Define1"].ToString();
-                    string CC = CCAddress[0]["F_Define2"].ToString();
+                    string TO = recipientRows[0]["F_Define1"].ToString();
+                    string CC = recipientRows[0]["F_Define2"].ToString();
 
 
                     // Picks lots with positive stock whose location starts with the item-003
@@ -133,7 +133,7 @@ namespace BrilaTro.FromERP
                     sql = " \r\n   SELECT a.LotNO ,\r\n   			a.INVCode ,c.INVNAME ,\r\n   			CAST(a.Quantity as DECIMAL(18,4))  as Quantity ,\r\n   			LockQuantity,\r\n   			d.WarehouseName,\r\n   			a.LocationCode,\r\n   			a.MUSERName ,\r\n   			a.mtime,\r\n   			datediff(day,a.mtime,GETDATE()) as day,\r\n   			f.ProjectCode,\r\n   			f.BatchCode,\r\n   			f.Brand,\r\n   			cc.LocationCode LocationCode1,h.TrackingNumber,h.DepCode,h.DNID\r\n   FROM dbo.LANTAVIAWareHouseLotInfo a\r\n   LEFT JOIN dbo.LANTAVIAInventoryLot b ON a.LotNO=b.LotNO and a.WorkPoint=b.WorkPoint\r\n   LEFT JOIN dbo.ICSINVENTORY c ON a.INVCode=c.INVCODE and a.WorkPoint=c.WorkPoint\r\n   left join LANTAVIAInventoryDetail cc on cc.WHCode=a.WarehouseCode and cc.INVCode=a.InvCode and cc.WorkPoint=a.WorkPoint\r\n   LEFT JOIN LANTAVIAWarehouse d on d.WarehouseCode=a.WarehouseCode and a.WorkPoint=d.WorkPoint\r\n   left join LANTAVIALocation e on e.LocationCode=a.LocationCode and e.WorkPoint=a.WorkPoint\r\n   left join LANTAVIAExtension f on b.ExtensionID=f.ID and b.WorkPoint=f.WorkPoint\r\n   left join LANTAVIAInventoryLotDetail g on a.LotNo=g.LotNo and a.WorkPoint=g.WorkPoint\r\n   left join LANTAVIADeliveryNotice h on h.DNCode=g.TransCode and a.WorkPoint=h.WorkPoint AND h.Sequence=g.TransSequence\r\n   WHERE 1=1 and a.Quantity>0 and '{0}'=a.WorkPoint and a.LocationCode like '{1}%'\r\n   order by a.INVCode ,a.mtime";
                     // Both values are quote-escaped because string.Format inserts them into the
                     // SQL text.
-                    sql = string.Format(sql, SqlEscape(WorkPointCode), SqlEscape(dataTables3[0]["F_Define1"].ToString()));
+                    sql = string.Format(sql, SqlEscape(WorkPointCode), SqlEscape(locationRows[0]["F_Define1"].ToString()));
 
                     DataTable dataTablex = LANTAVIAHelper.ExecuteTable(connString, sql);
                     string sHTML = "<html><body>\r\n        <table border = 1 cellspacing = 0 cellpadding = 5><tbody>\r\n        <tr><td>物料条码</td><td>物料代码</td><td>物料描述</td><td>数量</td><td>占料数量</td><td>仓库名称</td><td>库位代码</td><td>入库人员</td><td>入库时间</td><td>呆滞天数</td>\r\n            <td>销售凭证</td><td>序列号</td><td>销售凭证项号</td><td>区域</td><td>请求号码</td><td>供应商</td><td>采购订单号</td></tr> ";
