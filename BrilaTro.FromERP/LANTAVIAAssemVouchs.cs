@@ -50,18 +50,18 @@ namespace BrilaTro.FromERP
         {
             try
             {
-                string LinkServer = LANTAVIAHelper.GetConnectString();
-                string proc_name = this.GetType().Namespace;
+                string connectString = LANTAVIAHelper.GetConnectString();
+                string nameSpace = this.GetType().Namespace;
 
                 #region 获取工厂
-                DataTable workpoint = LANTAVIAHelper.GetERPDB(LinkServer);
+                DataTable workpoint = LANTAVIAHelper.GetERPDB(connectString);
                 #endregion
                 foreach (DataRow dr in workpoint.Rows)
                 {
-                    string DBProject = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string workpointcode = dr["WorkPointCode"].ToString();
-                    string GetType = this.GetType().Name + workpointcode;
-                    DBProject = string.Format(DBProject, workpointcode);
+                    string jobName = this.GetType().Name + workpointcode;
+                    erpDb = string.Format(erpDb, workpointcode);
                     #region 获取需要传递的数据
                     // Only vouchers with no verifier are selected. A voucher that becomes verified
                     // stops being refreshed but is not deleted while its line still exists in
@@ -96,7 +96,7 @@ namespace BrilaTro.FromERP
                                         IF NOT EXISTS(SELECT * FROM #TempPickAssem)
                                         RETURN";
                     // An empty #TempPickAssem returns before the delete step.
-                    strSql = LANTAVIAHelper.Time(proc_name, GetType, workpointcode, strSql, "#TempPickAssem");
+                    strSql = LANTAVIAHelper.Time(nameSpace, jobName, workpointcode, strSql, "#TempPickAssem");
                     // Deletes this plant's rows whose autoID is gone from the ERP; rows with an
                     // empty Did are kept.
                     strSql += @"--删除数据
@@ -152,9 +152,9 @@ LEFT JOIN {1}.dbo.[AssemVouchs] b With(NoLock) ON a.Did=b.autoID
 
                     // {0} and {1} are filled for the whole batch here; literal braces must be
                     // doubled.
-                    strSql = String.Format(strSql, workpointcode, DBProject);
+                    strSql = String.Format(strSql, workpointcode, erpDb);
 
-                    LANTAVIAHelper.ExecuteDate(LinkServer, strSql);
+                    LANTAVIAHelper.ExecuteDate(connectString, strSql);
                     #endregion
                 }
             }
