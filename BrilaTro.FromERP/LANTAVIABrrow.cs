@@ -55,7 +55,7 @@ namespace BrilaTro.FromERP
             try
             {
                 string connstr = LANTAVIAHelper.GetConnectString();
-                string tableName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
 
                 // One batch is built per row of this plant table.
                 DataTable dtw = LANTAVIAHelper.GetERPDB(connstr);
@@ -117,7 +117,7 @@ update #Brrow set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'+isNUL
                                         RETURN";
                     // Hands the staging text to LANTAVIAHelper.Time with the per-plant job name and
                     // #Brrow; later statements are appended to what it returns.
-                    sql = LANTAVIAHelper.Time(tableName, jobName, WorkPointCode,
+                    sql = LANTAVIAHelper.Time(nameSpace, jobName, WorkPointCode,
                                    sql, "#Brrow");
 
 
