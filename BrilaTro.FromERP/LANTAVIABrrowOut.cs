@@ -39,13 +39,13 @@ namespace BrilaTro.FromERP
                 string conStr = LANTAVIAHelper.GetConnectString();
                 string namespace_ = this.GetType().Namespace;
                 DataTable dt = LANTAVIAHelper.GetERPDB(conStr);
-                foreach (DataRow map in dt.Rows)
+                foreach (DataRow row in dt.Rows)
                 {
                 try
                 {
                 //获取变量
                 var fieldStr = "";
-                System.Data.DataTable columnSql = LANTAVIAHelper.GetConfigStr(conStr, "LANTAVIABrrowOut", map["TenantId"].ToString());
+                System.Data.DataTable columnSql = LANTAVIAHelper.GetConfigStr(conStr, "LANTAVIABrrowOut", row["TenantId"].ToString());
                 foreach (DataRow drc in columnSql.Rows)
                 {
                     if (drc["ERPColumn"].ToString() == "")
@@ -58,11 +58,11 @@ namespace BrilaTro.FromERP
                     }
                 }
                 string str = LANTAVIAHelper.GetConfigString()["ERPDB"];
-                string supplierId = map["TenantId"].ToString();
-                string code = map["TenantCode"].ToString();
+                string tenantId = row["TenantId"].ToString();
+                string code = row["TenantCode"].ToString();
                 string Name = this.GetType().Name + code;//获取功能名称
-                string whCode = map["ErpID"].ToString();
-                str = string.Format(str, supplierId);
+                string erpId = row["ErpID"].ToString();
+                str = string.Format(str, tenantId);
                 //数据库
                 string sql = @"select a.DocNo as BrrowCode,
                                 d.Code as DepCode,
@@ -111,7 +111,7 @@ update #Brrow set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'+isNUL
                                 from  #Brrow
                                         IF NOT EXISTS(SELECT * FROM #Brrow)
                                         RETURN";
-                sql = LANTAVIAHelper.Time(namespace_, Name, supplierId, sql, "#Brrow");
+                sql = LANTAVIAHelper.Time(namespace_, Name, tenantId, sql, "#Brrow");
                 //扩展属性部分：
                 var dr_Extension = new Dictionary<string, string>();
                 dr_Extension.Add("BatchCode", "a.cBatch");
@@ -132,7 +132,7 @@ update #Brrow set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'+isNUL
                 dr_Extension.Add("CreationTime", "GetDate()");
                 dr_Extension.Add("CreatorUserId", "'job'");
                 dr_Extension.Add("CreatorUserName", "'job'");
-                dr_Extension.Add("TenantId", "'" + supplierId + "'");
+                dr_Extension.Add("TenantId", "'" + tenantId + "'");
 
                 sql = sql + LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dr_Extension) + @"#TempExtension a
                         LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan  and a.TenantId=b.TenantId
@@ -149,49 +149,49 @@ LEFT JOIN {1}.dbo.[InvDoc_LendLine] b With(NoLock) ON a.BrrowDetailID=b.ID
 
                                 ";
                 //更新数据
-                Dictionary<string, string> dr = new Dictionary<string, string>();
-                dr.Add("BrrowCode", "a.BrrowCode");
-                dr.Add("DepCode", "a.DepCode");
-                dr.Add("WarehouseId", "a.Warehouseld");
-                dr.Add("WarehouseCode", "a.WHCode");
-                dr.Add("InventoryId", "a.InventoryId");
-                dr.Add("InvCode", "a.InvCode");
-                dr.Add("Quantity", "a.Quantity");
-                dr.Add("WarehouseQuantity", "a.Quantity");
-                dr.Add("Amount", "0");
-                dr.Add("Sequence", "a.Sequence");
-                dr.Add("Status", "a.Status ");
-                dr.Add("TransUnit", "a.TransUnit ");
-                dr.Add("CreatePerson", "a.CreatePerson");
-                dr.Add("CreateDateTime", "a.CreateDateTime");
-                dr.Add("BrrowID", "a.BrrowID");
-                dr.Add("BrrowDetailID", "a.BrrowDetailID");
-                dr.Add("ExtensionID", "c.ID");
-                dr.Add("CreationTime", "GetDate()");
-                dr.Add("CreatorUserId", "'job'");
-                dr.Add("CreatorUserName", "'job'");
-                dr.Add("TenantId", "'" + supplierId + "'");
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                values.Add("BrrowCode", "a.BrrowCode");
+                values.Add("DepCode", "a.DepCode");
+                values.Add("WarehouseId", "a.Warehouseld");
+                values.Add("WarehouseCode", "a.WHCode");
+                values.Add("InventoryId", "a.InventoryId");
+                values.Add("InvCode", "a.InvCode");
+                values.Add("Quantity", "a.Quantity");
+                values.Add("WarehouseQuantity", "a.Quantity");
+                values.Add("Amount", "0");
+                values.Add("Sequence", "a.Sequence");
+                values.Add("Status", "a.Status ");
+                values.Add("TransUnit", "a.TransUnit ");
+                values.Add("CreatePerson", "a.CreatePerson");
+                values.Add("CreateDateTime", "a.CreateDateTime");
+                values.Add("BrrowID", "a.BrrowID");
+                values.Add("BrrowDetailID", "a.BrrowDetailID");
+                values.Add("ExtensionID", "c.ID");
+                values.Add("CreationTime", "GetDate()");
+                values.Add("CreatorUserId", "'job'");
+                values.Add("CreatorUserName", "'job'");
+                values.Add("TenantId", "'" + tenantId + "'");
                 foreach (DataRow drr in columnSql.Rows)
                 {
-                    dr.Add(drr["WMSColumn"].ToString(), "a." + drr["WMSColumn"].ToString() + "");
+                    values.Add(drr["WMSColumn"].ToString(), "a." + drr["WMSColumn"].ToString() + "");
                 }
-                sql = sql + LANTAVIAHelper.UpdateSQL("LANTAVIABrrow", dr) + @" #Brrow a
+                sql = sql + LANTAVIAHelper.UpdateSQL("LANTAVIABrrow", values) + @" #Brrow a
                             INNER JOIN LANTAVIABrrow b ON a.BrrowDetailID=b.BrrowDetailID  and a.TenantId=b.TenantId 
                              inner join LANTAVIAExtension c on a.Colspan=c.Colspan   and a.TenantId=c.TenantId 
-                            WHERE a.TenantId='" + supplierId + @"' ";
+                            WHERE a.TenantId='" + tenantId + @"' ";
 
                 //插入数据
-                dr.Add("InitialQuantity", "0");
-                dr.Add("BrrowQuantity", "0");
-                sql = sql + LANTAVIAHelper.InsertSQL("LANTAVIABrrow", dr) + @"  #Brrow a
+                values.Add("InitialQuantity", "0");
+                values.Add("BrrowQuantity", "0");
+                sql = sql + LANTAVIAHelper.InsertSQL("LANTAVIABrrow", values) + @"  #Brrow a
                             LEFT JOIN LANTAVIABrrow b ON a.BrrowDetailID=b.BrrowDetailID  and a.TenantId=b.TenantId 
                              inner join LANTAVIAExtension c on a.Colspan=c.Colspan   and a.TenantId=c.TenantId 
-                            WHERE b.BrrowDetailID IS NULL and a.TenantId='" + supplierId + @"' ";
+                            WHERE b.BrrowDetailID IS NULL and a.TenantId='" + tenantId + @"' ";
                 sql += "DROP TABLE #Brrow ";
                 sql += " " +
                     " DROP TABLE #TempExtension " +
                     " DROP TABLE #tableLANTAVIABrrow ";
-                sql = string.Format(sql, supplierId, str, fieldStr, whCode);
+                sql = string.Format(sql, tenantId, str, fieldStr, erpId);
                 LANTAVIAHelper.ExecuteDate(conStr, sql);
                 log.Info(sql);
                 }
