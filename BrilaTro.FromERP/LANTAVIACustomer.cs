@@ -37,13 +37,13 @@ namespace BrilaTro.FromERP
                 string conStr = LANTAVIAHelper.GetConnectString();
                 string namespace_ = this.GetType().Namespace;
                 DataTable dt = LANTAVIAHelper.GetERPDB(conStr);
-                foreach (DataRow map in dt.Rows)
+                foreach (DataRow row in dt.Rows)
                 {
                 try
                 {
                 //获取变量
                 var fieldStr = "";
-                System.Data.DataTable columnSql = LANTAVIAHelper.GetConfigStr(conStr, "LantaviaCustomer", map["Tenantid"].ToString());
+                System.Data.DataTable columnSql = LANTAVIAHelper.GetConfigStr(conStr, "LantaviaCustomer", row["Tenantid"].ToString());
                 foreach (DataRow drc in columnSql.Rows)
                 {
                     if (drc["ERPColumn"].ToString() == "")
@@ -56,11 +56,11 @@ namespace BrilaTro.FromERP
                     }
                 }
                 string str = LANTAVIAHelper.GetConfigString()["ERPDB"];
-                string supplierId = map["TenantId"].ToString();
-                string code = map["TenantCode"].ToString();
+                string tenantId = row["TenantId"].ToString();
+                string code = row["TenantCode"].ToString();
                 string Name = this.GetType().Name + code;//获取功能名称
-                string erpId = map["ErpID"].ToString();
-                str = string.Format(str, supplierId);
+                string erpId = row["ErpID"].ToString();
+                str = string.Format(str, tenantId);
                 //数据库
                 string sql = @"SELECT 
                                       A.ID as Id,
@@ -78,7 +78,7 @@ namespace BrilaTro.FromERP
 
                                         IF NOT EXISTS(SELECT * FROM #TempCustomer)
                                         RETURN";
-                sql = LANTAVIAHelper.Time(namespace_, Name, supplierId, sql, "#TempCustomer");
+                sql = LANTAVIAHelper.Time(namespace_, Name, tenantId, sql, "#TempCustomer");
                 //删除数据
                 sql += @"--删除数据
                                -- DELETE LantaviaCustomer WHERE WarehouseCode NOT IN (SELECT cWhCode FROM {1}.dbo.CBO_Wh)
@@ -92,27 +92,27 @@ namespace BrilaTro.FromERP
                                 DELETE LantaviaCustomer 
                                 WHERE TenantId='{0}' and  CusCode IN ( SELECT CusCode from #tableLantaviaCustomer)";
                 //更新数据
-                Dictionary<string, string> dr = new Dictionary<string, string>();
-                dr.Add("CusName", "a.CusName");
-                dr.Add("CreationTime", "a.MTime");
-                sql = sql + LANTAVIAHelper.UpdateSQL("b", dr) + @" #TempCustomer a
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                values.Add("CusName", "a.CusName");
+                values.Add("CreationTime", "a.MTime");
+                sql = sql + LANTAVIAHelper.UpdateSQL("b", values) + @" #TempCustomer a
                             INNER JOIN LantaviaCustomer b ON a.CusCode=b.CusCode  and a.TenantId=b.TenantId
-                            WHERE a.TenantId='" + supplierId + @"'";
+                            WHERE a.TenantId='" + tenantId + @"'";
                 //插入数据
-                dr.Add("CusCode", "a.CusCode");
-                dr.Add("CreatorUserId", "'job'");
-                dr.Add("TenantId", "'" + supplierId + "'");
+                values.Add("CusCode", "a.CusCode");
+                values.Add("CreatorUserId", "'job'");
+                values.Add("TenantId", "'" + tenantId + "'");
                 foreach (DataRow drr in columnSql.Rows)
                 {
-                    dr.Add(drr["WMSColumn"].ToString(), "a." + drr["WMSColumn"].ToString() + "");
+                    values.Add(drr["WMSColumn"].ToString(), "a." + drr["WMSColumn"].ToString() + "");
                 }
-                sql = sql + LANTAVIAHelper.InsertSQL("LantaviaCustomer", dr) + @"  #TempCustomer a
+                sql = sql + LANTAVIAHelper.InsertSQL("LantaviaCustomer", values) + @"  #TempCustomer a
                             LEFT JOIN LantaviaCustomer b ON a.CusCode=b.CusCode  and a.TenantId=b.TenantId
-                            WHERE b.CusCode IS NULL and a.TenantId='" + supplierId + @"' 
+                            WHERE b.CusCode IS NULL and a.TenantId='" + tenantId + @"' 
                             ";
                 sql += @" DROP TABLE #TempCustomer " +
                     " DROP TABLE #tableLantaviaCustomer";
-                sql = string.Format(sql, supplierId, str, fieldStr, erpId);
+                sql = string.Format(sql, tenantId, str, fieldStr, erpId);
                 LANTAVIAHelper.ExecuteDate(conStr, sql);
                 log.Info(sql);
                 }
