@@ -53,16 +53,16 @@ namespace BrilaTro.FromERP
         {
             try
             {
-                string weburl = LANTAVIAHelper.GetConnectString();
+                string connectString = LANTAVIAHelper.GetConnectString();
                 string namespaceInfo = this.GetType().Namespace;
                 string WHCode = LANTAVIAHelper.GetConfigString()["WHCode"];
                 string Date = LANTAVIAHelper.GetConfigString()["Date"];
                 string DocNo = LANTAVIAHelper.GetConfigString()["DocNo"];
-                DataTable dt = LANTAVIAHelper.GetERPDB(weburl);
+                DataTable dt = LANTAVIAHelper.GetERPDB(connectString);
                 // Every SubmitChanges below runs inside this single transaction, so the commit or
                 // rollback at the end covers all inserts and updates from every row and every
                 // response.
-                using (FramDataContext dc = new FramDataContext(weburl))
+                using (FramDataContext dc = new FramDataContext(connectString))
                 {
                     dc.Connection.Open();
                     // The transaction must be assigned before the first SubmitChanges, or those
@@ -136,7 +136,7 @@ namespace BrilaTro.FromERP
                                     if (Item.SERAIL != "ZS01")
                                     {
                                         string ExtensionID = "";
-                                        bool smart = false;
+                                        bool isNew = false;
                                         string Colspan = "";
                                         if (Item.SOBKZ == "E")
                                         {
@@ -154,41 +154,41 @@ namespace BrilaTro.FromERP
                                             Colspan = "~~~~~~~~~~~~~";
                                         }
                                         //判断拓展属性是否存在
-                                        LANTAVIAExtension sinewyExtension = dc.LANTAVIAExtension.SingleOrDefault(a => a.Colspan == Colspan && a.WorkPoint == Item.WERKS);
-                                        if (sinewyExtension == null)
+                                        LANTAVIAExtension extension = dc.LANTAVIAExtension.SingleOrDefault(a => a.Colspan == Colspan && a.WorkPoint == Item.WERKS);
+                                        if (extension == null)
                                         {
                                             ExtensionID = AppConfig.GetGuid();
-                                            sinewyExtension = new LANTAVIAExtension() { ID = ExtensionID };
+                                            extension = new LANTAVIAExtension() { ID = ExtensionID };
                                             if (Item.SOBKZ == "E")
                                             {
-                                                sinewyExtension.BatchCode = "";
-                                                sinewyExtension.Version = "";
-                                                sinewyExtension.Brand = Item.KDPOS;
-                                                sinewyExtension.ProjectCode = Item.KDAUF;
+                                                extension.BatchCode = "";
+                                                extension.Version = "";
+                                                extension.Brand = Item.KDPOS;
+                                                extension.ProjectCode = Item.KDAUF;
                                             }
                                             else
                                             {
-                                                sinewyExtension.BatchCode = "";
-                                                sinewyExtension.Version = "";
-                                                sinewyExtension.Brand = "";
-                                                sinewyExtension.ProjectCode = "";
+                                                extension.BatchCode = "";
+                                                extension.Version = "";
+                                                extension.Brand = "";
+                                                extension.ProjectCode = "";
                                             }
-                                            sinewyExtension.cFree1 = "";
-                                            sinewyExtension.cFree2 = "";
-                                            sinewyExtension.cFree3 = "";
-                                            sinewyExtension.cFree4 = "";
-                                            sinewyExtension.cFree5 = "";
-                                            sinewyExtension.cFree6 = "";
-                                            sinewyExtension.cFree7 = "";
-                                            sinewyExtension.cFree8 = "";
-                                            sinewyExtension.cFree9 = "";
-                                            sinewyExtension.cFree10 = "";
-                                            sinewyExtension.Colspan = Colspan;
-                                            sinewyExtension.MTIME = DateTime.Now;
-                                            sinewyExtension.MUSER = "JOB";
-                                            sinewyExtension.MUSERName = "JOB";
-                                            sinewyExtension.WorkPoint = Item.WERKS;
-                                            dc.LANTAVIAExtension.InsertOnSubmit(sinewyExtension);
+                                            extension.cFree1 = "";
+                                            extension.cFree2 = "";
+                                            extension.cFree3 = "";
+                                            extension.cFree4 = "";
+                                            extension.cFree5 = "";
+                                            extension.cFree6 = "";
+                                            extension.cFree7 = "";
+                                            extension.cFree8 = "";
+                                            extension.cFree9 = "";
+                                            extension.cFree10 = "";
+                                            extension.Colspan = Colspan;
+                                            extension.MTIME = DateTime.Now;
+                                            extension.MUSER = "JOB";
+                                            extension.MUSERName = "JOB";
+                                            extension.WorkPoint = Item.WERKS;
+                                            dc.LANTAVIAExtension.InsertOnSubmit(extension);
                                             // Submitted at once, inside the transaction, so the
                                             // next item with the same key finds this record
                                             // instead of inserting a second one.
@@ -196,13 +196,13 @@ namespace BrilaTro.FromERP
                                         }
                                         else
                                         {
-                                            ExtensionID = sinewyExtension.ID;
+                                            ExtensionID = extension.ID;
                                         }
                                         //判断发货单是否存在
                                         ICSSDN ICSSDN = dc.ICSSDN.SingleOrDefault(a => a.SDNCode == Item.VBELN && a.SAPSequence == Item.POSNR && a.ExtensionID == ExtensionID && a.WorkPoint == Item.WERKS);
                                         if (ICSSDN == null)
                                         {
-                                            smart = true;
+                                            isNew = true;
                                             ICSSDN = new ICSSDN();
                                             ICSSDN.ID = AppConfig.GetGuid();
                                             // Only new rows start with SDNQuantity 0. On an
@@ -259,7 +259,7 @@ namespace BrilaTro.FromERP
                                         // Only new rows are queued for insert. Changes to an
                                         // existing row are tracked by the data context and written
                                         // by the SubmitChanges below.
-                                        if (smart)
+                                        if (isNew)
                                         {
                                             dc.ICSSDN.InsertOnSubmit(ICSSDN);
                                         }
@@ -277,7 +277,7 @@ namespace BrilaTro.FromERP
                                         {
                                             //开始循环进行导入
                                             string ExtensionID = "";
-                                            bool smart = false;
+                                            bool isNew = false;
                                             string Colspan = "";
                                             if (Item.SOBKZ == "E")
                                             {
@@ -288,52 +288,52 @@ namespace BrilaTro.FromERP
                                                 Colspan = "~~~~~~~~~~~~~";
                                             }
                                             //判断拓展属性是否存在
-                                            LANTAVIAExtension sinewyExtension = dc.LANTAVIAExtension.SingleOrDefault(a => a.Colspan == Colspan && a.WorkPoint == Item.WERKS);
-                                            if (sinewyExtension == null)
+                                            LANTAVIAExtension extension = dc.LANTAVIAExtension.SingleOrDefault(a => a.Colspan == Colspan && a.WorkPoint == Item.WERKS);
+                                            if (extension == null)
                                             {
                                                 ExtensionID = AppConfig.GetGuid();
-                                                sinewyExtension = new LANTAVIAExtension() { ID = ExtensionID };
+                                                extension = new LANTAVIAExtension() { ID = ExtensionID };
                                                 if (Item.SOBKZ == "E")
                                                 {
-                                                    sinewyExtension.BatchCode = "";
-                                                    sinewyExtension.Version = "";
-                                                    sinewyExtension.Brand = Item.KDPOS;
-                                                    sinewyExtension.ProjectCode = Item.KDAUF;
+                                                    extension.BatchCode = "";
+                                                    extension.Version = "";
+                                                    extension.Brand = Item.KDPOS;
+                                                    extension.ProjectCode = Item.KDAUF;
                                                 }
                                                 else
                                                 {
-                                                    sinewyExtension.BatchCode = "";
-                                                    sinewyExtension.Version = "";
-                                                    sinewyExtension.Brand = "";
-                                                    sinewyExtension.ProjectCode = "";
+                                                    extension.BatchCode = "";
+                                                    extension.Version = "";
+                                                    extension.Brand = "";
+                                                    extension.ProjectCode = "";
                                                 }
-                                                sinewyExtension.cFree1 = "";
-                                                sinewyExtension.cFree2 = "";
-                                                sinewyExtension.cFree3 = "";
-                                                sinewyExtension.cFree4 = "";
-                                                sinewyExtension.cFree5 = "";
-                                                sinewyExtension.cFree6 = "";
-                                                sinewyExtension.cFree7 = "";
-                                                sinewyExtension.cFree8 = "";
-                                                sinewyExtension.cFree9 = "";
-                                                sinewyExtension.cFree10 = "";
-                                                sinewyExtension.Colspan = Colspan;
-                                                sinewyExtension.MTIME = DateTime.Now;
-                                                sinewyExtension.MUSER = "JOB";
-                                                sinewyExtension.MUSERName = "JOB";
-                                                sinewyExtension.WorkPoint = Item.WERKS;
-                                                dc.LANTAVIAExtension.InsertOnSubmit(sinewyExtension);
+                                                extension.cFree1 = "";
+                                                extension.cFree2 = "";
+                                                extension.cFree3 = "";
+                                                extension.cFree4 = "";
+                                                extension.cFree5 = "";
+                                                extension.cFree6 = "";
+                                                extension.cFree7 = "";
+                                                extension.cFree8 = "";
+                                                extension.cFree9 = "";
+                                                extension.cFree10 = "";
+                                                extension.Colspan = Colspan;
+                                                extension.MTIME = DateTime.Now;
+                                                extension.MUSER = "JOB";
+                                                extension.MUSERName = "JOB";
+                                                extension.WorkPoint = Item.WERKS;
+                                                dc.LANTAVIAExtension.InsertOnSubmit(extension);
                                                 dc.SubmitChanges();
                                             }
                                             else
                                             {
-                                                ExtensionID = sinewyExtension.ID;
+                                                ExtensionID = extension.ID;
                                             }
                                             //判断发货单是否存在
                                             ICSSDN ICSSDN = dc.ICSSDN.SingleOrDefault(a => a.SDNCode == Item.VBELN && a.SAPSequence == Item.POSNR && a.ExtensionID == ExtensionID && a.WorkPoint == Item.WERKS);
                                             if (ICSSDN == null)
                                             {
-                                                smart = true;
+                                                isNew = true;
                                                 ICSSDN = new ICSSDN();
                                                 ICSSDN.ID = AppConfig.GetGuid();
                                                 ICSSDN.SDNQuantity = 0;
@@ -374,7 +374,7 @@ namespace BrilaTro.FromERP
                                             ICSSDN.SalesUnit = Item.VRKME;
                                             ICSSDN.StockIndicator = Item.SOBKZ;
                                             ICSSDN.IsSerialNumber = Item.SERAIL;
-                                            if (smart)
+                                            if (isNew)
                                             {
                                                 dc.ICSSDN.InsertOnSubmit(ICSSDN);
                                             }
@@ -387,7 +387,7 @@ namespace BrilaTro.FromERP
                                             foreach (var bar in barInfoList)
                                             {
                                                 string ExtensionID = "";
-                                                bool smart = false;
+                                                bool isNew = false;
                                                 string Colspan = "";
                                                 if (Item.SOBKZ == "E")
                                                 {
@@ -402,55 +402,55 @@ namespace BrilaTro.FromERP
                                                     Colspan = "~" + bar.GERNR + "~~~~~~~~~~~~";
                                                 }
                                                 //判断拓展属性是否存在
-                                                LANTAVIAExtension sinewyExtension = dc.LANTAVIAExtension.SingleOrDefault(a => a.Colspan == Colspan && a.WorkPoint == Item.WERKS);
-                                                if (sinewyExtension == null)
+                                                LANTAVIAExtension extension = dc.LANTAVIAExtension.SingleOrDefault(a => a.Colspan == Colspan && a.WorkPoint == Item.WERKS);
+                                                if (extension == null)
                                                 {
                                                     ExtensionID = AppConfig.GetGuid();
-                                                    sinewyExtension = new LANTAVIAExtension() { ID = ExtensionID };
+                                                    extension = new LANTAVIAExtension() { ID = ExtensionID };
                                                     if (Item.SOBKZ == "E")
                                                     {
                                                         // BatchCode holds the serial number in both
                                                         // branches. Only the sales order fields depend on
                                                         // SOBKZ.
-                                                        sinewyExtension.BatchCode = bar.GERNR;
-                                                        sinewyExtension.Version = "";
-                                                        sinewyExtension.Brand = Item.KDPOS;
-                                                        sinewyExtension.ProjectCode = Item.KDAUF;
+                                                        extension.BatchCode = bar.GERNR;
+                                                        extension.Version = "";
+                                                        extension.Brand = Item.KDPOS;
+                                                        extension.ProjectCode = Item.KDAUF;
                                                     }
                                                     else
                                                     {
-                                                        sinewyExtension.BatchCode = bar.GERNR;
-                                                        sinewyExtension.Version = "";
-                                                        sinewyExtension.Brand = "";
-                                                        sinewyExtension.ProjectCode = "";
+                                                        extension.BatchCode = bar.GERNR;
+                                                        extension.Version = "";
+                                                        extension.Brand = "";
+                                                        extension.ProjectCode = "";
                                                     }
-                                                    sinewyExtension.cFree1 = "";
-                                                    sinewyExtension.cFree2 = "";
-                                                    sinewyExtension.cFree3 = "";
-                                                    sinewyExtension.cFree4 = "";
-                                                    sinewyExtension.cFree5 = "";
-                                                    sinewyExtension.cFree6 = "";
-                                                    sinewyExtension.cFree7 = "";
-                                                    sinewyExtension.cFree8 = "";
-                                                    sinewyExtension.cFree9 = "";
-                                                    sinewyExtension.cFree10 = "";
-                                                    sinewyExtension.Colspan = Colspan;
-                                                    sinewyExtension.MTIME = DateTime.Now;
-                                                    sinewyExtension.MUSER = "JOB";
-                                                    sinewyExtension.MUSERName = "JOB";
-                                                    sinewyExtension.WorkPoint = Item.WERKS;
-                                                    dc.LANTAVIAExtension.InsertOnSubmit(sinewyExtension);
+                                                    extension.cFree1 = "";
+                                                    extension.cFree2 = "";
+                                                    extension.cFree3 = "";
+                                                    extension.cFree4 = "";
+                                                    extension.cFree5 = "";
+                                                    extension.cFree6 = "";
+                                                    extension.cFree7 = "";
+                                                    extension.cFree8 = "";
+                                                    extension.cFree9 = "";
+                                                    extension.cFree10 = "";
+                                                    extension.Colspan = Colspan;
+                                                    extension.MTIME = DateTime.Now;
+                                                    extension.MUSER = "JOB";
+                                                    extension.MUSERName = "JOB";
+                                                    extension.WorkPoint = Item.WERKS;
+                                                    dc.LANTAVIAExtension.InsertOnSubmit(extension);
                                                     dc.SubmitChanges();
                                                 }
                                                 else
                                                 {
-                                                    ExtensionID = sinewyExtension.ID;
+                                                    ExtensionID = extension.ID;
                                                 }
                                                 //判断发货单是否存在
                                                 ICSSDN ICSSDN = dc.ICSSDN.SingleOrDefault(a => a.SDNCode == Item.VBELN && a.SAPSequence == Item.POSNR && a.ExtensionID == ExtensionID && a.WorkPoint == Item.WERKS);
                                                 if (ICSSDN == null)
                                                 {
-                                                    smart = true;
+                                                    isNew = true;
                                                     ICSSDN = new ICSSDN();
                                                     ICSSDN.ID = AppConfig.GetGuid();
                                                     ICSSDN.SDNQuantity = 0;
@@ -493,7 +493,7 @@ namespace BrilaTro.FromERP
                                                 ICSSDN.SalesUnit = Item.VRKME;
                                                 ICSSDN.StockIndicator = Item.SOBKZ;
                                                 ICSSDN.IsSerialNumber = Item.SERAIL;
-                                                if (smart)
+                                                if (isNew)
                                                 {
                                                     dc.ICSSDN.InsertOnSubmit(ICSSDN);
                                                 }
