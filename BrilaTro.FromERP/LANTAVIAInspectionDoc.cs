@@ -36,38 +36,38 @@ namespace BrilaTro.FromERP
         {
             try
             {
-                string newcode, erpDB, tenantId, rcvDB;
+                string tenantCode, erpDB, tenantId, extensionColumns;
                 DataTable paraTable;
                 Dictionary<string, string> dic1;
                 string connstr = LANTAVIAHelper.GetConnectString();
-                string projectName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 foreach (DataRow erpDr in LANTAVIAHelper.GetERPDB(connstr).Rows)
                 {
                   try
                   {
-                    rcvDB = "";
+                    extensionColumns = "";
                     paraTable = LANTAVIAHelper.GetConfigStr(connstr, "LANTAVIAInspectionDoc", erpDr["TenantCode"].ToString());
                     foreach (DataRow pDr in paraTable.Rows)
                     {
                         if (pDr["ERPColumn"].ToString() == "")
                         {
-                            rcvDB += "," + "''" + " AS " + pDr["WMSColumn"].ToString();
+                            extensionColumns += "," + "''" + " AS " + pDr["WMSColumn"].ToString();
                         }
                         else
                         {
-                            rcvDB += "," + pDr["ERPColumn"].ToString() + " AS " + pDr["WMSColumn"].ToString();
+                            extensionColumns += "," + pDr["ERPColumn"].ToString() + " AS " + pDr["WMSColumn"].ToString();
                         }
                   
                     }
                     erpDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     tenantId = erpDr["TenantId"].ToString();
-                    newcode = erpDr["TenantCode"].ToString();
-                    string job_name = this.GetType().Name + newcode;
+                    tenantCode = erpDr["TenantCode"].ToString();
+                    string job_name = this.GetType().Name + tenantCode;
                     string erpID = erpDr["ErpID"].ToString();
                     erpDB = string.Format(erpDB, tenantId);
                  
 
-                    string a = @"  SELECT 
+                    string sql = @"  SELECT 
                                         a.id as RCVID,
                                         a.DocNo AS DocNo,
                                         'New' as Status,
@@ -141,7 +141,7 @@ namespace BrilaTro.FromERP
                                         IF NOT EXISTS(SELECT * FROM #TempINS)
                                         RETURN";
 
-                    a = LANTAVIAHelper.Time(projectName, job_name, tenantId, a, "#TempINS");
+                    sql = LANTAVIAHelper.Time(nameSpace, job_name, tenantId, sql, "#TempINS");
                     dic1 = new Dictionary<string, string>();
                     dic1.Add("BatchCode", "a.cBatch");
                     dic1.Add("version", "a.version");
@@ -162,12 +162,12 @@ namespace BrilaTro.FromERP
                     dic1.Add("CreatorUserId", "'job'");
                     dic1.Add("CreatorUserName", "'job'");
                     dic1.Add("TenantId", $"'{tenantId}'");
-                    a += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dic1) + @"#TempExtension a
+                    sql += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dic1) + @"#TempExtension a
                         LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan   and a.TenantId=b.TenantId
                         WHERE b.Colspan IS NULL";
 
-                    a += "\r\n";
-                    a += @"--删除数据
+                    sql += "\r\n";
+                    sql += @"--删除数据
 
 --SELECT  a.DocNo INTO #tableLANTAVIAInspectionDoc
 --FROM LANTAVIAInspectionDoc a With(NoLock)
@@ -194,7 +194,7 @@ namespace BrilaTro.FromERP
                     {
                         dic1.Add(pDr["WMSColumn"].ToString(), "a." + pDr["WMSColumn"].ToString());
                     }
-                    a += LANTAVIAHelper.UpdateSQL("b", dic1) + @" #TempINS a
+                    sql += LANTAVIAHelper.UpdateSQL("b", dic1) + @" #TempINS a
                             INNER JOIN LANTAVIAInspectionDoc b ON a.DocNo=b.DocNo and a.TenantId=b.TenantId
                              inner join LANTAVIAExtension c on a.Colspan=c.Colspan    and a.TenantId=c.TenantId                            
                             --INNER JOIN ICSINVENTORY d ON a.InvCode=d.ItemCode   and a.TenantId=d.TenantId                         
@@ -205,20 +205,20 @@ namespace BrilaTro.FromERP
                     dic1.Add("CreatorUserId", "'job'");
                     dic1.Add("CreatorUserName", "'job'");
                     dic1.Add("TenantId", $"'{tenantId}'");
-                    a += "\r\n";
-                    a += LANTAVIAHelper.InsertSQL("LANTAVIAInspectionDoc", dic1) + @"  (SELECT *, ROW_NUMBER() OVER (PARTITION BY DocNo ORDER BY RCVID) AS HeaderRowNo FROM #TempINS) a
+                    sql += "\r\n";
+                    sql += LANTAVIAHelper.InsertSQL("LANTAVIAInspectionDoc", dic1) + @"  (SELECT *, ROW_NUMBER() OVER (PARTITION BY DocNo ORDER BY RCVID) AS HeaderRowNo FROM #TempINS) a
                             LEFT JOIN LANTAVIAInspectionDoc b ON a.DocNo=b.DocNo and a.TenantId=b.TenantId
                             inner join LANTAVIAExtension c on a.Colspan=c.Colspan    and a.TenantId=c.TenantId
                             --INNER JOIN ICSINVENTORY d ON a.InvCode=d.ItemCode   and a.TenantId=d.TenantId                         
                             --LEFT JOIN LantaviaWarehouse e ON a.WarehouseCode=e.WarehouseCode   and a.TenantId=e.TenantId
                             WHERE b.DocNo IS NULL and a.HeaderRowNo=1 and a.TenantId='" + tenantId + "' ";
 
-                    a += " DROP TABLE #TempINS";
+                    sql += " DROP TABLE #TempINS";
                    
-                    a += " DROP TABLE #TempExtension ";
-                    a = string.Format(a, tenantId, erpDB, rcvDB, erpID);
-                    LANTAVIAHelper.ExecuteDate(connstr, a);
-                    log.Info(a);
+                    sql += " DROP TABLE #TempExtension ";
+                    sql = string.Format(sql, tenantId, erpDB, extensionColumns, erpID);
+                    LANTAVIAHelper.ExecuteDate(connstr, sql);
+                    log.Info(sql);
                   }
                   catch (Exception ex)
                   {
