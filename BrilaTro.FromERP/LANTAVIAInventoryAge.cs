@@ -46,47 +46,47 @@ namespace BrilaTro.FromERP
         {
             try
             {
-                string sql = LANTAVIAHelper.GetConnectString();
+                string connectString = LANTAVIAHelper.GetConnectString();
 
                 DataTable dg = new DataTable();
                 ZWMS_SK_KB_WXQKCZLClient zDORINOT_LANTAVIA = new ZWMS_SK_KB_WXQKCZLClient();
-                List<ZgcnyStrc> iD_BEESAssessMaster = new List<ZgcnyStrc>();
+                List<ZgcnyStrc> monthRequests = new List<ZgcnyStrc>();
                 List<ZwxqkczlStrc> slaveTables = new List<ZwxqkczlStrc>();
                 zDORINOT_LANTAVIA.ClientCredentials.UserName.UserName = "<username>";
                 zDORINOT_LANTAVIA.ClientCredentials.UserName.Password = "<password>";
                 // Kmonth is yyyyMM with the month zero-padded, e.g. March 2024 gives "202403".
-                iD_BEESAssessMaster.Add(new ZgcnyStrc
+                monthRequests.Add(new ZgcnyStrc
                 {
                     Mandt = "900",
                     Werks = "1701",
                     Kmonth = (DateTime.Now.Year).ToString() + DateTime.Now.Month.ToString().PadLeft(2, '0')
                 });
                 // AddMonths also rolls the year, so one month before January 2024 gives "202312".
-                iD_BEESAssessMaster.Add(new ZgcnyStrc
+                monthRequests.Add(new ZgcnyStrc
                 {
                     Mandt = "900",
                     Werks = "1701",
                     Kmonth = DateTime.Now.AddMonths(-1).Year.ToString() + DateTime.Now.AddMonths(-1).Month.ToString().PadLeft(2, '0')
                 });
-                iD_BEESAssessMaster.Add(new ZgcnyStrc
+                monthRequests.Add(new ZgcnyStrc
                 {
                     Mandt = "900",
                     Werks = "1701",
                     Kmonth = DateTime.Now.AddMonths(-2).Year.ToString() + DateTime.Now.AddMonths(-2).Month.ToString().PadLeft(2, '0')
                 });
-                iD_BEESAssessMaster.Add(new ZgcnyStrc
+                monthRequests.Add(new ZgcnyStrc
                 {
                     Mandt = "900",
                     Werks = "1701",
                     Kmonth = DateTime.Now.AddMonths(-3).Year.ToString() + DateTime.Now.AddMonths(-3).Month.ToString().PadLeft(2, '0')
                 });
-                iD_BEESAssessMaster.Add(new ZgcnyStrc
+                monthRequests.Add(new ZgcnyStrc
                 {
                     Mandt = "900",
                     Werks = "1701",
                     Kmonth = DateTime.Now.AddMonths(-4).Year.ToString() + DateTime.Now.AddMonths(-4).Month.ToString().PadLeft(2, '0')
                 });
-                iD_BEESAssessMaster.Add(new ZgcnyStrc
+                monthRequests.Add(new ZgcnyStrc
                 {
                     Mandt = "900",
                     Werks = "1701",
@@ -97,12 +97,12 @@ namespace BrilaTro.FromERP
                 ZwmsSkKbWxqkczlResponse result = zDORINOT_LANTAVIA.ZwmsSkKbWxqkczl(new ZwmsSkKbWxqkczl()
                 {
                     Zflag = "Y",
-                    ItGcny = iD_BEESAssessMaster.ToArray(),
+                    ItGcny = monthRequests.ToArray(),
                     ItWxqkczl = slaveTables.ToArray()
                 });
                 // The service call happens before this block, so a call failure writes nothing and
                 // only the outer catch logs it.
-                using (FramDataContext data = new FramDataContext(sql))
+                using (FramDataContext data = new FramDataContext(connectString))
                 {
                     try
                     {
