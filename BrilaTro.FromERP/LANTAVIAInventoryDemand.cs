@@ -36,35 +36,35 @@ namespace BrilaTro.FromERP
         {
             try
             {
-                string newcode, erpDB, pickDB, tenantId;
+                string tenantCode, erpDB, extensionColumns, tenantId;
                 DataTable paraTable;
                 Dictionary<string, string> dic1;
                 string connstr = LANTAVIAHelper.GetConnectString();
-                string projectName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 foreach (DataRow erpDr in LANTAVIAHelper.GetERPDB(connstr).Rows)
                 {
-                    pickDB = "";
+                    extensionColumns = "";
                     paraTable = LANTAVIAHelper.GetConfigStr(connstr, "LantaviaInventoryDemand", erpDr["TenantId"].ToString());
                     foreach (DataRow pDr in paraTable.Rows)
                     {
                         if (pDr["ERPColumn"].ToString() == "")
                         {
-                            pickDB += "," + "''" + " AS " + pDr["WMSColumn"].ToString();
+                            extensionColumns += "," + "''" + " AS " + pDr["WMSColumn"].ToString();
                         }
                         else
                         {
-                            pickDB += "," + pDr["ERPColumn"].ToString() + " AS " + pDr["WMSColumn"].ToString();
+                            extensionColumns += "," + pDr["ERPColumn"].ToString() + " AS " + pDr["WMSColumn"].ToString();
                         }
                     
                     }
                     erpDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     tenantId = erpDr["TenantId"].ToString();
-                    newcode = erpDr["TenantCode"].ToString();
+                    tenantCode = erpDr["TenantCode"].ToString();
                     string erpID = erpDr["ErpID"].ToString();
-                    string job_name = this.GetType().Name + newcode;
+                    string job_name = this.GetType().Name + tenantCode;
                     erpDB = string.Format(erpDB, tenantId);
 
-                    string a = @"select 
+                    string sql = @"select 
                                A.DocNo as DemandCode,
                                B.DocLineNo as Sequence,
 							   G.id as WarehouseId,
@@ -120,7 +120,7 @@ namespace BrilaTro.FromERP
                                         IF NOT EXISTS(SELECT * FROM #TempPick)
                                         RETURN";
 
-                    a = LANTAVIAHelper.Time(projectName, job_name, tenantId, a, "#TempPick");
+                    sql = LANTAVIAHelper.Time(nameSpace, job_name, tenantId, sql, "#TempPick");
                     dic1 = new Dictionary<string, string>();
                     dic1.Add("ID", "NEWID()");
                     dic1.Add("BatchCode", "a.cBatch");
@@ -142,11 +142,11 @@ namespace BrilaTro.FromERP
                     dic1.Add("CreatorUserId", "'job'");
                     dic1.Add("CreatorUserName", "'job'");
                     dic1.Add("TenantId", $"'{tenantId}'");
-                    a += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dic1) + @"#TempExtension a
+                    sql += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dic1) + @"#TempExtension a
                         LEFT JOIN LANTAVIAExtension b ON a.Colspan=b.Colspan  and a.TenantId=b.TenantId
                         WHERE b.Colspan IS NULL";
 
-                    a += "--删除数据\r\n\r\nSELECT  a.DemandDetailId INTO #tableICSMOApply\r\n" +
+                    sql += "--删除数据\r\n\r\nSELECT  a.DemandDetailId INTO #tableICSMOApply\r\n" +
                         "FROM LantaviaInventoryDemand a With(NoLock)\r\n" +
                         "LEFT JOIN {1}.dbo.[InvDoc_ItemRequestL] b With(NoLock) ON a.DemandDetailId=b.ID\r\n" +
                         "\t\tWHERE a.TenantId='{0}' and b.ID IS NULL \r\n\r\n" +
@@ -185,23 +185,23 @@ namespace BrilaTro.FromERP
                     {
                         dic1.Add(pDr["WMSColumn"].ToString(), "a." + pDr["WMSColumn"].ToString());
                     }
-                    a += LANTAVIAHelper.UpdateSQL("b", dic1) + @" #TempPick a
+                    sql += LANTAVIAHelper.UpdateSQL("b", dic1) + @" #TempPick a
                             INNER JOIN LantaviaInventoryDemand b ON a.DemandDetailId=b.DemandDetailId  and a.TenantId=b.TenantId
  inner join LANTAVIAExtension c on a.Colspan=c.Colspan  and a.TenantId=c.TenantId
                             WHERE a.TenantId='" + tenantId + "' ";
                     dic1.Add("ID", "NEWID()");
-                    a += LANTAVIAHelper.InsertSQL("LantaviaInventoryDemand", dic1) + @"  #TempPick a
+                    sql += LANTAVIAHelper.InsertSQL("LantaviaInventoryDemand", dic1) + @"  #TempPick a
                             LEFT JOIN LantaviaInventoryDemand b ON a.DemandDetailId=b.DemandDetailId  and a.TenantId=b.TenantId
         inner join LANTAVIAExtension c on a.Colspan=c.Colspan   and a.TenantId=c.TenantId
                             WHERE b.ID IS NULL and a.TenantId='" + tenantId + "' ";
 
-                    a += " DROP TABLE #TempPick ";
-                    a += "  DROP TABLE #TempExtension   DROP TABLE #tableICSMOApply";
+                    sql += " DROP TABLE #TempPick ";
+                    sql += "  DROP TABLE #TempExtension   DROP TABLE #tableICSMOApply";
 
-                    a = string.Format(a, tenantId, erpDB, pickDB);
+                    sql = string.Format(sql, tenantId, erpDB, extensionColumns);
 
 
-                    LANTAVIAHelper.ExecuteDate(connstr, a);
+                    LANTAVIAHelper.ExecuteDate(connstr, sql);
                 }
             }
             catch (Exception ex)
