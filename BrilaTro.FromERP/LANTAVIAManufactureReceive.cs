@@ -44,7 +44,7 @@ namespace BrilaTro.FromERP
                 {
                     string configstr = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string workpoint = configRow["WorkPointCode"].ToString();
-                    string key = this.GetType().Name + workpoint;
+                    string jobName = this.GetType().Name + workpoint;
                     configstr = string.Format(configstr, workpoint);
 
                     string sql = @"  SELECT CAST(a.Autoid AS NVARCHAR(50)) AS ERPAutoid,
@@ -92,7 +92,7 @@ namespace BrilaTro.FromERP
                                 from  #TempMFR
                                         IF NOT EXISTS(SELECT * FROM #TempMFR)
                                         RETURN";
-                    sql = LANTAVIAHelper.Time(NameSpace, key, workpoint, sql, "#TempMFR");
+                    sql = LANTAVIAHelper.Time(NameSpace, jobName, workpoint, sql, "#TempMFR");
 
                     System.Collections.Generic.Dictionary<string, string> setExtension = new System.Collections.Generic.Dictionary<string, string>();
                     setExtension.Add("ID", "NEWID()");
