@@ -37,30 +37,30 @@ namespace BrilaTro.FromERP
             try
             {
                 string DBWMS = LANTAVIAHelper.GetConnectString();
-                string types = GetType().Namespace;
+                string nameSpace = GetType().Namespace;
 
                 foreach (DataRow item in LANTAVIAHelper.GetERPDB(DBWMS).Rows)
                 {
                     #region 变量在循环里赋值，只有方便
 
-                    string JOnsParam = "";
+                    string extensionColumns = "";
                     DataTable dtSql = LANTAVIAHelper.GetConfigStr(DBWMS, "ICSMOApplyNeg", item["TenantCode"].ToString());
                     foreach (DataRow row in dtSql.Rows)
                     {
                         if (row["ERPColumn"].ToString() == "")
                         {
-                            JOnsParam += ",'' AS " + row["WMSColumn"].ToString();
+                            extensionColumns += ",'' AS " + row["WMSColumn"].ToString();
                         }
                         else
                         {
-                            JOnsParam += "," + row["ERPColumn"].ToString() + " AS " + row["WMSColumn"].ToString();
+                            extensionColumns += "," + row["ERPColumn"].ToString() + " AS " + row["WMSColumn"].ToString();
                         }
                     }
                     string DB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string TenantId = item["TenantId"].ToString();
                     string TenantCode = item["TenantCode"].ToString();
-                    string TableNm = GetType().Name + TenantCode;
-                    string business = item["ErpID"].ToString();
+                    string jobName = GetType().Name + TenantCode;
+                    string erpId = item["ErpID"].ToString();
                     DB = string.Format(DB, TenantId);
 
                     string body = @"select 
@@ -121,7 +121,7 @@ namespace BrilaTro.FromERP
 
                                         IF NOT EXISTS(SELECT * FROM #TempPick)
                                         RETURN";
-                    body = LANTAVIAHelper.Time(types, TableNm, TenantId, body, "#TempPick");
+                    body = LANTAVIAHelper.Time(nameSpace, jobName, TenantId, body, "#TempPick");
                     #region 批次扩展属性插入语句
                     Dictionary<string, string> dicEXT = new Dictionary<string, string>();
                     dicEXT.Add("BatchCode", "a.cBatch");
@@ -235,7 +235,7 @@ namespace BrilaTro.FromERP
                     body += @"  DROP TABLE #TempExtension   DROP TABLE #tableICSMOApplyNeg DROP TABLE #tableICSMOApplyNegDetial";
                     #endregion
                     #endregion
-                    body = string.Format(body, TenantId, DB, JOnsParam, business);
+                    body = string.Format(body, TenantId, DB, extensionColumns, erpId);
                     try
                     {
                         LANTAVIAHelper.ExecuteDate(DBWMS, body);
