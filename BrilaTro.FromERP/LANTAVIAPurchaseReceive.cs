@@ -50,18 +50,18 @@ namespace BrilaTro.FromERP
             {
 
                 string ConnectString = @LANTAVIAHelper.GetConnectString();
-                string sidleName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 System.Data.DataTable dt = LANTAVIAHelper.GetERPDB(ConnectString);
                 foreach (System.Data.DataRow dr in dt.Rows)
                 {
-                    string SQL = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string WorkPoint = dr["WorkPointCode"].ToString();
                     string ClassName = this.GetType().Name + WorkPoint;
-                    SQL = string.Format(SQL, WorkPoint);
+                    erpDb = string.Format(erpDb, WorkPoint);
                     // Colspan is seeded as NVARCHAR(500) and filled by the UPDATE, so the joins
                     // below can use the stored key directly. ISNULL guards each part, because one
                     // NULL would make the whole key NULL.
-                    string ssss = @"  SELECT CAST(a.Autoid AS NVARCHAR(50)) AS ERPAutoid,
+                    string sql = @"  SELECT CAST(a.Autoid AS NVARCHAR(50)) AS ERPAutoid,
                                         b.cCode AS RCVCode,
                                         CAST(a.irowno AS NVARCHAR(50)) AS Sequence,
 										b.cSource  as SourceCode,
@@ -110,7 +110,7 @@ namespace BrilaTro.FromERP
 
                     // The temp table name tells LANTAVIAHelper.Time which table it tracks. @LastTime
                     // comes from the text it adds.
-                    ssss = LANTAVIAHelper.Time(sidleName, ClassName, WorkPoint, ssss, "#TempPOArrive");
+                    sql = LANTAVIAHelper.Time(nameSpace, ClassName, WorkPoint, sql, "#TempPOArrive");
                     System.Collections.Generic.Dictionary<string, string> dictionary = new System.Collections.Generic.Dictionary<string, string>();
                     dictionary.Add("ID", "NEWID()");
                     dictionary.Add("BatchCode", "a.cBatch");
@@ -137,15 +137,15 @@ namespace BrilaTro.FromERP
                     // Inserts from the distinct #TempExtension, so each new key is inserted once.
                     // The match concatenates the raw columns, and they are already non-null
                     // because of the ISNULL in the select.
-                    ssss += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dictionary) + @"#TempExtension a
+                    sql += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", dictionary) + @"#TempExtension a
                         LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan   and a.WorkPoint=b.WorkPoint
                         WHERE b.Colspan IS NULL";
 
                     // Line break so the appended SQL does not run into the previous statement.
-                    ssss += "\r\n";
+                    sql += "\r\n";
                     // Scoped to this work point. The LEN check keeps rows with an empty
                     // RCVDetailID out of the deletion.
-                    ssss += @"--删除数据
+                    sql += @"--删除数据
                               --  DELETE LANTAVIAPurchaseReceive WHERE RCVDetailID NOT IN  (SELECT Autoid FROM {1}.dbo.RdRecords01)  AND LEN(RCVDetailID)>0
 
 SELECT  a.RCVDetailID INTO #tableLANTAVIAPurchaseReceive
@@ -178,7 +178,7 @@ LEFT JOIN {1}.dbo.[RdRecords01] b With(NoLock) ON a.RCVDetailID=b.Autoid
                     // Fixed type code 2 marks these rows as returns. It is written on both update
                     // and insert.
                     dictionary2.Add("Type", "2");
-                    ssss = ssss + LANTAVIAHelper.UpdateSQL("b", dictionary2) + @" #TempPOArrive a
+                    sql = sql + LANTAVIAHelper.UpdateSQL("b", dictionary2) + @" #TempPOArrive a
                             INNER JOIN LANTAVIAPurchaseReceive b ON a.RCVDetailID=b.RCVDetailID and a.WorkPoint=b.WorkPoint
                              inner join LANTAVIAExtension c on a.Colspan=c.Colspan    and a.WorkPoint=c.WorkPoint
                             WHERE a.WorkPoint='" + WorkPoint + @"' ";
@@ -190,19 +190,19 @@ LEFT JOIN {1}.dbo.[RdRecords01] b With(NoLock) ON a.RCVDetailID=b.Autoid
                     dictionary2.Add("WorkPoint", "'" + WorkPoint + "'");
                     dictionary2.Add("ID", "NewID()");
                     dictionary2.Add("RCVQuantity", "a.RCVQuantity");
-                    ssss += "\r\n";
-                    ssss = ssss + LANTAVIAHelper.InsertSQL("LANTAVIAPurchaseReceive", dictionary2) + @"  #TempPOArrive a
+                    sql += "\r\n";
+                    sql = sql + LANTAVIAHelper.InsertSQL("LANTAVIAPurchaseReceive", dictionary2) + @"  #TempPOArrive a
                             LEFT JOIN LANTAVIAPurchaseReceive b ON a.RCVDetailID=b.RCVDetailID and a.WorkPoint=b.WorkPoint
                             inner join LANTAVIAExtension c on a.Colspan=c.Colspan    and a.WorkPoint=c.WorkPoint
                             WHERE b.RCVDetailID IS NULL and a.WorkPoint='" + WorkPoint + @"' ";                    
                     // If the batch returned early, these tables are never reached or dropped.
-                    ssss += "DROP TABLE #TempPOArrive";
-                    ssss += "  DROP TABLE #TempExtension DROP TABLE #tableLANTAVIAPurchaseReceive";
+                    sql += "DROP TABLE #TempPOArrive";
+                    sql += "  DROP TABLE #TempExtension DROP TABLE #tableLANTAVIAPurchaseReceive";
                     // Fills {0} with the work point and {1} with the ERP database prefix across
                     // the whole batch.
-                    ssss = string.Format(
-                          ssss, WorkPoint, SQL);
-                    LANTAVIAHelper.ExecuteDate(ConnectString, ssss);
+                    sql = string.Format(
+                          sql, WorkPoint, erpDb);
+                    LANTAVIAHelper.ExecuteDate(ConnectString, sql);
 
                 }
             }
