@@ -50,17 +50,17 @@ namespace BrilaTro.FromERP
         {
             try
             {
-                string LinkServer = LANTAVIAHelper.GetConnectString();
-                string proc_name = this.GetType().Namespace;
+                string connectString = LANTAVIAHelper.GetConnectString();
+                string nameSpace = this.GetType().Namespace;
                 #region 获取工厂
-                DataTable workpoint = LANTAVIAHelper.GetERPDB(LinkServer);
+                DataTable workpoint = LANTAVIAHelper.GetERPDB(connectString);
                 #endregion
                 foreach (DataRow dr in workpoint.Rows)
                 {
-                    string DBProject = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string workpointcode = dr["WorkPointCode"].ToString();
-                    string GetType = this.GetType().Name + workpointcode;
-                    DBProject = string.Format(DBProject, workpointcode);
+                    string jobName = this.GetType().Name + workpointcode;
+                    erpDb = string.Format(erpDb, workpointcode);
                     #region 获取需要传递的数据
                     // Only released requests are taken, where RelsUser is not empty. The change
                     // time falls back from release to modify to create. Quantity is rounded up,
@@ -96,7 +96,7 @@ namespace BrilaTro.FromERP
                                         RETURN";
                     // An empty #TempReplenishapply returns before the delete step, so removals are
                     // only applied on runs that carry changes.
-                    strSql = LANTAVIAHelper.Time(proc_name, GetType, workpointcode, strSql, "#TempReplenishapply");
+                    strSql = LANTAVIAHelper.Time(nameSpace, jobName, workpointcode, strSql, "#TempReplenishapply");
                     // Deletes this plant's rows whose detail is gone from the ERP. LEN(Did)>0
                     // leaves rows with an empty Did alone, so rows without an ERP detail are never
                     // removed here.
@@ -156,9 +156,9 @@ LEFT JOIN {1}.dbo.[mom_replenishapplydtl] b With(NoLock) ON a.Did=b.ApplyDId
 
                     // {0} and {1} are filled for the whole batch here; literal braces must be
                     // doubled.
-                    strSql = String.Format(strSql, workpointcode, DBProject);
+                    strSql = String.Format(strSql, workpointcode, erpDb);
 
-                    LANTAVIAHelper.ExecuteDate(LinkServer, strSql);
+                    LANTAVIAHelper.ExecuteDate(connectString, strSql);
                     #endregion
                 }
             }
