@@ -47,23 +47,23 @@ namespace BrilaTro.FromERP
                 DataTable ERPDB = LANTAVIAHelper.GetERPDB(LANTAVIAConnectString);
                 foreach (DataRow item in ERPDB.Rows)
                 {
-                    string likestr = "";
+                    string extensionColumns = "";
                     DataTable dt = LANTAVIAHelper.GetConfigStr(LANTAVIAConnectString, "LantaviaCompleteReport", item["TenantCode"].ToString());
                     foreach (DataRow item2 in dt.Rows)
                     {
                         if (item2["ERPColumn"].ToString() == "")
                         {
-                            likestr = likestr + ",'' AS " + item2["WMSColumn"].ToString();
+                            extensionColumns = extensionColumns + ",'' AS " + item2["WMSColumn"].ToString();
                         }
                         else
                         {
-                            likestr = likestr + "," + item2["ERPColumn"].ToString() + " AS " + item2["WMSColumn"].ToString();
+                            extensionColumns = extensionColumns + "," + item2["ERPColumn"].ToString() + " AS " + item2["WMSColumn"].ToString();
                         }
                     }
                     string dbname = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string tenantid = item["TenantId"].ToString();
                     string tenantcode = item["TenantCode"].ToString();
-                    string webname = this.GetType().Name + tenantcode;
+                    string jobName = this.GetType().Name + tenantcode;
                     string Organization_id = item["ErpID"].ToString();
                     dbname = string.Format(dbname, tenantid);
                     string sql = @"
@@ -156,7 +156,7 @@ namespace BrilaTro.FromERP
                                         RETURN";
 
                     //获取上次时间
-                    sql = LANTAVIAHelper.Time(name, webname, tenantid, sql, "#TempCRT");      //拼接时间语句
+                    sql = LANTAVIAHelper.Time(name, jobName, tenantid, sql, "#TempCRT");      //拼接时间语句
 
 
                     #region 明细表数据保存扩展表
@@ -251,7 +251,7 @@ namespace BrilaTro.FromERP
 
                     sql += @" DROP TABLE #TempCRT";
                     sql += @"  DROP TABLE #TempExtensionMO" + @"  DROP TABLE #TempLANTAVIACompleteReport ";
-                    sql = string.Format(sql, tenantid, dbname, likestr, Organization_id);
+                    sql = string.Format(sql, tenantid, dbname, extensionColumns, Organization_id);
                     LANTAVIAHelper.ExecuteDate(LANTAVIAConnectString, sql);
                     log.Info(sql);
                 }
@@ -294,24 +294,24 @@ namespace BrilaTro.FromERP
                 DataTable ERPDB = LANTAVIAHelper.GetERPDB(LANTAVIAConnectString);
                 foreach (DataRow item in ERPDB.Rows)
                 {
-                    string likestr = "";
+                    string extensionColumns = "";
                     DataTable dt = LANTAVIAHelper.GetConfigStr(LANTAVIAConnectString, "LANTAVIADeliveryNotice", item["TenantId"].ToString());
                     foreach (DataRow item2 in dt.Rows)
                     {
                         if (item2["ERPColumn"].ToString() == "")
                         {
-                            likestr = likestr + ",'' AS " + item2["WMSColumn"].ToString();
+                            extensionColumns = extensionColumns + ",'' AS " + item2["WMSColumn"].ToString();
                         }
                         else
                         {
-                            likestr = likestr + "," + item2["ERPColumn"].ToString() + " AS " + item2["WMSColumn"].ToString();
+                            extensionColumns = extensionColumns + "," + item2["ERPColumn"].ToString() + " AS " + item2["WMSColumn"].ToString();
                         }
 
                     }
                     string dbname = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string tenantid = item["TenantId"].ToString();
                     string tenantcode = item["TenantCode"].ToString();
-                    string webname = this.GetType().Name + tenantcode;
+                    string jobName = this.GetType().Name + tenantcode;
                     string Organization_id = item["ErpID"].ToString();
                     dbname = string.Format(dbname, tenantid);
 
@@ -388,7 +388,7 @@ namespace BrilaTro.FromERP
                                         IF NOT EXISTS(SELECT * FROM #LANTAVIADelive)
                                         RETURN";
                     //获取上次时间
-                    sql = LANTAVIAHelper.Time(name, webname, tenantid, sql, "#LANTAVIADelive");      //拼接时间语句
+                    sql = LANTAVIAHelper.Time(name, jobName, tenantid, sql, "#LANTAVIADelive");      //拼接时间语句
 
                     #region 表数据保存扩展表
                     Dictionary<string, string> a = new Dictionary<string, string>();
@@ -479,7 +479,7 @@ namespace BrilaTro.FromERP
 
                     sql += "DROP TABLE #LANTAVIADelive ";
                     sql += @"  DROP TABLE #TempExtension" + @"    DROP TABLE #tableLANTAVIADeliveryNotice";
-                    sql = string.Format(sql, tenantid, dbname, likestr, Organization_id);
+                    sql = string.Format(sql, tenantid, dbname, extensionColumns, Organization_id);
                     LANTAVIAHelper.ExecuteDate(LANTAVIAConnectString, sql);//插入表ICSDeliveryNotice
                     log.Info(sql);
                 }
