@@ -52,7 +52,7 @@ namespace BrilaTro.FromERP
             try
             {
                 string ConnectionString = LANTAVIAHelper.GetConnectString();
-                string clssName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 DataTable dt = LANTAVIAHelper.GetERPDB(ConnectionString);
                 foreach (DataRow row in dt.Rows)
                 {
@@ -61,7 +61,7 @@ namespace BrilaTro.FromERP
                     string sourceDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string WorkPointCode = row["WorkPointCode"].ToString();
 
-                    string conigName = this.GetType().Name + WorkPointCode;
+                    string jobName = this.GetType().Name + WorkPointCode;
 
                     // Fills {0} in the configured ERPDB pattern with the plant code, giving the
                     // source database name that later replaces {1}.
@@ -113,7 +113,7 @@ update #Return set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'+isNU
 
                     // LANTAVIAHelper.Time wraps the query with the @LastTime handling for this job and
                     // plant, keyed by namespace plus class name plus plant code.
-                    string labourSql = LANTAVIAHelper.Time(clssName, conigName, WorkPointCode, sql, "#Return");
+                    string batchSql = LANTAVIAHelper.Time(nameSpace, jobName, WorkPointCode, sql, "#Return");
 
 
 
@@ -148,7 +148,7 @@ update #Return set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'+isNU
                     // The join rebuilds the key from the separate columns in the same '~' order
                     // used for #Return.Colspan. Both orders must stay identical, or existing
                     // combinations are inserted again.
-                    labourSql += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", paramExtension) + @"#TempExtension a
+                    batchSql += LANTAVIAHelper.InsertSQL("LANTAVIAExtension", paramExtension) + @"#TempExtension a
                         LEFT JOIN LANTAVIAExtension b ON a.ProjectCode+'~'+a.cBatch+'~'+a.Version+'~'+a.Brand+'~'+a.cFree1+'~'+a.cFree2+'~'+a.cFree3+'~'+a.cFree4+'~'+a.cFree5+'~'+a.cFree6+'~'+a.cFree7+'~'+a.cFree8+'~'+a.cFree9+'~'+a.cFree10=b.Colspan and a.WorkPoint=b.WorkPoint
                         WHERE b.Colspan IS NULL";
                     #endregion
@@ -156,7 +156,7 @@ update #Return set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+'~'+isNU
 
                     // Removes LANTAVIAReturn rows of this plant whose ERP detail row no longer exists.
                     // It runs only when #Return is non-empty, because of the RETURN above.
-                    labourSql += @"--删除数据
+                    batchSql += @"--删除数据
                                 --DELETE LANTAVIAReturn WHERE ReturnDetailID NOT IN ( SELECT AutoID  FROM {1}.dbo.HY_DZ_BorrowOutBacks)
 SELECT  a.ReturnDetailID INTO #tableICSSDN
 FROM LANTAVIAReturn a With(NoLock)
@@ -192,7 +192,7 @@ LEFT JOIN {1}.dbo.[HY_DZ_BorrowOutBacks] b With(NoLock) ON a.ReturnDetailID=b.Au
                     // Updates rows already present by ReturnDetailID and plant. The same param
                     // dictionary is reused for the insert below, so keys added here must also be
                     // valid insert columns.
-                    labourSql += LANTAVIAHelper.UpdateSQL("LANTAVIAReturn", param) + @" #Return a
+                    batchSql += LANTAVIAHelper.UpdateSQL("LANTAVIAReturn", param) + @" #Return a
                             INNER JOIN LANTAVIAReturn b ON a.ReturnDetailID=b.ReturnDetailID and a.WorkPoint=b.WorkPoint
                             inner join LANTAVIAExtension c on a.Colspan=c.Colspan  and a.WorkPoint=c.WorkPoint
                             WHERE a.WorkPoint='" + WorkPointCode + "' ";
@@ -206,7 +206,7 @@ LEFT JOIN {1}.dbo.[HY_DZ_BorrowOutBacks] b With(NoLock) ON a.ReturnDetailID=b.Au
                     // update SQL is built, so updates never reset them.
                     param.Add("ID", "NEWID()");
                     param.Add("ReturnQuantity", "0");
-                    labourSql += LANTAVIAHelper.InsertSQL("LANTAVIAReturn", param) + @"  #Return a
+                    batchSql += LANTAVIAHelper.InsertSQL("LANTAVIAReturn", param) + @"  #Return a
                             LEFT JOIN LANTAVIAReturn b ON a.ReturnDetailID=b.ReturnDetailID and a.WorkPoint=b.WorkPoint
                             inner join LANTAVIAExtension c on a.Colspan=c.Colspan  and a.WorkPoint=c.WorkPoint
                             WHERE b.ReturnDetailID IS NULL and a.WorkPoint='" + WorkPointCode + @"' 
@@ -214,12 +214,12 @@ LEFT JOIN {1}.dbo.[HY_DZ_BorrowOutBacks] b With(NoLock) ON a.ReturnDetailID=b.Au
                     #endregion
                     // These DROPs are skipped when the batch returns early. That leaves the temp
                     // tables to be dropped when the connection closes.
-                    labourSql += @"DROP TABLE #Return";
-                    labourSql += @"  DROP TABLE #TempExtension  DROP TABLE #tableICSSDN";
+                    batchSql += @"DROP TABLE #Return";
+                    batchSql += @"  DROP TABLE #TempExtension  DROP TABLE #tableICSSDN";
                     // Runs last because every section above uses {0}=plant code and {1}=source
                     // database.
-                    labourSql = string.Format(labourSql, WorkPointCode, sourceDB);
-                    LANTAVIAHelper.ExecuteDate(ConnectionString, labourSql);
+                    batchSql = string.Format(batchSql, WorkPointCode, sourceDB);
+                    LANTAVIAHelper.ExecuteDate(ConnectionString, batchSql);
                 }
             }
             catch (Exception ex)
