@@ -53,7 +53,7 @@ namespace BrilaTro.FromERP
             string sourceDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
             string ConnectionString = LANTAVIAHelper.GetConnectString();
 
-            string clssName = this.GetType().Namespace;
+            string nameSpace = this.GetType().Namespace;
             DataTable dt = LANTAVIAHelper.GetERPDB(ConnectionString);
             foreach (DataRow row in dt.Rows)
             {
@@ -61,7 +61,7 @@ namespace BrilaTro.FromERP
 
                 string WorkPointCode = row["WorkPointCode"].ToString();
 
-                string conigName = this.GetType().Name + WorkPointCode;
+                string jobName = this.GetType().Name + WorkPointCode;
 
                 sourceDB = string.Format(sourceDB, WorkPointCode);
 
@@ -105,8 +105,8 @@ namespace BrilaTro.FromERP
                             string Auditor = rowPO["Auditor"].ToString();
                             // Recipients are every user whose account matches the vendor code or
                             // the auditor. Quotes are doubled to keep the literals intact.
-                            string F_Email = " SELECT F_Email FROM dbo.Sys_SRM_User WHERE F_Account= '" + VENDORCODE.Replace("'", "''") + "' or  F_Account='" + Auditor.Replace("'", "''") + "'";
-                            DataTable dtEmail = LANTAVIAHelper.ExecuteTable(ConnectionString, F_Email);
+                            string emailSql = " SELECT F_Email FROM dbo.Sys_SRM_User WHERE F_Account= '" + VENDORCODE.Replace("'", "''") + "' or  F_Account='" + Auditor.Replace("'", "''") + "'";
+                            DataTable dtEmail = LANTAVIAHelper.ExecuteTable(ConnectionString, emailSql);
                             string E_MAIL = string.Empty;
                             foreach (DataRow row1 in dtEmail.Rows)
                             {
@@ -229,7 +229,7 @@ namespace BrilaTro.FromERP
 
                     // The values are spliced in as text literals, so every string must go through
                     // Escape or quote doubling first. Retry always starts at 0.
-                    string updateSql = @"INSERT INTO LANTAVIASendMail(ID, SendHost, SendPort, SendDisplayName, SendAddress,
+                    string insertSql = @"INSERT INTO LANTAVIASendMail(ID, SendHost, SendPort, SendDisplayName, SendAddress,
                         SendPassword, TOAddress, CCAddress, Subject, IsBodyHtml,
                     Body, Retry, Status, Message, MUSER, MUSERName, CreatTIME, ModifyTIME)
                     VALUES(NEWID(),'{0}','{1}','{2}','{3}',
@@ -238,11 +238,11 @@ namespace BrilaTro.FromERP
 
                     // IsBodyHtml formats as "True" or "False". A null Message becomes an empty
                     // literal rather than SQL NULL.
-                    updateSql = string.Format(updateSql, Escape(SendHost), SendPort, Escape(SendDisplayName), Escape(SendAddress),
+                    insertSql = string.Format(insertSql, Escape(SendHost), SendPort, Escape(SendDisplayName), Escape(SendAddress),
                    Escape(SendPassword), Escape(TOAddress), Escape(CCAddress), Escape(Subject), IsBodyHtml,
                   Body.Replace("'", "''"), Escape(Status), Escape(Message));
 
-                    ExecuteDate(ConnectionString, updateSql);
+                    ExecuteDate(ConnectionString, insertSql);
                 }
                 catch (Exception ex)
                 {
