@@ -183,8 +183,8 @@ DROP TABLE #TransferNO ";
         /// <param name="TransType">1出库，2入库</param>
         public static void WareHouseLotInfoTransfer(string Identification, string TransCode, string TransSequence, string WarehouseCode, string LocationCode, string LotNo, string Quantity, string User, string WorkPoint, string TransType, string BusinessCode, SqlCommand cmd)
         {
-            // IsBidch is declared here and read further down.
-            bool? IsBidch = null;//是否已经分批
+            // isSplit is declared here and read further down.
+            bool? isSplit = null;//是否已经分批
             string LotList = "";//传ERP的分批条码
             string newLotNo = "";
             int ret = 0;
@@ -211,7 +211,7 @@ DROP TABLE #TransferNO ";
                 }
                 else
                 {
-                    locationCode = EATTRIBUTE1.ToString();
+                    locationCode = EATTRIBUTE1;
                 }
                 //获取出库日期用于作为入库的入库时间
                 string getInDate = "SELECT top 1 MTIME FROM LANTAVIAWareHouseLotInfo WHERE  InvCode=(SELECT" +
@@ -408,7 +408,7 @@ DROP TABLE #TransferNO ";
                     throw new Exception("库存日志写入失败！");
                 }
 
-                if (IsBidch.Equals("True"))
+                if (isSplit.Equals("True"))
                 {
                     strSql = @"select A.LotNO ,  C.Quantity AS OLDLotQty,  B.Quantity AS  LotQty ,b.InvCode,d.INVSTD,d.INVNAME,b.MTIME,A.TransCode
                                 from LANTAVIAWareHouseLotInfolog A  
