@@ -57,22 +57,22 @@ namespace BrilaTro.FromERP
         {
             try
             {
-                string LinkServer = LANTAVIAHelper.GetConnectString();
-                string proc_name = this.GetType().Namespace;
+                string connectString = LANTAVIAHelper.GetConnectString();
+                string nameSpace = this.GetType().Namespace;
 
                 #region 获取工厂
-                DataTable workpoint = LANTAVIAHelper.GetERPDB(LinkServer);
+                DataTable workpoint = LANTAVIAHelper.GetERPDB(connectString);
                 #endregion
                 foreach (DataRow dr in workpoint.Rows)
                 {
                     // The ERP database name is a format pattern taken from config; the plant code
                     // is put into its placeholder, one ERP database per plant.
-                    string DBProject = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string workpointcode = dr["WorkPointCode"].ToString();
                     // Per-plant key passed to LANTAVIAHelper.Time, so each plant keeps its own
                     // last-sync position.
-                    string GetType = this.GetType().Name + workpointcode;
-                    DBProject = string.Format(DBProject, workpointcode);
+                    string jobName = this.GetType().Name + workpointcode;
+                    erpDb = string.Format(erpDb, workpointcode);
                     #region 获取需要传递的数据
                     // The batch uses {0} for the plant code and {1} for the ERP database, filled
                     // only at the final String.Format. Any literal brace added to the SQL must be
@@ -116,7 +116,7 @@ namespace BrilaTro.FromERP
                     // #TempVendor. The early RETURN when nothing changed also skips the delete
                     // step, so removals in the ERP are only applied on a run with at least one
                     // change.
-                    strSql = LANTAVIAHelper.Time(proc_name, GetType, workpointcode, strSql, "#TempVendor");
+                    strSql = LANTAVIAHelper.Time(nameSpace, jobName, workpointcode, strSql, "#TempVendor");
                     // Deletes per plant any supplier whose code no longer exists in the ERP Vendor
                     // table. It runs before the update and insert, and only touches rows of this
                     // plant.
@@ -184,9 +184,9 @@ LEFT JOIN {1}.dbo.[Vendor] b With(NoLock) ON a.VenCode=b.cVenCode
 
                     // Format is applied once to the whole batch, including the SQL from LANTAVIAHelper,
                     // so that SQL must also avoid single braces.
-                    strSql = String.Format(strSql, workpointcode, DBProject);
+                    strSql = String.Format(strSql, workpointcode, erpDb);
 
-                    LANTAVIAHelper.ExecuteDate(LinkServer, strSql);
+                    LANTAVIAHelper.ExecuteDate(connectString, strSql);
                     #endregion
                 }
             }
