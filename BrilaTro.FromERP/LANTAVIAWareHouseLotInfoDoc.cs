@@ -64,15 +64,15 @@ namespace BrilaTro.FromERP
                         // Receipts are filtered by RCVQuantity == 0, and each converted receipt
                         // gets RCVQuantity set to its Quantity. A receipt with Quantity 0
                         // therefore stays at 0 and is picked up again on every run.
-                        List<BrilaTro.Frame.Data.Entity.LANTAVIAManufactureReceive> sssss = data.Where(e => e.Status == "3" && e.RCVQuantity == 0 && e.WorkPoint== "1701").ToList();
+                        List<BrilaTro.Frame.Data.Entity.LANTAVIAManufactureReceive> receipts = data.Where(e => e.Status == "3" && e.RCVQuantity == 0 && e.WorkPoint== "1701").ToList();
                         DateTime now = DateTime.Now;
                         string UserId = "JOB";
                         string UserName = "JOB";
                         // With no matching receipts nothing is submitted or committed; the open
                         // transaction ends when the context is disposed.
-                        if (sssss.Any())
+                        if (receipts.Any())
                         {
-                            foreach (var item in sssss)
+                            foreach (var item in receipts)
                             {
                                 log.Info(JsonConvert.SerializeObject(item));
                                 string InvCode = item.InvCode;
