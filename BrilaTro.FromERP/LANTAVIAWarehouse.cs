@@ -48,14 +48,14 @@ namespace BrilaTro.FromERP
             try
             {
                 string ConnectionString = LANTAVIAHelper.GetConnectString();
-                string clssName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 DataTable dt = LANTAVIAHelper.GetERPDB(ConnectionString);
                 foreach (DataRow row in dt.Rows)
                 {
                     string sourceDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string WorkPointCode = row["WorkPointCode"].ToString();
 
-                    string conigName = this.GetType().Name + WorkPointCode;
+                    string jobName = this.GetType().Name + WorkPointCode;
 
                     // Fills {0} in the configured ERPDB pattern with the plant code to get this
                     // plant's source database name.
@@ -81,13 +81,13 @@ namespace BrilaTro.FromERP
 
 
 
-                    string labourSql = LANTAVIAHelper.Time(clssName, conigName, WorkPointCode, sql, "#TempWarehouse");
+                    string batchSql = LANTAVIAHelper.Time(nameSpace, jobName, WorkPointCode, sql, "#TempWarehouse");
 
 
 
                     // Deletes only warehouses missing from the ERP table. Warehouses that were
                     // given an end date stay in LANTAVIAWarehouse.
-                    labourSql += @"--删除数据
+                    batchSql += @"--删除数据
                                -- DELETE LANTAVIAWarehouse WHERE WarehouseCode NOT IN (SELECT cWhCode FROM {1}.dbo.Warehouse)
 
 SELECT  a.WarehouseCode INTO #tableLANTAVIAWarehouse
@@ -109,7 +109,7 @@ LEFT JOIN {1}.dbo.[Warehouse] b With(NoLock) ON a.WarehouseCode=b.cWhCode
                     param.Add("MTIME", "a.MTIME");
                     // Only the name and MTIME are refreshed on update. The flags set on insert are
                     // never changed afterwards.
-                    labourSql += LANTAVIAHelper.UpdateSQL("b", param) + @" #TempWarehouse a
+                    batchSql += LANTAVIAHelper.UpdateSQL("b", param) + @" #TempWarehouse a
                             INNER JOIN LANTAVIAWarehouse b ON a.StorageCode=b.WarehouseCode  and a.WorkPoint=b.WorkPoint
                             WHERE a.WorkPoint='" + WorkPointCode + "'";
                     #endregion
@@ -128,15 +128,15 @@ LEFT JOIN {1}.dbo.[Warehouse] b With(NoLock) ON a.WarehouseCode=b.cWhCode
 					param.Add("MUSER", "'job'");
                     param.Add("MUSERName", "'job'");
                     param.Add("WorkPoint", "'" + WorkPointCode + "'");
-                    labourSql += LANTAVIAHelper.InsertSQL("LANTAVIAWarehouse", param) + @"  #TempWarehouse a
+                    batchSql += LANTAVIAHelper.InsertSQL("LANTAVIAWarehouse", param) + @"  #TempWarehouse a
                             LEFT JOIN LANTAVIAWarehouse b ON a.StorageCode=b.WarehouseCode  and a.WorkPoint=b.WorkPoint
                             WHERE b.WarehouseCode IS NULL and a.WorkPoint='" + WorkPointCode + @"' 
                             ";
                     #endregion
-                    labourSql += " DROP TABLE #TempWarehouse  DROP TABLE #tableLANTAVIAWarehouse";
+                    batchSql += " DROP TABLE #TempWarehouse  DROP TABLE #tableLANTAVIAWarehouse";
                     // Done last, since all sections rely on {0}=plant and {1}=source database.
-                    labourSql = string.Format(labourSql, WorkPointCode, sourceDB);
-                    LANTAVIAHelper.ExecuteDate(ConnectionString, labourSql);
+                    batchSql = string.Format(batchSql, WorkPointCode, sourceDB);
+                    LANTAVIAHelper.ExecuteDate(ConnectionString, batchSql);
                 }
             }
             catch (Exception ex)
