@@ -79,7 +79,7 @@ and TenantId='{SqlText(tenantId)}' ";
                     DataTable dt1 = LANTAVIAHelper.ExecuteTable(connectString, sql1);
                     if (dt1 != null && dt1.Rows.Count > 0)
                     {
-                        string row2str2 = "";
+                        string statusSql = "";
                         foreach (DataRow workOrderItem in dt1.Rows)
                         {
                             //计划产量
@@ -87,9 +87,9 @@ and TenantId='{SqlText(tenantId)}' ";
 
                             // Reset for each order, so every batch holds only that order's insert
                             // statements.
-                            string row3str = "";
+                            string lotSql = "";
                             //工单状态变为下达
-                            row2str2 = row2str2 + $@"
+                            statusSql = statusSql + $@"
 	  update icsmo
 set MoStatus='mostatus_release',LastModificationTime=GETDATE(),LastModifierUserId='c65321b94c804dc26eb93a0ba67c8a2a',LastModifierUserName='jobuser'
 where Id={ConvertExt.ToInt64(workOrderItem["Id"])} and MoStatus='mostatus_initial'  and TenantId='{SqlText(tenantId)}'   ";
@@ -100,16 +100,16 @@ where Id={ConvertExt.ToInt64(workOrderItem["Id"])} and MoStatus='mostatus_initia
                                 /*
                                  step004 调用编码规则取最大编号
                                  */
-                                string dt3sql = $@"
+                                string serialCodeSql = $@"
   EXEC Addins_GetSerialCode '{SqlText(tenantId)}','LantaviaMo2Lot','Lotno','{SqlText(dtRule.Rows[0]["Prefix"].ToString())}','{SqlText(dtRule.Rows[0]["Suffix"].ToString())}','{SqlText(DateTime.Now.ToString(dtRule.Rows[0]["DateCode"].ToString()))}',{ConvertExt.ToInt(dtRule.Rows[0]["SerialLength"])},'{SqlText(ConvertExt.ToStringExt(dtRule.Rows[0]["RuleSeq"]))}'";
                                 // This runs once per planned unit. An order with MoPlanQty 500
                                 // makes 500 database round trips for numbers before any insert.
-                                string lotno = ConvertExt.ToStringExt(LANTAVIAHelper.ExecuteScalar(connectString, dt3sql));//编码规则产生的流水号
+                                string lotno = ConvertExt.ToStringExt(LANTAVIAHelper.ExecuteScalar(connectString, serialCodeSql));//编码规则产生的流水号
 
                                 /*
                                  step004 将流水插入LOT表
                                  */
-                                row3str = row3str + $@"
+                                lotSql = lotSql + $@"
  insert into LantaviaMo2Lot (MoId,MoCode,MoSeq,Lotno,LotSeq,LotQty,LotStatus,PrintTimes,TenantId,CreationTime,CreatorUserId,CreatorUserName)
  select {ConvertExt.ToInt64(workOrderItem["Id"])},'{SqlText(ConvertExt.ToStringExt(workOrderItem["MoCode"]))}',{ConvertExt.ToInt64(workOrderItem["MoSeq"])},'{SqlText(lotno)}',1,1,'lotstatus_new',0,'{SqlText(tenantId)}',GETDATE(),'c65321b94c804dc26eb93a0ba67c8a2a','jobuser'";
                             }
@@ -117,14 +117,14 @@ where Id={ConvertExt.ToInt64(workOrderItem["Id"])} and MoStatus='mostatus_initia
                             // The lots are written before the status update. If this fails, the
                             // order stays initial with no lots and is picked up again on the next
                             // run.
-                            LANTAVIAHelper.ExecuteDate(connectString, row3str);
-                            LANTAVIAHelper.ExecuteDate(connectString, row2str2);
-                            row2str2 = "";
+                            LANTAVIAHelper.ExecuteDate(connectString, lotSql);
+                            LANTAVIAHelper.ExecuteDate(connectString, statusSql);
+                            statusSql = "";
                         }
                         // Each order's status update runs right after its own lot insert. It only
                         // changes orders still in mostatus_initial.
-                        if (row2str2 != "")
-                            LANTAVIAHelper.ExecuteDate(connectString, row2str2);
+                        if (statusSql != "")
+                            LANTAVIAHelper.ExecuteDate(connectString, statusSql);
 
                     }
                 }
