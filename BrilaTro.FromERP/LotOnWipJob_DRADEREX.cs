@@ -253,15 +253,15 @@ and a.ProcessingStatus=1
                         paraContext = JsonConvert.SerializeObject(dto);
                         LANTAVIAHelper.WriteLogFile("查询跟踪单开始,表名:" + TableName + " ,序列号: " + LotNo, "");
                         URL = LANTAVIAHelper.GetConfigString()["DRADEREXLotOnWip"] + "/LantaviaLotOnWip/QueryLotNoInfo";
-                        AbpResultDto<LantaviaLotOnWipDto> ressKit = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(URL, paraContext, null, "application/json", ares.Result.AccessToken, ApiType.ABP.ToString()).Result;
-                        if (ressKit == null)
+                        AbpResultDto<LantaviaLotOnWipDto> lotOnWipResult = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(URL, paraContext, null, "application/json", ares.Result.AccessToken, ApiType.ABP.ToString()).Result;
+                        if (lotOnWipResult == null)
                         {
                             LANTAVIAHelper.WriteLogFile("查询跟踪单失败,表名:" + TableName + " ,序列号: " + LotNo, "");
                             continue;
                         }
-                        if (ressKit.Success)
+                        if (lotOnWipResult.Success)
                         {
-                            dto = ressKit.Result;
+                            dto = lotOnWipResult.Result;
                             if (TableName == "LaserMarking")
                             {
                                 if (dto.WorkCenter != WorkCenterEnum.MP.ToString())
@@ -289,7 +289,7 @@ and a.ProcessingStatus=1
                         }
                         else
                         {
-                            LANTAVIAHelper.WriteLogFile(ressKit.Error.Message, "");
+                            LANTAVIAHelper.WriteLogFile(lotOnWipResult.Error.Message, "");
                             continue;
                         }
                         LANTAVIAHelper.WriteLogFile("查询跟踪单结束,表名:" + TableName + " ,序列号: " + LotNo, "");
@@ -298,19 +298,19 @@ and a.ProcessingStatus=1
                         LANTAVIAHelper.WriteLogFile("装配开工开始,表名:" + TableName + " ,序列号: " + LotNo, "");
                         URL = LANTAVIAHelper.GetConfigString()["DRADEREXLotOnWip"] + "/LantaviaLotOnWip/LotOnWipBegin4Assemble";
                         paraContext = JsonConvert.SerializeObject(dto);
-                        ressKit = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(URL, paraContext, null, "application/json", ares.Result.AccessToken, ApiType.ABP.ToString()).Result;
-                        if (ressKit == null)
+                        lotOnWipResult = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(URL, paraContext, null, "application/json", ares.Result.AccessToken, ApiType.ABP.ToString()).Result;
+                        if (lotOnWipResult == null)
                         {
                             LANTAVIAHelper.WriteLogFile("装配开工失败,表名:" + TableName + " ,序列号: " + LotNo, "");
                             continue;
                         }
-                        if (ressKit.Success)
+                        if (lotOnWipResult.Success)
                         {
-                            dto = ressKit.Result;
+                            dto = lotOnWipResult.Result;
                         }
                         else
                         {
-                            LANTAVIAHelper.WriteLogFile(ressKit.Error.Message, "");
+                            LANTAVIAHelper.WriteLogFile(lotOnWipResult.Error.Message, "");
                             continue;
                         }
                         LANTAVIAHelper.WriteLogFile("装配开工结束,表名:" + TableName + " ,序列号: " + LotNo, "");
@@ -323,19 +323,19 @@ and a.ProcessingStatus=1
                         dto.NGQty = 0;
                         dto.CollectQty = dto.LotQty;
                         paraContext = JsonConvert.SerializeObject(dto);
-                        ressKit = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(URL, paraContext, null, "application/json", ares.Result.AccessToken, ApiType.ABP.ToString()).Result;
-                        if (ressKit == null)
+                        lotOnWipResult = HttpHelper.HttpClientPost<AbpResultDto<LantaviaLotOnWipDto>>(URL, paraContext, null, "application/json", ares.Result.AccessToken, ApiType.ABP.ToString()).Result;
+                        if (lotOnWipResult == null)
                         {
                             LANTAVIAHelper.WriteLogFile("装配完工失败,表名:" + TableName + " ,序列号: " + LotNo, "");
                             continue;
                         }
-                        if (ressKit.Success)
+                        if (lotOnWipResult.Success)
                         {
-                            dto = ressKit.Result;
+                            dto = lotOnWipResult.Result;
                         }
                         else
                         {
-                            LANTAVIAHelper.WriteLogFile(ressKit.Error.Message, "");
+                            LANTAVIAHelper.WriteLogFile(lotOnWipResult.Error.Message, "");
                             continue;
                         }
                         LANTAVIAHelper.WriteLogFile("装配完工结束,表名:" + TableName + " ,序列号: " + LotNo, "");
