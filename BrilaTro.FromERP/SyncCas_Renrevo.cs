@@ -35,7 +35,7 @@ namespace BrilaTro.FromERP
             try
             {
                 var connectStr = LANTAVIAHelper.GetConnectString();
-                var dbKey = this.GetType().Namespace;
+                var nameSpace = this.GetType().Namespace;
                 var tablesErp = LANTAVIAHelper.GetOldERPDB(connectStr);
                 foreach (DataRow rowErp in tablesErp.Rows)
                 {
@@ -69,7 +69,7 @@ and  free1 <>'15' and Free2 not like '%e%' and free1<>'0'
 
 
 
-                    sql = LANTAVIAHelper.Time4Old(dbKey, className, WorkPointCode, sql, "#tempSyncCas_Renrevo");
+                    sql = LANTAVIAHelper.Time4Old(nameSpace, className, WorkPointCode, sql, "#tempSyncCas_Renrevo");
 
 
                     var resultDataTable = LANTAVIAHelper.ExecuteTable(connectStr, sql);
@@ -80,7 +80,7 @@ and  free1 <>'15' and Free2 not like '%e%' and free1<>'0'
                     {
                         return;
                     }
-                    var lotIds = "";
+                    var insertSql = "";
                     foreach (DataRow row in resultDataTable.Rows)
                     {
                         CapInputDto _cas600 = new CapInputDto();
@@ -94,7 +94,7 @@ and  free1 <>'15' and Free2 not like '%e%' and free1<>'0'
                         _cas600.Msg = "";
                         _Cas600.Add(_cas600);
 
-                        lotIds += $@"
+                        insertSql += $@"
 INSERT INTO [dbo].[LANTAVIADomeAmb_cus]
            ([CreateTime]
 ,IPAddress
@@ -121,7 +121,7 @@ values ('" + row["CreateTime"].ToString().Replace("'", "''") + "','" + row["IPAd
                     var postResultFor600 = HttpHelper.HttpClientPost<ResponseInfoDto>(LANTAVIAHelper.GetConfigString()["RenrevoCapUrl"], data, new Dictionary<string, string> { { "deipaaskeyauth", "YOUR_DEIPAAS_KEY" } }, "application/json", "", "").Result;
                     if (postResultFor600.Result == "OK")
                     {
-                        LANTAVIAHelper.ExecuteDate(connectStr, lotIds);
+                        LANTAVIAHelper.ExecuteDate(connectStr, insertSql);
                     }
                     else
                     {
