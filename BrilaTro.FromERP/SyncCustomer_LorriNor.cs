@@ -37,7 +37,7 @@ namespace BrilaTro.FromERP
             try
             {
                 var connectStr = LANTAVIAHelper.GetConnectString();
-                var dbKey = this.GetType().Namespace;
+                var nameSpace = this.GetType().Namespace;
                 var tablesErp = LANTAVIAHelper.GetERPDB(connectStr);
                 foreach (DataRow rowErp in tablesErp.Rows)
                 {
@@ -58,7 +58,7 @@ namespace BrilaTro.FromERP
   select '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}' as MTIME into  #TempCustomer ";
 
 
-                    sql = LANTAVIAHelper.Time(dbKey, className, TenantId, sql, "#TempCustomer");
+                    sql = LANTAVIAHelper.Time(nameSpace, className, TenantId, sql, "#TempCustomer");
                     sql += $@"DROP TABLE #TempCustomer";
 
 
@@ -70,7 +70,7 @@ namespace BrilaTro.FromERP
                     #region ERP编码先转一遍
 
 
-                    var connectStr_ClientToken = LANTAVIAHelper.GetConfigString()["LorriNorTokenUrl"];
+                    var tokenUrl = LANTAVIAHelper.GetConfigString()["LorriNorTokenUrl"];
 
 
                     TokenInputDto inputToken = new TokenInputDto();
@@ -83,7 +83,7 @@ namespace BrilaTro.FromERP
                     inputToken.sign = LANTAVIAHelper.ApiSign(inputToken.client_id, inputToken.client_secret, inputToken.timestamp);
 
                     inputToken.clientExplorer = "";
-                    var ResultToken = BrilaTro.FromERP.HttpHelper.PostForm<TokenDto, TokenInputDto>(connectStr_ClientToken, inputToken, null).Result;
+                    var ResultToken = BrilaTro.FromERP.HttpHelper.PostForm<TokenDto, TokenInputDto>(tokenUrl, inputToken, null).Result;
 
 
 
@@ -98,13 +98,13 @@ namespace BrilaTro.FromERP
                     var data = JsonConvert.SerializeObject(input4Customer); //数据串
 
 
-                    var connectStr_erp = LANTAVIAHelper.GetConfigString()["LorriNorErpUrl"] + @"/BasicAssistingService/FromWeMec/APICustomerToMES";
+                    var customerUrl = LANTAVIAHelper.GetConfigString()["LorriNorErpUrl"] + @"/BasicAssistingService/FromWeMec/APICustomerToMES";
 
 
 
 
                     // ResultData
-                    var Result4Customer = HttpHelper.HttpClientPost<LorriNorResult<List<CustomerDto>>>(connectStr_erp, data, null, "application/json", ResultToken.access_token, "").Result;
+                    var Result4Customer = HttpHelper.HttpClientPost<LorriNorResult<List<CustomerDto>>>(customerUrl, data, null, "application/json", ResultToken.access_token, "").Result;
 
 
 
