@@ -37,7 +37,7 @@ namespace BrilaTro.FromERP
             try
             {
                 var connectStr = LANTAVIAHelper.GetConnectString();
-                var dbKey = this.GetType().Namespace;
+                var nameSpace = this.GetType().Namespace;
                 var tablesErp = LANTAVIAHelper.GetERPDB(connectStr);
                 foreach (DataRow rowErp in tablesErp.Rows)
                 {
@@ -58,7 +58,7 @@ namespace BrilaTro.FromERP
   select '{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}' as MTIME into  #TempItem ";
 
 
-                    sql = LANTAVIAHelper.Time(dbKey, className, TenantId, sql, "#TempItem");
+                    sql = LANTAVIAHelper.Time(nameSpace, className, TenantId, sql, "#TempItem");
                     sql += $@"DROP TABLE #TempItem";
 
 
@@ -85,7 +85,7 @@ namespace BrilaTro.FromERP
                     List<string> values = new List<string>();
                     values.AddRange(dicItemCode.Values.ToList());
 
-                    var connectStr_ClientToken = LANTAVIAHelper.GetConfigString()["LorriNorTokenUrl"];
+                    var tokenUrl = LANTAVIAHelper.GetConfigString()["LorriNorTokenUrl"];
 
 
                     TokenInputDto inputToken = new TokenInputDto();
@@ -98,7 +98,7 @@ namespace BrilaTro.FromERP
                     inputToken.sign = LANTAVIAHelper.ApiSign(inputToken.client_id, inputToken.client_secret, inputToken.timestamp);
 
                     inputToken.clientExplorer = "";
-                    var ResultToken = BrilaTro.FromERP.HttpHelper.PostForm<TokenDto, TokenInputDto>(connectStr_ClientToken, inputToken, null).Result;
+                    var ResultToken = BrilaTro.FromERP.HttpHelper.PostForm<TokenDto, TokenInputDto>(tokenUrl, inputToken, null).Result;
 
 
 
@@ -114,13 +114,13 @@ namespace BrilaTro.FromERP
                     var data = JsonConvert.SerializeObject(inputItem); //数据串
 
 
-                    var connectStr_erp = LANTAVIAHelper.GetConfigString()["LorriNorErpUrl"] + @"/BasicAssistingService/FromWeMec/APIItemToMES";
+                    var itemUrl = LANTAVIAHelper.GetConfigString()["LorriNorErpUrl"] + @"/BasicAssistingService/FromWeMec/APIItemToMES";
 
 
 
 
                     // ResultData
-                    var Result4Item = HttpHelper.HttpClientPost<LorriNorResult<List<ItemDto>>>(connectStr_erp, data, null, "application/json", ResultToken.access_token, "").Result;
+                    var Result4Item = HttpHelper.HttpClientPost<LorriNorResult<List<ItemDto>>>(itemUrl, data, null, "application/json", ResultToken.access_token, "").Result;
 
 
 
