@@ -43,10 +43,10 @@ namespace BrilaTro.FromERP
             try
             {
                 string strConn = LANTAVIAHelper.GetConnectString();
-                string className = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
 
-                DataTable dtIce = LANTAVIAHelper.GetERPDB(strConn);
-                foreach (DataRow dr in dtIce.Rows)
+                DataTable tenantTable = LANTAVIAHelper.GetERPDB(strConn);
+                foreach (DataRow dr in tenantTable.Rows)
                 {
                     try
                     {
@@ -54,7 +54,7 @@ namespace BrilaTro.FromERP
                     DateTime beginTime = new DateTime(2000, 1, 1, 0, 0, 0);
                     DateTime endTime = DateTime.Now; //正式使用的代码 用此代码
 
-                    string erpDBConn = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string TenantId = dr["TenantId"].ToString();
                     string tenantCode = dr["TenantCode"].ToString();
                     string erpid = dr["ErpID"].ToString();
@@ -62,7 +62,7 @@ namespace BrilaTro.FromERP
 
                     string monitorName = this.GetType().Name + tenantCode;
 
-                    erpDBConn = string.Format(erpDBConn, TenantId);
+                    erpDb = string.Format(erpDb, TenantId);
 
 
                     string sql = $"  SELECT top 1 ModifyDate FROM ICSERPTime where ClassName='{monitorName.Replace("'", "''")}'";
