@@ -38,7 +38,7 @@ namespace BrilaTro.FromERP.U8
                 string erpConnstr = LANTAVIAHelper.GetConnectString();
                 string myNameSpace = this.GetType().Namespace;
                 DataTable dt = LANTAVIAHelper.GetERPDB(erpConnstr);//获取ERP账套库
-                string[] workpoint_ERPDB = LANTAVIAHelper.GetConfigString()["Workpoint_ERPDB"].Split(',').ToList<string>().ToList<string>().ToArray();
+                string[] workpoint_ERPDB = LANTAVIAHelper.GetConfigString()["Workpoint_ERPDB"].Split(',');
                 List<WorkpointERPDBLink> workpointERPDBLinkList = new List<WorkpointERPDBLink>();
 
                 foreach (var item in workpoint_ERPDB)

@@ -58,7 +58,7 @@ namespace BrilaTro.FromERP.U8
 
                     string sqlMaxTime = @"  SELECT top 1 ModifyDate FROM ICSERPTime where ClassName='" + className.Replace("'", "''") + "'";
 
-                    DateTime? oldMaxTime = (DateTime?)ConvertExt.ToDateOrNull(LANTAVIAHelper.ExecuteScalar(configConnStr, sqlMaxTime));
+                    DateTime? oldMaxTime = ConvertExt.ToDateOrNull(LANTAVIAHelper.ExecuteScalar(configConnStr, sqlMaxTime));
                     if (oldMaxTime == null)
                         oldMaxTime = minTime;
 

@@ -587,7 +587,7 @@ namespace NFine.Data.Extensions
                 }
                 finally
                 {
-                    if (conn.State != 0)
+                    if (conn.State != ConnectionState.Closed)
                     {
                         conn.Close();
                         conn.Dispose();
