@@ -233,7 +233,6 @@ namespace BrilaTro.FromERP.U8
             // Used only as the database prefix of the staging table name in the delete statements.
             string CESCConnectString = YSHepler.GetCESCConnectString();
 
-            string J = GuId();
             string mesConnStr = LANTAVIAHelper.GetConnectString();//获取MES数据库连接字符串
                 String NameSpace = this.GetType().Namespace;//获取执行类所在空间名称
                 // Captured once before the tenant loop, so every tenant's closing batch records
