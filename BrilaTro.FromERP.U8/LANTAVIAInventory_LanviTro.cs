@@ -75,10 +75,10 @@ namespace BrilaTro.FromERP.U8
             {
                 string YSFThost = YSHepler.GetCESCConnectString();
                 string uri = "";
-                string toekn = "";
+                string token = "";
 
 
-                toekn = YSHepler.GetToken();
+                token = YSHepler.GetToken();
                 uri = YSHepler.GetSELECTURL();
                 Dictionary<string, string> parameters = new Dictionary<string, string>();
                 string lantaviaConnectString = LANTAVIAHelper.GetConnectString();
@@ -107,7 +107,7 @@ namespace BrilaTro.FromERP.U8
                             });
                             requestBody = "[" + requestBody + "]";
                             //查询标准产品详情
-                            JObject jsoN = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/digitalModel/product/batchdetailnew?access_token=" + toekn, requestBody, "", "POST"));
+                            JObject jsoN = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/digitalModel/product/batchdetailnew?access_token=" + token, requestBody, "", "POST"));
                             if (jsoN["code"].ToString() == "200")
                             {
                                 string message = jsoN["message"]?.ToString();
