@@ -44,24 +44,24 @@ namespace BrilaTro.FromERP.U8
                     try
                     {
 
-                    string get = "";
+                    string extensionColumns = "";
                     DataTable LANTAVIAOtherOut = LANTAVIAHelper.GetConfigStr(strConn, "LANTAVIAOtherOut", erpItem["TenantId"].ToString());
                     foreach (DataRow row in LANTAVIAOtherOut.Rows)
                     {
                         if (row["ERPColumn"].ToString() == "")
-                        { get = get + ",'' AS " + row["WMSColumn"].ToString(); }
+                        { extensionColumns = extensionColumns + ",'' AS " + row["WMSColumn"].ToString(); }
                         else
                         {
-                            get = get + "," + row["ERPColumn"].ToString() + " AS " + row["WMSColumn"].ToString();
+                            extensionColumns = extensionColumns + "," + row["ERPColumn"].ToString() + " AS " + row["WMSColumn"].ToString();
                         }
                     }
 
-                    string strConn1 = LANTAVIAHelper.GetConfigString()["ERPDB"]; //U9库链接
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"]; //U9库链接
                     string TenantId = erpItem["TenantId"].ToString();//租户ID
                     string TenantCode = erpItem["TenantCode"].ToString();
-                    string ERPDB = erpItem["ErpID"].ToString();
+                    string erpId = erpItem["ErpID"].ToString();
                     string key = this.GetType().Name + TenantCode;
-                    strConn1 = string.Format(strConn1, TenantId);
+                    erpDb = string.Format(erpDb, TenantId);
                     //核心
                     string sql = @"  
 
@@ -224,7 +224,7 @@ namespace BrilaTro.FromERP.U8
 
                     sql += " DROP TABLE #TempPick";
                     sql += "  DROP TABLE #TempExtension   DROP TABLE #tableLANTAVIAOtherOut";
-                    sql = string.Format(sql, TenantId, strConn1, get, ERPDB);
+                    sql = string.Format(sql, TenantId, erpDb, extensionColumns, erpId);
 
                     LANTAVIAHelper.ExecuteDate(strConn, sql);
                     }
