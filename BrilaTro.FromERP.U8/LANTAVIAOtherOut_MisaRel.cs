@@ -36,7 +36,7 @@ namespace BrilaTro.FromERP.U8
             try
             {
                 string connectString = LANTAVIAHelper.GetConnectString();
-                string aa = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
 
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(connectString).Rows)
                 {
@@ -91,7 +91,7 @@ namespace BrilaTro.FromERP.U8
                                 from  #TempPick
                                         IF NOT EXISTS(SELECT * FROM #TempPick)
                                         RETURN";
-                    sSql = LANTAVIAHelper.Time(aa, key, TenantId, sSql, "#TempPick");
+                    sSql = LANTAVIAHelper.Time(nameSpace, key, TenantId, sSql, "#TempPick");
                     Dictionary<string, string> dic = new Dictionary<string, string>();
 
                     dic.Add("ID", "NEWID()");
