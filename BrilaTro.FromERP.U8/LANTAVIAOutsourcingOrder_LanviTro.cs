@@ -77,11 +77,11 @@ namespace BrilaTro.FromERP.U8
 
 
 
-                string status = "";
+                string selectUrl = "";
                 string token = "";
                 token = YSHepler.GetToken();
 
-                status = YSHepler.GetSELECTURL();
+                selectUrl = YSHepler.GetSELECTURL();
                 Dictionary<string, string> head = new Dictionary<string, string>();
 
                 string connString = LANTAVIAHelper.GetConnectString();
@@ -91,11 +91,11 @@ namespace BrilaTro.FromERP.U8
 
                 foreach (DataRow dr in ERPTable.Rows)
                 {
-                    string connstr = dr["ErpCode"].ToString();
+                    string orgCode = dr["ErpCode"].ToString();
                     string ERPID = dr["ErpID"].ToString();
                     string TenantId = dr["TenantId"].ToString();
 
-                    string Getcommand = @"SELECT * FROM " + YSCONN + @".DBO.ICSMESOutsourcingOrderList WHERE OrgCode='" + connstr + @"' and isin=0";
+                    string Getcommand = @"SELECT * FROM " + YSCONN + @".DBO.ICSMESOutsourcingOrderList WHERE OrgCode='" + orgCode + @"' and isin=0";
                     DataTable getICSMESOutsourcingOrderListTable = LANTAVIAHelper.ExecuteTable(connString, Getcommand);
                     if (getICSMESOutsourcingOrderListTable != null && getICSMESOutsourcingOrderListTable.Rows.Count > 0)
                     {
@@ -105,7 +105,7 @@ namespace BrilaTro.FromERP.U8
                           {
                             string YSID = item["YSID"].ToString();
                             Thread.Sleep(200);
-                            string purchaseorderinfo = YSHepler.PostByTokenGet(status + "/yonbip/mfg/subcontractorder/detail?access_token=" + token + @"&id=" + YSID, head, "");
+                            string purchaseorderinfo = YSHepler.PostByTokenGet(selectUrl + "/yonbip/mfg/subcontractorder/detail?access_token=" + token + @"&id=" + YSID, head, "");
                             JObject jdata = JObject.Parse(purchaseorderinfo);
                             if (jdata["code"].ToString() == "200")
                             {
@@ -183,16 +183,16 @@ select id
 
 ";
                                     Getcommand += @" DROP TABLE #TempINV ";
-                                    Getcommand = selectText + string.Format(Getcommand, connstr);
+                                    Getcommand = selectText + string.Format(Getcommand, orgCode);
                                     LANTAVIAHelper.ExecuteDate(connString, Getcommand);
                                 }
-                                Getcommand = @" update " + YSCONN + @".DBO.ICSMESOutsourcingOrderList set isin=1 WHERE OrgCode='" + connstr + @"' and ysid='" + SqlText(YSID) + @"' ";
+                                Getcommand = @" update " + YSCONN + @".DBO.ICSMESOutsourcingOrderList set isin=1 WHERE OrgCode='" + orgCode + @"' and ysid='" + SqlText(YSID) + @"' ";
                                 LANTAVIAHelper.ExecuteDate(connString, Getcommand);
                                 continue;
                             }
                             else
                             {
-                                Getcommand = @" update " + YSCONN + @".DBO.ICSMESOutsourcingOrderList set isin=1,MSG='" + SqlText(jdata["message"].ToString()) + @"' WHERE OrgCode='" + connstr + @"' and ysid='" + SqlText(YSID) + @"' ";
+                                Getcommand = @" update " + YSCONN + @".DBO.ICSMESOutsourcingOrderList set isin=1,MSG='" + SqlText(jdata["message"].ToString()) + @"' WHERE OrgCode='" + orgCode + @"' and ysid='" + SqlText(YSID) + @"' ";
                                 LANTAVIAHelper.ExecuteDate(connString, Getcommand);
                             }
                           }
