@@ -152,11 +152,11 @@ namespace BrilaTro.FromERP.U8
 
 
                     string ActionURL = "";
-                    string ReturnString = "";
+                    string token = "";
                     List<string> geturl = new List<string>();
 
 
-                    ReturnString = YSHepler.GetToken();
+                    token = YSHepler.GetToken();
                     ActionURL = YSHepler.GetSELECTURL();
 
                     string LastTime = YSHepler.GetlastTime(connectString2, TXTCLASS, TXTOG, ErpCode, TenantId, "", "#TempINV").Rows[0]["DateTime"].ToString();
@@ -169,7 +169,7 @@ namespace BrilaTro.FromERP.U8
                     ORG.code = ORGCode;
                     string Json = JsonConvert.SerializeObject(ORG);
 
-                    JObject ja = JObject.Parse(YSHepler.HttpPost(ActionURL + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + ReturnString, Json, "", "POST"));
+                    JObject ja = JObject.Parse(YSHepler.HttpPost(ActionURL + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + token, Json, "", "POST"));
                     if (ja["code"].ToString() == "200")
                     {
                         OrgId = ja["data"][0]["orgId"].ToString();
@@ -201,7 +201,7 @@ namespace BrilaTro.FromERP.U8
                     Re.queryOrders = DYSlss;
                     string Json1 = JsonConvert.SerializeObject(Re);
 
-                    JObject ja1 = JObject.Parse(YSHepler.HttpPost(ActionURL + "/yonbip/mfg/subcontractorder/list?access_token=" + ReturnString, Json1, "", "POST"));
+                    JObject ja1 = JObject.Parse(YSHepler.HttpPost(ActionURL + "/yonbip/mfg/subcontractorder/list?access_token=" + token, Json1, "", "POST"));
 
 
                     string strsql;
@@ -223,7 +223,7 @@ namespace BrilaTro.FromERP.U8
                             {
                                 Re.pageIndex = tp;
                                 Json1 = JsonConvert.SerializeObject(Re);
-                                ja1 = JObject.Parse(YSHepler.HttpPost(ActionURL + "/yonbip/mfg/subcontractorder/list?access_token=" + ReturnString, Json1, "", "POST"));
+                                ja1 = JObject.Parse(YSHepler.HttpPost(ActionURL + "/yonbip/mfg/subcontractorder/list?access_token=" + token, Json1, "", "POST"));
                                 if (ja1["code"].ToString() == "200")
                                 {
 
