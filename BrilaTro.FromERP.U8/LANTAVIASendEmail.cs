@@ -33,14 +33,14 @@ namespace BrilaTro.FromERP.U8
         }
         public void Execute()
         {
-            string sql1 = LANTAVIAHelper.GetConfigString()["ERPDB"];
+            string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
             string ConnectionString = LANTAVIAHelper.GetConnectString();
             string miJobName = GetType().Namespace;
             foreach (DataRow dr in LANTAVIAHelper.GetERPDB(ConnectionString).Rows)
             {
                 string TenantId = dr["WorkPointCode"].ToString();
                 string _mstrJobKey = GetType().Name + TenantId; ;
-                sql1 = string.Format(sql1, TenantId);
+                erpDb = string.Format(erpDb, TenantId);
 
                 #region 发送交货单到货提醒
                 string sql = @"SELECT  a.ASNID, a.STNO,a.VENDORCODE,b.cVenName AS VENDORNAME,a.Auditor,CONVERT(NVARCHAR(50),a.CREATETIME,23) as CREATETIME,
