@@ -34,7 +34,7 @@ namespace BrilaTro.FromERP.U8
             try
             {
                 string ConnectString = LANTAVIAHelper.GetConnectString();
-                string DBName = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 DataTable dt = LANTAVIAHelper.GetERPDB(ConnectString);
                 foreach (DataRow dr in dt.Rows)
                 {
@@ -129,7 +129,7 @@ namespace BrilaTro.FromERP.U8
                                 from  #TempTrans
                                         IF NOT EXISTS(SELECT * FROM #TempTrans)
                                         RETURN";
-                    sql = LANTAVIAHelper.Time(DBName, ExecJobName, TenantId, sql, "#TempTrans");
+                    sql = LANTAVIAHelper.Time(nameSpace, ExecJobName, TenantId, sql, "#TempTrans");
                     // 插入辅助项
                     var Field2 = new System.Collections.Generic.Dictionary<string, string>();
 
