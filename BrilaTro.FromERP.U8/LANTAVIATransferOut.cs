@@ -39,21 +39,21 @@ namespace BrilaTro.FromERP.U8
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(ConnectionString).Rows)
                 {
                     #region ===调出单===
-                    string icc = "";
+                    string extensionColumns = "";
                     DataTable dt4 = LANTAVIAHelper.GetConfigStr(ConnectionString, "LANTAVIATransfer", dr["TenantId"].ToString());
                     foreach (DataRow dr1 in dt4.Rows)
                     {
                         if (dr1["ERPColumn"].ToString() == "")
                         {
-                            icc += ",'' AS " + dr1["WMSColumn"].ToString();
+                            extensionColumns += ",'' AS " + dr1["WMSColumn"].ToString();
                         }
                         else
                         {
-                            icc += "," + dr1["ERPColumn"].ToString() + " AS " + dr1["WMSColumn"].ToString();
+                            extensionColumns += "," + dr1["ERPColumn"].ToString() + " AS " + dr1["WMSColumn"].ToString();
                         }
                     }
 
-                    string sql1 = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string TenantId = dr["TenantId"].ToString();
 
 
@@ -61,7 +61,7 @@ namespace BrilaTro.FromERP.U8
 
                     string ErpId = dr["ErpID"].ToString();
                     string _mstrJobKey = GetType().Name + TenantCode;
-                    sql1 = string.Format(sql1, TenantId);
+                    erpDb = string.Format(erpDb, TenantId);
 
                     #region 同步调出单
                     string sql = @"
@@ -225,7 +225,7 @@ namespace BrilaTro.FromERP.U8
 
                     sql += "  DROP TABLE #TempExtension" +
                                                       "  DROP TABLE #tableLANTAVIATransfer";
-                    sql = string.Format(sql, TenantId, sql1, icc, ErpId);
+                    sql = string.Format(sql, TenantId, erpDb, extensionColumns, ErpId);
 
                     LANTAVIAHelper.ExecuteDate(ConnectionString, sql);
 
