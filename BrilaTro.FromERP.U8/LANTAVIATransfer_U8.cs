@@ -35,14 +35,14 @@ namespace BrilaTro.FromERP.U8
         {
             try
             {
-                string P_SERVICENAME = LANTAVIAHelper.GetConnectString();
-                string P_CONFIGKEY = this.GetType().Namespace;
+                string connectString = LANTAVIAHelper.GetConnectString();
+                string nameSpace = this.GetType().Namespace;
                 //查询多个数据库infor
-                DataTable erpDB = LANTAVIAHelper.GetERPDB(P_SERVICENAME);
+                DataTable erpDB = LANTAVIAHelper.GetERPDB(connectString);
                 foreach (DataRow item in erpDB.Rows)
                 {
                     string addCol = "";
-                    DataTable dt = LANTAVIAHelper.GetConfigStr(P_SERVICENAME, "LANTAVIATransfer", item["TenantId"].ToString());
+                    DataTable dt = LANTAVIAHelper.GetConfigStr(connectString, "LANTAVIATransfer", item["TenantId"].ToString());
                     foreach (DataRow dtItem in dt.Rows)
                     {
                         if (dtItem["ERPColumn"].ToString() == "")
@@ -64,7 +64,7 @@ namespace BrilaTro.FromERP.U8
                     string erpid = item["ErpID"].ToString();
 
                     //转储方式3：直接指定数据库
-                    string DBName = this.GetType().Name + tenantCode;
+                    string jobName = this.GetType().Name + tenantCode;
                     erpName = String.Format(erpName, TenantID);
 
                     string viewCmd = @"
@@ -111,7 +111,7 @@ namespace BrilaTro.FromERP.U8
                                 from  #TempTrans
                                         IF NOT EXISTS(SELECT * FROM #TempTrans)
                                         RETURN";
-                    viewCmd = LANTAVIAHelper.Time(P_CONFIGKEY, DBName, TenantID, viewCmd, "#TempTrans");
+                    viewCmd = LANTAVIAHelper.Time(nameSpace, jobName, TenantID, viewCmd, "#TempTrans");
                     Dictionary<string, string> colExten = new Dictionary<string, string>();
                     colExten.Add("BatchCode", "a.cBatch");
                     colExten.Add("version", "a.version");
@@ -212,7 +212,7 @@ namespace BrilaTro.FromERP.U8
                     viewCmd += "DROP TABLE #TempTrans";
                     viewCmd += "  DROP TABLE #TempExtension  DROP TABLE #tableLANTAVIATransfer";
                     viewCmd = String.Format(viewCmd, TenantID, erpName, addCol, erpid);
-                    LANTAVIAHelper.ExecuteDate(P_SERVICENAME, viewCmd);
+                    LANTAVIAHelper.ExecuteDate(connectString, viewCmd);
                 }
             }
             catch (Exception ex)
