@@ -36,7 +36,7 @@ namespace BrilaTro.FromERP.U8
             string sql = "";
             try
             {
-                string defaultStoreID = YSHepler.GetCESCConnectString();
+                string cescDb = YSHepler.GetCESCConnectString();
 
                 string connectstring = LANTAVIAHelper.GetConnectString();
 
@@ -58,7 +58,7 @@ namespace BrilaTro.FromERP.U8
                     a.NAME UserName ,
                     getdate() MTIME
                     INTO #TempUser
-                    FROM " + defaultStoreID + @".DBO.ICSMESUserList  a with (nolock) 
+                    FROM " + cescDb + @".DBO.ICSMESUserList  a with (nolock) 
                     LEFT join AbpUsers b with (nolock) on  a.CODE=b.UserName --and a.OrgCode=b.TenantId
                     WHERE A.Org='" + ERPID + @"'
 
