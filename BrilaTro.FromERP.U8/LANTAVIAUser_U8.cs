@@ -50,16 +50,16 @@ namespace BrilaTro.FromERP.U8
             string AppID = "<APP_ID>";
             try
             {
-                string P_SERVICENAME = LANTAVIAHelper.GetConnectString();
-                string P_CONFIGKEY = this.GetType().Namespace;
+                string connectString = LANTAVIAHelper.GetConnectString();
+                string nameSpace = this.GetType().Namespace;
                 //查询多个数据库infor
-                DataTable erpDB = LANTAVIAHelper.GetERPDB(P_SERVICENAME);
+                DataTable erpDB = LANTAVIAHelper.GetERPDB(connectString);
                 foreach (DataRow item in erpDB.Rows)
                 {
                     try
                     {
                     string addCol = "";
-                    DataTable dt = LANTAVIAHelper.GetConfigStr(P_SERVICENAME, "Sys_SRM_User", item["TenantId"].ToString());
+                    DataTable dt = LANTAVIAHelper.GetConfigStr(connectString, "Sys_SRM_User", item["TenantId"].ToString());
                     foreach (DataRow dtItem in dt.Rows)
                     {
                         if (dtItem["ERPColumn"].ToString() == "")
@@ -78,7 +78,7 @@ namespace BrilaTro.FromERP.U8
                     string erpid = item["ErpID"].ToString();
 
                     //转储方式3：直接指定数据库
-                    string DBName = this.GetType().Name + tenantCode;
+                    string jobName = this.GetType().Name + tenantCode;
                     erpName = String.Format(erpName, TenantID);
 
                     #region 注册获取许可，获取Token,获取活动列表
@@ -92,10 +92,10 @@ namespace BrilaTro.FromERP.U8
                         throw new Exception("获取泛微注册许可失败,异常原因：" + getregisterr.msg);
                     }
 
-                    GetRegistSuccModel getregisterrsccuess = new GetRegistSuccModel();
-                    getregisterrsccuess = JsonConvert.DeserializeObject<GetRegistSuccModel>(returnValue);
-                    string secret = getregisterrsccuess.secret;
-                    string spk = RSAPublicKey(getregisterrsccuess.spk);
+                    GetRegistSuccModel registSuccess = new GetRegistSuccModel();
+                    registSuccess = JsonConvert.DeserializeObject<GetRegistSuccModel>(returnValue);
+                    string secret = registSuccess.secret;
+                    string spk = RSAPublicKey(registSuccess.spk);
                     rSACrypto.FromXmlString(spk);
                     string Secret = Convert.ToBase64String(rSACrypto.Encrypt(Encoding.Default.GetBytes(secret), false));
                     string returnData = PostForToken(uriDevice, "", Secret, AppID);
@@ -177,7 +177,7 @@ namespace BrilaTro.FromERP.U8
                     sb.AppendLine(@"WHERE src.modified >= @LastTime");
 
                     string cmd = sb.ToString();
-                    cmd = LANTAVIAHelper.Time(P_CONFIGKEY, DBName, TenantID, cmd, "#TempUser");
+                    cmd = LANTAVIAHelper.Time(nameSpace, jobName, TenantID, cmd, "#TempUser");
                     cmd += @"--删除数据
                                 --DELETE Sys_SRM_User  where F_Account NOT IN (SELECT cPsn_Num FROM {1}.dbo.[hr_hi_person])and Sys_SRM_User.F_Account<>'admin'
 
@@ -239,7 +239,7 @@ namespace BrilaTro.FromERP.U8
                     cmd += @" DROP TABLE #TempUser ";
 
                     cmd = String.Format(cmd, TenantID, erpName, addCol, erpid);
-                    LANTAVIAHelper.ExecuteDate(P_SERVICENAME, cmd);
+                    LANTAVIAHelper.ExecuteDate(connectString, cmd);
                     #endregion 
                     }
                     catch (Exception ex)
