@@ -38,7 +38,7 @@ namespace BrilaTro.FromERP.U8
                 string ConStrCom;
                 ConStrCom = LANTAVIAHelper.GetConnectString();
 
-                string PageDB = LANTAVIAHelper.GetConfigString()["ComDB"];
+                string ComDB = LANTAVIAHelper.GetConfigString()["ComDB"];
                 string MidDB = LANTAVIAHelper.GetConfigString()["MidDB"];
                 string sqlrh = "Select * from {0}.dbo.FAT where Status is null and isnull(ProcessingStatus,'0') ='0'";
                 sqlrh = string.Format(sqlrh, MidDB);
@@ -53,12 +53,12 @@ namespace BrilaTro.FromERP.U8
                             from {0}.dbo.FAT a
                             left join {1}.dbo.FAT b on a.FATID = b.FATID
                             where b.FATID is null and a.Status is null";
-                    sqlrh = string.Format(sqlrh, MidDB, PageDB);
+                    sqlrh = string.Format(sqlrh, MidDB, ComDB);
                     LANTAVIAHelper.ExecuteDateNonQuery(ConStrCom, sqlrh);
 
                     sqlrh = @"  update a set Status='Y' from {0}.dbo.FAT a where a.Status is null and isnull(a.ProcessingStatus,'0') ='0'
                             and exists (select 1 from {1}.dbo.FAT b where b.FATID = a.FATID)";
-                    sqlrh = string.Format(sqlrh, MidDB, PageDB);
+                    sqlrh = string.Format(sqlrh, MidDB, ComDB);
                     LANTAVIAHelper.ExecuteDateNonQuery(ConStrCom, sqlrh);
                 }
             }
