@@ -44,11 +44,11 @@ namespace BrilaTro.FromERP.U8
                 string taskName = GetType().Namespace;
 
 
-                List<string> lstFigureType = LANTAVIAHelper.GetConfigString()["Workpoint_ERPDB"].Split(',').ToList();
+                List<string> workpointErpDbs = LANTAVIAHelper.GetConfigString()["Workpoint_ERPDB"].Split(',').ToList();
 
                 List<WorkpointERPDBLink> ErpLst = new List<WorkpointERPDBLink>();
 
-                foreach (string item in lstFigureType)
+                foreach (string item in workpointErpDbs)
                 {
                     if (item.Split('|') != null && item.Split('|').Count() > 1)
                     {
@@ -69,13 +69,13 @@ namespace BrilaTro.FromERP.U8
                     string erpID = dr["ErpID"].ToString();
                     string jobName = GetType().Name + tenantCode;
 
-                    WorkpointERPDBLink ERPDB = ErpLst.FindLast(a => a.Workpoint == tenantCode);
+                    WorkpointERPDBLink erpDbLink = ErpLst.FindLast(a => a.Workpoint == tenantCode);
 
-                    if (ERPDB == null)
+                    if (erpDbLink == null)
                     {
                         continue;
                     }
-                    string erpDB = ERPDB.ERPDB;
+                    string erpDB = erpDbLink.ERPDB;
                     string cmd = @" select a.cInvCCode as ItemMainCategoryCode
                                 ,a.cInvCName as ItemMainCategoryName
                                 ,'' as ItemMainCategoryDesc
