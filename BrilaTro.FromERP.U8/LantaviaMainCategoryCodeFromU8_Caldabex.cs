@@ -60,12 +60,12 @@ namespace BrilaTro.FromERP.U8
 
 
                     //同步U8产品类别
-                    DataTable ItemC = LANTAVIAHelper.GetERPDB(con);
-                foreach (DataRow row in ItemC.Rows)
+                    DataTable tenantTable = LANTAVIAHelper.GetERPDB(con);
+                foreach (DataRow row in tenantTable.Rows)
                 {
                     string tenantid = row["TenantId"].ToString();
                     string TenantCode = row["TenantCode"].ToString();
-                    string TendtOrg = row["ErpID"].ToString();
+                    string erpId = row["ErpID"].ToString();
                     string JobName = GetType().Name + TenantCode;
 
 
@@ -97,7 +97,7 @@ namespace BrilaTro.FromERP.U8
                                    IF NOT EXISTS(SELECT * FROM #TempItemCategory)
                             RETURN";
 
-                    Sql=string.Format (Sql, TendtOrg, TenantERP);
+                    Sql=string.Format (Sql, erpId, TenantERP);
 
                     Sql = LANTAVIAHelper.Time(NameSpace, JobName, tenantid, Sql, "#TempItemCategory");
                     
@@ -133,7 +133,7 @@ namespace BrilaTro.FromERP.U8
 
                     Sql += " DROP TABLE #TempItemCategory  DROP TABLE #tableItemCategory ";
 
-                    Sql = string.Format(Sql, tenantid, TenantERP, TendtOrg);
+                    Sql = string.Format(Sql, tenantid, TenantERP, erpId);
 
 
 
