@@ -86,13 +86,13 @@ namespace BrilaTro.FromERP.U8
                     configString = string.Format(configString, ERPCODE);
                     
                     string uri = "";
-                    string toekn = "";
+                    string token = "";
 
 
-                    toekn = YSHepler.GetToken();
+                    token = YSHepler.GetToken();
                     uri = YSHepler.GetSELECTURL();
                     Dictionary<string, string> parameters = new Dictionary<string, string>();
-                    string ORG = "";
+                    string orgId = "";
                     //查询组织
                     ORG YSorg = new ORG();
                     YSorg.includeDisabled = true;
@@ -100,28 +100,28 @@ namespace BrilaTro.FromERP.U8
                     codes[0] = ERPCODE;
                     YSorg.code = codes;
                     string ser = JsonConvert.SerializeObject(YSorg);
-                    JObject jsoN11 = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + toekn, ser, "", "POST"));
+                    JObject jsoN11 = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + token, ser, "", "POST"));
                     if (jsoN11["code"].ToString() == "200")
                     {
-                        ORG = jsoN11["data"][0]["orgId"].ToString();
+                        orgId = jsoN11["data"][0]["orgId"].ToString();
                     }
 
                     List<DYSs> DYSSS = new List<DYSs>();
-                    string oxq = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    string endTimeTicks = YSHepler.GetlastTime(lantaviaConnectString, nameSpace, KEY, ERPCODE, TenantId, "", "#TempItemCategory").Rows[0]["DateTime"].ToString();
+                    string endTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    string lastTime = YSHepler.GetlastTime(lantaviaConnectString, nameSpace, KEY, ERPCODE, TenantId, "", "#TempItemCategory").Rows[0]["DateTime"].ToString();
                     DYS D = new DYS();
                     D.pageSize = 500;
                     D.pageIndex = 1;
-                    D.beginTime = Convert.ToDateTime(endTimeTicks).ToString("yyyy-MM-dd HH:mm:ss");
-                    D.endTime = oxq;
-                    D.orgId = ORG;
+                    D.beginTime = Convert.ToDateTime(lastTime).ToString("yyyy-MM-dd HH:mm:ss");
+                    D.endTime = endTime;
+                    D.orgId = orgId;
                     D.orgCode = ERPCODE;
 
                     string jso = JsonConvert.SerializeObject(D);
-                    string ZJF = YSHepler.HttpPost(uri + "/yonbip/digitalModel/managementclass/newtree?access_token=" + toekn, jso, "", "POST");
+                    string listResponse = YSHepler.HttpPost(uri + "/yonbip/digitalModel/managementclass/newtree?access_token=" + token, jso, "", "POST");
                     string sql = "";
 
-                    JObject jsoN1 = JObject.Parse(ZJF.ToString());
+                    JObject jsoN1 = JObject.Parse(listResponse);
                     if (jsoN1["code"].ToString() == "200")
                     {
                         
@@ -132,16 +132,16 @@ namespace BrilaTro.FromERP.U8
                             
                             string ID = r["id"]?.ToString();
 
-                            string parentCode = r["code"]?.ToString();
+                            string categoryCode = r["code"]?.ToString();
 
-                            string parentName = r["name"]?["simplifiedName"]?.ToString();
+                            string categoryName = r["name"]?["simplifiedName"]?.ToString();
 
-                            string pCode = r["parentCode"]?.ToString();
-                            sql = @"select '" + SqlFormatValue(parentCode) + @"' as ItemMainCategoryCode
-                                    ,'" + SqlFormatValue(parentName) + @"' as ItemMainCategoryName
+                            string parentCode = r["parentCode"]?.ToString();
+                            sql = @"select '" + SqlFormatValue(categoryCode) + @"' as ItemMainCategoryCode
+                                    ,'" + SqlFormatValue(categoryName) + @"' as ItemMainCategoryName
                                     ,'' as ItemMainCategoryDesc
                                     ,getdate()  MTime
-                                    ,'" + SqlFormatValue(pCode) + @"' parentCode
+                                    ,'" + SqlFormatValue(parentCode) + @"' parentCode
                                     ,'" + TenantId + @"' TenantId
                                       INTO #TempItemCategory
 
