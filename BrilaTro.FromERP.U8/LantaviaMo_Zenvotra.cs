@@ -43,7 +43,7 @@ namespace BrilaTro.FromERP.U8
                 {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string TenantId = dr["TenantId"].ToString(), TenantCode = dr["TenantCode"].ToString(), ErpOrg = dr["ErpID"].ToString();
-                    string varchar = this.GetType().Name + TenantCode;//获取每个租户名称
+                    string jobName = this.GetType().Name + TenantCode;//获取每个租户名称
                     ERPDB = string.Format(ERPDB, TenantId);
 
                     string strsql = @"
@@ -146,7 +146,7 @@ else Convert(varchar(10),a.ActualCompleteDate,120 ) end as ActualCompleteDate
 										end";
 
                     strsql = string.Format(strsql, ErpOrg, ERPDB);
-                    strsql = LANTAVIAHelper.Time(curNameSpace, varchar, TenantId, strsql, "#TempMO");
+                    strsql = LANTAVIAHelper.Time(curNameSpace, jobName, TenantId, strsql, "#TempMO");
 
                     strsql += @"--删除数据
                               --  DELETE ICSMO WHERE MODetailID NOT IN (SELECT CAST(MoDId AS VARCHAR) FROM {1}.dbo.[mom_orderdetail])
