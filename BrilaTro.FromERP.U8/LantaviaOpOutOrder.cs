@@ -34,21 +34,21 @@ namespace BrilaTro.FromERP.U8
             try
             {
 
-                string s = LANTAVIAHelper.GetConnectString();
+                string connectString = LANTAVIAHelper.GetConnectString();
                 string nameSpace = this.GetType().Namespace;
 
 
 
-                DataTable tenantId = LANTAVIAHelper.GetERPDB(s);
+                DataTable tenantTable = LANTAVIAHelper.GetERPDB(connectString);
 
-                foreach (DataRow dr in tenantId.Rows)
+                foreach (DataRow dr in tenantTable.Rows)
                 {
-                    string erpii_name = LANTAVIAHelper.GetConfigString()["ERPDB"];
-                    string tenantId2 = dr["TenantId"].ToString();
+                    string erpDb = LANTAVIAHelper.GetConfigString()["ERPDB"];
+                    string tenantId = dr["TenantId"].ToString();
                     string tenantCode = dr["TenantCode"].ToString();
                     string erpId = dr["ErpID"].ToString();
                     string className = this.GetType().Name + tenantCode;
-                    string ModifyDate = LANTAVIAHelper.GetTime(s, nameSpace, className, tenantId2).ToStringBz();
+                    string ModifyDate = LANTAVIAHelper.GetTime(connectString, nameSpace, className, tenantId).ToStringBz();
                   string sql = @"
 declare @RouteModifiedTime DateTime2='{1}';
 
@@ -282,9 +282,9 @@ and b.DocNo is not null
 
 
 
-                    sql = string.Format(sql, erpId, ModifyDate, erpii_name, nameSpace, className, tenantId2);
+                    sql = string.Format(sql, erpId, ModifyDate, erpDb, nameSpace, className, tenantId);
                     log.Info("开始同步工序委外订单,订单明细");
-                    LANTAVIAHelper.ExecuteDate(s, sql);
+                    LANTAVIAHelper.ExecuteDate(connectString, sql);
                     log.Info("结束同步工序委外订单,订单明细");
                 }
             }
