@@ -51,9 +51,9 @@ namespace BrilaTro.FromERP.U8
                     string erpConnectstring = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string tenantid = row["TenantId"].ToString();
                     string tenantcode = row["TenantCode"].ToString();
-                    string warehous = row["ErpID"].ToString();
-                    string stockJob = this.GetType().Name + tenantcode;
-                    DateTime _time = LANTAVIAHelper.GetTime(sqlconnectstring, class_name, stockJob, tenantid);
+                    string erpId = row["ErpID"].ToString();
+                    string jobName = this.GetType().Name + tenantcode;
+                    DateTime _time = LANTAVIAHelper.GetTime(sqlconnectstring, class_name, jobName, tenantid);
                     string optime = _time.AddMinutes(-2).ToStringBz();
                     string sql = @"select DISTINCT   ITEM.Code+'_'+RoutingVersionCode+'_'+cast(AlternateType as nvarchar) AS ROUTECODE,
                                     ITEM.Code ItemCode,
@@ -84,16 +84,16 @@ namespace BrilaTro.FromERP.U8
                                     order by 1,2,3,4
  
                                     ";
-                    sql = string.Format(sql, warehous, optime, erpConnectstring);
-                    DataTable dr = LANTAVIAHelper.ExecuteTable(sqlconnectstring, sql);
-                    if (dr.Rows.Count <= 0)
+                    sql = string.Format(sql, erpId, optime, erpConnectstring);
+                    DataTable routeTable = LANTAVIAHelper.ExecuteTable(sqlconnectstring, sql);
+                    if (routeTable.Rows.Count <= 0)
                     {
                         log.Info("未查询到工艺路线数据,同步结束");
                         continue;
                     }
                     string opsql = @"     ";
                     int count = 0;
-                    List<OpResRow<string, string, string, string, string, string, string, string>> opObj = dr.AsEnumerable().Select(a => new OpResRow<string, string, string, string, string,string,string,string>(SqlText(a["ROUTECODE"]), SqlText(a["ItemCode"]), SqlText(NPinyin.Pinyin.GetPinyin(a["Opcode"].ToString()).Replace(" ", "")), SqlText(a["rescode"]), SqlText(a["resname"]), SqlText(a["TotalResUsage"]), SqlText(a["Sequence"]), SqlText(a["Priority"]))).ToList();
+                    List<OpResRow<string, string, string, string, string, string, string, string>> opObj = routeTable.AsEnumerable().Select(a => new OpResRow<string, string, string, string, string,string,string,string>(SqlText(a["ROUTECODE"]), SqlText(a["ItemCode"]), SqlText(NPinyin.Pinyin.GetPinyin(a["Opcode"].ToString()).Replace(" ", "")), SqlText(a["rescode"]), SqlText(a["resname"]), SqlText(a["TotalResUsage"]), SqlText(a["Sequence"]), SqlText(a["Priority"]))).ToList();
                     opObj.ForEach(b =>
                     {
                         count++;
@@ -147,13 +147,13 @@ namespace BrilaTro.FromERP.U8
                             WHERE 1=1	and b.OPCODE is null   and isnull(a.rescode,'') !=''
                         ";
                     opsql += @" DROP TABLE #Temp_Opres";
-                    opsql = string.Format(opsql, tenantid, erpConnectstring, warehous);
+                    opsql = string.Format(opsql, tenantid, erpConnectstring, erpId);
                     log.Info("开始同步工序资源");
                     LANTAVIAHelper.ExecuteDateNew(sqlconnectstring, opsql);
                     log.Info("结束同步工序资源");
 
-                    DateTime utime = dr.AsEnumerable().Max(a => Convert.ToDateTime(a["mtime"]));
-                    LANTAVIAHelper.UpdateTime(sqlconnectstring, class_name, stockJob, tenantid, utime);
+                    DateTime utime = routeTable.AsEnumerable().Max(a => Convert.ToDateTime(a["mtime"]));
+                    LANTAVIAHelper.UpdateTime(sqlconnectstring, class_name, jobName, tenantid, utime);
 
                 }
             }
