@@ -48,8 +48,8 @@ namespace BrilaTro.FromERP.U8
                     string tenantId = tenrow["TenantId"].ToString();
                     string tenantCode = tenrow["TenantCode"].ToString();
                     string Org = tenrow["ErpID"].ToString();
-                    string loginName = this.GetType().Name + tenantCode;
-                    string dateTime = (LANTAVIAHelper.GetTime(connectStr, job, loginName, tenantId)).ToStringBz();
+                    string jobName = this.GetType().Name + tenantCode;
+                    string dateTime = (LANTAVIAHelper.GetTime(connectStr, job, jobName, tenantId)).ToStringBz();
                     string routesql = @" select DISTINCT EffectiveDate,DisableDate,ITEM.Code+'_'+RoutingVersionCode+'_'+ cast(AlternateType as nvarchar) AS ROUTECODE,
 isnull(vvv.枚举值描述,'')  as AlternateType,
 ITEM.Code+'_'+RoutingVersionCode+'_'+isnull(vvv.枚举值描述,'') AS  RouteDesc,RoutingVersionCode,RoutingVersion,
@@ -170,7 +170,7 @@ and u9route.status=2
                     opsql += " DROP TABLE #TempOp";
                     opsql = string.Format(opsql, tenantId, u9db, Org);
                     string routeSql = @"";
-                    string routeJosnsql = @"";
+                    string itemRouteSql = @"";
                     int routecount = 0;
                     var routeObj = dtt.AsEnumerable()
                         .Select(a => new { RouteCode = a["ROUTECODE"].ToString(), RouteName = a["RouteDesc"].ToString(), EffDate = ((DateTime)a["EffectiveDate"]).ToStringBz(), IvlDate = ((DateTime)a["DisableDate"]).ToStringBz(), ProductLine = a["LineCode"].ToString(), ProductLineName = a["LineName"].ToString(), ItemCode = a["ItemCode"].ToString(), RouteVersion = a["RoutingVersionCode"].ToString(), Lot = a["Lot"].ToString(), AlternateType = a["AlternateType"].ToString() }).Distinct().ToList();
@@ -186,7 +186,7 @@ and u9route.status=2
                             routeSql += " SELECT '" + b.RouteCode + "' as RouteCode,'" + b.RouteName + "' as RouteName,'" + b.EffDate + "' as EffDate,'" + b.IvlDate + "' as  IvlDate,'" + b.ItemCode + "' as ItemCode,'" + b.Lot + "' AS Lot,'" + b.ProductLine + "' as ProductLine,'" + b.ProductLineName + "' as ProductLineName,'" + b.RouteVersion + "' as  RouteVersion,'" + b.AlternateType + "' as AlternateType";
                         }
                     });
-                    routeJosnsql = routeSql;
+                    itemRouteSql = routeSql;
                     routeSql = " select * into #TempRoute from (" + routeSql + ") a";
                     Dictionary<string, string> routeValues = new Dictionary<string, string>();
                     routeValues.Add("RouteCode", "A.RouteCode");
@@ -252,7 +252,7 @@ and u9route.status=2
                             routeOpSql += "  SELECT '" + b.RouteCode + "' as RouteCode,'" + b.Opcode + "' as Opcode,'" + b.Opseq + "' as Opseq,'" + b.ParallelOp + "' as ParallelOp,'" + b.ItemCode + "' as ItemCode," + b.Rtime + " as Rtime," + b.Stime + "  as Stime,'" + b.SEGCODE + "' as SEGCODE,'" + b.SegName + "' as SegName,'" + b.CrewCode + "' as CrewCode,'" + b.CREWName + "' as  CREWName,'" + b.HourRate + "' AS HourRate,'" + b.EqpCalcType + "' as EqpCalcType," + b.ResQty + " AS ResQty,'" + b.opdesc + "' as OpDesc   ";
                         }
                     });
-                    string routeopJsonsql = routeOpSql;
+                    string itemRouteOpSql = routeOpSql;
                     routeOpSql = "SELECT  a.*,B.ID AS ROUTEID,C.ID AS OPID  INTO #TempRoute2op FROM  (" + routeOpSql + @") a
                                      LEFT JOIN ICSROUTE b on b.RouteCode=a.RouteCode and b.TenantId='" + tenantId + @"'
                                      LEFT JOIN ICSOP C ON C.OPCODE=A.OPCODE AND C.TenantId='" + tenantId + @"'
@@ -294,12 +294,12 @@ and u9route.status=2
                     routeOpSql += " DROP TABLE #TempRoute2op";
                     routeOpSql = string.Format(routeOpSql, tenantId, u9db, Org);
 
-                    routeJosnsql = @"SELECT A.*,B.ID AS ITEMID,C.ID AS ROUTEID INTO #TempItemRoute 
-                                      FROM (" + routeJosnsql + @") A
+                    itemRouteSql = @"SELECT A.*,B.ID AS ITEMID,C.ID AS ROUTEID INTO #TempItemRoute 
+                                      FROM (" + itemRouteSql + @") A
                                       LEFT JOIN LantaviaInventory B ON A.ItemCode=B.ItemCode AND B.TenantId='" + tenantId + @"'
                                       LEFT JOIN ICSROUTE C ON C.ROUTECODE=A.ROUTECODE AND C.TenantId='" + tenantId + @"'
                                     ";
-                    routeJosnsql += @" 
+                    itemRouteSql += @" 
                                 DELETE  ITEMROUTE
                                 FROM LantaviaItem2Route ITEMROUTE
                                 LEFT JOIN
@@ -325,13 +325,13 @@ and u9route.status=2
                     itemrouteValues.Add("CreationTime", "GETDATE()");
                     itemrouteValues.Add("CreatorUserId", "'job'");
                     itemrouteValues.Add("CreatorUserName", "'job'");
-                    routeJosnsql += LANTAVIAHelper.InsertSQL("ICSITEM2ROUTE", itemrouteValues) + @" #TempItemRoute a
+                    itemRouteSql += LANTAVIAHelper.InsertSQL("ICSITEM2ROUTE", itemrouteValues) + @" #TempItemRoute a
                             LEFT JOIN ICSITEM2ROUTE b on a.ROUTECODE=b.ROUTECODE and A.ITEMCODE=B.ITEMCODE AND  b.TenantId='{0}'
                             WHERE 1=1	and b.ID is null ";
-                    routeJosnsql += " DROP TABLE #TempItemRoute";
-                    routeJosnsql = string.Format(routeJosnsql, tenantId, u9db, Org);
+                    itemRouteSql += " DROP TABLE #TempItemRoute";
+                    itemRouteSql = string.Format(itemRouteSql, tenantId, u9db, Org);
 
-                    routeopJsonsql = @"Select  a.*,B.ID AS RouteId,c.id as OpId,d.id as ItemId,C.DEFAULT1 AS U9OPCODE  INTO #TEMPITEMOP from (" + routeopJsonsql + @")a 
+                    itemRouteOpSql = @"Select  a.*,B.ID AS RouteId,c.id as OpId,d.id as ItemId,C.DEFAULT1 AS U9OPCODE  INTO #TEMPITEMOP from (" + itemRouteOpSql + @")a 
                                      LEFT JOIN ICSROUTE b on b.RouteCode=a.RouteCode and b.TenantId='" + tenantId + @"'
                                      LEFT JOIN ICSOP C ON C.OPCODE=A.OPCODE AND C.TenantId='" + tenantId + @"'
                                      LEFT JOIN LantaviaInventory D ON D.ItemCode=A.ItemCode AND D.TenantId='" + tenantId + @"'
@@ -349,7 +349,7 @@ and u9route.status=2
                     upIteroproutesqlValues.Add("LastModificationTime", "GETDATE()");
                     upIteroproutesqlValues.Add("LastModifierUserId", "'job'");
                     upIteroproutesqlValues.Add("LastModifierUserName", "'job'");
-                    routeopJsonsql += LANTAVIAHelper.UpdateSQL("b", upIteroproutesqlValues) + @"#TEMPITEMOP a  INNER JOIN ICSITEMROUTE2OP b on a.ROUTECODE = b.ROUTECODE and A.ITEMCODE = B.ITEMCODE AND A.OPCODE = B.OPCODE AND b.TenantId = '{0}'";
+                    itemRouteOpSql += LANTAVIAHelper.UpdateSQL("b", upIteroproutesqlValues) + @"#TEMPITEMOP a  INNER JOIN ICSITEMROUTE2OP b on a.ROUTECODE = b.ROUTECODE and A.ITEMCODE = B.ITEMCODE AND A.OPCODE = B.OPCODE AND b.TenantId = '{0}'";
                     upIteroproutesqlValues.Add("RouteCode", "A.RouteCode");
                     upIteroproutesqlValues.Add("ItemCode", "A.ItemCode");
                     upIteroproutesqlValues.Add("OpCode", "A.OpCode");
@@ -365,7 +365,7 @@ and u9route.status=2
                     upIteroproutesqlValues.Add("CreationTime", "GETDATE()");
                     upIteroproutesqlValues.Add("CreatorUserId", "'job'");
                     upIteroproutesqlValues.Add("CreatorUserName", "'job'");
-                    routeopJsonsql += @" 
+                    itemRouteOpSql += @" 
                                 DELETE  ITEMOP
                                 FROM ICSITEMROUTE2OP ITEMOP
                                 LEFT JOIN ICSOP OP ON ITEMOP.OPID=OP.ID
@@ -380,12 +380,12 @@ and u9route.status=2
                                 WHERE u9route.org='{2}'
                                 )  u9ItemOp on u9ItemOp.U9RouteCode=ITEMOP.ROUTECODE AND u9ItemOp.ITEMCODE=ITEMOP.itemcode AND u9ItemOp.U9Opcode=OP.DEFAULT1
                                 WHERE ITEMOP.TenantId='{0}' and  u9ItemOp.U9RouteCode is null  ";
-                    routeopJsonsql += LANTAVIAHelper.InsertSQL("ICSITEMROUTE2OP", upIteroproutesqlValues) + @" #TEMPITEMOP a
+                    itemRouteOpSql += LANTAVIAHelper.InsertSQL("ICSITEMROUTE2OP", upIteroproutesqlValues) + @" #TEMPITEMOP a
                             LEFT JOIN ICSITEMROUTE2OP b on a.ROUTECODE=b.ROUTECODE and A.ITEMCODE=B.ITEMCODE AND  A.OPCODE=B.OPCODE AND b.TenantId='{0}'
                             WHERE 1=1	and b.ID is null";
 
-                    routeopJsonsql = string.Format(routeopJsonsql, tenantId, u9db, Org);
-                    routeopJsonsql += "  DROP TABLE #TEMPITEMOP";
+                    itemRouteOpSql = string.Format(itemRouteOpSql, tenantId, u9db, Org);
+                    itemRouteOpSql += "  DROP TABLE #TEMPITEMOP";
                     string defaultRouteSql = @"
 UPDATE
 A
@@ -413,16 +413,16 @@ WHERE B.ItemCode IS NULL";
                     LANTAVIAHelper.ExecuteDateNew(connectStr, routeOpSql);
                     log.Info("结束同步途程关联工序");
                     log.Info("开始同步物料关联途程");
-                    LANTAVIAHelper.ExecuteDateNew(connectStr, routeJosnsql);
+                    LANTAVIAHelper.ExecuteDateNew(connectStr, itemRouteSql);
                     log.Info("结束同步物料关联途程");
                     log.Info("开始同步物料关联途程与工序");
-                    LANTAVIAHelper.ExecuteDateNew(connectStr, routeopJsonsql);
+                    LANTAVIAHelper.ExecuteDateNew(connectStr, itemRouteOpSql);
                     log.Info("结束同步物料关联途程与工序");
                     log.Info("开始更新默认途程");
                     LANTAVIAHelper.ExecuteDateNew(connectStr, defaultRouteSql);
                     log.Info("结束更新默认途程");
                     DateTime updateDateTime = dtt.AsEnumerable().Max(a => Convert.ToDateTime(a["RouteModifiedTime"]));
-                    LANTAVIAHelper.UpdateTime(connectStr, job, loginName, tenantId, updateDateTime);
+                    LANTAVIAHelper.UpdateTime(connectStr, job, jobName, tenantId, updateDateTime);
                 }
             }
             catch (Exception ex)
