@@ -81,13 +81,13 @@ namespace BrilaTro.FromERP.U8
                     configString = string.Format(configString, ERPCODE);
                     
                     string uri = "";
-                    string toekn = "";
+                    string token = "";
 
 
-                    toekn = YSHepler.GetToken();
+                    token = YSHepler.GetToken();
                     uri = YSHepler.GetSELECTURL();
                     Dictionary<string, string> parameters = new Dictionary<string, string>();
-                    string ORG = "";
+                    string orgId = "";
                     //查询组织
                     ORG YSorg = new ORG();
                     YSorg.includeDisabled = true;
@@ -95,10 +95,10 @@ namespace BrilaTro.FromERP.U8
                     codes[0] = ERPCODE;
                     YSorg.code = codes;
                     string ser = JsonConvert.SerializeObject(YSorg);
-                    JObject jsoN11 = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + toekn, ser, "", "POST"));
+                    JObject jsoN11 = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/digitalModel/queryOrgFuncList?access_token=" + token, ser, "", "POST"));
                     if (jsoN11["code"].ToString() == "200")
                     {
-                        ORG = jsoN11["data"][0]["orgId"].ToString();
+                        orgId = jsoN11["data"][0]["orgId"].ToString();
                     }
                     else
                     {
@@ -107,41 +107,41 @@ namespace BrilaTro.FromERP.U8
                     }
                     DYS DYSS = new DYS();
                     List<DYSs> DYSSS = new List<DYSs>();
-                    string oxq = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    string endTimeTicks = YSHepler.GetlastTime(lantaviaConnectString, nameSpace, KEY, ERPCODE, TenantId, "", "#TempINV").Rows[0]["DateTime"].ToString();
+                    string endTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                    string lastTime = YSHepler.GetlastTime(lantaviaConnectString, nameSpace, KEY, ERPCODE, TenantId, "", "#TempINV").Rows[0]["DateTime"].ToString();
                     DYSS.pageSize = 500;
                     DYSS.pageIndex = 1;
                     DYSS.bomType = 1;
                     DYSS.status = 1;
                     DYSS.versionScope = 0;
-                    DYSS.orgId = ORG;
+                    DYSS.orgId = orgId;
                     DYSs ddd = new DYSs();
 
-                    ddd.open_pubts_begin = Convert.ToDateTime(endTimeTicks).ToString("yyyy-MM-dd HH:mm:ss");
-                    ddd.open_pubts_end = oxq;
+                    ddd.open_pubts_begin = Convert.ToDateTime(lastTime).ToString("yyyy-MM-dd HH:mm:ss");
+                    ddd.open_pubts_end = endTime;
                     DYSS.simple = ddd;
 
                     string jso = JsonConvert.SerializeObject(DYSS);
-                    JObject ZJF = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/mfg/v1.0/bom/list?access_token=" + toekn, jso, "", "POST"));
+                    JObject listResponse = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/mfg/v1.0/bom/list?access_token=" + token, jso, "", "POST"));
 
                     string sql = "";
                     bool pagesOk = true;
-                    if (ZJF["code"].ToString() == "200")
+                    if (listResponse["code"].ToString() == "200")
                     {
                         List<InvLists> users = new List<InvLists>();
                        
 
-                        var records = ZJF["data"]["recordList"].ToString();
+                        var records = listResponse["data"]["recordList"].ToString();
                         users = JsonConvert.DeserializeObject<List<InvLists>>(records)
               .GroupBy(p => p.id)  // 按 id 分组
               .Select(g => g.First())  // 取每个 id 的第一条记录
               .ToList();
                         //批量保存
-                        BulkInsertUsers(users, ERPCODE, ORG);
+                        BulkInsertUsers(users, ERPCODE, orgId);
                         sql = " delete " + YSFThost + @".DBO.ICSMESBOMLists ";
 
                         LANTAVIAHelper.ExecuteDate(lantaviaConnectString, sql);
-                        int pageCount = Convert.ToInt32(ZJF["data"]["endPageIndex"].ToString());
+                        int pageCount = Convert.ToInt32(listResponse["data"]["endPageIndex"].ToString());
                         if (pageCount > 1)
                         {
                             for (int i = 2; i <= pageCount; i++)
@@ -149,17 +149,17 @@ namespace BrilaTro.FromERP.U8
                                 users = new List<InvLists>();
                                 DYSS.pageIndex = i;
                                 jso = JsonConvert.SerializeObject(DYSS);
-                                ZJF = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/mfg/v1.0/bom/list?access_token=" + toekn, jso, "", "POST"));
+                                listResponse = JObject.Parse(YSHepler.HttpPost(uri + "/yonbip/mfg/v1.0/bom/list?access_token=" + token, jso, "", "POST"));
 
-                                if (ZJF["code"].ToString() == "200")
+                                if (listResponse["code"].ToString() == "200")
                                 {
-                                    records = ZJF["data"]["recordList"].ToString();
+                                    records = listResponse["data"]["recordList"].ToString();
                                     users = JsonConvert.DeserializeObject<List<InvLists>>(records)
           .GroupBy(p => p.id)  // 按 id 分组
           .Select(g => g.First())  // 取每个 id 的第一条记录
           .ToList();
                                     //批量保存
-                                    BulkInsertUsers(users, ERPCODE, ORG);
+                                    BulkInsertUsers(users, ERPCODE, orgId);
                                     sql = " delete " + YSFThost + @".DBO.ICSMESBOMLists ";
 
                                     LANTAVIAHelper.ExecuteDate(lantaviaConnectString, sql);
@@ -180,11 +180,11 @@ namespace BrilaTro.FromERP.U8
 
                     if (!pagesOk)
                     {
-                        log.Error(ZJF.ToString());
+                        log.Error(listResponse.ToString());
                         continue;
                     }
 
-                    sql = @"select '" + oxq + @"' MTIME into  #TempINV" +
+                    sql = @"select '" + endTime + @"' MTIME into  #TempINV" +
                           @"   delete " + YSFThost + @".DBO.ICSMESBOMLists ";
                     sql = LANTAVIAHelper.Time(nameSpace, KEY, TenantId, sql, "#TempINV");
                     sql = sql + @"  DROP TABLE #TempINV ";
