@@ -41,17 +41,17 @@ namespace BrilaTro.FromERP.U8
             try
             {
                 string conn = LANTAVIAHelper.GetConnectString();
-                string namesapce = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 DataTable erpDB_TABLE = LANTAVIAHelper.GetERPDB(conn);
                 foreach (DataRow drv in erpDB_TABLE.Rows)
                 {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
-                    string dtId = drv["TenantId"].ToString();
-                    string dtCode = drv["TenantCode"].ToString();
+                    string tenantId = drv["TenantId"].ToString();
+                    string tenantCode = drv["TenantCode"].ToString();
                     string erpid = drv["ErpID"].ToString();
-                    string course = this.GetType().Name + dtCode;
+                    string jobName = this.GetType().Name + tenantCode;
 
-                    ERPDB = string.Format(ERPDB, dtId);
+                    ERPDB = string.Format(ERPDB, tenantId);
 
 
                     //读取所有车间
@@ -104,7 +104,7 @@ namespace BrilaTro.FromERP.U8
                     dic.Add("FacID", "1");
                     dic.Add("WorkStartTime", "'00:00:00'");
                     dic.Add("WorkEndTime", "'23:59:59'");
-                    dic.Add("TenantId", "'" + dtId + "'");
+                    dic.Add("TenantId", "'" + tenantId + "'");
                     dic.Add("CreationTime", "GETDATE()");
                     dic.Add("CreatorUserId", "'job'");
                     dic.Add("CreatorUserName", "'job'");
@@ -114,7 +114,7 @@ namespace BrilaTro.FromERP.U8
                             WHERE 1=1	and b.SegCode is null    
                         ";
                     opsql += " DROP TABLE #Temp_Segs";
-                    opsql = string.Format(opsql, dtId, ERPDB, erpid);
+                    opsql = string.Format(opsql, tenantId, ERPDB, erpid);
                     log.Info("开始同步车间");
                     LANTAVIAHelper.ExecuteDateNew(conn, opsql);
                     log.Info("结束同步车间");
