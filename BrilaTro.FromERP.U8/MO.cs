@@ -33,7 +33,7 @@ namespace BrilaTro.FromERP.U8
             try
             {
                 string cs = LANTAVIAHelper.GetConnectString();
-                string Temp = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(cs).Rows)
                 {
                     try
@@ -42,7 +42,7 @@ namespace BrilaTro.FromERP.U8
                     string TenantId = dr["TenantId"].ToString();
                     string TenantCode = dr["TenantCode"].ToString();
                     string OrgCode = dr["ErpID"].ToString();
-                    string msg = this.GetType().Name  + TenantCode;
+                    string jobName = this.GetType().Name  + TenantCode;
                     ERPDB = string.Format(ERPDB, TenantId);
                     string Columns = "";
                     DataTable dtConfig = LANTAVIAHelper.GetConfigStr(cs, "ICSMO", dr["TenantId"].ToString());
@@ -174,7 +174,7 @@ namespace BrilaTro.FromERP.U8
                                 from  #TempMO
                                         IF NOT EXISTS(SELECT * FROM #TempMO)
                                         RETURN ";
-                    Sql = LANTAVIAHelper.Time(Temp, msg, TenantId, Sql, "#TempMO");
+                    Sql = LANTAVIAHelper.Time(nameSpace, jobName, TenantId, Sql, "#TempMO");
                     Dictionary<string, string> LANTAVIAExtension = new Dictionary<string, string>();
                     LANTAVIAExtension.Add("BatchCode", "a.cBatch");
                     LANTAVIAExtension.Add("version", "a.version");
@@ -316,14 +316,14 @@ namespace BrilaTro.FromERP.U8
             try
             {
                 string cs = LANTAVIAHelper.GetConnectString();
-                string Temp = this.GetType().Namespace;
+                string nameSpace = this.GetType().Namespace;
                 foreach (DataRow dr in LANTAVIAHelper.GetERPDB(cs).Rows)
                 {
                     try
                     {
                     string ERPDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     string WorkPointCode = dr["WorkPointCode"].ToString();
-                    string msg = this.GetType().Name  + WorkPointCode;
+                    string jobName = this.GetType().Name  + WorkPointCode;
                     ERPDB = string.Format(ERPDB, WorkPointCode);
                     string Sql = $@"select 
                                A.DocNo as ApplyCode,
@@ -374,7 +374,7 @@ namespace BrilaTro.FromERP.U8
 
                                         IF NOT EXISTS(SELECT * FROM #TempPick)
                                         RETURN";
-                    Sql = LANTAVIAHelper.Time(Temp, msg, WorkPointCode, Sql, "#TempPick");
+                    Sql = LANTAVIAHelper.Time(nameSpace, jobName, WorkPointCode, Sql, "#TempPick");
                     Dictionary<string, string> LANTAVIAExtension = new Dictionary<string, string>();
                     LANTAVIAExtension.Add("ID", "NEWID()");
                     LANTAVIAExtension.Add("BatchCode", "a.cBatch");
