@@ -48,7 +48,7 @@ namespace BrilaTro.FromERP.U8
                     var currentTime = DateTime.Now;
                     var strErpDB = LANTAVIAHelper.GetConfigString()["ERPDB"];
                     var TenantId = rowTenant["WorkPointCode"].ToString();
-                    var ERPID = GetType().Name + TenantId;
+                    var jobName = GetType().Name + TenantId;
 
                     strErpDB = String.Format(strErpDB, TenantId);
 
@@ -86,7 +86,7 @@ and  free1 <>'15' and Free2 not like '%e%' and free1<>'0'
 
 
                     //添加时间
-                    strInputSql = LANTAVIAHelper.Time4Old(ns, ERPID, WorkPointCode: TenantId, strInputSql, TableName: "#tempSyncCas_Renrevo");
+                    strInputSql = LANTAVIAHelper.Time4Old(ns, jobName, WorkPointCode: TenantId, strInputSql, TableName: "#tempSyncCas_Renrevo");
 
                     DataTable dataTable = LANTAVIAHelper.ExecuteTable(ConnectString, strInputSql);
                     List<CapInputDto> capInputs=new List<CapInputDto>();
@@ -130,7 +130,7 @@ values ('"+SqlText(row["CreateTime"].ToString()) + "','" +SqlText(row["IPAddress
                         continue;
                     }
 
-                    var s = JsonConvert.SerializeObject(capInputs);
+                    var inputJson = JsonConvert.SerializeObject(capInputs);
 
                     //调用服务端接口
                     var header=new Dictionary<string, string>()
@@ -138,7 +138,7 @@ values ('"+SqlText(row["CreateTime"].ToString()) + "','" +SqlText(row["IPAddress
                         {"deipaaskeyauth", "DEIPAAS_KEY_PLACEHOLDER" }
                     };
 
-                    var res = HttpHelper.HttpClientPost<ResponseInfoDto>(LANTAVIAHelper.GetConfigString()["RenrevoCapUrl"], s, header).Result;
+                    var res = HttpHelper.HttpClientPost<ResponseInfoDto>(LANTAVIAHelper.GetConfigString()["RenrevoCapUrl"], inputJson, header).Result;
                     if (res.Result == "OK")
                     {
 
