@@ -51,12 +51,12 @@ namespace BrilaTro.FromERP.U8
                     var TenantId = rowTenant["TenantId"].ToString();
                     var TenantCode = rowTenant["TenantCode"].ToString();
                     var erpid = rowTenant["ErpID"].ToString();
-                    var ERPID = GetType().Name + TenantCode;
+                    var jobName = GetType().Name + TenantCode;
 
                     strErpDB = String.Format(strErpDB, TenantId);
 
                     //1.获取上次执行时间
-                    string sqlTime = @"  SELECT top 1 ModifyDate FROM ICSERPTime where ClassName='" + SqlText(ERPID) + "'";
+                    string sqlTime = @"  SELECT top 1 ModifyDate FROM ICSERPTime where ClassName='" + SqlText(jobName) + "'";
                     var modifyTime = LANTAVIAHelper.ExecuteScalar(ConnectString, sqlTime).ToDateOrNull() ?? beginTime;
 
 
@@ -67,7 +67,7 @@ namespace BrilaTro.FromERP.U8
                     string strInputSql = @"
   select '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + @"' as MTIME into  #TempCustomer ";
                     //添加时间
-                    strInputSql = LANTAVIAHelper.Time(ns, ERPID, WorkPointCode: TenantId, strInputSql, TableName: "#TempCustomer");
+                    strInputSql = LANTAVIAHelper.Time(ns, jobName, WorkPointCode: TenantId, strInputSql, TableName: "#TempCustomer");
 
                     strInputSql += "DROP TABLE #TempCustomer";
 
@@ -101,11 +101,11 @@ namespace BrilaTro.FromERP.U8
 
 
 
-                    var cuslist = new CustomerInputDto()
+                    var customerInput = new CustomerInputDto()
                     {
                         CustomerId = LANTAVIAHelper.GetConfigString()["LorriNorOrgCustomerId"],
                     };
-                    var inputJson = JsonConvert.SerializeObject(cuslist);
+                    var inputJson = JsonConvert.SerializeObject(customerInput);
                     var result = HttpHelper.HttpClientPost<LorriNorResult<List<CustomerDto>>>(LANTAVIAHelper.GetConfigString()["LorriNorErpUrl"] + "/BasicAssistingService/FromPriraTor/APICustomerToMES", inputJson, null, "application/json", tokenResult.access_token).Result;
                     if (result.IsSuccess)
                     {
