@@ -52,12 +52,12 @@ namespace BrilaTro.FromERP.U8
                     var TenantId = rowTenant["TenantId"].ToString();
                     var TenantCode = rowTenant["TenantCode"].ToString();
                     var erpid = rowTenant["ErpID"].ToString();
-                    var ERPID = GetType().Name + TenantCode;
+                    var jobName = GetType().Name + TenantCode;
 
                     strErpDB = String.Format(strErpDB, TenantId);
 
                     //1.获取上次执行时间
-                    string sqlTime = @"  SELECT top 1 ModifyDate FROM ICSERPTime where ClassName='" + SqlText(ERPID) + "'";
+                    string sqlTime = @"  SELECT top 1 ModifyDate FROM ICSERPTime where ClassName='" + SqlText(jobName) + "'";
                     var modifyTime = LANTAVIAHelper.ExecuteScalar(ConnectString, sqlTime).ToDateOrNull() ?? beginTime;
 
 
@@ -68,7 +68,7 @@ namespace BrilaTro.FromERP.U8
                     string strInputSql = @"
   select '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + @"' as MTIME into  #TempItem ";
                     //添加时间
-                    strInputSql = LANTAVIAHelper.Time(ns, ERPID, WorkPointCode: TenantId, strInputSql, TableName: "#TempItem");
+                    strInputSql = LANTAVIAHelper.Time(ns, jobName, WorkPointCode: TenantId, strInputSql, TableName: "#TempItem");
 
                     strInputSql += "DROP TABLE #TempItem";
 
@@ -119,12 +119,12 @@ namespace BrilaTro.FromERP.U8
 
 
 
-                    var cuslist = new ItemInputDto()
+                    var itemInput = new ItemInputDto()
                     {
                         CustomerId =LANTAVIAHelper.GetConfigString()["LorriNorOrgCustomerId"],
                         CASNo = ""
                     };
-                    string inputJson = JsonConvert.SerializeObject(cuslist);
+                    string inputJson = JsonConvert.SerializeObject(itemInput);
                     var result = HttpHelper.HttpClientPost<LorriNorResult<List<ItemDto>>>(LANTAVIAHelper.GetConfigString()["LorriNorErpUrl"] + "/BasicAssistingService/FromPriraTor/APIItemToMES", inputJson, null, "application/json", tokenResult.access_token).Result;
                     if (result.IsSuccess)
                     {
