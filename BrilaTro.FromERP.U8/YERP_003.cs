@@ -45,11 +45,11 @@ namespace BrilaTro.FromERP.U8
                 DateTime currentTime = DateTime.Now;
                 string u8Connetion = LANTAVIAHelper.GetConnectString();
                 string year = currentTime.ToString("yyyy");
-                string LastYear = currentTime.AddMonths(-1).ToString("yyyy");
-                string monthU8 = currentTime.AddMonths(-1).ToString("MM");
+                string lastMonthYear = currentTime.AddMonths(-1).ToString("yyyy");
+                string lastMonth = currentTime.AddMonths(-1).ToString("MM");
                 string month = currentTime.ToString("MM");
-                string defEndtDate = LastYear + monthU8;
-                string defBeginDate = year + month;
+                string beginPeriod = lastMonthYear + lastMonth;
+                string endPeriod = year + month;
                 string sql = @"
 begin transaction
 
@@ -60,7 +60,7 @@ select iyear Created_Year,imonth Created_Month,autoid,cCode SBJ_CD,ccode_name SB
 where  CHARINDEX('CHEMICALS CO.,LTD', cDigest) > 0
 
 rollback transaction";
-                sql = string.Format(sql,defEndtDate, defBeginDate);
+                sql = string.Format(sql,beginPeriod, endPeriod);
 
                 log.Info("YERP_003 sql:"+sql);
 
