@@ -136,9 +136,9 @@ left join dbo.Department j on j.cDepCode = a.cDepCode WHERE 1 = 1 and a.dDate >=
                     RestOpHelper hp = new RestOpHelper();
 
                     hp.Clientp12path = @"C:\Users\Administrator\Desktop\client-cert\wildcard.pfx";
-                    hp.Clientp12PassWord = "<CERT_PASSWORD>";
+                    hp.Clientp12PassWord = LANTAVIAHelper.GetConfigString()["YERPClientp12PassWord"];
                     hp.Url = @"https://sap-proxy.example/XISOAPAdapter/MessageServlet?senderParty=&senderService=YERP_P&receiverParty=&receiverService=&interface=YERP_002_OA1_SI&interfaceNamespace=http://partner.example/YERP_002_SALES_INVOICE";
-                    hp.RequestSAP(hp.Url, 10000, result, "IF_YERP", "<SAP_PASSWORD>",out var statusCode, out var resultContent);
+                    hp.RequestSAP(hp.Url, 10000, result, "IF_YERP", LANTAVIAHelper.GetConfigString()["YERPPassword"],out var statusCode, out var resultContent);
 
                     log.Info("YERP_002 statusCode:" + statusCode + "\r\nresultContent:" + resultContent);
                    

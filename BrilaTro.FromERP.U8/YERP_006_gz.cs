@@ -372,11 +372,11 @@ rollback transaction
 
 					RestOpHelper restOpHelper = new RestOpHelper();
 					restOpHelper.Clientp12path = @"C:\Users\Administrator\Desktop\yonyou-cert\wildcard.pfx";
-					restOpHelper.Clientp12PassWord = "<p12-password>";
+					restOpHelper.Clientp12PassWord = LANTAVIAHelper.GetConfigString()["YERPClientp12PassWord_gz"];
 					restOpHelper.Url = "https://erp-gateway.example/XISOAPAdapter/MessageServlet?senderParty=&senderService=YERP_P&receiverParty=&receiverService=&interface=YERP_006_OA1_SI&interfaceNamespace=http://erp-customer.example/YERP_006_MATN_COST";
 
 
-					restOpHelper.RequestSAP(restOpHelper.Url, 10000, xmlRequest, "IF_YERP", "<sap-password>", out string statusCode, out string resultContent);
+					restOpHelper.RequestSAP(restOpHelper.Url, 10000, xmlRequest, "IF_YERP", LANTAVIAHelper.GetConfigString()["YERPPassword_gz"], out string statusCode, out string resultContent);
 					log.Info("YERP_006 statusCode:" + statusCode + "\r\nresultContent:" + resultContent);
 				}
 			}
