@@ -107,7 +107,7 @@ select * from #TempWaitSendMoList
                     strReq = JsonConvert.SerializeObject(new AuthenticateModel
                     {
                         UserNameOrEmailAddress = "demo_user",
-                        Password = "<password>",
+                        Password = LANTAVIAHelper.GetConfigString()["MESAPIPassword"],
                         RememberClient = true,
                         ClientType = "App",
                         PdaTenantName= tenantCode

@@ -216,7 +216,7 @@ and a.ProcessingStatus=1
 
                     AuthenticateModel LoginInfo = new AuthenticateModel();
                     LoginInfo.UserNameOrEmailAddress = "integration_user";
-                    LoginInfo.Password = "<password>";
+                    LoginInfo.Password = LANTAVIAHelper.GetConfigString()["ABPMESPassword"];
                     LoginInfo.RememberClient = true;
                     LoginInfo.ClientType = "App";
                     LoginInfo.PdaTenantName = "draderex";

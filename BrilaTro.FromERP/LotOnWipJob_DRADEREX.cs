@@ -219,7 +219,7 @@ and a.ProcessingStatus=1
                     LANTAVIAHelper.WriteLogFile("获取Token开始: ", "");
                     AuthenticateModel loginUser = new AuthenticateModel();
                     loginUser.UserNameOrEmailAddress = "jobuser";
-                    loginUser.Password = "<password>";
+                    loginUser.Password = LANTAVIAHelper.GetConfigString()["ABPMESPassword"];
                     loginUser.RememberClient = true;
                     loginUser.ClientType = "App";
                     loginUser.PdaTenantName = "draderex";
