@@ -59,7 +59,7 @@ namespace BrilaTro.FromERP
             try
             {
                 string UserName = "corp\\mailuser";
-                string Password = "<password>";
+                string Password = LANTAVIAHelper.GetConfigString()["ExchangePassword"];
                 string ServiceUrl = "mail.example";
                 ExchangeService MyService = new ExchangeService();
                 MyService.Credentials = new WebCredentials(UserName, Password, ServiceUrl);
