@@ -98,7 +98,7 @@ LEFT JOIN {1}.dbo.[CBO_Operators] b With(NoLock) ON a.F_Account=b.Code
                     head1.Add("F_Id", "a.F_Id");
                     head1.Add("F_UserId", "a.F_Id");
                     string UserSecretkey = SRMUser.Md5.md5(Common.CreateNo(), 16).ToLower();
-                    string UserPassword = SRMUser.Md5.md5(SRMUser.DESEncrypt.Encrypt(SRMUser.Md5.md5("123456", 32).ToLower(), UserSecretkey).ToLower(), 32).ToLower();
+                    string UserPassword = SRMUser.Md5.md5(SRMUser.DESEncrypt.Encrypt(SRMUser.Md5.md5(LANTAVIAHelper.GetConfigString()["SRMDefaultPassword"], 32).ToLower(), UserSecretkey).ToLower(), 32).ToLower();
                     head1.Add("F_UserPassword", "'"+ UserPassword + "'");
                     head1.Add("F_UserSecretkey", "'"+ UserSecretkey + "'");
                     strSql += LANTAVIAHelper.InsertSQL("Sys_SRM_UserLogOn", head1) + @"Sys_SRM_User a

@@ -95,7 +95,7 @@ LEFT JOIN {1}.dbo.[hr_hi_person] b With(NoLock) ON a.F_Account=b.cPsn_Num
                     execInsertSQL2.Add("F_Id", "a.F_Id");
                     execInsertSQL2.Add("F_UserId", "a.F_Id");
                     string Secretkey = SRMUser.Md5.md5(SRMUser.CreateNo(), 16).ToLower();
-                    string Passwordstr = SRMUser.Md5.md5(SRMUser.DESEncrypt.Encrypt(SRMUser.Md5.md5("123456", 32).ToLower(), Secretkey).ToLower(), 32).ToLower();
+                    string Passwordstr = SRMUser.Md5.md5(SRMUser.DESEncrypt.Encrypt(SRMUser.Md5.md5(LANTAVIAHelper.GetConfigString()["SRMDefaultPassword"], 32).ToLower(), Secretkey).ToLower(), 32).ToLower();
                     execInsertSQL2.Add("F_UserPassword", "'" + Passwordstr + "'");
                     execInsertSQL2.Add("F_UserSecretkey", "'" + Secretkey + "'");
                     selectSQL = selectSQL + LANTAVIAHelper.InsertSQL("Sys_SRM_UserLogOn", execInsertSQL2) + @"Sys_SRM_User a

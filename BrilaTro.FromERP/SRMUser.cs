@@ -45,7 +45,7 @@ namespace BrilaTro.FromERP
             string UserSecretkey = Md5.md5(CreateNo(), 16).ToLower();
             // Stored password: lowercase MD5 of the default password, DES-encrypted with the
             // secret key, lowercased, then hashed again with 32-character MD5.
-            string UserPassword = Md5.md5(DESEncrypt.Encrypt(Md5.md5("123456", 32).ToLower(), UserSecretkey).ToLower(), 32).ToLower();
+            string UserPassword = Md5.md5(DESEncrypt.Encrypt(Md5.md5(LANTAVIAHelper.GetConfigString()["SRMDefaultPassword"], 32).ToLower(), UserSecretkey).ToLower(), 32).ToLower();
             // Covers every user without a logon, not only the vendors added above; F_Id is reused
             // as both the logon id and the user id.
             sql = $@"INSERT INTO dbo.Sys_SRM_UserLogOn
