@@ -158,7 +158,7 @@ namespace BrilaTro.FromERP.U8
                     // SurName, Name and the modification columns. A repeated key makes Add throw
                     // ArgumentException.
                     Dic.Add("Id", "convert(nvarchar(32),replace(newid(),'-',''))");
-                    Dic.Add("NeedToChangeThePassword", "'0'");
+                    Dic.Add("NeedToChangeThePassword", "'1'");
                     Dic.Add("CreationTime", "getdate()");
                     Dic.Add("CreatorUserId", "'786c0bbbf3be64e73a8c3a14b44b0900'");
                     Dic.Add("IsDeleted", "'0'");
@@ -168,7 +168,7 @@ namespace BrilaTro.FromERP.U8
                     Dic.Add("AccessFailedCount", "0");
                     Dic.Add("IsLockoutEnabled", "'1'");
                     Dic.Add("IsPhoneNumberConfirmed", "'0'");
-                    Dic.Add("SecurityStamp", "'J2ZEI6WUJ6K7NR3D7XQ6N6IJZHDMGQXD'");
+                    Dic.Add("SecurityStamp", "upper(replace(newid(),'-',''))");
                     Dic.Add("IsTwoFactorEnabled", "'0'");
                     Dic.Add("IsEmailConfirmed", "'0'");
                     Dic.Add("IsActive", "'1'");

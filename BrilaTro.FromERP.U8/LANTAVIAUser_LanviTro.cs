@@ -81,7 +81,7 @@ namespace BrilaTro.FromERP.U8
 
                     Dictionary<string, string> AbpUsers = new Dictionary<string, string>();
                     AbpUsers.Add("Id", "convert(nvarchar(32),replace(newid(),'-',''))");
-                    AbpUsers.Add("NeedToChangeThePassword", "'0'");
+                    AbpUsers.Add("NeedToChangeThePassword", "'1'");
                     AbpUsers.Add("Name", "a.UserName");
                     AbpUsers.Add("Surname", "''");
                     AbpUsers.Add("CreationTime", "getdate()");
@@ -93,7 +93,7 @@ namespace BrilaTro.FromERP.U8
                     AbpUsers.Add("AccessFailedCount", "0");
                     AbpUsers.Add("IsLockoutEnabled", "'1'");
                     AbpUsers.Add("IsPhoneNumberConfirmed", "'0'");
-                    AbpUsers.Add("SecurityStamp", "'FQSAHDF5LJ2YBEMQRJRHQM4Q7CWWZ4OQ'");
+                    AbpUsers.Add("SecurityStamp", "upper(replace(newid(),'-',''))");
                     AbpUsers.Add("IsTwoFactorEnabled", "'0'");
                     AbpUsers.Add("IsEmailConfirmed", "'0'");
                     AbpUsers.Add("IsActive", "'1'");

@@ -189,7 +189,7 @@ namespace BrilaTro.FromERP.U8
                            inner join dbo.AbpUsers b on a.UserCode  =b.UserName   and b.TenantId='{0}'
                             WHERE a.UserName!=b.Name ";
                     dic.Add("Id", "convert(nvarchar(32),replace(newid(),'-',''))");
-                    dic.Add("NeedToChangeThePassword", "'0'");
+                    dic.Add("NeedToChangeThePassword", "'1'");
                     dic.Add("SurName", "a.SurName");
                     dic.Add("Name", "a.Name");
                     dic.Add("CreationTime", "getdate()");
@@ -201,7 +201,7 @@ namespace BrilaTro.FromERP.U8
                     dic.Add("AccessFailedCount", "0");
                     dic.Add("IsLockoutEnabled", "'1'");
                     dic.Add("IsPhoneNumberConfirmed", "'0'");
-                    dic.Add("SecurityStamp", "'J2ZEI6WUJ6K7NR3D7XQ6N6IJZHDMGQXD'");
+                    dic.Add("SecurityStamp", "upper(replace(newid(),'-',''))");
                     dic.Add("IsTwoFactorEnabled", "'0'");
                     dic.Add("IsEmailConfirmed", "'0'");
                     dic.Add("IsActive", "'1'");

@@ -76,7 +76,7 @@ namespace BrilaTro.FromERP.U8
 
                     Dictionary<string, string> AbpUsers = new Dictionary<string, string>();
                     AbpUsers.Add("Id", "convert(nvarchar(32),replace(newid(),'-',''))");
-                    AbpUsers.Add("NeedToChangeThePassword", "'0'");
+                    AbpUsers.Add("NeedToChangeThePassword", "'1'");
                     AbpUsers.Add("Name", "a.UserName");
                     AbpUsers.Add("Surname", "a.UserCode");
                     AbpUsers.Add("CreationTime", "getdate()");
@@ -88,7 +88,7 @@ namespace BrilaTro.FromERP.U8
                     AbpUsers.Add("AccessFailedCount", "0");
                     AbpUsers.Add("IsLockoutEnabled", "'1'");
                     AbpUsers.Add("IsPhoneNumberConfirmed", "'0'");
-                    AbpUsers.Add("SecurityStamp", "'J2ZEI6WUJ6K7NR3D7XQ6N6IJZHDMGQXD'");
+                    AbpUsers.Add("SecurityStamp", "upper(replace(newid(),'-',''))");
                     AbpUsers.Add("IsTwoFactorEnabled", "'0'");
                     AbpUsers.Add("IsEmailConfirmed", "'0'");
                     AbpUsers.Add("IsActive", "'1'");

@@ -129,7 +129,7 @@ and aa.code like 'JH%'
                     // Name, LastModificationTime and LastModifierUserId from above. Adding a
                     // column that is already present makes Add throw ArgumentException.
                     Dic.Add("Id", "convert(nvarchar(32),replace(newid(),'-',''))");
-                    Dic.Add("NeedToChangeThePassword", "'0'");
+                    Dic.Add("NeedToChangeThePassword", "'1'");
                     Dic.Add("Surname", "''");
                     Dic.Add("CreationTime", "getdate()");
                     Dic.Add("CreatorUserId", "'8bd2ff8c643f6db941d83a18809870e4'");
@@ -142,7 +142,7 @@ and aa.code like 'JH%'
                     Dic.Add("AccessFailedCount", "0");
                     Dic.Add("IsLockoutEnabled", "'1'");
                     Dic.Add("IsPhoneNumberConfirmed", "'0'");
-                    Dic.Add("SecurityStamp", "'J2ZEI6WUJ6K7NR3D7XQ6N6IJZHDMGQXD'");
+                    Dic.Add("SecurityStamp", "upper(replace(newid(),'-',''))");
                     Dic.Add("IsTwoFactorEnabled", "'0'");
                     Dic.Add("IsEmailConfirmed", "'0'");
                     Dic.Add("IsActive", "'1'");
