@@ -191,7 +191,7 @@ namespace BrilaTro.FromERP.U8
                         new SqlParameter("@SendPort", SendPort.ToString()),
                         new SqlParameter("@SendDisplayName", SendDisplayName ?? ""),
                         new SqlParameter("@SendAddress", SendAddress ?? ""),
-                        new SqlParameter("@SendPassword", SendPassword ?? ""),
+                        new SqlParameter("@SendPassword", ""),
                         new SqlParameter("@TOAddress", TOAddress ?? ""),
                         new SqlParameter("@CCAddress", CCAddress ?? ""),
                         new SqlParameter("@Subject", Subject ?? ""),

@@ -239,7 +239,7 @@ namespace BrilaTro.FromERP
                     // IsBodyHtml formats as "True" or "False". A null Message becomes an empty
                     // literal rather than SQL NULL.
                     insertSql = string.Format(insertSql, Escape(SendHost), SendPort, Escape(SendDisplayName), Escape(SendAddress),
-                   Escape(SendPassword), Escape(TOAddress), Escape(CCAddress), Escape(Subject), IsBodyHtml,
+                   "", Escape(TOAddress), Escape(CCAddress), Escape(Subject), IsBodyHtml,
                   Body.Replace("'", "''"), Escape(Status), Escape(Message));
 
                     ExecuteDate(ConnectionString, insertSql);
