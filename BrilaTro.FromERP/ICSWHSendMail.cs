@@ -94,11 +94,9 @@ namespace BrilaTro.FromERP
                 foreach (DataRow dr in tenantTable.Rows)
                 {
                     string WorkPointCode = dr["WorkPointCode"].ToString();
-                    // This is return, not continue: the first work point that is not 1701 ends the
-                    // whole run, including any later 1701 row.
                     if (WorkPointCode != "1701")
                     {
-                        return;
+                        continue;
                     }
                     string sql1 = "SELECT  b.F_ItemCode,	b.F_ItemName,	 	b.F_Define1,	b.F_Define2,	b.F_Define3,	b.F_Define4  \r\n" +
                         "FROM [dbo].[Sys_SRM_Items] a\r\n" +
