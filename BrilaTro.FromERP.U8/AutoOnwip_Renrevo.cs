@@ -414,8 +414,8 @@ SegCode, SSCode, McCode, ResCode, EqpCode, CrewCode, ShiftDay, Action, ActionRes
                     #endregion
                     #region 记录工单报工数据进集市的时间
                     //记录数据进集市的时间，报工数据可以被集市查询到的最近一次的时间
-                    string newesTimesql = "Select Max(OnwipDate) as NewestDate,FromTable from LantaviaAutoLotOnWip Group by FromTable";
-                    DataTable newestTable = LANTAVIAHelper.ExecuteTable(connectionString, newesTimesql);
+                    string newesTimesql = "Select Max(OnwipDate) as NewestDate,FromTable from LantaviaAutoLotOnWip Where TenantId=@TenantId Group by FromTable";
+                    DataTable newestTable = LANTAVIAHelper.ExecuteTable(connectionString, newesTimesql, new SqlParameter("@TenantId", tenantId));
                     foreach (DataRow dd in newestTable.Rows)
                     {
                         string fromTable = dd["FromTable"].ToString();
