@@ -642,13 +642,13 @@ rollback transaction
 
           RestOpHelper RestClient = new RestOpHelper();
           RestClient.Clientp12path = @"C:\Users\Administrator\Desktop\yonyou-cert\wildcard.pfx";
-          RestClient.Clientp12PassWord = "<CERT_PASSWORD>";
+          RestClient.Clientp12PassWord = LANTAVIAHelper.GetConfigString()["YERPClientp12PassWord"];
 
           //生产
           RestClient.Url = "https://sap-proxy.example/XISOAPAdapter/MessageServlet?senderParty=&senderService=YERP_P&receiverParty=&receiverService=&interface=YERP_006_OA1_SI&interfaceNamespace=http://sap-ns.example/YERP_006_MATN_COST";
           string statusCode, resultContent;
 
-          RestClient.RequestSAP(RestClient.Url, 10000, SendData, "<SAP_USER>", "<SAP_PASSWORD>", out statusCode, out resultContent);
+          RestClient.RequestSAP(RestClient.Url, 10000, SendData, "<SAP_USER>", LANTAVIAHelper.GetConfigString()["YERPPassword"], out statusCode, out resultContent);
           log.Info("YERP_006 statusCode:" + statusCode + "\r\n" + "resultContent:" + resultContent);
 
         }
