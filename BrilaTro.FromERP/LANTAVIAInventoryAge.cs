@@ -52,8 +52,8 @@ namespace BrilaTro.FromERP
                 ZWMS_SK_KB_WXQKCZLClient zDORINOT_LANTAVIA = new ZWMS_SK_KB_WXQKCZLClient();
                 List<ZgcnyStrc> monthRequests = new List<ZgcnyStrc>();
                 List<ZwxqkczlStrc> slaveTables = new List<ZwxqkczlStrc>();
-                zDORINOT_LANTAVIA.ClientCredentials.UserName.UserName = "<username>";
-                zDORINOT_LANTAVIA.ClientCredentials.UserName.Password = "<password>";
+                zDORINOT_LANTAVIA.ClientCredentials.UserName.UserName = LANTAVIAHelper.GetConfigString()["GetItemAgeUserName"];
+                zDORINOT_LANTAVIA.ClientCredentials.UserName.Password = LANTAVIAHelper.GetConfigString()["GetItemAgePassword"];
                 // Kmonth is yyyyMM with the month zero-padded, e.g. March 2024 gives "202403".
                 monthRequests.Add(new ZgcnyStrc
                 {
