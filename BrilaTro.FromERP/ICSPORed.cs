@@ -209,7 +209,7 @@ LEFT JOIN (SELECT CAST(ID AS VARCHAR)+'采购' str1
                                 dictionary2.Add("VenCode", "a.VenCode");
                                 dictionary2.Add("DepCode", "a.GroupCode");
                                 dictionary2.Add("PersonCode", "a.PersonCode");
-                                dictionary2.Add("POType", "a.ProjectType");
+                                dictionary2.Add("POType", "a.POType");
                                 dictionary2.Add("InvCode", "a.InvCode");
                                 dictionary2.Add("Quantity", "a.Quantity");
                                 dictionary2.Add("UnitPrice", "a.Price");
