@@ -99,7 +99,6 @@ LEFT JOIN {1}.dbo.[CBO_Supplier] b With(NoLock) ON a.VenCode=b.Code
                                 ";
 
                     Dictionary<string, string> head = new Dictionary<string, string>();
-                    head.Add("ID", "a.ID");
                     head.Add("VenName", "a.cVenName");
                     head.Add("VenAbbName", "a.cVenAbbName");
                     head.Add("VCCode", "a.cVCCode");
@@ -126,6 +125,7 @@ LEFT JOIN {1}.dbo.[CBO_Supplier] b With(NoLock) ON a.VenCode=b.Code
                     strSql += LANTAVIAHelper.UpdateSQL("b", head) + @" #TempVendor a
                             INNER JOIN LANTAVIAVendor b ON a.cVenCode=b.VenCode and a.WorkPoint=b.WorkPoint
                             WHERE a.WorkPoint='" + wp + "' ";
+                    head.Add("ID", "a.ID");
                     head.Add("VenCode", "a.cVenCode");
                     head.Add("WorkPoint", "'"+wp+"'");
                     strSql += LANTAVIAHelper.InsertSQL("LANTAVIAVendor", head) + @"  #TempVendor a

@@ -138,7 +138,6 @@ LEFT JOIN {1}.dbo.[Vendor] b With(NoLock) ON a.VenCode=b.cVenCode
                     Dictionary<string, string> map = new Dictionary<string, string>();
                     // The update keeps the existing row ID; this column list is used for UPDATE
                     // first and then extended for INSERT, so the order of the two steps matters.
-                    map.Add("ID", "a.ID");
                     map.Add("VenName", "a.cVenName");
                     map.Add("VenAbbName", "a.cVenAbbName");
                     map.Add("VCCode", "a.cVCCode");
@@ -169,6 +168,7 @@ LEFT JOIN {1}.dbo.[Vendor] b With(NoLock) ON a.VenCode=b.cVenCode
                             INNER JOIN LANTAVIAVendor b ON a.cVenCode=b.VenCode and a.WorkPoint=b.WorkPoint
                             WHERE a.WorkPoint='" + workpointcode + "' ";
                     // 写入数据
+                    map.Add("ID", "a.ID");
                     map.Add("VenCode", "a.cVenCode");
                     // VenCode and WorkPoint are added only after the UPDATE is built, because they
                     // form the match key and must not be overwritten.
