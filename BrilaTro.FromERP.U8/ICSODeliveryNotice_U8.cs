@@ -139,7 +139,7 @@ update #LANTAVIADelive set Colspan=isNULL(ProjectCode,'')+'~'+isNULL(cBatch,'')+
                                     SELECT  a.ODNDetailID INTO #tableLantaviaODeliveryNotice
                                     FROM LantaviaODeliveryNotice a With(NoLock)
                                     LEFT JOIN {1}.dbo.PU_ArrivalVouchs b With(NoLock) ON a.ODNDetailID=b.Autoid
-	                                    WHERE a.TenantId='{0}'   and a.ODNCode is NULL and b.Autoid IS NULL 
+	                                    WHERE a.TenantId='{0}'   and a.ASNCode is NULL and b.Autoid IS NULL 
 
                                     DELETE LantaviaODeliveryNotice 
                                     WHERE TenantId='{0}' and  ODNDetailID IN ( SELECT ODNDetailID from #tableLantaviaODeliveryNotice)
