@@ -168,7 +168,7 @@ namespace BrilaTro.FromERP.U8
                                     SELECT  a.DNDetailID INTO #tableLANTAVIADeliveryNotice
                                     FROM LANTAVIADeliveryNotice a With(NoLock)
                                     LEFT JOIN {1}.dbo.[PM_POLine] b With(NoLock) ON a.DNDetailID=b.ID
-	                                    WHERE a.TenantId='{0}' and b.ID IS NULL   and a.DNCode is NULL and  a.DNType='1'
+	                                    WHERE a.TenantId='{0}' and b.ID IS NULL   and a.ASNCode is NULL and  a.DNType='1'
 
                                     DELETE LANTAVIADeliveryNotice 
                                     WHERE TenantId='{0}' and  DNDetailID IN ( SELECT DNDetailID from #tableLANTAVIADeliveryNotice) 
