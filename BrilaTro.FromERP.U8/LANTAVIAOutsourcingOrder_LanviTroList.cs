@@ -16,6 +16,7 @@ namespace BrilaTro.FromERP.U8
     public class LANTAVIAOutsourcingOrder_LanviTroList:IJob
     {
         private static object key = new object();  //同步锁对象   
+        private static bool bulkFailed;
         private static ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         public void Execute(IJobExecutionContext context)
         {
@@ -152,6 +153,8 @@ namespace BrilaTro.FromERP.U8
 
 
                     string ActionURL = "";
+                    bool synced = true;
+                    bulkFailed = false;
                     string token = "";
                     List<string> geturl = new List<string>();
 
@@ -202,6 +205,7 @@ namespace BrilaTro.FromERP.U8
                     string Json1 = JsonConvert.SerializeObject(Re);
 
                     JObject ja1 = JObject.Parse(YSHepler.HttpPost(ActionURL + "/yonbip/mfg/subcontractorder/list?access_token=" + token, Json1, "", "POST"));
+                    if (ja1["code"].ToString() != "200") synced = false;
 
 
                     string strsql;
@@ -224,6 +228,7 @@ namespace BrilaTro.FromERP.U8
                                 Re.pageIndex = tp;
                                 Json1 = JsonConvert.SerializeObject(Re);
                                 ja1 = JObject.Parse(YSHepler.HttpPost(ActionURL + "/yonbip/mfg/subcontractorder/list?access_token=" + token, Json1, "", "POST"));
+                                if (ja1["code"].ToString() != "200") synced = false;
                                 if (ja1["code"].ToString() == "200")
                                 {
 
@@ -238,6 +243,7 @@ namespace BrilaTro.FromERP.U8
                         }
 
                     }
+                    if (!synced || bulkFailed) continue;
                     strsql = "select '" + CreateDateEnd + "' MTIME into  #TempPOWW   "
                             + " delete " + connectString + ".DBO.ICSMESOutsourcingOrderLists ";
                     strsql = LANTAVIAHelper.Time(TXTCLASS, TXTOG, TenantId, strsql, "#TempPOWW");
@@ -313,6 +319,7 @@ namespace BrilaTro.FromERP.U8
             }
             catch (Exception ex)
             {
+                bulkFailed = true;
                 log.Error(ex.ToString());
             }
         }
