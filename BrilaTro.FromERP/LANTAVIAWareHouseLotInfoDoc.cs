@@ -82,9 +82,9 @@ namespace BrilaTro.FromERP
                                 string Sequence = item.Sequence;
                                 
                                 // SingleOrDefault throws when two warehouses share the code and
-                                // work point, and the .ID access throws when none does. Either way
-                                // the whole batch rolls back.
-                                var WHID = db.LANTAVIAWarehouse.SingleOrDefault(e=>e.WarehouseCode==item.WHCode && e.WorkPoint==item.WorkPoint).ID;
+                                // work point, and the whole batch rolls back. When none does, WHID
+                                // is null and no location is found.
+                                var WHID = db.LANTAVIAWarehouse.SingleOrDefault(e=>e.WarehouseCode==item.WHCode && e.WorkPoint==item.WorkPoint)?.ID;
                               // Takes whichever location the database returns first for the
                               // warehouse; with no location, LocationCode stays null.
                               string  LocationCode = db.LANTAVIALocation.Where(e => e.WHID == WHID && e.WorkPoint == workPoint)?.FirstOrDefault()?.LocationCode;
