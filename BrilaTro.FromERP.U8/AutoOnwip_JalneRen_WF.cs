@@ -85,10 +85,13 @@ ORDER BY mes_timestamp ";
                 List<string> moCodeArray = new List<string>();
                 WFMoCodes.ForEach(moCode =>
                 {
-                    string MoSeq = Convert.ToInt32(moCode.Split('+')[1]).ToString();
+                    int seq;
+                    if (!int.TryParse(moCode.Split('+')[1], out seq)) return;
+                    string MoSeq = seq.ToString();
                     string item = "'" + EscapeSqlText(moCode.Split('+')[0]) + "-" + MoSeq + "'";
                     moCodeArray.Add(item);
                 });
+                if (moCodeArray.Count == 0) moCodeArray.Add("NULL");
                 string moCodeStr = string.Join(",", moCodeArray);
                 //存储测试中变量 获取所有关联的批次的工单工艺信息
                 string sql_get_moInfo = $@"with MoRoute2op
