@@ -233,7 +233,7 @@ Where a.MoCode+'-'+CAST(a.MoSeq AS nvarchar) in ({moCodeStr}) and a.TenantId='{t
                                                                    LotQty,GoodQty,NGQty,LotStatus,RouteCode,OpCode,IdmergeRule,ProductStatus,[Action],
 	                                       ActionList,IsCom,CollectStatus,CollectModel,BeginTime,EndTime,EqpCode,CreationTime,CreatorUserId,CreatorUserName,Seq)
 		                                         values('{tenantID}','{TLotNo}','1','{MoCode}','{MoSeq}','{TLotNo}','1','{sn}','1','{Itemcode}',
-                                                                    {LotQty},1,0,'lotstatus_use','{RouteCode}','{OpCode}','Y','Good','Good',
+                                                                    {LotQty},{GoodQty},{NgQty},'lotstatus_use','{RouteCode}','{OpCode}','Y','Good','Good',
                                                                     'Good','N','Begin','SSS','{OpCollectTime}',null,'{eqpCode}','{collectTime}','{"job"}','{"job"}',1)
 
                                       insert into LantaviaLotSimulationReport(TenantId,LotNo,LotSeq,MoCode,MoSeq,TLotNo,TLotSeq,SLotNo,SLotSeq,ItemCode,
@@ -241,7 +241,7 @@ Where a.MoCode+'-'+CAST(a.MoSeq AS nvarchar) in ({moCodeStr}) and a.TenantId='{t
                                                                          SegCode,SSCode,ShiftDay,IdmergeRule,ProductStatus,[Action],NGTimes,
                                                                          ActionList,IsCom,CollectStatus,CollectModel,BeginTime,EndTime,EqpCode,CreationTime,CreatorUserId,CreatorUserName,Seq)
                                                                   values('{tenantID}','{TLotNo}','1','{MoCode}','{MoSeq}','{TLotNo}','1','{sn}','1','{Itemcode}',
-                                                                          {LotQty},1,0,'lotstatus_use','001','001','001','{RouteCode}','{OpCode}',
+                                                                          {LotQty},{GoodQty},{NgQty},'lotstatus_use','001','001','001','{RouteCode}','{OpCode}',
                                                                           '{SegCode}','{LineCode}','{OpCollectTime}','Y','Good','Good',0,
                                                                           'Good','N','Begin','SSS','{OpCollectTime}',null,'{eqpCode}','{collectTime}','{"job"}','{"job"}',1
                                                                         )
