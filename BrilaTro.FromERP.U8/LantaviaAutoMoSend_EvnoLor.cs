@@ -100,7 +100,7 @@ select * from #TempWaitSendMoList
                     if (dtMo == null || dtMo.Rows.Count == 0)
                     {
 
-                        throw new Exception(" 没有要处理的工单数据");
+                        continue;
                     }
  
                     log.Error("获取Token开始: ");
