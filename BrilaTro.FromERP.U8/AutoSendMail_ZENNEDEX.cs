@@ -42,7 +42,8 @@ namespace BrilaTro.FromERP.U8
                         "where 1=1\r\n" +
                         "and a.WorkPoint='" + WorkPointCode.Replace("'", "''") + "'\r\n" +
                         "--and a.CheckNo='CR202410290034'\r\n" +
-                        "--and a.IsCheckComplete='是'\r\n" +//判定完成
+                        "and isnull(a.IsCheckComplete,'')<>'是'\r\n" +//判定未完成
+                        "and a.Mtime<=dateadd(hour,-48,getdate())\r\n" +
                         "--and a.AsnCode='DNA08S000072400088'\r\n" +
                         "--and a.InvCode='8S11332'\r\n" +
                         "--and a.InvBatcgNo=''\r\n" +
@@ -51,7 +52,7 @@ namespace BrilaTro.FromERP.U8
                 DataTable dcheckT = LANTAVIAHelper.ExecuteTable(conStr, checkSql);
                 if (dcheckT == null || dcheckT.Rows.Count == 0)
                 {
-                    return;
+                    continue;
                 }
                 //开关
                 if (LANTAVIAHelper.GetConfigString("MailOpen") != "true")

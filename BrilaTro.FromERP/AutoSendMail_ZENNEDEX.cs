@@ -50,17 +50,18 @@ namespace BrilaTro.FromERP
 a.*
 from LantaviaMatCheckResult a with(nolock)
 where 1=1
-and a.WorkPoint='KC47'
-and a.CheckNo='CR202410290034'
---and a.IsCheckComplete='是'
+and a.WorkPoint=@WorkPoint
+--and a.CheckNo='CR202410290034'
+and isnull(a.IsCheckComplete,'')<>'是'
+and a.Mtime<=dateadd(hour,-48,getdate())
 --and a.AsnCode='DNA08S000072400088'
 --and a.InvCode='8S11332'
 --and a.InvBatcgNo=''
 
 order by a.Mtime desc
 ";
-                DataTable dtMsg = LANTAVIAHelper.ExecuteTable(connStr_My, sql);
-                if (dtMsg == null || dtMsg.Rows.Count == 0) { return; }
+                DataTable dtMsg = LANTAVIAHelper.ExecuteTable(connStr_My, sql, new System.Data.SqlClient.SqlParameter("@WorkPoint", workPointCode));
+                if (dtMsg == null || dtMsg.Rows.Count == 0) { continue; }
                 //获取发送邮箱参数
                 if (LANTAVIAHelper.GetConfigString("MailOpen") != "true")
                     return;
